@@ -1,0 +1,12 @@
+using System;
+using System.Windows.Forms;
+using System.Windows;
+namespace Com.Zenvelin.Cloud
+{
+ public struct WindowInfo
+    {
+        public IntPtr HWnd;
+        public string SzWindowName;
+        public string SzClassName;
+    }
+}

@@ -1,0 +1,7 @@
+namespace MateLuncher.Communication.Models
+{
+    public class HexadecimalTypeData
+    {
+        public byte[] Datas { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+namespace Com.Zenvelin.Internal
+{
+    /// <summary>
+    /// Elicse is 0, so a default EraserType is the ellipse.
+    /// </summary>
+    public enum EraserType
+    {
+        /// <summary>
+        /// 椭圆橡皮
+        /// </summary>
+        Elicse,
+        /// <summary>
+        /// 矩形橡皮
+        /// </summary>
+        Rectangle,
+    }
+}

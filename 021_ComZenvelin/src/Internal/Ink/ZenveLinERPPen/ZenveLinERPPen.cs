@@ -1,0 +1,5 @@
+using Com.Zenvelin.Internal.Event;
+
+namespace Com.Zenvelin.Internal.Ink.ZenveLinERPPen
+{
+}

@@ -1,0 +1,4 @@
+namespace Com.Zenvelin.SC.Network.RDEP.Handshake
+{
+    public delegate void HandshakeEventHandler(object sender, HandshakeEventArgs e);
+}

@@ -1,0 +1,8 @@
+namespace Com.Zenvelin.SC.Network.RDEP.Handshake
+{
+    public enum HandshakeRole
+    {
+        Initiator,
+        Receiver
+    }
+}
