@@ -55,6 +55,11 @@ namespace MateLuncher.Communication
             }
             int next = 0;
             var receiveDatas = TcpHead.ReceiveTrans(receive.ToArray(), out next);
+            if (receiveDatas.Length < 16 && next < receive.Count) //一条不完整的报文后已有下一条，丢弃它
+            {
+                receive.RemoveRange(0, next);
+                return DoHandle(receive, out needClose);
+            }
             if (receiveDatas.Length < 16)
             {
                 //长度小于固定长度16，继续接收（放弃）
@@ -68,6 +73,11 @@ namespace MateLuncher.Communication
             if (TcpHead.CreateReceiveHead(receiveDatas, out TcpHead tcpHead, out string error, "") != DataCheckType.Success)
             {
                 log.Error(error);
+                if (next < receive.Count) //错误报文后已有下一条，丢弃错误报文
+                {
+                    receive.RemoveRange(0, next);
+                    return DoHandle(receive, out needClose);
+                }
                 if (receive.Count > ReadCount) //大于接收最大长度
                 {
                     log.Info($"大于最大接收内容，清空当前接收");

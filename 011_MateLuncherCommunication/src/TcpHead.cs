@@ -30,19 +30,20 @@ namespace MateLuncher.Communication
 
         public byte[] ToBytes()
         {
+            byte[] pdu = Pdu;
             switch (Encrypt)
             {
                 case 0:
                     break;
                 case 1:
-                    Pdu = Common.DesEncrypt(Pdu); //加密
+                    pdu = Common.DesEncrypt(Pdu); //加密
                     break;
                 default:
                     break;
             }
-            MLen = BitConverter.GetBytes(Pdu.Length + 16);
+            MLen = BitConverter.GetBytes(pdu.Length + 16);
             Array.Reverse(MLen);
-            Array.Reverse(MType);
+            byte[] mType = MType.Reverse().ToArray();
             Fcs = 0x00;
             foreach (var item in SRC_ID.ToBytes())
             {
@@ -52,7 +53,7 @@ namespace MateLuncher.Communication
             {
                 Fcs ^= item;
             }
-            foreach (var item in MType)
+            foreach (var item in mType)
             {
                 Fcs ^= item;
             }
@@ -65,7 +66,7 @@ namespace MateLuncher.Communication
             Fcs ^= Level;
             Fcs ^= Rule;
 
-            foreach (var item in Pdu)
+            foreach (var item in pdu)
             {
                 Fcs ^= item;
             }
@@ -74,13 +75,13 @@ namespace MateLuncher.Communication
             bytes.Add(Fcs);
             bytes.AddRange(SRC_ID.ToBytes());
             bytes.AddRange(DST_ID.ToBytes());
-            bytes.AddRange(MType);
+            bytes.AddRange(mType);
             bytes.AddRange(MLen);
             bytes.Add(Encrypt);
             bytes.Add(Service_Index);
             bytes.Add(Level);
             bytes.Add(Rule);
-            bytes.AddRange(Pdu);
+            bytes.AddRange(pdu);
             return SendTrans(bytes);
         }
         public static byte[] SendTrans(List<byte> lst)

@@ -7,6 +7,7 @@ using Com.Zenvelin.SC.Network.RDEP.Crypto;
 using Com.Zenvelin.SC.Network.RDEP.IO;
 using Com.Zenvelin.SC.Network.RDEP.Packet;
 using Com.Zenvelin.SC.Network.RDEP.Packet.Body;
+using Com.Zenvelin.SC.Network.RDEP.Packet.Header;
 namespace Com.Zenvelin.SC.Network.RDEP {
     public class Communicator : IDisposable {
 
@@ -35,7 +36,7 @@ namespace Com.Zenvelin.SC.Network.RDEP {
         public int MinimizTempFileSize {
             get { return minimizTempFileSize; }
             set {
-                if (minimizTempFileSize < 0)
+                if (value < 0)
                     throw new ArgumentOutOfRangeException();
                 minimizTempFileSize = value;
             }
@@ -89,8 +90,8 @@ namespace Com.Zenvelin.SC.Network.RDEP {
                 NetworkBinaryReader reader = null;
                 try {
                     reader = new NetworkBinaryReader(this.stream, Settings.DefaultEncoding, true);
+                    byte[] headerBytes = reader.ReadBytes(4);
                     while (!disposed) {
-                        byte[] headerBytes = reader.ReadBytes(4);
 
                         IPacket packet = RdepPacketParser.TryParse(headerBytes);
                         if (packet == null) {
@@ -149,7 +150,7 @@ namespace Com.Zenvelin.SC.Network.RDEP {
                 if (disposed)
                     throw new ObjectDisposedException(this.GetType().Name);
 
-                if (this.Encryptor != null && maxEnryptoSize > 0 && packet.AllowEncrypt && packet.Header.EncryptByteCount == 0) {
+                if (this.Encryptor != null && maxEnryptoSize > 0 && packet.AllowEncrypt && packet.Header.EncryptByteCount == 0 && packet.Body.ByteCount > 0) {
                     CryptoPacketWrapper wrappedPacket = new CryptoPacketWrapper(packet, this.Encryptor, Math.Min(maxEnryptoSize, packet.Body.ByteCount));
                     wrappedPacket.WriteTo(this.stream);
 

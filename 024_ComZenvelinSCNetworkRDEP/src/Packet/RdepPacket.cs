@@ -4,11 +4,6 @@ using Com.Zenvelin.SC.Network.RDEP.IO;
 using Com.Zenvelin.SC.Network.RDEP.Packet.Body;
 using Com.Zenvelin.SC.Network.RDEP.Packet.Header;
 namespace Com.Zenvelin.SC.Network.RDEP.Packet {
-    public interface IMessage {
-        void WriteTo(Stream stream);
-        int ByteCount { get; }
-    }
-
     public abstract class RdepPacket<H, B> where H : PacketHeader where B : IPacketBody {
 
         /// <summary>

@@ -16,5 +16,10 @@ namespace Com.Zenvelin.SC.Network.RDEP.Packet.Header
         AuthorityRequest = 0x5,
 
         AuthorityResponse = 0x6,
+
+        /// <summary>
+        /// 0x20及以下保留给握手包，这些包不加密
+        /// </summary>
+        ReverseHandshake20 = 0x20,
     }
 }
