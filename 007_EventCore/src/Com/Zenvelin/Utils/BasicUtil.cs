@@ -1,5 +1,8 @@
 using System;
+using System.Diagnostics;
+using System.Linq;
 using System.Threading;
+using System.Windows.Threading;
 
 namespace Com.Zenvelin.Utils
 {
@@ -8,6 +11,23 @@ namespace Com.Zenvelin.Utils
     /// </summary>
     public static class BasicUtil
     {
+        /// <summary>
+        /// Another running copy of this program, or null.
+        /// </summary>
+        public static Process RunningInstance()
+        {
+            Process current = Process.GetCurrentProcess();
+            return Process.GetProcessesByName(current.ProcessName).FirstOrDefault(p => p.Id != current.Id);
+        }
+
+        /// <summary>
+        /// The running processes of a program, by its name without ".exe".
+        /// </summary>
+        public static Process[] RunningInstance(string name)
+        {
+            return Process.GetProcessesByName(name);
+        }
+
         /// <summary>
         /// Starts action on a new background thread.
         /// </summary>
@@ -26,6 +46,47 @@ namespace Com.Zenvelin.Utils
             Thread thread = new Thread(() => action(param)) { IsBackground = true };
             thread.Start();
             return thread;
+        }
+
+        /// <summary>
+        /// A started timer that runs action on a pool thread every interval ms, or once when
+        /// autoReset is false.
+        /// </summary>
+        public static System.Timers.Timer SetTimers(Action action, double interval, bool autoReset = true)
+        {
+            System.Timers.Timer timer = new System.Timers.Timer(interval) { AutoReset = autoReset };
+            timer.Elapsed += (sender, e) =>
+            {
+                try
+                {
+                    action();
+                }
+                catch (Exception ex)
+                {
+                    LogUtil.Log.Error("SetTimers", ex);
+                }
+            };
+            timer.Start();
+            return timer;
+        }
+
+        /// <summary>
+        /// A started timer that runs action on the current thread's dispatcher every interval ms,
+        /// or once when once is true.
+        /// </summary>
+        public static DispatcherTimer SetDispatcherTimer(Action action, long interval, bool once = false)
+        {
+            DispatcherTimer timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(interval) };
+            timer.Tick += (sender, e) =>
+            {
+                if (once)
+                {
+                    timer.Stop();
+                }
+                action();
+            };
+            timer.Start();
+            return timer;
         }
     }
 }

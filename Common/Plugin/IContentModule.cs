@@ -1,0 +1,23 @@
+using System;
+using System.Windows;
+
+namespace Com.Zenvelin.Plugin
+{
+    /// <summary>
+    /// A module shown as a page of the main window; the host sorts them by Index.
+    /// </summary>
+    public interface IContentModule : IModule, IComparable
+    {
+        UIElement Content { get; }
+
+        bool IsSelect { get; set; }
+    }
+
+    public interface IWindowModule : IModule
+    {
+    }
+
+    public interface IOperaModule : IModule
+    {
+    }
+}

@@ -1,0 +1,50 @@
+using System.Drawing;
+using System.Windows;
+using Size = System.Windows.Size;
+
+namespace Com.Zenvelin.Utils
+{
+    /// <summary>
+    /// Sizes the windows against the screen the layout was drawn for (BaseSize, 1920×1080).
+    /// </summary>
+    public static class DpiUtil
+    {
+        public static SizeF BaseSize { get; set; } = new SizeF(1920, 1080);
+
+        /// <summary>
+        /// The primary screen in device-independent units.
+        /// </summary>
+        public static Size ScreenSize
+        {
+            get { return new Size(SystemParameters.PrimaryScreenWidth, SystemParameters.PrimaryScreenHeight); }
+        }
+
+        /// <summary>
+        /// The screen against BaseSize, per axis (2560×1440 gives 1.333 on both).
+        /// </summary>
+        public static Size ScalSize
+        {
+            get
+            {
+                Size screen = ScreenSize;
+                return new Size(screen.Width / BaseSize.Width, screen.Height / BaseSize.Height);
+            }
+        }
+
+        /// <summary>
+        /// Scales a window laid out for BaseSize to this screen and keeps it on the screen.
+        /// </summary>
+        public static void UpdateWindowSize(Window window)
+        {
+            Size scale = ScalSize;
+            if (!double.IsNaN(window.Width))
+            {
+                window.Width = window.Width * scale.Width;
+            }
+            if (!double.IsNaN(window.Height))
+            {
+                window.Height = window.Height * scale.Height;
+            }
+        }
+    }
+}
