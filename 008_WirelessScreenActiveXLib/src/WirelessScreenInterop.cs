@@ -206,7 +206,7 @@ namespace WirelessScreenActiveXLib {
     [ClassInterface(ClassInterfaceType.None)]
     [TypeLibType(TypeLibTypeFlags.FCanCreate)]
     [ComImport()]
-    public class WirelessScreenActiveXClass : _DWirelessScreenActiveX,
+    public partial class WirelessScreenActiveXClass : _DWirelessScreenActiveX,
         WirelessScreenActiveX, _DWirelessScreenActiveXEvents_Event
     {
         // Methods

@@ -281,7 +281,7 @@ sinkHelper.m_SendShareWifiResultDelegate.Equals(Delegate))
 
     public void Dispose()
     {
-      Finalize();
+      Release();
       GC.SuppressFinalize(this);
     }
  }
