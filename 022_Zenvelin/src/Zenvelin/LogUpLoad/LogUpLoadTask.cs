@@ -254,7 +254,7 @@ namespace Zenvelin.LogUpLoad
 
                 foreach (FileInfo fif in dif.GetFiles("*.xls", SearchOption.AllDirectories))
                 {
-                    folderListToZip.Add(Path.Combine("SystemLog", fif.Name), fif.FullName);
+                    lock (folderListToZip) folderListToZip.Add(Path.Combine("SystemLog", fif.Name), fif.FullName);
                 }
 
             });
@@ -308,11 +308,8 @@ namespace Zenvelin.LogUpLoad
                     {
                         if (fi.LastWriteTime > nowtime || fi.LastAccessTime > nowtime)
                         {
-                            // The lowercased name is compared with "Log", which has an uppercase
-                            // letter, so this test never matches. Outside Log folders, no file is
-                            // added.
-                            if (isLog || fi.Name.ToLower().Contains("Log"))
-                                folderListToZip.Add((fi.FullName).Replace(Constants.BaseFolder + @"\", ""), fi.FullName);
+                            if (isLog || fi.Name.ToLower().Contains("log"))
+                                lock (folderListToZip) folderListToZip.Add((fi.FullName).Replace(Constants.BaseFolder + @"\", ""), fi.FullName);
                         }
                     }
                 }
@@ -383,7 +380,7 @@ namespace Zenvelin.LogUpLoad
         private void Main_UpLoadFileCompleted(object sender, bool e)
         {
             Log.Info("上传服务后，执行回调方法：" + e);
-            if (uploadType == 1)
+            if (uploadType == 1 && e)
             {
                 Com.Zenvelin.Component.TipWindows.TipWindow.Show("日志上传成功");
             }

@@ -23,7 +23,7 @@ namespace Com.Zenvelin.Utils
             bool result = true;
             ZipEntry ent = null;
             FileStream fs = null;
-            ICSharpCode.SharpZipLib.Checksums.Crc32 crc = new ICSharpCode.SharpZipLib.Checksums.Crc32();
+            ICSharpCode.SharpZipLib.Checksum.Crc32 crc = new ICSharpCode.SharpZipLib.Checksum.Crc32();
 
             try
             {
@@ -103,7 +103,7 @@ namespace Com.Zenvelin.Utils
         {
             bool result = true;
             ZipEntry ent = null;
-            ICSharpCode.SharpZipLib.Checksums.Crc32 crc = new ICSharpCode.SharpZipLib.Checksums.Crc32();
+            ICSharpCode.SharpZipLib.Checksum.Crc32 crc = new ICSharpCode.SharpZipLib.Checksum.Crc32();
             try
             {
                 ent = new ZipEntry(folderToZip + "/");
