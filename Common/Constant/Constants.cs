@@ -147,6 +147,13 @@ namespace Com.Zenvelin.Constant
         public static bool IsCheckNUIDialog { get; set; }
 
         /// <summary>
+        /// Where the login program opens its update and about windows next.
+        /// </summary>
+        public static UpdateWindowStartLocation StartUpdateWindowStartLocation { get; set; }
+
+        public static AboutWindowStartLocation AboutWindowStartLocation { get; set; }
+
+        /// <summary>
         /// The angle, in degrees, a swipe may stray from an axis and still count as along it.
         /// </summary>
         public static double GestureXLimits { get; set; } = 30;

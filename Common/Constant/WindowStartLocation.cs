@@ -24,14 +24,4 @@ namespace Com.Zenvelin.Constant
         LOGON,
         ECLOUD
     }
-
-    /// <summary>
-    /// The two settings PipeInterfaces.SendToken sends along with the token (the receivers set
-    /// their MQTT host and port from them); the rest of Constants is written elsewhere.
-    /// </summary>
-    public static partial class Constants
-    {
-        public static string BaseService;
-        public static int MqHostPort;
-    }
 }
