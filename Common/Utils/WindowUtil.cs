@@ -1,7 +1,9 @@
 using System;
+using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;
+using Screen = System.Windows.Forms.Screen;
 
 namespace Com.Zenvelin.Utils
 {
@@ -19,6 +21,24 @@ namespace Com.Zenvelin.Utils
 
         [DllImport("user32.dll", EntryPoint = "SetWindowLongPtr")]
         private static extern IntPtr SetWindowLongPtr(IntPtr hWnd, int nIndex, IntPtr dwNewLong);
+
+        private const int CURSOR_SHOWING = 0x1;
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct CURSORINFO
+        {
+            public int cbSize;
+            public int flags;
+            public IntPtr hCursor;
+            public int x;
+            public int y;
+        }
+
+        [DllImport("user32.dll")]
+        private static extern bool GetCursorInfo(ref CURSORINFO pci);
+
+        [DllImport("user32.dll")]
+        private static extern bool DrawIcon(IntPtr hDC, int x, int y, IntPtr hIcon);
 
         public static IntPtr GetWindowHandle(Window window)
         {
@@ -49,6 +69,28 @@ namespace Com.Zenvelin.Utils
         public static void SetOwnerHandle(IntPtr window, IntPtr owner)
         {
             SetWindowLongPtr(window, -8, owner);
+        }
+
+        /// <summary>
+        /// The picture of a screen, copied into reuse when that has the screen's size (else into a
+        /// new bitmap); with drawCursor the mouse pointer is drawn in where it is.
+        /// </summary>
+        public static Bitmap CaptureScreen(Screen screen, Bitmap reuse, bool drawCursor)
+        {
+            System.Drawing.Rectangle bounds = screen.Bounds;
+            Bitmap image = reuse != null && reuse.Size == bounds.Size ? reuse : new Bitmap(bounds.Width, bounds.Height);
+            using (Graphics graphics = Graphics.FromImage(image))
+            {
+                graphics.CopyFromScreen(bounds.Location, System.Drawing.Point.Empty, bounds.Size);
+                var cursor = new CURSORINFO { cbSize = Marshal.SizeOf<CURSORINFO>() };
+                if (drawCursor && GetCursorInfo(ref cursor) && (cursor.flags & CURSOR_SHOWING) != 0)
+                {
+                    IntPtr hdc = graphics.GetHdc();
+                    DrawIcon(hdc, cursor.x - bounds.X, cursor.y - bounds.Y, cursor.hCursor);
+                    graphics.ReleaseHdc(hdc);
+                }
+            }
+            return image;
         }
     }
 }
