@@ -19,6 +19,17 @@ namespace Com.Zenvelin.OpenFile
             }
         }
 
+        /// <summary>
+        /// The block's text when the blocks before it went through the same decoder, which
+        /// carries a character split at a block edge on into this block.
+        /// </summary>
+        public string GetText(Decoder decoder)
+        {
+            var chars = new char[decoder.GetCharCount(readBuffer, 0, this.Length)];
+            decoder.GetChars(readBuffer, 0, this.Length, chars, 0);
+            return new string(chars);
+        }
+
         private long readBgnSeek = -1;
         public long ReadBgnSeek
         {

@@ -45,6 +45,8 @@ namespace Com.Zenvelin.OpenFile
 
         private readonly int _arrayLength;
 
+        private readonly Encoding _encoding;
+
         /// <summary>
         /// Every slot is created up front and shares the same stream and encoding.
         /// </summary>
@@ -52,6 +54,7 @@ namespace Com.Zenvelin.OpenFile
         {
             _array = new Bytes[capacity];
             _arrayLength = capacity;
+            _encoding = encoding;
             for (int i = 0; i < capacity; i++) _array[i] = new Bytes(readStream, encoding);
         }
 
@@ -64,11 +67,12 @@ namespace Com.Zenvelin.OpenFile
             // An empty queue is reported as an error rather than returning empty text.
             if (this.Count == 0) throw new ArgumentNullException($"{nameof(BytesQueue)} Count");
             var stringBuilder = new StringBuilder();
+            var decoder = _encoding.GetDecoder();
             for (int i = 0; i < _size; i++)
             {
                 var indexR = i + _head;
                 var indexW = indexR % _arrayLength;
-                stringBuilder.Append((_array[indexW]).Text);
+                stringBuilder.Append((_array[indexW]).GetText(decoder));
             }
             return stringBuilder.ToString();
         }

@@ -45,8 +45,8 @@ namespace Com.Zenvelin.OpenFile
             get { return readSeek; }
             set
             {
-                // Example: with a 100 KB file and a 10 KB page, any value above 90 becomes 89.
-                if (value + ReadMaxByte > FileLength) value = Math.Max(0, FileLength - ReadMaxByte - 1);
+                // Example: with a 100 KB file and a 10 KB page, any value above 90 becomes 90.
+                if (value + ReadMaxByte > FileLength) value = Math.Max(0, FileLength - ReadMaxByte);
                 if (readSeek == value) return;
                 readSeek = value;
                 // -1 marks a closed file; no read is started for it.
@@ -79,6 +79,7 @@ namespace Com.Zenvelin.OpenFile
                 // reloads from the current position.
                 bytesQueue = new BytesQueue(ReadMaxByte * 2, readStream,Encoding);
                 bytesQueue.ReadBytes(ReadSeek, ReadMaxByte);
+                Text = bytesQueue.CopyToString();
             }
         }
 
@@ -124,6 +125,7 @@ namespace Com.Zenvelin.OpenFile
             }
             if (ShowWindow != null)
             {
+                if (Content == ShowWindow) Content = null;
                 ShowWindow.Close();
                 ShowWindow = null;
             }

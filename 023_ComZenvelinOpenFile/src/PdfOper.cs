@@ -201,7 +201,7 @@ namespace Com.Zenvelin.OpenFile
                 // The page's own width and height are used as the render size, so the thumbnail
                 // keeps the page's aspect ratio.
                 var imageSize = pdfViewer.Document.PageSizes[index];
-                pdfViewer.Document.Render(index, imageSize.Width, imageSize.Height, true).Save(thumbImage);
+                pdfViewer.Document.Render(index, (int)imageSize.Width, (int)imageSize.Height, 96, 96, PdfRenderFlags.ForPrinting).Save(thumbImage);
                 return thumbImage;
             }
             catch (Exception e)

@@ -111,6 +111,7 @@ namespace Com.Zenvelin.OpenFile
             }
             if (showWindow != null)
             {
+                if (content == showWindow) content = null;
                 showWindow.Close();
                 showWindow = null;
             }

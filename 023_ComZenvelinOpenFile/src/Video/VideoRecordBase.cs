@@ -49,7 +49,7 @@ namespace Com.Zenvelin.OpenFile.Video
         }
         public async Task Stop() {
             isStop = true;
-            thread.Abort();
+            thread.Join();
 
             // The +1 keeps the divisor nonzero when no batch is pending, so the loop exits at once
             // without dividing by zero.
@@ -68,6 +68,7 @@ namespace Com.Zenvelin.OpenFile.Video
             // appended after it and not concurrently.
             autoReset.WaitOne();
             EncodeFFMpeg(frames.ToArray());
+            autoReset.Set();
             OnVideoProgress(100);
             //内存的帧数据也输出。
             frames.Clear();
@@ -193,10 +194,9 @@ namespace Com.Zenvelin.OpenFile.Video
         protected void Begion() {
             var infos = frames.ToArray();
             frames.Clear();
+            // Counted before queueing, so Stop waits for a batch that has not started yet.
+            Interlocked.Increment(ref interlocked);
             System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback((obj) => {
-                // Counting happens inside the callback, so Stop can read zero while a batch is
-                // queued but not yet started.
-                Interlocked.Increment(ref interlocked);
                 // Only one batch encodes at a time because merges must append in order and all
                 // batches share concat.txt and filelist.txt.
                 autoReset.WaitOne();
