@@ -88,7 +88,7 @@ namespace PdfiumViewer
                 Marshal.Copy(bgra, 0, data.Scan0, Math.Min(bgra.Length, data.Stride * data.Height));
                 pageImage.UnlockBits(data);
                 graphics.Clear(Color.White);
-                graphics.DrawImageUnscaled(pageImage, 0, 0);
+                graphics.DrawImage(pageImage, 0, 0, pageImage.Width, pageImage.Height);
             }
             return bitmap;
         }

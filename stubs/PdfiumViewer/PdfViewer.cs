@@ -93,7 +93,7 @@ namespace PdfiumViewer
             }
             if (pageImage != null)
             {
-                e.Graphics.DrawImageUnscaled(pageImage, (ClientSize.Width - pageImage.Width) / 2, (ClientSize.Height - pageImage.Height) / 2);
+                e.Graphics.DrawImage(pageImage, (ClientSize.Width - pageImage.Width) / 2, (ClientSize.Height - pageImage.Height) / 2, pageImage.Width, pageImage.Height);
             }
         }
 
