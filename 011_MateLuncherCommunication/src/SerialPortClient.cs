@@ -342,6 +342,18 @@ namespace MateLuncher.Communication
         /// <summary>
         /// 错误
         /// </summary>
-        Error
+        Error,
+        /// <summary>
+        /// Connecting: RJTCPClient.RunAsync has started.
+        /// </summary>
+        Working,
+        /// <summary>
+        /// RJTCPClient.Close has begun closing the link.
+        /// </summary>
+        DisConnecting,
+        /// <summary>
+        /// The spelling RJTCPClient's users write; the same state as Disconnected.
+        /// </summary>
+        DisConnected = Disconnected
     }
 }

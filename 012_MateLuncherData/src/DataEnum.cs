@@ -102,7 +102,19 @@ namespace MateLuncher.Data
         /// <summary>
         /// 一笔画完成
         /// </summary>
-        turbo_stop_line
+        turbo_stop_line,
+        /// <summary>
+        /// The writing-acceleration link (127.0.0.1:3012) speaks these names, the successors of
+        /// turbo_*: start, end (turbo_stop), keepalive, query, turn_off (turbo_stop_line, sent by
+        /// the service), and the light-pen clear (turbo_clear) and pen change (turbo_stylusType).
+        /// </summary>
+        writing_tablet_start,
+        writing_tablet_end,
+        writing_tablet_keepalive,
+        writing_tablet_query,
+        writing_tablet_turn_off,
+        lightpen_penclear,
+        lightpen_changepen
     }
 
     /// <summary>

@@ -10,6 +10,16 @@ namespace MateLuncher.Data
 
         public static DevServiceId Screen { get { return new DevServiceId((byte)DevIdType.Screen, 0); } }
 
+        /// <summary>
+        /// The whiteboard: a service of the screen's computer, beside its main service 0.
+        /// </summary>
+        public static DevServiceId WhiteBoard { get { return new DevServiceId((byte)DevIdType.Screen, 1); } }
+
+        /// <summary>
+        /// The local writing-acceleration service.
+        /// </summary>
+        public static DevServiceId AcceleratedWriting { get { return new DevServiceId((byte)DevIdType.AcceleratedWriting, 0); } }
+
         public byte DEV_ID { get; }
 
         public byte ServiceID { get; }
