@@ -123,6 +123,12 @@ namespace Com.Zenvelin
         /// </summary>
         public static readonly List<Color> colors = new List<Color>() { Colors.Red, Colors.Green, Colors.Yellow };
 
+        /// <summary>
+        /// A plug-in button or list item under the pen: while set, a tap raises
+        /// InkControl.StylusPluginObjectEvent instead of leaving a stroke.
+        /// </summary>
+        public static object StylusPlugInObject { get; set; }
+
         public static Size AndroidOffset
         {
             get

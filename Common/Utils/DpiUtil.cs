@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Windows;
 using Size = System.Windows.Size;
@@ -14,9 +15,35 @@ namespace Com.Zenvelin.Utils
         /// <summary>
         /// The primary screen in device-independent units.
         /// </summary>
-        public static Size ScreenSize
+        public static SizeF ScreenSize
         {
-            get { return new Size(SystemParameters.PrimaryScreenWidth, SystemParameters.PrimaryScreenHeight); }
+            get { return new SizeF((float)SystemParameters.PrimaryScreenWidth, (float)SystemParameters.PrimaryScreenHeight); }
+        }
+
+        /// <summary>
+        /// The screen against 1920×1080, per axis, whatever BaseSize is.
+        /// </summary>
+        public static SizeF ScaleSizeBy1080p
+        {
+            get
+            {
+                SizeF screen = ScreenSize;
+                return new SizeF(screen.Width / 1920f, screen.Height / 1080f);
+            }
+        }
+
+        /// <summary>
+        /// The system DPI (96 at 100 % scaling, 144 at 150 %).
+        /// </summary>
+        public static int DPI
+        {
+            get
+            {
+                using (Graphics graphics = Graphics.FromHwnd(IntPtr.Zero))
+                {
+                    return (int)graphics.DpiX;
+                }
+            }
         }
 
         /// <summary>
@@ -26,7 +53,7 @@ namespace Com.Zenvelin.Utils
         {
             get
             {
-                Size screen = ScreenSize;
+                SizeF screen = ScreenSize;
                 return new Size(screen.Width / BaseSize.Width, screen.Height / BaseSize.Height);
             }
         }

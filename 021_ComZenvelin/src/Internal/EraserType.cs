@@ -13,5 +13,10 @@ namespace Com.Zenvelin.Internal
         /// 矩形橡皮
         /// </summary>
         Rectangle,
+        /// <summary>
+        /// The whiteboard's eraser: a sweep from the last point to this one whose width follows
+        /// the eraser's size (EraserInfo's width and end width).
+        /// </summary>
+        RGSmart,
     }
 }

@@ -38,7 +38,12 @@ namespace Com.Zenvelin.Internal
             PPTAddIn,
             UClass,
             Demo,
-            Other
+            Other,
+            /// <summary>
+            /// The whiteboard behind a slide show (010 and 006 write PPT for the add-in).
+            /// </summary>
+            InkBackground,
+            PPT = PPTAddIn
         }
 
         private enum DeviceStatusChangeEnum
@@ -320,6 +325,8 @@ namespace Com.Zenvelin.Internal
             // collected strokes.
             ip.AttachVisuals(DynamicRenderer.RootVisual, DynamicRenderer.DrawingAttributes);
             StylusPlugIns.Add(DynamicRenderer);
+            // Shape recognition follows the whiteboard's one-stroke (一笔成型) switch.
+            SetBinding(StartSmartPenModeProperty, new System.Windows.Data.Binding { Path = new PropertyPath(typeof(GlobalNotifyProperty).GetProperty(nameof(GlobalNotifyProperty.IsEnableOneStroke))) });
             IsVisibleChanged += WhiteBoardInk_IsVisibleChanged;
             Unloaded += InkControl_Unloaded;
             Loaded += InkControl_Loaded;
@@ -367,11 +374,10 @@ namespace Com.Zenvelin.Internal
 
         private void InkControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            // The keep-alive thread and the client are torn down when the control leaves the tree,
-            // and support is marked off.
+            // The client is closed when the control leaves the tree, which ends the keep-alive
+            // loop, and support is marked off.
             if (turboKeepAliveThread != null)
             {
-                turboKeepAliveThread.Abort();
                 turboKeepAliveThread = null;
             }
             if (tcpClient != null)
@@ -764,7 +770,6 @@ namespace Com.Zenvelin.Internal
         {
             if (turboKeepAliveThread != null)
             {
-                turboKeepAliveThread.Abort();
                 turboKeepAliveThread = null;
             }
             if (tcpClient != null)
@@ -852,7 +857,7 @@ namespace Com.Zenvelin.Internal
             
         }
 
-        public async void StopTurbo(bool force = false)
+        public async void StopTurbo(bool isForced = false)
         {
             // This is cleared even when nothing is sent, so the keep-alive loop stops pinging.
             isTurboStarted = false;
@@ -861,7 +866,7 @@ namespace Com.Zenvelin.Internal
             {
                 Dictionary<string, object> pairs = new Dictionary<string, object>()
                 {
-                    {"force_clear",force }
+                    {"force_clear",isForced }
                 };
                 ProtocolJsonData<object> pjdbb = new ProtocolJsonData<object>
                 {
@@ -1190,7 +1195,7 @@ namespace Com.Zenvelin.Internal
 
         private void OnStylusPluginObjectClicked(StylusPluginObjectEventArgs e)
         {
-            StylusPluginObjectEventArgs?.Invoke(this, e);
+            StylusPluginObjectEvent?.Invoke(this, e);
         }
 
         public event EventHandler<InkCanvasStrokeCollectedEventArgs> StrokeCollected;
@@ -1221,7 +1226,7 @@ namespace Com.Zenvelin.Internal
                     // (15) of its start is treated as a tap. The click event fires and no stroke
                     // is added. Strokes with 3 or fewer points near the start always count as
                     // taps.
-                    if (Constants.StylusPlugInObject != null)
+                    if (InkConstants.StylusPlugInObject != null)
                     {
                         bool _isInPlugInObject = false;
                         // This reads the first and last point, so the collection must hold at
@@ -1316,7 +1321,7 @@ namespace Com.Zenvelin.Internal
         #endregion
 
         #region Timer
-        public event EventHandler<StylusPluginObjectEventArgs> StylusPluginObjectEventArgs;
+        public event EventHandler<StylusPluginObjectEventArgs> StylusPluginObjectEvent;
 
 
 

@@ -80,6 +80,24 @@ namespace Com.Zenvelin.Internal.Ink
         /// 笔刷，圆形笔锋带绘制效果
         /// </summary>
         ChineseBrush = 7,
+
+        /// <summary>
+        /// The names the ink control and the whiteboard use for the pens above: the round-tipped
+        /// default pen (drawn with a slanted nib as the brush or marker), the hard calligraphy pen
+        /// (StrokePlusLine, stored as a hard-pen shape), the translucent highlighter, and the
+        /// brush of the smart-brush widths.
+        /// </summary>
+        Normal = PolyLine,
+        CIRCLE = PolyLine,
+        STYLUS = PolyLine,
+        Brush = PolyLine,
+        Marker = PolyLine,
+        HardPen = StrokePlusLine,
+        Calligraphy = StrokePlusLine,
+        Translucent = HighlightPen,
+        Highlighter = HighlightPen,
+        HighlighterPen = HighlightPen,
+        SmartBrushPen = ChineseBrush,
     }
 }
 namespace Com.Zenvelin.Internal.Ink
@@ -151,5 +169,9 @@ namespace Com.Zenvelin.Internal.Ink
         Circle,
         Line,
         Other,
+        /// <summary>
+        /// Not recognised.
+        /// </summary>
+        NoneShape,
     }
 }

@@ -49,6 +49,14 @@ namespace Com.Zenvelin.Utils
         }
 
         /// <summary>
+        /// Now as milliseconds since 1970-01-01 UTC.
+        /// </summary>
+        public static long GetTickTimes()
+        {
+            return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+        }
+
+        /// <summary>
         /// A started timer that runs action on a pool thread every interval ms, or once when
         /// autoReset is false.
         /// </summary>
