@@ -951,10 +951,10 @@ namespace Com.Zenvelin.Internal.Ink
                 angle = 0;
             }
 
-            // The field keeps the angle before the 90-degree snap, while the rotate transform
-            // below uses the snapped value, so the two can differ by up to 10 degrees.
-            this.angle = angle;
+            // The field keeps the snapped angle the rotate transform below uses, so the discrete
+            // points and hot points match the geometry shown.
             CheckAngleAttach(ref angle);
+            this.angle = angle;
 
             //如果中心点没有初始化，则赋值一个值
             double xx = (hotPoints[0].X + hotPoints[2].X) / 2;
