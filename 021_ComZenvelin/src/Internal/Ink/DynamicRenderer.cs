@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Windows.Input;
 using System.Windows.Input.StylusPlugIns;
@@ -17,6 +18,12 @@ namespace Com.Zenvelin.Internal.Ink
         private readonly ContainerVisual rootVisual = new ContainerVisual();
         private readonly InkRenderer inkRenderer = new InkRenderer();
         private readonly Dictionary<int, StrokeInfo> strokes = new Dictionary<int, StrokeInfo>();
+        /// <summary>
+        /// Styluses down now, as the pen thread sees them, and those Reset has stopped until they
+        /// lift.
+        /// </summary>
+        private readonly ConcurrentDictionary<int, bool> down = new ConcurrentDictionary<int, bool>();
+        private readonly HashSet<int> stopped = new HashSet<int>();
 
         public PenDrawingAttributes DrawingAttributes { get; set; }
 
@@ -34,8 +41,8 @@ namespace Com.Zenvelin.Internal.Ink
         public bool IsSupportTurbo { get; set; }
 
         /// <summary>
-        /// Drops the live ink of every stylus; the strokes under way draw no more. Safe from any
-        /// thread.
+        /// Drops the live ink of every stylus; the strokes under way, also one whose touch-down is
+        /// still being handled, draw no more. Safe from any thread.
         /// </summary>
         public void Reset()
         {
@@ -44,12 +51,14 @@ namespace Com.Zenvelin.Internal.Ink
                 rootVisual.Dispatcher.BeginInvoke(new Action(Reset));
                 return;
             }
+            stopped.UnionWith(down.Keys);
             strokes.Clear();
             rootVisual.Children.Clear();
         }
 
         protected override void OnStylusDown(RawStylusInput rawStylusInput)
         {
+            down[rawStylusInput.StylusDeviceId] = true;
             rawStylusInput.NotifyWhenProcessed(Tuple.Create(rawStylusInput.StylusDeviceId, rawStylusInput.GetStylusPoints()));
         }
 
@@ -67,7 +76,7 @@ namespace Com.Zenvelin.Internal.Ink
         {
             var input = (Tuple<int, StylusPointCollection>)callbackData;
             PenDrawingAttributes drawingAttributes = DrawingAttributes;
-            if (!targetVerified || !CanRender || drawingAttributes == null || strokes.Count >= drawingAttributes.PenCount
+            if (!targetVerified || !CanRender || stopped.Contains(input.Item1) || drawingAttributes == null || strokes.Count >= drawingAttributes.PenCount
                 || (IsSupportTurbo && IsAccelerated(drawingAttributes.PenType)))
             {
                 return;
@@ -98,6 +107,8 @@ namespace Com.Zenvelin.Internal.Ink
         protected override void OnStylusUpProcessed(object callbackData, bool targetVerified)
         {
             var input = (Tuple<int, StylusPointCollection>)callbackData;
+            down.TryRemove(input.Item1, out _);
+            stopped.Remove(input.Item1);
             if (strokes.TryGetValue(input.Item1, out StrokeInfo si))
             {
                 strokes.Remove(input.Item1);
