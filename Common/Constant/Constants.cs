@@ -151,6 +151,12 @@ namespace Com.Zenvelin.Constant
         /// </summary>
         public static double GestureXLimits { get; set; } = 30;
 
+        /// <summary>
+        /// The control (a stylus plug-in button) a stylus last came down on. The ink surface
+        /// takes a short stroke over it as a tap on it, and clears it once handled.
+        /// </summary>
+        public static object StylusPlugInObject { get; set; }
+
         private static string ToUrl(string service)
         {
             service = (service ?? "").Trim().TrimEnd('/');
