@@ -124,10 +124,15 @@ namespace Com.Zenvelin
         public static readonly List<Color> colors = new List<Color>() { Colors.Red, Colors.Green, Colors.Yellow };
 
         /// <summary>
-        /// A plug-in button or list item under the pen: while set, a tap raises
-        /// InkControl.StylusPluginObjectEvent instead of leaving a stroke.
+        /// The plug-in button under the pen (Constants.StylusPlugInObject, which the buttons set
+        /// and InkControl reads): while set, a tap raises InkControl.StylusPluginObjectEvent
+        /// instead of leaving a stroke.
         /// </summary>
-        public static object StylusPlugInObject { get; set; }
+        public static object StylusPlugInObject
+        {
+            get { return Constant.Constants.StylusPlugInObject; }
+            set { Constant.Constants.StylusPlugInObject = value; }
+        }
 
         public static Size AndroidOffset
         {

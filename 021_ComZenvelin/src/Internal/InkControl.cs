@@ -1226,7 +1226,7 @@ namespace Com.Zenvelin.Internal
                     // (15) of its start is treated as a tap. The click event fires and no stroke
                     // is added. Strokes with 3 or fewer points near the start always count as
                     // taps.
-                    if (InkConstants.StylusPlugInObject != null)
+                    if (Constants.StylusPlugInObject != null)
                     {
                         bool _isInPlugInObject = false;
                         // This reads the first and last point, so the collection must hold at
