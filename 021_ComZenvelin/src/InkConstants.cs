@@ -123,6 +123,17 @@ namespace Com.Zenvelin
         /// </summary>
         public static readonly List<Color> colors = new List<Color>() { Colors.Red, Colors.Green, Colors.Yellow };
 
+        /// <summary>
+        /// The plug-in button under the pen (Constants.StylusPlugInObject, which the buttons set
+        /// and InkControl reads): while set, a tap raises InkControl.StylusPluginObjectEvent
+        /// instead of leaving a stroke.
+        /// </summary>
+        public static object StylusPlugInObject
+        {
+            get { return Constant.Constants.StylusPlugInObject; }
+            set { Constant.Constants.StylusPlugInObject = value; }
+        }
+
         public static Size AndroidOffset
         {
             get
