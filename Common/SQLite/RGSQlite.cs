@@ -1,0 +1,31 @@
+using System.Data.SQLite;
+
+namespace Com.Zenvelin.SQLite
+{
+    /// <summary>
+    /// Opens the SQLite databases the parts read (System.Data.SQLite connection strings:
+    /// "data source=FILE;version=3;").
+    /// </summary>
+    public static class RGSQlite
+    {
+        /// <summary>
+        /// Returns an open connection; the caller disposes it. A database file that does not exist
+        /// throws instead of being created empty, so a missing dictionary stays missing.
+        /// </summary>
+        public static SQLiteConnection GetSQLiteConnection(string connectionString)
+        {
+            var builder = new SQLiteConnectionStringBuilder(connectionString) { FailIfMissing = true };
+            var conn = new SQLiteConnection(builder.ConnectionString);
+            try
+            {
+                conn.Open();
+            }
+            catch
+            {
+                conn.Dispose();
+                throw;
+            }
+            return conn;
+        }
+    }
+}
