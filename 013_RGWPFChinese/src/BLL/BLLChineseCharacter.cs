@@ -51,13 +51,11 @@ namespace RG.WPF.Chinese.BLL
         /// </summary>
         void Init()
         {
+            characterInfoDic = new Dictionary<string, CharacterInfo>();
             Task.Run(() =>
             {
                 try
                 {
-                    // The cache is created inside the background task, so until that task runs,
-                    // lookups see a null field and throw.
-                    characterInfoDic = new Dictionary<string, CharacterInfo>();
                     using (var conn = RGSQlite.GetSQLiteConnection(connectionString))
                     {
                         using (SQLiteCommand sqliteCmd = conn.CreateCommand())

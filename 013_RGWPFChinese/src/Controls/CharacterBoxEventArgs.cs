@@ -34,6 +34,11 @@ namespace RG.WPF.Chinese.Controls
         HandWriting = 1,
         Show = 2,
         TextInput = 3,
+        CloudAsync = 4,
+        HandInked = 5,
+        Recognize = 6,
+        First = 7,
+        Part = 8,
     }
 
     /// <summary>
