@@ -200,7 +200,10 @@ namespace RG.WPF.English.Controls
             /// <summary>
             /// 系统悬浮状态
             /// </summary>
-            Play
+            Play,
+            Record,
+            Electronic,
+            WordControl
         }
 
         public ECDictMode Mode
