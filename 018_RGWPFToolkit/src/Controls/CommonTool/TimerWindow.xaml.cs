@@ -658,6 +658,8 @@ namespace RG.WPF.Toolkit.Controls.CommonTool
             if (isAllowDrag)
             {
                 this.DragMove();
+                // DragMove returns on the release and swallows its MouseLeftButtonUp.
+                Window_MouseLeftButtonUp(sender, e);
             }                
         }
 
