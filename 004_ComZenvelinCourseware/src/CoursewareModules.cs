@@ -6,10 +6,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Com.Zenvelin.Language;
 using Com.Zenvelin.Plugin;
 using Com.Zenvelin.Courseware.WebInteraction;
-using Com.Zenvelin.Courseware.WebInteraction.Model;
 using Com.Zenvelin.DataModel;
 using System.Runtime.InteropServices;
 using Com.Zenvelin.Constant;
@@ -24,8 +22,6 @@ using Newtonsoft.Json;
 using Com.Zenvelin.Courseware.ViewModels;
 using FFmpeg.AutoGen;
 using Unosquare.FFME;
-using SC.Network.MQ.Model;
-using Com.Zenvelin.Interaction;
 using Com.Zenvelin.Extensions;
 
 namespace Com.Zenvelin.Courseware

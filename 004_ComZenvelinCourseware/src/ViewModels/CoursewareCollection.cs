@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
-using Com.Zenvelin.Courseware.WebInteraction.Model;
 
 namespace Com.Zenvelin.Courseware.ViewModels
 {

@@ -5,7 +5,6 @@ using System.Text;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Com.Zenvelin.Courseware.Dictionaries;
-using Com.Zenvelin.Courseware.WebInteraction.Model;
 using Com.Zenvelin.Utils;
 
 namespace Com.Zenvelin.Courseware.ViewModels

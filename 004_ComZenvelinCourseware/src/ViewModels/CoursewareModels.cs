@@ -1,8 +1,4 @@
 using Com.Zenvelin.Courseware.Dictionaries;
-using Com.Zenvelin.Courseware.Helper;
-using Com.Zenvelin.Plugin.Utils;
-using GlobalUtil;
-using GlobalUtil.Constants;
 using System.Collections.ObjectModel;
 
 namespace Com.Zenvelin.Courseware.ViewModels

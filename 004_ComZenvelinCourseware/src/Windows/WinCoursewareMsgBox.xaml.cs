@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using Com.Zenvelin.Courseware.ViewModels;
-using Com.Zenvelin.Component.Utility;
 using Com.Zenvelin.Utils;
 
 namespace Com.Zenvelin.Courseware.Windows

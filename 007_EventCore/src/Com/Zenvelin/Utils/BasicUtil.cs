@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using Microsoft.Win32;
 using System.Threading;
 using System.Windows.Threading;
 
@@ -87,6 +89,94 @@ namespace Com.Zenvelin.Utils
             };
             timer.Start();
             return timer;
+        }
+
+        /// <summary>
+        /// The registration of the PowerPoint add-in (019, SollaRo) with PowerPoint, and its entry in
+        /// WPS's list of allowed add-ins.
+        /// </summary>
+        private const string AddinName = "SollaRo";
+        private const string PowerPointAddinKey = @"Software\Microsoft\Office\PowerPoint\Addins\" + AddinName;
+        private const string WpsAddinKey = @"Software\Kingsoft\Office\WPP\AddinsWL";
+
+        /// <summary>
+        /// True when Microsoft PowerPoint is installed.
+        /// </summary>
+        public static bool CheckOffice()
+        {
+            using (RegistryKey key = Registry.ClassesRoot.OpenSubKey(@"PowerPoint.Application\CLSID"))
+            {
+                return key != null;
+            }
+        }
+
+        /// <summary>
+        /// True when WPS Office is installed for this user (its InstallRoot holds office6\wps.exe).
+        /// </summary>
+        public static bool CheckWPS()
+        {
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Kingsoft\Office\6.0\common"))
+            {
+                string root = key?.GetValue("InstallRoot") as string;
+                return !string.IsNullOrEmpty(root) && File.Exists(Path.Combine(root, "office6", "wps.exe"));
+            }
+        }
+
+        /// <summary>
+        /// Whether the add-in is registered with PowerPoint; null without PowerPoint.
+        /// </summary>
+        public static bool? CheckAddInInstsall()
+        {
+            if (!CheckOffice())
+            {
+                return null;
+            }
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(PowerPointAddinKey) ?? Registry.LocalMachine.OpenSubKey(PowerPointAddinKey))
+            {
+                return key != null;
+            }
+        }
+
+        /// <summary>
+        /// Whether WPS lets the add-in load; null without WPS.
+        /// </summary>
+        public static bool? CheckWPSAddinInstall()
+        {
+            if (!CheckWPS())
+            {
+                return null;
+            }
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(WpsAddinKey))
+            {
+                return key?.GetValue(AddinName) != null;
+            }
+        }
+
+        /// <summary>
+        /// Whether PowerPoint loads the add-in when it starts (LoadBehavior 3; PowerPoint lowers it
+        /// when it turns the add-in off); null when the add-in is not registered.
+        /// </summary>
+        public static bool? CheckAddinLoad()
+        {
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(PowerPointAddinKey) ?? Registry.LocalMachine.OpenSubKey(PowerPointAddinKey))
+            {
+                if (key == null)
+                {
+                    return null;
+                }
+                return Convert.ToInt32(key.GetValue("LoadBehavior", 0)) == 3;
+            }
+        }
+
+        /// <summary>
+        /// Has PowerPoint load the add-in (registered for this user) from its next start.
+        /// </summary>
+        public static void LoadPPTAddin()
+        {
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(PowerPointAddinKey, true))
+            {
+                key?.SetValue("LoadBehavior", 3, RegistryValueKind.DWord);
+            }
         }
     }
 }
