@@ -92,6 +92,14 @@ namespace Com.Zenvelin.Utils
         }
 
         /// <summary>
+        /// The time as the service writes times: milliseconds since 1970-01-01 UTC.
+        /// </summary>
+        public static long ConvertDateTimeToLong(DateTime time)
+        {
+            return new DateTimeOffset(time).ToUnixTimeMilliseconds();
+        }
+
+        /// <summary>
         /// The registration of the PowerPoint add-in (019, SollaRo) with PowerPoint, and its entry in
         /// WPS's list of allowed add-ins.
         /// </summary>
