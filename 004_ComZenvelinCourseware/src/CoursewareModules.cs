@@ -137,6 +137,7 @@ namespace Com.Zenvelin.Courseware
         public override string SetInfo(int type, string info)
         {
             CoursewareGlobal.Instance.Token = info;
+            CoursewareWebInterfaces.Main.SetToken(info);
             return null;
         }
 

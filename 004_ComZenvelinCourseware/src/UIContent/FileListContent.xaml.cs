@@ -117,9 +117,6 @@ namespace Com.Zenvelin.Courseware.UIContent
 
         public void Init()
         {
-            player.OnNextClicked += Player_OnNextClicked;
-            player.OnPreviewousClicked += Player_OnPreviewousClicked;
-            Window.GetWindow(this).Closed += WindowClosed;
             if (CoursewareGlobal.Instance.IsNetError)
             {
                 gridMainNetError.Visibility = Visibility.Visible;
@@ -130,6 +127,9 @@ namespace Com.Zenvelin.Courseware.UIContent
             {
                 return;
             }
+            player.OnNextClicked += Player_OnNextClicked;
+            player.OnPreviewousClicked += Player_OnPreviewousClicked;
+            Window.GetWindow(this).Closed += WindowClosed;
             EventBus.GetInstance().Register<DownloadCoursewareFileSuccessEventData>(DownloadCoursewareFileSuccessEvent);
             isInit = true;
             gridMainNetError.Visibility = Visibility.Collapsed;
@@ -922,6 +922,8 @@ namespace Com.Zenvelin.Courseware.UIContent
                     // MainFilePath from whichever model finishes last, and this way it always gets
                     // the main file.
                     external.MainFilePath = mainFilePath;
+                    external.IsOpen = true;
+                    external.IsCancel = false;
                     var filePath = Path.Combine(Constants.TempFolder, external.Name);
                     if (!IsInsideFolder(Constants.TempFolder, filePath))
                     {
@@ -1078,16 +1080,20 @@ namespace Com.Zenvelin.Courseware.UIContent
                     return;
                 }
 
-                // When a failure occurs while a file is being opened, every external resource is
-                // marked cancelled, the count is zeroed and the file is not opened.
+                // Once the open has failed or the progress box was closed (which cancels the
+                // open), the parts still coming in are dropped.
+                if (curSource.IsCancel)
+                {
+                    return;
+                }
+                // When a part fails while a file is being opened, every external resource is
+                // marked cancelled and the failure is shown below; the file is not opened.
                 if (!result.Success && model.IsOpen)
                 {
                     //is error
                     externalResources.ForEach(f => { f.IsCancel = true; });
-                    downloadCount = 0;
-                    return;
                 }
-                if (downloadCount > 0)
+                else if (downloadCount > 0)
                 {
                     return;
                 }

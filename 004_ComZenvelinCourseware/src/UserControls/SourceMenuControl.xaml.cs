@@ -176,6 +176,7 @@ namespace Com.Zenvelin.Courseware.UserControls
             else
             {
                 log.Debug($"GetChapters: {r.Message}");
+                WaitingBox.CloseMsg(true);
             }
         }
         //获取章节列表中第一章节
@@ -259,6 +260,13 @@ namespace Com.Zenvelin.Courseware.UserControls
                     // Thumbnail downloading starts only after the list is bound, so items pick up
                     // their thumbnail path as each file arrives.
                     BasicUtil.SetThreads(DownLoadThumbnailImg, CoursewareGlobal.Instance.CoursewareModels);
+                }
+                else
+                {
+                    // The list failed to load: the retry layer replaces the waiting box.
+                    WaitingBox.CloseMsg(true);
+                    Grid parentGrid = ControlsTool.FindVisualParent<Grid>(this, false);
+                    (parentGrid.FindName("gridDataNetError") as FrameworkElement).Visibility = Visibility.Visible;
                 }
             }, null);
         }
