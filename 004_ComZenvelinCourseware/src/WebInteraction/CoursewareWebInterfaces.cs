@@ -570,7 +570,7 @@ namespace Com.Zenvelin.Courseware.WebInteraction
 
                 // Chunked download needs byte-range support. Without an Accept-Ranges header the
                 // call fails with code 5757.
-                if (response.Headers.AcceptRanges != null)
+                if (response.Headers.AcceptRanges.Contains("bytes"))
                 {
                     length = response.Content.Headers.ContentLength;
                 }
