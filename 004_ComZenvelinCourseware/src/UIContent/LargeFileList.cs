@@ -33,7 +33,6 @@ namespace Com.Zenvelin.Courseware.UIContent
         /// </summary>
         public void SetFiles(CoursewareCollection files)
         {
-            DataContext = files;
             listFiles.ItemsSource = files;
         }
 
