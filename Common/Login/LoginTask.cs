@@ -1,0 +1,61 @@
+using System.Collections.Generic;
+using Com.Zenvelin.DataModel;
+using Com.Zenvelin.NamedPipe;
+using Newtonsoft.Json;
+
+namespace Com.Zenvelin.Login
+{
+    /// <summary>
+    /// The sign-in as a client program of LoginMain sees it: LoginMain owns the sign-in and sends
+    /// the signed-in user over its pipe; this keeps that user for the program.
+    /// </summary>
+    public class LoginTask
+    {
+        private static LoginTask instance;
+        private static readonly object instanceLocker = new object();
+
+        public static LoginTask GetLoginTaskInt()
+        {
+            lock (instanceLocker)
+            {
+                if (instance == null)
+                {
+                    instance = new LoginTask();
+                }
+                return instance;
+            }
+        }
+
+        /// <summary>
+        /// The signed-in user; UserModel.Empty while nobody is.
+        /// </summary>
+        public UserModel UserInfo { get; private set; } = UserModel.Empty;
+
+        /// <summary>
+        /// Follows what LoginMain sends: SEND_USER_INFO {"LoginUser": user JSON, "" when signed
+        /// out}, and LOGOUT.
+        /// </summary>
+        public void Init()
+        {
+            PipeInterfaces.Instances().Register(PipeHandler);
+        }
+
+        private string PipeHandler(object sender, int type, string msgParams)
+        {
+            switch ((PipeMsgType)(type & ~(int)PipeMsgType.EXIT))
+            {
+                case PipeMsgType.SEND_USER_INFO:
+                    object user;
+                    if (JsonConvert.DeserializeObject<Dictionary<string, object>>(msgParams).TryGetValue("LoginUser", out user))
+                    {
+                        UserInfo = string.IsNullOrEmpty(user?.ToString()) ? UserModel.Empty : JsonConvert.DeserializeObject<UserModel>(user.ToString());
+                    }
+                    break;
+                case PipeMsgType.LOGOUT:
+                    UserInfo = UserModel.Empty;
+                    break;
+            }
+            return "";
+        }
+    }
+}
