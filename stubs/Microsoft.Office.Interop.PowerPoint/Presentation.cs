@@ -1,16 +1,88 @@
-// Stands in for Microsoft.Office.Interop.PowerPoint.Presentation, Slides, Slide and Shape
-// (PowerPoint's automation interface): an open presentation, its slides in order and a shape on
-// a slide. The host names the file and adds the slides.
+// Stands in for Microsoft.Office.Interop.PowerPoint.Presentations, Presentation, Slides, Slide,
+// Shapes, Shape, Tags and PageSetup (PowerPoint's automation interface): the open presentations,
+// one presentation, its slides in order, the shapes put on a slide and the names and values kept
+// on a shape. The host opens a presentation with Presentations.Open and adds its slides.
 namespace Microsoft.Office.Interop.PowerPoint
 {
+    using System.Collections;
     using System.Collections.Generic;
     using Microsoft.Office.Core;
 
+    public class Presentations : IEnumerable
+    {
+        readonly Application application;
+        readonly List<Presentation> items = new List<Presentation>();
+
+        internal Presentations(Application application)
+        {
+            this.application = application;
+        }
+
+        public int Count
+        {
+            get { return items.Count; }
+        }
+
+        /// <summary>
+        /// Opens the file in a window of its own, in front.
+        /// </summary>
+        public Presentation Open(string FileName)
+        {
+            Presentation pres = Make(FileName);
+            application.OnAfterPresentationOpen(pres);
+            return pres;
+        }
+
+        /// <summary>
+        /// A new empty presentation, named as PowerPoint names them ("Presentation1", ...).
+        /// </summary>
+        public Presentation Add()
+        {
+            Presentation pres = Make("Presentation" + (items.Count + 1));
+            application.OnAfterNewPresentation(pres);
+            return pres;
+        }
+
+        internal void Remove(Presentation pres)
+        {
+            items.Remove(pres);
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return items.GetEnumerator();
+        }
+
+        Presentation Make(string fullName)
+        {
+            Presentation pres = new Presentation(application) { FullName = fullName };
+            items.Add(pres);
+            pres.Windows.Add(new DocumentWindow(pres));
+            pres.Windows[1].Activate();
+            return pres;
+        }
+    }
+
     public class Presentation
     {
+        internal Presentation(Application application)
+        {
+            Application = application;
+            Slides = new Slides(this);
+            SlideShowSettings = new SlideShowSettings(this);
+        }
+
+        public Application Application { get; }
+
         public string FullName { get; set; }
 
-        public Slides Slides { get; } = new Slides();
+        public Slides Slides { get; }
+
+        public DocumentWindows Windows { get; } = new DocumentWindows();
+
+        public SlideShowSettings SlideShowSettings { get; }
+
+        public PageSetup PageSetup { get; } = new PageSetup();
 
         /// <summary>
         /// Writes the presentation to FullName; the stand-in holds no content to write, so the
@@ -19,15 +91,45 @@ namespace Microsoft.Office.Interop.PowerPoint
         public void Save()
         {
         }
+
+        /// <summary>
+        /// PowerPoint tells the add-ins before the presentation goes.
+        /// </summary>
+        public void Close()
+        {
+            Application.OnPresentationClose(this);
+            Application.Presentations.Remove(this);
+        }
+    }
+
+    public class PageSetup
+    {
+        public float SlideWidth { get; set; } = 960;
+
+        public float SlideHeight { get; set; } = 540;
     }
 
     public class Slides
     {
+        readonly Presentation presentation;
         internal readonly List<Slide> Items = new List<Slide>();
+
+        internal Slides(Presentation presentation)
+        {
+            this.presentation = presentation;
+        }
 
         public int Count
         {
             get { return Items.Count; }
+        }
+
+        /// <summary>
+        /// The slide at index, 1 for the first.
+        /// </summary>
+        public Slide this[int index]
+        {
+            get { return Items[index - 1]; }
         }
 
         /// <summary>
@@ -37,6 +139,7 @@ namespace Microsoft.Office.Interop.PowerPoint
         {
             Items.Add(slide);
             slide.SlideIndex = Items.Count;
+            slide.Application = presentation.Application;
         }
     }
 
@@ -45,11 +148,42 @@ namespace Microsoft.Office.Interop.PowerPoint
         public Application Application { get; set; }
 
         public int SlideIndex { get; internal set; }
+
+        public Shapes Shapes { get; } = new Shapes();
+
+        /// <summary>
+        /// Saves a picture of the slide in the graphics format FilterName ("PNG", ...); the
+        /// stand-in draws no slide, so no file is written.
+        /// </summary>
+        public void Export(string FileName, string FilterName, int ScaleWidth = 0, int ScaleHeight = 0)
+        {
+        }
+    }
+
+    public class Shapes
+    {
+        /// <summary>
+        /// A picture from the file at Left, Top, Width × Height points.
+        /// </summary>
+        public Shape AddPicture(string FileName, MsoTriState LinkToFile, MsoTriState SaveWithDocument, float Left, float Top, float Width = -1, float Height = -1)
+        {
+            return new Shape { Left = Left, Top = Top, Width = Width, Height = Height };
+        }
     }
 
     public class Shape
     {
         public MsoTriState Visible { get; set; } = MsoTriState.msoTrue;
+
+        public float Left { get; set; }
+
+        public float Top { get; set; }
+
+        public float Width { get; set; }
+
+        public float Height { get; set; }
+
+        public Tags Tags { get; } = new Tags();
 
         /// <summary>
         /// Select and Delete act on PowerPoint's window and document; the stand-in holds neither.
@@ -60,6 +194,21 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         public void Delete()
         {
+        }
+    }
+
+    public class Tags
+    {
+        readonly Dictionary<string, string> values = new Dictionary<string, string>();
+
+        public string this[string Name]
+        {
+            get { return values.TryGetValue(Name, out string value) ? value : ""; }
+        }
+
+        public void Add(string Name, string Value)
+        {
+            values[Name] = Value;
         }
     }
 }

@@ -1,14 +1,36 @@
-// Stands in for Microsoft.Office.Interop.PowerPoint.SlideShowWindow and SlideShowView
-// (PowerPoint's automation interface): a running slide show of one presentation and the slide it
-// shows. The host starts it with new SlideShowWindow(presentation) and View.GotoSlide(1).
+// Stands in for Microsoft.Office.Interop.PowerPoint.SlideShowSettings, SlideShowWindow and
+// SlideShowView (PowerPoint's automation interface): starting a slide show of one presentation,
+// the running show and the slide it shows. As in PowerPoint, the show raises the application's
+// SlideShowBegin, SlideShowNextSlide on every slide it comes to, and SlideShowEnd.
 namespace Microsoft.Office.Interop.PowerPoint
 {
+    public class SlideShowSettings
+    {
+        readonly Presentation presentation;
+
+        internal SlideShowSettings(Presentation presentation)
+        {
+            this.presentation = presentation;
+        }
+
+        /// <summary>
+        /// Starts the show on the first slide.
+        /// </summary>
+        public SlideShowWindow Run()
+        {
+            SlideShowWindow window = new SlideShowWindow(presentation);
+            presentation.Application?.OnSlideShowBegin(window);
+            window.View.GotoSlide(1);
+            return window;
+        }
+    }
+
     public class SlideShowWindow
     {
         public SlideShowWindow(Presentation presentation)
         {
             Presentation = presentation;
-            View = new SlideShowView(presentation);
+            View = new SlideShowView(this);
         }
 
         public Presentation Presentation { get; }
@@ -30,11 +52,13 @@ namespace Microsoft.Office.Interop.PowerPoint
 
     public class SlideShowView
     {
+        readonly SlideShowWindow window;
         readonly Presentation presentation;
 
-        internal SlideShowView(Presentation presentation)
+        internal SlideShowView(SlideShowWindow window)
         {
-            this.presentation = presentation;
+            this.window = window;
+            presentation = window.Presentation;
         }
 
         /// <summary>
@@ -47,7 +71,8 @@ namespace Microsoft.Office.Interop.PowerPoint
         /// </summary>
         public void GotoSlide(int index)
         {
-            Slide = presentation.Slides.Items[index - 1];
+            Slide = presentation.Slides[index];
+            presentation.Application?.OnSlideShowNextSlide(window);
         }
 
         /// <summary>
@@ -75,6 +100,7 @@ namespace Microsoft.Office.Interop.PowerPoint
         public void Exit()
         {
             Slide = null;
+            presentation.Application?.OnSlideShowEnd(presentation);
         }
     }
 }
