@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using EventCore;
 using SollaRo.Models;
 using System.IO.Pipes;
-using Zenvelin.Utils;
 
 namespace SollaRo.Applications
 {
