@@ -444,9 +444,8 @@ namespace SollaRo
                 MD5 = "",
                 TotalPageCount = 0,
             };
-            // The type is PPT_MSG with the 0x1000 flag set. The payload key is the enum name,
-            // "PPT_MSG".
-            Dictionary<string, Object> dic = new Dictionary<string, object> { { "type", (PipeMsgType)(0x1000 | (int)PipeMsgType.PPT_MSG) }, { PipeMsgType.PPT_MSG.ToString(), info4Pipe } };
+            // The type is PPT_MSG with the 0x1000 flag set.
+            Dictionary<string, Object> dic = new Dictionary<string, object> { { "type", (PipeMsgType)(0x1000 | (int)PipeMsgType.PPT_MSG) }, { "PPT", info4Pipe } };
             string msg = JsonConvert.SerializeObject(dic);
             PipeInterfaces.Instances().SendMsg(msg, null, true);
 

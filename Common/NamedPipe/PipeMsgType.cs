@@ -63,7 +63,8 @@ namespace Com.Zenvelin.NamedPipe
         USERNAME_CHANGED = EDIT_USER_NAME,
         OPEN_PPTMATE = 31,
         PPTMateAddin_MSG = 32,
-        PPT_MSG = 33,
+        /// <summary>{PPT: Info4Pipe}: the PowerPoint add-in's name for Send2LoginMsg.</summary>
+        PPT_MSG = Send2LoginMsg,
         APPLIATION_LANGUAGE_CHANGED = 34,
         /// <summary>{WindowMinimize: time}</summary>
         WINDOW_MINIMIZE = 35,
