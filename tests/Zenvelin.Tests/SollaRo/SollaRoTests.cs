@@ -34,7 +34,6 @@ namespace Zenvelin.Tests.SollaRo
         {
             public readonly ConcurrentQueue<JObject> Received = new ConcurrentQueue<JObject>();
 
-    
             public LoginMain()
             {
                 Register((sender, type, msg) => { Received.Enqueue(JObject.Parse(msg)); return ""; });
