@@ -1,4 +1,6 @@
+using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 
 namespace Com.Zenvelin.MateFiles.Pages
 {
@@ -17,6 +19,50 @@ namespace Com.Zenvelin.MateFiles.Pages
             // Inserts with the standard collection-changed notification; nothing extra happens
             // here.
             base.InsertItem(index, item);
+        }
+
+        /// <summary>
+        /// The orders a file list can be sorted in.
+        /// </summary>
+        public enum FileType
+        {
+            /// <summary>
+            /// The most recently changed file first.
+            /// </summary>
+            HISTORY,
+        }
+
+        public FileContent Find(Predicate<FileContent> match)
+        {
+            return this.FirstOrDefault(x => match(x));
+        }
+
+        public FileCollection FindAll(Predicate<FileContent> match)
+        {
+            FileCollection found = new FileCollection();
+            foreach (FileContent file in this.Where(x => match(x)))
+            {
+                found.Add(file);
+            }
+            return found;
+        }
+
+        public void Sort(FileType type)
+        {
+            switch (type)
+            {
+                case FileType.HISTORY:
+                    var sorted = this.OrderByDescending(x => x.UpdateTime).ToList();
+                    for (int i = 0; i < sorted.Count; i++)
+                    {
+                        int old = IndexOf(sorted[i]);
+                        if (old != i)
+                        {
+                            Move(old, i);
+                        }
+                    }
+                    break;
+            }
         }
     }
 }

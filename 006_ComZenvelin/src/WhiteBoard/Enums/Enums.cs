@@ -40,7 +40,45 @@ namespace Com.Zenvelin.WhiteBoard.Enums
         /// <summary>
         /// Sets all 24 low bits, so every menu flag above is included.
         /// </summary>
-        CanAll = 0xFF_FFFF
+        CanAll = 0xFF_FFFF,
+
+        // items of an atom's own menu beyond the shared buttons
+        image = 0x0100_0000,
+        ScreenShot = 0x0200_0000,
+        CanMove = 0x0400_0000,
+        CanResize = 0x0800_0000,
+        WebShape = 0x1000_0000,
+        Hanzi = 0x2000_0000,
+        // set with a full-screen menu; every other flag is below it
+        IsFullScreen = 0x4000_0000,
+
+        // the names the shapes and cards give the shared buttons
+        ALL = CanAll,
+        Null = CanNone,
+        CanRotate = CanRoate,
+        Delete = CanDelete,
+        RemoveAble = CanDelete,
+        Clear = CanDelete,
+        Select = CanSelAll,
+        Selete = CanSelAll,
+        Slector = CanSelAll,
+        AttrOnly = CanColor,
+        Attribute = CanColor,
+        Reset = CanEdit,
+        Recovery = CanEdit,
+        Undo = CanEdit,
+        Redo = CanEdit,
+        Shade = CanPie,
+        TopCenter = Can2DLine,
+        TopLeft = Can2DLine,
+        TopRight = Can2DLine,
+        BottomCenter = Can2DLine,
+        BottomLeft = Can2DLine,
+        BottomRight = Can2DLine,
+        Left = Can2DLine,
+        Right = Can2DLine,
+        AI_SOLIDGEOMETRY = Can3DExpand,
+        ANIMATION = Can3DFold
     }
 
     /// <summary>
