@@ -11,7 +11,11 @@ namespace Com.Zenvelin.Plugin
     {
         string Id { get; set; }
 
-        string Name { get; set; }
+        string Name { get; }
+
+        double Width { get; set; }
+
+        double Height { get; set; }
 
         /// <summary>
         /// Top-left corner on the page.

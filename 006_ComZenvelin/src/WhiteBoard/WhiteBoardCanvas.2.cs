@@ -31,11 +31,10 @@ using Zenvelin.Internal.Ink;
 using Com.Zenvelin.DataModel.Ai;
 using Com.Zenvelin.WhiteBoard.DJ;
 
-using Zenvelin.Extensions;
+using Com.Zenvelin.Extensions;
 using WPFTest;
 using Timer = System.Timers.Timer;
 using ElapsedEventHandler = System.Timers.ElapsedEventHandler;
-using Setting = Com.Zenvelin.Utils.Setting;
 using Texts = Com.Zenvelin.MateFiles.Texts;
 using Shapes = Com.Zenvelin.MateFiles.Shapes;
 using ShapeType = Com.Zenvelin.MateFiles.Shapes.ShapeType;
@@ -820,7 +819,7 @@ namespace Com.Zenvelin.WhiteBoard
                 LastInsertImgCount = 0;
                 LastAppImgCount = 0;
 
-                WhiteBoardControl control = Utils.ControlsTool.FindVisualChild<WhiteBoardControl>(Window.GetWindow(this));
+                WhiteBoardControl control = ControlsTool.FindVisualChild<WhiteBoardControl>(Window.GetWindow(this));
                 if (control != null)
                 {
                     control.LastAddTextPoint = new Point();

@@ -8,7 +8,6 @@ using Com.Zenvelin.Plugin;
 using Com.Zenvelin.Tools;
 using Com.Zenvelin.WhiteBoard.Enums;
 using Com.Zenvelin.WhiteBoard.Msgs;
-using Com.Zenvelin.WhiteBoard.Shapes;
 using Com.Zenvelin.WhiteBoard.Tools;
 using Com.Zenvelin.WhiteBoard.Tools.ClassTools;
 using Com.Zenvelin.WhiteBoard.Tools.ClassTools.Erasors;

@@ -20,7 +20,6 @@ namespace Com.Zenvelin.WhiteBoard
     using Com.Zenvelin.WhiteBoard.EventBroadcast.Senders;
     using Com.Zenvelin.WhiteBoard.Msgs;
     using Com.Zenvelin.WhiteBoard.MultiMedia;
-    using Com.Zenvelin.WhiteBoard.Popup;
     using Com.Zenvelin.WhiteBoard.Tools;
     using Com.Zenvelin.WhiteBoard.Tools.ClassTools;
     using Com.Zenvelin.WhiteBoard.UndoRedo;
@@ -46,9 +45,7 @@ namespace Com.Zenvelin.WhiteBoard
     using System.Windows.Ink;
     using System.Windows.Media;
     using System.Windows.Threading;
-    using Language = Com.Zenvelin.Language.Language;
     using Point = System.Windows.Point;
-    using PolyLineSegment = RG.WPF.PlainGeometry.PolyLineSegment;
 
     /// <summary>
     /// 白板操作主类

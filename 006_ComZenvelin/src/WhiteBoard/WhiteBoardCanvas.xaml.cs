@@ -61,7 +61,6 @@ using WinImage = System.Windows.Controls.Image;
 using Texts = Com.Zenvelin.MateFiles.Texts;
 using Alone = Com.Zenvelin.WhiteBoard.Tools.ClassTools;
 using System.Data;
-using Com.Zenvelin.EventCore;
 using System.Security.Cryptography;
 using Newtonsoft.Json;
 using Com.Zenvelin.Plugin.Document;

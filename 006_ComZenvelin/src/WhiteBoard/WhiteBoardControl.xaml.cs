@@ -52,7 +52,6 @@ using Com.Zenvelin.MsgCore;
 using Com.Zenvelin.Constant.Events;
 using SmartClientCommon.Network;
 using Socket.Utils;
-using PipeCore = Com.Zenvelin.MateFiles.Core;
 using Zenvelin.Internal.InkControl;
 using Zenvelin.Internal.InkConstants;
 using Com.Zenvelin.WhiteBoard.Utils;

@@ -1,6 +1,6 @@
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.Utils;
-using Com.Zenvelin.Utils.ControlsTool;
+using static Com.Zenvelin.Utils.ControlsTool;
 using Com.Zenvelin.Utils.JsonExtension;
 using Com.Zenvelin.WhiteBoard.Enums;
 using log4net;

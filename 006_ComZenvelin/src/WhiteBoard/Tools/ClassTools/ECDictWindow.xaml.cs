@@ -1,6 +1,5 @@
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.Utils;
-using Com.Zenvelin.WhiteBoard.Plugin;
 using Com.Zenvelin.WhiteBoard.Utils;
 using RG.WPF.English.Controls;
 using RG.WPF.English.Model;
