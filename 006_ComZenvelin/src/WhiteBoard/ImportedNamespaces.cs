@@ -48,7 +48,6 @@ namespace Com.Zenvelin.MateFiles.Extensions { }
 namespace Com.Zenvelin.MateFiles.Interfaces { }
 namespace Com.Zenvelin.MateFiles.Manager { }
 namespace Com.Zenvelin.MateFiles.Msgs { }
-namespace Com.Zenvelin.MateFiles.Shapes.Interface { }
 namespace Com.Zenvelin.ModuleCommunication { }
 namespace Com.Zenvelin.MsgCore.Commands { }
 namespace Com.Zenvelin.MsgCore.Impl { }
@@ -104,3 +103,4 @@ namespace WPFTest { }
 namespace Zenvelin.Component.MessageNotification { }
 namespace Zenvelin.Extensions { }
 namespace Zenvelin.Utils { }
+namespace Com.Zenvelin.SC.Network.OverHttp { }

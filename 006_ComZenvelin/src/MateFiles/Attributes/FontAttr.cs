@@ -384,12 +384,11 @@ namespace Com.Zenvelin.MateFiles.Attributes
         }
 
         /// <summary>
-        /// Equals is not overridden here, so this is reference equality against a fresh clone. It
-        /// is only true if Equals is overridden in the base class.
+        /// True when every saved setting equals the default's (compared as their JSON).
         /// </summary>
         public bool IsDefault()
         {
-            return this.Equals(DefaultFontAttr);
+            return JsonConvert.SerializeObject(this) == JsonConvert.SerializeObject(DefaultFontAttr);
         }
 
         /// <summary>
@@ -405,10 +404,11 @@ namespace Com.Zenvelin.MateFiles.Attributes
             {
                 return baseFontAttr;
             }
-            // A field from the override wins only when it differs from the shared default. fill
-            // and vertical are not merged, so they keep their initial values.
+            // A field from the override wins only when it differs from the shared default.
             return new FontAttr
             {
+                fill = overrideFontAttr.fill == FontAttr.fontAttr.fill ? baseFontAttr.fill : overrideFontAttr.fill,
+                vertical = overrideFontAttr.vertical == FontAttr.fontAttr.vertical ? baseFontAttr.vertical : overrideFontAttr.vertical,
                 color = overrideFontAttr.color == FontAttr.fontAttr.color ? baseFontAttr.color : overrideFontAttr.color,
                 font_family = overrideFontAttr.font_family == FontAttr.fontAttr.font_family ? baseFontAttr.font_family : overrideFontAttr.font_family,
                 font_size = overrideFontAttr.font_size == FontAttr.fontAttr.font_size ? baseFontAttr.font_size : overrideFontAttr.font_size,

@@ -319,10 +319,13 @@ namespace Com.Zenvelin.MateFiles.Attributes
         #region clone
         internal Line Clone()
         {
-            // The dash list is copied, but the brush is shared by reference. Line shapes, paint
-            // style and MatrixM11Value are not copied.
+            // The dash list is copied, but the brush is shared by reference.
             return new Line
             {
+                paintStyle = this.paintStyle,
+                lineshape_start = this.lineshape_start,
+                lineshape_end = this.lineshape_end,
+                MatrixM11Value = this.MatrixM11Value,
                 strokeBrush = this.strokeBrush,
                 stroke = this.stroke,
                 opacity = this.opacity,

@@ -160,11 +160,11 @@ namespace Com.Zenvelin.MateFiles.Shapes
             if (StylusPoints.Count > 0)
             {
                 DrawingAttributes drawingAttr = AtomAttr.Line.GetDrawingAttributes();
-                // The outline geometry is built even though OnRender stamps images. Erasers are
-                // not applied here.
+                // The outline geometry is built even though OnRender stamps images; OnRender
+                // clips the stamps to it.
                 InkOperation.CreateGeometry(StylusPoints, drawingAttr, true, out groupGeo, out bound);
             }
-            Geometry = groupGeo;
+            Geometry = CutErasers(groupGeo);
         }
 
         //用毛笔PNG画点的方式，代替绘制：几何图像模式
@@ -201,6 +201,18 @@ namespace Com.Zenvelin.MateFiles.Shapes
                 AtomAttr.Line.Width = 5;
             }
             drawingContext.PushTransform(trans);
+            // Erased areas (page coordinates, like the points) are kept out of the stamps.
+            bool clipped = Erasers != null && Erasers.Count > 0;
+            if (clipped)
+            {
+                Geometry keep = new RectangleGeometry(new Rect(-1e6, -1e6, 2e6, 2e6));
+                foreach (EraserShape eraser in Erasers)
+                {
+                    keep = Geometry.Combine(keep, eraser.GetGemoetry(), GeometryCombineMode.Exclude, null);
+                }
+                keep.Transform = PageTransform;
+                drawingContext.PushClip(keep);
+            }
 
             //第一个点的负坐标
             Point lastPt = new Point(double.NegativeInfinity, double.NegativeInfinity);
@@ -218,9 +230,7 @@ namespace Com.Zenvelin.MateFiles.Shapes
             double _x = 0;
             double _y = 0; 
 
-            // Stops one short of Count, so the last point is never stamped, and a one-point stroke
-            // draws nothing.
-            for (int i = 0; i < StylusPoints.Count - 1; ++i)
+            for (int i = 0; i < StylusPoints.Count; ++i)
             {
                 Point nextPt = (Point)StylusPoints[i];
                 // Points are mapped into page space before stamping. The pushed transform applies
@@ -307,7 +317,11 @@ namespace Com.Zenvelin.MateFiles.Shapes
 
                 }
             }
-            // Pops the transform pushed above so it does not leak into later drawing.
+            // Pops the clip and the transform pushed above so they do not leak into later drawing.
+            if (clipped)
+            {
+                drawingContext.Pop();
+            }
             drawingContext.Pop();
             Console.WriteLine(count.ToString() + "+++++++++++++++++++++++");
         }

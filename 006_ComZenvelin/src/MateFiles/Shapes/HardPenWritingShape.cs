@@ -195,8 +195,7 @@ namespace Com.Zenvelin.MateFiles.Shapes
                 }
             }
             // Set even on failure or with no points, which replaces any earlier outline with null.
-            // Erasers are not subtracted here.
-            Geometry = groupGeo;
+            Geometry = CutErasers(groupGeo);
         }
        
         /// <summary>

@@ -402,7 +402,11 @@ namespace Com.Zenvelin.MateFiles.Shapes
         {
             base.Dispose();
             // Saving runs on a pool thread, and the bitmap is released only after it has been
-            // written out.
+            // written out. Frozen first, so the pool thread may read it.
+            if (imageSource != null && imageSource.CanFreeze)
+            {
+                imageSource.Freeze();
+            }
             ThreadPool.QueueUserWorkItem(obj =>
             {
                 SaveFile();

@@ -121,16 +121,18 @@ namespace Com.Zenvelin.MateFiles.Shapes
                     pen.Thickness = 1;
                     drawingContext.DrawGeometry(null, pen, Geometry);
                     break;
-                case Com.Zenvelin.Internal.Ink.PaintStyle.StrokeAndFill:
+                case Com.Zenvelin.Internal.Ink.PaintStyle.FillAndStroke:
                     drawingContext.DrawGeometry(pen.Brush, pen, Geometry);
                     break;
                 default:
                     break;
             }
-            // These two Pops are meant to match the page transform and the shape transform pushed
-            // above.
+            // These Pops match the page transform and, when pushed, the shape transform above.
             drawingContext.Pop();
-            drawingContext.Pop();
+            if (ScaleMatrix.M11 != 0)
+            {
+                drawingContext.Pop();
+            }
             Dirty = false;
         }
 

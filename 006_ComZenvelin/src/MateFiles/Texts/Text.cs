@@ -537,8 +537,9 @@ namespace Com.Zenvelin.MateFiles.Texts
                 bgnLoc = Location;
             }
             Point result = (Point)(bgnLoc + new Vector(Padding.Left, Padding.Top));
-            // Vertical alignment applies only when the height follows the content.
-            if (Height < 0) {
+            // Vertical alignment applies within a fixed height; a height that follows the content
+            // (-1) leaves nothing to align.
+            if (Height >= 0) {
                 double fix = Height - TextHeight;
                 switch (FontAttr.Vertical) {
                     case VerticalAlignment.Top:
@@ -643,9 +644,9 @@ namespace Com.Zenvelin.MateFiles.Texts
         public ITextRangeProvider[] GetSelection()
         {
             string text = "";
-            // The selection is returned only for 0 <= Start < End < length. Otherwise an empty
+            // The selection is returned only for 0 <= Start < End <= length. Otherwise an empty
             // range is returned, which Text reports as "_".
-            if (Start > -1 && Start < End && End < textModel.StrText.Length) {
+            if (Start > -1 && Start < End && End <= textModel.StrText.Length) {
                 text = textModel.StrText.Substring(Start, End - Start);
             }
             TextRange[] ranges = { new TextRange(this) { Text = text, Location = textModel.Location } };

@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
+using Com.Zenvelin.MateFiles;
 using Com.Zenvelin.MateFiles.Attributes;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.MateFiles.Shapes;
@@ -27,7 +28,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
     /// Base for widgets that carry pen strokes drawn over them and render their own snapshots.
     /// Strokes move, scale and rotate with the widget.
     /// </summary>
-    public class ClassToolBase : UserControl, IClassTool, ICommentsFollow
+    public class ClassToolBase : UserControl, IClassTool, ICommentsFollow, IAtom
     {
         /// <summary>
         /// 周期云同步
