@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Windows.Ink;
 
 namespace Com.Zenvelin.Constant
 {
@@ -150,6 +152,15 @@ namespace Com.Zenvelin.Constant
         /// The angle, in degrees, a swipe may stray from an axis and still count as along it.
         /// </summary>
         public static double GestureXLimits { get; set; } = 30;
+
+        /// <summary>
+        /// The swipes that turn presentation pages (left and right always, up and down where the
+        /// viewer allows).
+        /// </summary>
+        public static List<ApplicationGesture> GestureEnableList { get; } = new List<ApplicationGesture>
+        {
+            ApplicationGesture.Left, ApplicationGesture.Right, ApplicationGesture.Up, ApplicationGesture.Down,
+        };
 
         private static string ToUrl(string service)
         {

@@ -55,6 +55,28 @@ namespace Com.Zenvelin.Constant
         }
 
         /// <summary>
+        /// The serial port of the pen "turbo" device (config TurboCOMName, "" for none).
+        /// </summary>
+        public static string TurboCOMName
+        {
+            get { return GetConfigValue("TurboCOMName", ""); }
+        }
+
+        /// <summary>
+        /// Running on the maker's own classroom display, which has the pen turbo device (config
+        /// IsZenvelin).
+        /// </summary>
+        public static bool IsZenvelin
+        {
+            get { return GetConfigValue("IsZenvelin", "0") == "1"; }
+        }
+
+        /// <summary>
+        /// Set while update tips are held back for this run.
+        /// </summary>
+        public static bool HadCloseShowTip { get; set; }
+
+        /// <summary>
         /// Messages published to MQTT and not yet answered, and the open message clients by id.
         /// </summary>
         public static List<string> MqttTextMsgs { get; } = new List<string>();

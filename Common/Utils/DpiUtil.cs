@@ -1,5 +1,7 @@
 using System.Drawing;
 using System.Windows;
+using System.Windows.Media;
+using Point = System.Windows.Point;
 using Size = System.Windows.Size;
 
 namespace Com.Zenvelin.Utils
@@ -22,13 +24,28 @@ namespace Com.Zenvelin.Utils
         /// <summary>
         /// The screen against BaseSize, per axis (2560×1440 gives 1.333 on both).
         /// </summary>
-        public static Size ScalSize
+        public static SizeF ScalSize
         {
             get
             {
                 Size screen = ScreenSize;
-                return new Size(screen.Width / BaseSize.Width, screen.Height / BaseSize.Height);
+                return new SizeF((float)(screen.Width / BaseSize.Width), (float)(screen.Height / BaseSize.Height));
             }
+        }
+
+        /// <summary>
+        /// Device-independent units per screen pixel for the screen the element is shown on
+        /// (0.8 at 125 %); (1, 1) when it is not shown.
+        /// </summary>
+        public static Point GetScalingFactor(Visual visual)
+        {
+            PresentationSource source = visual == null ? null : PresentationSource.FromVisual(visual);
+            if (source?.CompositionTarget == null)
+            {
+                return new Point(1, 1);
+            }
+            Matrix fromDevice = source.CompositionTarget.TransformFromDevice;
+            return new Point(fromDevice.M11, fromDevice.M22);
         }
 
         /// <summary>
@@ -36,7 +53,7 @@ namespace Com.Zenvelin.Utils
         /// </summary>
         public static void UpdateWindowSize(Window window)
         {
-            Size scale = ScalSize;
+            SizeF scale = ScalSize;
             if (!double.IsNaN(window.Width))
             {
                 window.Width = window.Width * scale.Width;

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using Com.Zenvelin.Constant;
+using Com.Zenvelin.Mate;
 using Com.Zenvelin.DataModel;
 using Com.Zenvelin.Internal.Ink;
 using Com.Zenvelin.MsgCore;

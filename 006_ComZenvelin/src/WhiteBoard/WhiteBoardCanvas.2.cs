@@ -1,3 +1,5 @@
+using Com.Zenvelin.Utils;
+using Com.Zenvelin.Dot;
 using Com.Zenvelin.SharedResource;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.MateFiles.Shapes;

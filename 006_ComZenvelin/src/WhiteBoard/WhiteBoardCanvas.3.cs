@@ -1,3 +1,4 @@
+using Com.Zenvelin.Dot;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.MateFiles.Shapes;

@@ -1,3 +1,5 @@
+using Com.Zenvelin.Utils;
+using Com.Zenvelin.Dot;
 using Com.Zenvelin.Component.TipWindows;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.Dot.Extensions;

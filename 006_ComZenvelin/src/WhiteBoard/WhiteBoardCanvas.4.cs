@@ -1,3 +1,4 @@
+using Com.Zenvelin.Utils;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,7 +1,10 @@
 #define DEBUGERRORLOG
 namespace Com.Zenvelin.WhiteBoard
 {
+    using Com.Zenvelin.Utils;
+    using Com.Zenvelin.Dot;
     using Com.Zenvelin.Constant;
+    using Com.Zenvelin.Mate;
     using Com.Zenvelin.DataModel;
     using EventCore;
     using Com.Zenvelin.Internal.Ink;

@@ -1,5 +1,6 @@
 namespace Com.Zenvelin.WhiteBoard
 {
+    using Com.Zenvelin.Dot;
     using global::Zenvelin.Internal.Ink.Utils;
     using Com.Zenvelin.WhiteBoard.Msgs;
     using Com.Zenvelin.Utils;

@@ -37,6 +37,7 @@ using RG.WPF.SolidGeometry.Controls;
 using RG.WPF.Toolkit.Controls;
 using Com.Zenvelin.Plugin;
 using Com.Zenvelin.Constant;
+using Com.Zenvelin.Mate;
 using Com.Zenvelin.Interaction;
 using Com.Zenvelin.DataModel;
 using Com.Zenvelin.Component;

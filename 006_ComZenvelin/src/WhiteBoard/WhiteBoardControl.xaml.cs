@@ -1,3 +1,4 @@
+using Com.Zenvelin.Dot;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,5 @@
+using Com.Zenvelin.Utils;
+using Com.Zenvelin.Dot;
 using Com.Zenvelin.Internal;
 using Com.Zenvelin.MateFiles.Attributes;
 using Com.Zenvelin.MateFiles.Pages;

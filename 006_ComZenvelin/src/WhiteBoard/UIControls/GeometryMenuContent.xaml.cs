@@ -1,3 +1,4 @@
+using Com.Zenvelin.Dot;
 using Com.Zenvelin.Utils;
 using RG.WPF.Toolkit.Controls;
 using RG.WPF.Toolkit.Controls.Helper;
