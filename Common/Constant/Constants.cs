@@ -157,10 +157,19 @@ namespace Com.Zenvelin.Constant
         /// The swipes that turn presentation pages (left and right always, up and down where the
         /// viewer allows).
         /// </summary>
-        public static List<ApplicationGesture> GestureEnableList { get; } = new List<ApplicationGesture>
+        public static List<ApplicationGesture> GestureEnableList
         {
-            ApplicationGesture.Left, ApplicationGesture.Right, ApplicationGesture.Up, ApplicationGesture.Down,
-        };
+            // kept in a holder so that loading Constants needs no WPF assembly
+            get { return Gestures.Enabled; }
+        }
+
+        private static class Gestures
+        {
+            public static readonly List<ApplicationGesture> Enabled = new List<ApplicationGesture>
+            {
+                ApplicationGesture.Left, ApplicationGesture.Right, ApplicationGesture.Up, ApplicationGesture.Down,
+            };
+        }
 
         private static string ToUrl(string service)
         {
