@@ -152,7 +152,7 @@ namespace RG.WPF.Letter.Controls
                     nextLetter.ApplyTemplate();
                     nextLetter.RefreshTextLength();
                     Items.Add(nextLetter);
-                    if (texts.IndexOf(text) == (texts.Count - 1))
+                    if (Items.Count == texts.Count)
                     {
                         nextLetter.SelectionStart = nextLetter.Text.Length;
                         // Focus is deferred to Background priority so it runs after the box has
@@ -803,6 +803,7 @@ namespace RG.WPF.Letter.Controls
         public IBaseAtom Clone()
         {
             LetterControl letterControl = new LetterControl();
+            letterControl.Items.Clear();
             foreach (LetterTextBox box in Items)
             {
                 letterControl.Items.Add(new LetterTextBox() { Text = (box as LetterTextBox).Text });
