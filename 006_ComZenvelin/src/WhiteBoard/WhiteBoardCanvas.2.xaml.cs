@@ -4,6 +4,7 @@ using Com.Zenvelin.Dot;
 using Com.Zenvelin.Internal.Ink;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.MateFiles.Shapes;
+using ShapeType = Com.Zenvelin.MateFiles.Shapes.ShapeType;
 using Com.Zenvelin.Plugin.PageControl;
 using Com.Zenvelin.Plugin.Pages;
 using Com.Zenvelin.Plugin.Tools;

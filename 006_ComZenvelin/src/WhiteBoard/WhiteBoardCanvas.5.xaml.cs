@@ -21,6 +21,7 @@ namespace Com.Zenvelin.WhiteBoard
     using Com.Zenvelin.MateFiles;
     using static System.Windows.Input.StylusPointCollection;
     using Com.Zenvelin.Internal.Ink;
+    using ShapeType = Com.Zenvelin.Internal.Ink.ShapeType;
     using Com.Zenvelin.WhiteBoard.UndoRedo;
     using Com.Zenvelin.Constant;
     using Com.Zenvelin.Internal.Event;
