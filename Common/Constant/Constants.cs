@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Windows.Ink;
 
 namespace Com.Zenvelin.Constant
 {
@@ -157,6 +159,24 @@ namespace Com.Zenvelin.Constant
         /// The angle, in degrees, a swipe may stray from an axis and still count as along it.
         /// </summary>
         public static double GestureXLimits { get; set; } = 30;
+
+        /// <summary>
+        /// The swipes that turn presentation pages (left and right always, up and down where the
+        /// viewer allows).
+        /// </summary>
+        public static List<ApplicationGesture> GestureEnableList
+        {
+            // kept in a holder so that loading Constants needs no WPF assembly
+            get { return Gestures.Enabled; }
+        }
+
+        private static class Gestures
+        {
+            public static readonly List<ApplicationGesture> Enabled = new List<ApplicationGesture>
+            {
+                ApplicationGesture.Left, ApplicationGesture.Right, ApplicationGesture.Up, ApplicationGesture.Down,
+            };
+        }
 
         /// <summary>
         /// The control (a stylus plug-in button) a stylus last came down on. The ink surface

@@ -1,7 +1,11 @@
+using System;
 using System.Collections.Generic;
-using System.Windows;
-using System.Windows.Media;
+using System.Globalization;
+using System.IO;
+using System.Windows.Media.Imaging;
 using System.Windows.Media.Media3D;
+using System.Windows.Media;
+using System.Windows;
 
 namespace Com.Zenvelin.Utils
 {
@@ -10,6 +14,19 @@ namespace Com.Zenvelin.Utils
     /// </summary>
     public static class ControlsTool
     {
+        /// <summary>
+        /// Picture file kinds, in the order of their extensions .jpg, .bmp, .png, .gif, .tif
+        /// (callers turn an extension's index in that list into a value).
+        /// </summary>
+        public enum ImageFormat
+        {
+            Jpeg,
+            Bmp,
+            PNG,
+            Gif,
+            Tiff,
+        }
+
         /// <summary>
         /// The nearest ancestor of type T, or null. The visual parent is followed, and the logical
         /// one where there is none (a popup's content finds its Popup). With includeSelf the
@@ -76,6 +93,60 @@ namespace Com.Zenvelin.Utils
                 list.AddRange(GetChildObjects<T>(child));
             }
             return list;
+        }
+
+        /// <summary>
+        /// The width of one full-width character, the narrowest a text box may get.
+        /// </summary>
+        public static double GetFontWidth(double fontSize, string fontFamily)
+        {
+            return GetStringWidth("中", fontSize, fontFamily);
+        }
+
+        public static double GetStringWidth(string text, double fontSize, string fontFamily)
+        {
+            return GetStringWidth(text, fontSize, new FontFamily(string.IsNullOrEmpty(fontFamily) ? "Microsoft YaHei" : fontFamily));
+        }
+
+        public static double GetStringWidth(string text, double fontSize, FontFamily fontFamily)
+        {
+            var formatted = new FormattedText(text ?? "", CultureInfo.CurrentCulture, FlowDirection.LeftToRight,
+                new Typeface(fontFamily, FontStyles.Normal, FontWeights.Normal, FontStretches.Normal), fontSize, Brushes.Black, 1.0);
+            return formatted.WidthIncludingTrailingWhitespace;
+        }
+
+        /// <summary>
+        /// A PNG of the control, scaled to width × height; null when it cannot be drawn.
+        /// </summary>
+        public static MemoryStream GetImageMsFromControl(FrameworkElement control, int width, int height)
+        {
+            try
+            {
+                if (control == null || control.ActualWidth <= 0 || control.ActualHeight <= 0)
+                {
+                    return null;
+                }
+                var visual = new DrawingVisual();
+                using (DrawingContext context = visual.RenderOpen())
+                {
+                    context.PushTransform(new ScaleTransform(width / control.ActualWidth, height / control.ActualHeight));
+                    context.DrawRectangle(new VisualBrush(control), null, new Rect(0, 0, control.ActualWidth, control.ActualHeight));
+                    context.Pop();
+                }
+                var bitmap = new RenderTargetBitmap(width, height, 96, 96, PixelFormats.Pbgra32);
+                bitmap.Render(visual);
+                var encoder = new PngBitmapEncoder();
+                encoder.Frames.Add(BitmapFrame.Create(bitmap));
+                var stream = new MemoryStream();
+                encoder.Save(stream);
+                stream.Position = 0;
+                return stream;
+            }
+            catch (Exception ex)
+            {
+                LogUtil.Log.Error("GetImageMsFromControl", ex);
+                return null;
+            }
         }
 
         private static DependencyObject GetParent(DependencyObject obj)

@@ -1,3 +1,4 @@
+using Com.Zenvelin.Dot;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -52,7 +53,6 @@ using Com.Zenvelin.MsgCore;
 using Com.Zenvelin.Constant.Events;
 using SmartClientCommon.Network;
 using Socket.Utils;
-using PipeCore = Com.Zenvelin.MateFiles.Core;
 using Zenvelin.Internal.InkControl;
 using Zenvelin.Internal.InkConstants;
 using Com.Zenvelin.WhiteBoard.Utils;

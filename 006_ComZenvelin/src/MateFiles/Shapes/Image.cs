@@ -1,6 +1,6 @@
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.Utils;
-using Com.Zenvelin.Utils.ControlsTool;
+using static Com.Zenvelin.Utils.ControlsTool;
 using Com.Zenvelin.Utils.JsonExtension;
 using Com.Zenvelin.WhiteBoard.Enums;
 using log4net;
@@ -402,7 +402,11 @@ namespace Com.Zenvelin.MateFiles.Shapes
         {
             base.Dispose();
             // Saving runs on a pool thread, and the bitmap is released only after it has been
-            // written out.
+            // written out. Frozen first, so the pool thread may read it.
+            if (imageSource != null && imageSource.CanFreeze)
+            {
+                imageSource.Freeze();
+            }
             ThreadPool.QueueUserWorkItem(obj =>
             {
                 SaveFile();
