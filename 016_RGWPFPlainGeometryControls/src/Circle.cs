@@ -174,7 +174,7 @@ namespace RG.WPF.PlainGeometry.Controls
             if (hit)
             {
                 // When already snapped to this same edge, no further move is made.
-                if (hitedGeometry == this && hitedPlainLineTarget == hitedPlainLine)
+                if (hitedGeometry == geometry && hitedPlainLineTarget == hitedPlainLine)
                 {
                     Console.WriteLine(String.Format("BgnPoint: {0} EndPoint: {1}", hitedPlainLine.BgnPlainPoint.WorldPoint, hitedPlainLine.EndPlainPoint.WorldPoint));
                     Console.WriteLine(String.Format("已经吸附不要移动 {0} Offset{1}", PlainLines.IndexOf(hitedPlainLine), offset));
