@@ -24,7 +24,19 @@ namespace RG.WPF.SolidGeometry.Constans
         /// <summary>
         /// 展开模式
         /// </summary>
-        Unfold
+        Unfold,
+        /// <summary>
+        /// Shown as a copy on a page: faces and edges keep the visibility pass as in Fill.
+        /// </summary>
+        Copy,
+        /// <summary>
+        /// Only shown, no editing.
+        /// </summary>
+        View,
+        /// <summary>
+        /// The whiteboard's name for Unfold.
+        /// </summary>
+        Expand = Unfold
     }
 
     /// <summary>
@@ -57,6 +69,10 @@ namespace RG.WPF.SolidGeometry.Constans
         /// <summary>
         /// 页&线
         /// </summary>
-        All
+        All,
+        /// <summary>
+        /// Nothing is filled.
+        /// </summary>
+        None
     }
 }

@@ -252,9 +252,7 @@ namespace RG.WPF.SolidGeometry.Controls
         {
             if (Type == 3)
             {
-                // Going through the MainBrush setter halves the opacity once more on top of the
-                // halving the setter already applies.
-                MainBrush = BrushUtil.GetBrushInOpacity(MainBrush,0.5f);
+                SetValue(MainBrushProperty, BrushUtil.GetBrushInOpacity(MainBrush,0.5f));
             }
          
             BrushChanged();

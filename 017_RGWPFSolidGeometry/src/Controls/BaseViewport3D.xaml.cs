@@ -997,9 +997,9 @@ namespace RG.WPF.SolidGeometry.Controls
                 });
 
                 ViewModel.InRotating = false;
-                // A step is recorded only when both the up and the look direction differ from the
-                // values captured at the start.
-                if (MainCamera.UpDirection != operation.Rotate.Old[0] && MainCamera.LookDirection != operation.Rotate.Old[1])
+                // A step is recorded when the up or the look direction differs from the values
+                // captured at the start.
+                if (MainCamera.UpDirection != operation.Rotate.Old[0] || MainCamera.LookDirection != operation.Rotate.Old[1])
                 {
                     operation.Rotate.New = new Vector3D[] { MainCamera.UpDirection, MainCamera.LookDirection };
                     operation.NewInfo = ViewModel.IsExpand ? GetViewPortUnfold() : null;

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Media.Media3D;
 using HelixToolkit.Wpf;
 
 namespace RG.WPF.SolidGeometry.Controls

@@ -234,7 +234,7 @@ namespace RG.WPF.SolidGeometry.Controls
                 }
                 foreach (IDynamicVisual3D item in coneViewModel.CacheAnimations)
                 {
-                    if (item.MainBrush.ToString() == limitBrush.ToString())
+                    if (item.LineBrush.ToString() == limitBrush.ToString())
                     {
                         item.LineBrush = brush;
                     }

@@ -8,7 +8,6 @@ using System.Windows.Media.Media3D;
 using RG.WPF.SolidGeometry.Constans;
 using Newtonsoft.Json;
 using System.Windows.Controls;
-using RG.WPF.SolidGeometry.Display;
 
 namespace RG.WPF.SolidGeometry.Controls
 {

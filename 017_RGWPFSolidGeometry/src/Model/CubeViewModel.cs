@@ -159,7 +159,7 @@ namespace RG.WPF.SolidGeometry.Model
                     if (i == 0)
                     {
                         UpdateQuad(CacheAnimations[0], Peaks[0, 0], Peaks[0, 1], Peaks[0, 2], Peaks[0, 3]);
-                        UpdateQuad(CacheAnimations[1], Peaks[1, 0], Peaks[1, 3], Peaks[1, 2], Peaks[1, 1]);
+                        UpdateQuad(CacheAnimations[1], Peaks[1, 0], Peaks[1, 1], Peaks[1, 2], Peaks[1, 3]);
                     }
                     UpdateQuad(CacheAnimations[i + 2], Peaks[0, i], Peaks[1, i], Peaks[1, j], Peaks[0, j]);
                 }

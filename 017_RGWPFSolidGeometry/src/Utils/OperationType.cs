@@ -1,7 +1,6 @@
 using RG.WPF.SolidGeometry.Controls;
 using System.Windows.Media.Media3D;
 using RG.WPF.SolidGeometry.Constans;
-using RG.WPF.SolidGeometry.Display;
 
 namespace RG.WPF.SolidGeometry.Utils
 {
@@ -13,6 +12,10 @@ namespace RG.WPF.SolidGeometry.Utils
         Stretch,
         Rotate,
         Fill,
-        Unfold
+        Unfold,
+        /// <summary>
+        /// The whiteboard's name for Unfold.
+        /// </summary>
+        expand = Unfold
     }
 }
