@@ -22,6 +22,7 @@ namespace RG.WPF.PlainGeometry.Controls
         {
             Width = 24;
             Height = 40;
+            EnableDrag();
             Cursor = Cursors.Hand;
         }
 

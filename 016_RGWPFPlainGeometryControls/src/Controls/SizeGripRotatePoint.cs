@@ -19,6 +19,7 @@ namespace RG.WPF.PlainGeometry.Controls
         public SizeGripRotatePoint()
         {
             Width = Height = Size;
+            EnableDrag();
             RenderTransform = new TranslateTransform(-Size / 2, -Size / 2);
             Cursor = Cursors.SizeAll;
         }

@@ -6,13 +6,14 @@ namespace RG.WPF.PlainGeometry.Controls.Primitives
 {
     /// <summary>
     /// A part of the selection grip on the grip's canvas (SizeGrip.Instance.Owner). Location is
-    /// its top-left there. A drag on it (mouse or pen) is reported in the canvas's coordinates
-    /// through DragStarted, DragDelta and DragCompleted.
+    /// its top-left there. On a part that called EnableDrag, a drag (mouse or pen) is reported in
+    /// the canvas's coordinates through DragStarted, DragDelta and DragCompleted.
     /// </summary>
     public class BaseSizeGripControl : Control
     {
         private Point location;
         private bool isDragging;
+        private bool dragEnabled;
 
         public Point Location
         {
@@ -23,6 +24,11 @@ namespace RG.WPF.PlainGeometry.Controls.Primitives
                 Canvas.SetLeft(this, value.X);
                 Canvas.SetTop(this, value.Y);
             }
+        }
+
+        protected void EnableDrag()
+        {
+            dragEnabled = true;
         }
 
         protected virtual void DragStarted(Point point)
@@ -101,7 +107,7 @@ namespace RG.WPF.PlainGeometry.Controls.Primitives
 
         private bool StartDrag(Point point)
         {
-            if (isDragging || SizeGrip.Instance.Target == null || SizeGrip.Instance.Owner == null)
+            if (!dragEnabled || isDragging || SizeGrip.Instance.Target == null || SizeGrip.Instance.Owner == null)
             {
                 return false;
             }

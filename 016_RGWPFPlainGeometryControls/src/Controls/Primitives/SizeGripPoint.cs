@@ -22,6 +22,7 @@ namespace RG.WPF.PlainGeometry.Controls.Primitives
         public SizeGripPoint()
         {
             Width = Height = 16;
+            EnableDrag();
             Cursor = System.Windows.Input.Cursors.SizeNWSE;
         }
 
