@@ -20,5 +20,10 @@ namespace Com.Zenvelin
         {
             PropertyChanged?.Invoke(sender, new PropertyChangedEventArgs(propertyName));
         }
+
+        public void SetPropretyChanged(string propertyName)
+        {
+            SetPropretyChanged(this, propertyName);
+        }
     }
 }

@@ -27,5 +27,20 @@ namespace Com.Zenvelin.SQLite
             }
             return conn;
         }
+
+        /// <summary>
+        /// An open connection to a database file of this program, made (empty) when missing.
+        /// </summary>
+        public static SQLiteConnection OpenOrCreate(string file)
+        {
+            string folder = System.IO.Path.GetDirectoryName(file);
+            if (!string.IsNullOrEmpty(folder))
+            {
+                System.IO.Directory.CreateDirectory(folder);
+            }
+            var conn = new SQLiteConnection(new SQLiteConnectionStringBuilder { DataSource = file, Version = 3 }.ConnectionString);
+            conn.Open();
+            return conn;
+        }
     }
 }

@@ -1,5 +1,7 @@
+using System;
 using System.Drawing;
 using System.Windows;
+using System.Windows.Media;
 using Size = System.Windows.Size;
 
 namespace Com.Zenvelin.Utils
@@ -28,6 +30,22 @@ namespace Com.Zenvelin.Utils
             {
                 Size screen = ScreenSize;
                 return new Size(screen.Width / BaseSize.Width, screen.Height / BaseSize.Height);
+            }
+        }
+
+        /// <summary>
+        /// The DPI scale of the screen a visual is on, or of the system without one (1.5 at 144 dpi).
+        /// </summary>
+        public static (double X, double Y) GetDpiScale(Visual visual)
+        {
+            if (visual != null)
+            {
+                DpiScale dpi = VisualTreeHelper.GetDpi(visual);
+                return (dpi.DpiScaleX, dpi.DpiScaleY);
+            }
+            using (Graphics graphics = Graphics.FromHwnd(IntPtr.Zero))
+            {
+                return (graphics.DpiX / 96d, graphics.DpiY / 96d);
             }
         }
 

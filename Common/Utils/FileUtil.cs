@@ -181,6 +181,41 @@ namespace Com.Zenvelin.Utils
         }
 
         /// <summary>
+        /// The target of a shortcut (.lnk) file.
+        /// </summary>
+        public static string GetLinkPath(string lnk)
+        {
+            dynamic shell = Activator.CreateInstance(Type.GetTypeFromProgID("WScript.Shell"));
+            return shell.CreateShortcut(lnk).TargetPath;
+        }
+
+        /// <summary>
+        /// Creates (or replaces) the desktop shortcut name.lnk to target with its arguments, and
+        /// an icon file when one is given.
+        /// </summary>
+        public static void CreateDesktopShortcut(string name, string target, string arguments, string icon)
+        {
+            try
+            {
+                string lnk = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), name + ".lnk");
+                dynamic shell = Activator.CreateInstance(Type.GetTypeFromProgID("WScript.Shell"));
+                dynamic shortcut = shell.CreateShortcut(lnk);
+                shortcut.TargetPath = target;
+                shortcut.Arguments = arguments ?? "";
+                shortcut.WorkingDirectory = Path.GetDirectoryName(target);
+                if (!string.IsNullOrEmpty(icon))
+                {
+                    shortcut.IconLocation = icon;
+                }
+                shortcut.Save();
+            }
+            catch (Exception ex)
+            {
+                LogUtil.Log.Error("CreateDesktopShortcut " + name, ex);
+            }
+        }
+
+        /// <summary>
         /// The key=value pairs of one section of an INI file.
         /// </summary>
         public static Dictionary<string, string> GetSysIni(string path, string section)

@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Com.Zenvelin.Constant;
 using Com.Zenvelin.Utils;
 using Com.Zenvelin.Web.Model;
 using log4net;
@@ -52,11 +53,11 @@ namespace Com.Zenvelin.Web
         public string Token { get; private set; }
 
         /// <summary>
-        /// The OAuth client of the authorization service (QR sign-in).
+        /// The OAuth client of the authorization service (QR sign-in), from the settings.
         /// </summary>
-        protected string ClientID { get; set; }
+        protected string ClientID { get; set; } = GlobalConfig.GetConfigValue("ClientId", "");
 
-        protected string ClientSecret { get; set; }
+        protected string ClientSecret { get; set; } = GlobalConfig.GetConfigValue("ClientSecret", "");
 
         /// <summary>
         /// True while the last network check found no usable interface.

@@ -10,7 +10,7 @@ using Com.Zenvelin.Login.Tasks;
 using Com.Zenvelin.Login.UserControls;
 using Com.Zenvelin.Login.Utils;
 using Com.Zenvelin.Login.ViewModels;
-using Com.Zenvelin.Login.WebInteraction.WebInterfaces;
+using static Com.Zenvelin.Login.WebInteraction.WebInterfaces;
 using Com.Zenvelin.Login.Windows;
 using Com.Zenvelin.MyMessage;
 using Com.Zenvelin.MyMessage.Msg;
@@ -179,7 +179,7 @@ namespace Com.Zenvelin.Login
                 Text = title,
                 Visible = false
             };
-            this.NotifyIconSet.Icon = Icon.ExtractAssociatedIcon(System.Windows.Forms.Application.ExecutablePath);
+            this.NotifyIconSet.Icon = System.Drawing.Icon.ExtractAssociatedIcon(System.Windows.Forms.Application.ExecutablePath);
             this.NotifyIconSet.DoubleClick += (sender, e) => { };
             this.NotifyIconSet.MouseDown += new MouseEventHandler(this.NotifyIcon_Click);
         }
@@ -494,13 +494,12 @@ namespace Com.Zenvelin.Login
             viewModel.UnInit();
         }
 
-        // 重写OnClosing 强制不让窗口关闭
+        // 重写OnClosing 不让显示着的窗口关闭
         protected override void OnClosing(CancelEventArgs e)
         {
-            // Every close request is cancelled here, including the Close() in the close command,
-            // so the window is only ever hidden and the process keeps running behind the tray
-            // icon.
-            e.Cancel = true;
+            // A close request on the shown window is cancelled; the program's own closes (the
+            // close command, exit, LOGIN_EXIT) hide the window first and go through.
+            e.Cancel = IsVisible;
         }
 
         private void MainGridPreviewMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -557,7 +556,7 @@ namespace Com.Zenvelin.Login
 
         private void BtnFeedback_Click(object sender, RoutedEventArgs e)
         {
-            LogUpLoadTask.Main.StartUploadLog((int)LogUploadSendType.FEEDBACK, (int)LogUploadIssueType.LoginIssue);
+            LogUpLoadTask.Main.StartUploadLog(2, (int)LogUploadSendType.FEEDBACK);
         }
         private void BtnSetting_Click(object sender, RoutedEventArgs e)
         {
@@ -577,6 +576,7 @@ namespace Com.Zenvelin.Login
             viewModel.IsUserOpenQrCode = false;
             NotifyIconSet.Visible = false;
             Hide();
+            Close();
         }
 
         #endregion

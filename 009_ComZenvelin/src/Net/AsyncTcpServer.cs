@@ -417,7 +417,16 @@ namespace Com.Zenvelin.Net
         private void ProcessAccept(SocketAsyncEventArgs e)
         {
             if (e == null || e.AcceptSocket == null || e.AcceptSocket.RemoteEndPoint == null)
+            {
+                // A failed accept takes no client slot; accepting goes on unless the listening
+                // socket was closed.
+                if (e != null && e.SocketError != SocketError.OperationAborted)
+                {
+                    maxNumberAcceptedClients.Release();
+                    StartAccept(e);
+                }
                 return;
+            }
             try
             {
                 Interlocked.Increment(ref clientCount);
@@ -431,8 +440,9 @@ namespace Com.Zenvelin.Net
                 // A new GUID per connection gives each session a distinct name.
                 accessToken.Username = Guid.NewGuid().ToString();
                 accessToken.Socket = e.AcceptSocket;
-                // 开启长连接
-                accessToken.Socket.IOControl(IOControlCode.KeepAliveValues, GetKeepAliveData(), null);
+                // 开启长连接 (the keep-alive times can be set this way on Windows only)
+                if (OperatingSystem.IsWindows())
+                    accessToken.Socket.IOControl(IOControlCode.KeepAliveValues, GetKeepAliveData(), null);
                 accessToken.Socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
                 accessToken.ConnectTime = DateTime.Now;
                 accessToken.Remote = e.AcceptSocket.RemoteEndPoint;

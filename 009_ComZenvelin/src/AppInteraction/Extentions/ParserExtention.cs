@@ -55,8 +55,8 @@ namespace Com.Zenvelin.AppInteraction.Extentions
                 return null;
             }
 
-            screenMsgStruct.Form = System.BitConverter.ToUInt32(data.Skip(21).Take(8).ToArray(), 0);
-            screenMsgStruct.To = System.BitConverter.ToUInt32(data.Skip(29).Take(8).ToArray(), 0);
+            screenMsgStruct.Form = System.BitConverter.ToInt64(data.Skip(21).Take(8).ToArray(), 0);
+            screenMsgStruct.To = System.BitConverter.ToInt64(data.Skip(29).Take(8).ToArray(), 0);
             screenMsgStruct.SliceCount = System.BitConverter.ToInt32(data.Skip(37).Take(4).ToArray(), 0);
             screenMsgStruct.SliceIndex = System.BitConverter.ToInt32(data.Skip(41).Take(4).ToArray(), 0);
             // The body length comes from the declared length, not the array size: a MsgLength of

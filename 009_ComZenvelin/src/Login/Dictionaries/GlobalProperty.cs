@@ -5,6 +5,7 @@ using System.IO;
 using System.Management;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
+using Com.Zenvelin.Dot;
 using Com.Zenvelin.Event;
 using Com.Zenvelin.Login.DataModel;
 using Com.Zenvelin.Login.Events;
@@ -333,7 +334,7 @@ namespace Com.Zenvelin.Login.Dictionaries
         public int ControlServerPort { get; set; }
         public string CurIP { get; set; }
         public string CurSSID { get; set; }
-        public List<NetMsgModel.IpInfo> HostIPs { get; set; }
+        public List<Interaction.Net.NetMsgModel.IpInfo> HostIPs { get; set; }
         public string DeviceName
         {
             get { return GlobalConfig.IsScreen == true ? "大屏" : Manufacturer + "电脑"; }

@@ -1,4 +1,5 @@
 using Com.Zenvelin.Constant;
+using Com.Zenvelin.Dot;
 using Com.Zenvelin.Login.ViewModels;
 using Com.Zenvelin.UserControls;
 using Com.Zenvelin.Utils;

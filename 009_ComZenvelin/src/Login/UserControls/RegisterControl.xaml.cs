@@ -8,7 +8,9 @@ namespace Com.Zenvelin.Login.UserControls
     using System.Windows.Controls;
     using System.Windows.Media;
     using System.Text;
+    using Com.Zenvelin.Dot;
     using Com.Zenvelin.Extensions;
+    using Com.Zenvelin.Utils;
     using Windows;
     using ViewModels;
     using Newtonsoft.Json;

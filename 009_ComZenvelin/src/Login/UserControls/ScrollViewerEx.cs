@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows.Controls;
+using Com.Zenvelin.Utils;
 
 namespace Com.Zenvelin.Login.UserControls
 {

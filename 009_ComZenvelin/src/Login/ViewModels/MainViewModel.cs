@@ -63,11 +63,9 @@ using Com.Zenvelin.Login.Models;
 using Com.Zenvelin.DataModel;
 using Com.Zenvelin.Login.DataModel.MsgModel;
 using Com.Zenvelin.Login.Windows.IWindow;
-using CloudFile = Com.Zenvelin.Login.Database.Model.CloudFile;
 using Com.Zenvelin.DataModel.PPTMateAddinMsgModels;
 using Com.Zenvelin.Login.Processors.Port;
 using Com.Zenvelin.Login.Processors.UI;
-using CommunicatorEvent = Com.Zenvelin.SC.Network.RDEP.CommunicatorEvent;
 using Com.Zenvelin.SoftWare.MateLoader;
 using UIControls.MyContorls;
 
@@ -761,9 +759,8 @@ namespace Com.Zenvelin.Login.ViewModels
             LogUpLoadTask.EqumentType = AppType.Login.ToString() ?? "";
             VersionCheckTask.Instance().OwnerWindow = OwnerWindow;
             // The version check is skipped when the owner window's type is named
-            // WhiteBoradLoginWindow. window must not be null here, because GetType would throw and
-            // abort Init.
-            if (window.GetType().Name!= "WhiteBoradLoginWindow")
+            // WhiteBoradLoginWindow.
+            if (window?.GetType().Name!= "WhiteBoradLoginWindow")
             {
                 VersionCheckTask.Instance().CheckVersion();
             }
@@ -930,6 +927,7 @@ namespace Com.Zenvelin.Login.ViewModels
                     dicShowAboutWindow.TryGetValue("Handle",out objAboutHandle);
                     VersionCheckTask.Instance().ShowAboutWindow(Convert.ToInt32(objAboutHandle));
                     break;
+                case PipeMsgType.PPT_MSG:
                 case PipeMsgType.Send2LoginMsg:
                     OnPPTMsgRecevied(msgParams);
                     break;
@@ -1269,7 +1267,8 @@ namespace Com.Zenvelin.Login.ViewModels
         {
             Dictionary<string, Object> di = JsonConvert.DeserializeObject<Dictionary<string, Object>>(msgParams);
             object pptObj = null;
-            if (di.TryGetValue("PPT", out pptObj))
+            // the PowerPoint add-in sends it under its type's name, "PPT_MSG"
+            if (di.TryGetValue("PPT", out pptObj) || di.TryGetValue(PipeMsgType.PPT_MSG.ToString(), out pptObj))
             {
                 Info4Pipe pipeObj = JsonConvert.DeserializeObject<Info4Pipe>(pptObj.ToString());
                 ExecuterManager.Instance.InitInstanceEvent(2003);
@@ -1591,7 +1590,7 @@ namespace Com.Zenvelin.Login.ViewModels
             // thread.
             if (OwnerWindow != null)
             {
-                OwnerWindow.Dispatcher.BeginInvoke(new Action(OwnerWindow.Close));
+                OwnerWindow.Dispatcher.BeginInvoke(new Action(() => { OwnerWindow.Hide(); OwnerWindow.Close(); }));
             }
         }
 
@@ -1654,9 +1653,7 @@ namespace Com.Zenvelin.Login.ViewModels
             if (result.Success)
             {
                 Global.Stages = result.Content;
-                // regViewModel may still be null here unless RegViewModel was read first, because
-                // this uses the field rather than the property.
-                this.regViewModel.SetPropretyChanged(this.regViewModel, "Stages");
+                this.RegViewModel.SetPropretyChanged(this.RegViewModel, "Stages");
                 foreach (Stage stage in Global.Stages)
                 {
                     AuthInterfaces.Main.GetSubjects(stage.StageId).ContinueWith(GetSubjectEnd, stage);
@@ -1704,7 +1701,7 @@ namespace Com.Zenvelin.Login.ViewModels
             if (userData.User != UserModel.Empty)
             {
                 this.InitInterfaces(TokenModel.Token);
-                var existModel = LoginViewModel.Global.LoginPhone.Find(new System.Predicate<SQLite.Model.UserInfo>(x => x.Phone == userData.User.Phone));
+                var existModel = System.Linq.Enumerable.FirstOrDefault(LoginViewModel.Global.LoginPhone, x => x.Phone == userData.User.Phone);
                 if (existModel == null)
                 {
                     LoginViewModel.Global.LoginPhone.Insert(0, LoginTask.Instance().LoginUser);

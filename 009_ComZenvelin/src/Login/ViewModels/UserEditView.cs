@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Com.Zenvelin.DataModel;
 using Com.Zenvelin.Login.Dictionaries;
-using Com.Zenvelin.Login.WebInteraction.AuthInterfaces;
+using static Com.Zenvelin.Login.WebInteraction.AuthInterfaces;
 using Com.Zenvelin.Web.Model;
 
 namespace Com.Zenvelin.Login.ViewModels

@@ -22,7 +22,25 @@ namespace Com.Zenvelin
             get { return main ?? (main = new ServiceInteraction()); }
         }
 
+        private string token;
+
         public event Action<object, bool> UpLoadFileCompleted;
+
+        /// <summary>
+        /// The sign-in token sent with the uploads (X-Authorization) from now on.
+        /// </summary>
+        public void SetToken(string token)
+        {
+            this.token = token;
+        }
+
+        /// <summary>
+        /// Signed out: uploads go without a token.
+        /// </summary>
+        public void UnInit()
+        {
+            token = null;
+        }
 
         public string UploadUrl
         {
@@ -40,6 +58,10 @@ namespace Com.Zenvelin
                     using (MultipartFormDataContent content = new MultipartFormDataContent())
                     using (FileStream stream = File.OpenRead(file))
                     {
+                        if (!string.IsNullOrEmpty(token))
+                        {
+                            client.DefaultRequestHeaders.TryAddWithoutValidation("X-Authorization", token);
+                        }
                         foreach (var item in fields)
                         {
                             content.Add(new StringContent(item.Value?.ToString() ?? ""), item.Key);

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Threading;
 
@@ -26,6 +29,33 @@ namespace Com.Zenvelin.Utils
         public static Process[] RunningInstance(string name)
         {
             return Process.GetProcessesByName(name);
+        }
+
+        /// <summary>
+        /// The IPv4 addresses of the network interfaces that are up, loopback left out.
+        /// </summary>
+        public static List<string> GetIP()
+        {
+            return NetworkInterface.GetAllNetworkInterfaces()
+                .Where(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback)
+                .SelectMany(n => n.GetIPProperties().UnicastAddresses)
+                .Where(a => a.Address.AddressFamily == AddressFamily.InterNetwork)
+                .Select(a => a.Address.ToString())
+                .ToList();
+        }
+
+        /// <summary>
+        /// Starts an update package (an installer) with its arguments, elevated when runas is set.
+        /// </summary>
+        public static void StartUpdate(string file, string arguments, bool runas)
+        {
+            LogUtil.Log.Info("StartUpdate " + file + " " + arguments + " runas:" + runas);
+            ProcessStartInfo info = new ProcessStartInfo(file, arguments ?? "") { UseShellExecute = true };
+            if (runas)
+            {
+                info.Verb = "runas";
+            }
+            Process.Start(info);
         }
 
         /// <summary>

@@ -202,6 +202,13 @@ namespace Com.Zenvelin.AppInteraction.Interaction.Net
                     return null;
                 }
 
+                //余留数据不足以读出消息长度时，与本次数据拼接后重新截取
+                if (frontData != null && msgLength < 6)
+                {
+                    data = frontData.Concat(data).ToArray();
+                    frontData = null;
+                }
+
                 //如果还有上一次余留下的数据的情况
                 if (frontData != null)
                 {
@@ -305,7 +312,7 @@ namespace Com.Zenvelin.AppInteraction.Interaction.Net
                 {
 
                     //如果收到的TCP数据的长度足够读取消息长度
-                    if (data.Length > 45)
+                    if (data.Length >= 45)
                     {
                         msgLength = BitConverter.ToInt32(data.Skip(2).Take(4).ToArray(),0);
                         Log.Debug("获取到当前数据长度:"+msgLength);
@@ -323,6 +330,7 @@ namespace Com.Zenvelin.AppInteraction.Interaction.Net
                     {
                         //另起函数来保存数据
                         frontData = data;
+                        msgLength = data.Length >= 6 ? BitConverter.ToInt32(data, 2) : 0;
 
                         Log.Debug("获取数据长度小于45，返回null");
                         return null;
@@ -345,15 +353,13 @@ namespace Com.Zenvelin.AppInteraction.Interaction.Net
                         Log.Debug("收到的tcp数据有下一个tcp数据的数据");
                         int surplussize = data.Length - msgLength;
 
-                        frontData = data.Skip(msgLength).Take(surplussize).ToArray();
+                        int length = msgLength;
+                        frontData = data.Skip(length).Take(surplussize).ToArray();
+                        //下一个消息的长度（余留数据不足6字节时未知）
+                        msgLength = frontData.Length >= 6 ? BitConverter.ToInt32(frontData, 2) : 0;
 
-                        if (frontData.Length > 6)
-                        {
-                            msgLength = BitConverter.ToInt32(data.Skip(2).Take(4).ToArray(), 0);
-
-                            // 取出来有用的数据
-                            return data.Take(msgLength).ToArray();
-                        }
+                        // 取出来有用的数据
+                        return data.Take(length).ToArray();
 
                     }
                     else if (data.Length < msgLength)

@@ -117,6 +117,8 @@ namespace Com.Zenvelin.AppInteraction.Interaction.Net.Executers
                             // back through the control server.
                             if (executeObj is IExecuteTcp)
                                 (executeObj as IExecuteTcp).ExecuteDoneEvent += Executer_ExecuteDoneEvent;
+                            if (obj is PPTControlExecuter)
+                                (obj as PPTControlExecuter).ExecuteMqDoneEvent += ExecuterManager_ExecuteMqDoneEvent;
                             executeObj = obj as IExecuteMq;
                             return obj as IExecute;
                         }

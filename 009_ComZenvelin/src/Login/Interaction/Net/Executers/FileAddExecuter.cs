@@ -67,6 +67,8 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
                         RequestId = mainMsg.RequestID,
                         ResultCode = 1
                     };
+                    mainMsg.Body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(file));
+                    ExecuteDoneEvent(session, mainMsg.GetMsgStructBytes());
                 }
                 #endregion
             }

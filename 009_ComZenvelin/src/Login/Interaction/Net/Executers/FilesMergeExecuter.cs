@@ -85,7 +85,7 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
                 List<string> files = Directory.GetFiles(tmpPath).ToList();
                 int fileCount = files.Count;
                 //存在后缀分片文件中，重新排序，保证文件的分片顺序正确
-                files = files.OrderBy(n => Convert.ToInt32(n.Split('\\').ToList().LastOrDefault())).ToList();
+                files = files.OrderBy(n => Convert.ToInt32(Path.GetFileName(n))).ToList();
 
                 //_2.进行合并文件
                 FileStream fs = new FileStream(realPath, FileMode.Create);

@@ -166,7 +166,7 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
                 NativeMethods.AttachThreadInput(lThreadID, lForegThreadID, 1);
 
                 NativeMethods.ShowWindow(handle, WindowState.Normal);
-                NativeMethods.ShowWindowAsync(handle, (int)WindowState.Normal);
+                NativeMethods.ShowWindowAsync(handle, NativeMethods.SW_SHOWNORMAL);
                 NativeMethods.SetWindowPos(handle, SetWindowPosAfter.TOPMOST, 0, 0, 0, 0,
                     SetWindowPosFlags.IgnoreResize | SetWindowPosFlags.IgnoreMove);
                 NativeMethods.SetWindowPos(handle, SetWindowPosAfter.NOTOPMOST, 0, 0, 0, 0,

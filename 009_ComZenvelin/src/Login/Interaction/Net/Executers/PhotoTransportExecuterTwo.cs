@@ -122,7 +122,7 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
                 NativeMethods.AttachThreadInput(lThreadID, lForegThreadID, 1);
 
                 NativeMethods.ShowWindow(handle, WindowState.Normal);
-                NativeMethods.ShowWindowAsync(handle, (int)WindowState.Normal);
+                NativeMethods.ShowWindowAsync(handle, NativeMethods.SW_SHOWNORMAL);
                 NativeMethods.SetWindowPos(handle, SetWindowPosAfter.TOPMOST, 0, 0, 0, 0,
                     SetWindowPosFlags.IgnoreResize | SetWindowPosFlags.IgnoreMove);
                 NativeMethods.SetWindowPos(handle, SetWindowPosAfter.NOTOPMOST, 0, 0, 0, 0,
@@ -151,7 +151,8 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
                 {
                     log.Debug("Open mate Failed");
                 }
-                while (!GlobalProperty.Instance.IsWhritBoardLoad || !GlobalProperty.Instance.IsModuleLoad)
+                Stopwatch waited = Stopwatch.StartNew();
+                while ((!GlobalProperty.Instance.IsWhritBoardLoad || !GlobalProperty.Instance.IsModuleLoad) && waited.ElapsedMilliseconds < 10000)
                 {
                     log.Debug("等待白板界面和白板管道加载成功,IsWhritBoardLoad." + GlobalProperty.Instance.IsWhritBoardLoad + " IsModuleLoad:" + GlobalProperty.Instance.IsModuleLoad);
                     System.Threading.Thread.Sleep(100);
@@ -180,7 +181,8 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
             {
                 log.Debug("Open mate Failed");
             }
-            while (!GlobalProperty.Instance.IsWhritBoardLoad || !GlobalProperty.Instance.IsModuleLoad)
+            Stopwatch waited = Stopwatch.StartNew();
+            while ((!GlobalProperty.Instance.IsWhritBoardLoad || !GlobalProperty.Instance.IsModuleLoad) && waited.ElapsedMilliseconds < 10000)
             {
                 log.Debug("等待白板界面和白板管道加载成功,IsWhritBoardLoad." + GlobalProperty.Instance.IsWhritBoardLoad + " IsModuleLoad:" + GlobalProperty.Instance.IsModuleLoad);
                 System.Threading.Thread.Sleep(100);

@@ -33,7 +33,8 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
             log.Debug("手机通过Mq通知上传成功图片信息：" + msgObj.FileId);
             //Execute结果发送
             string str = JsonConvert.SerializeObject(msgObj);
-            while (GlobalProperty.Instance.IsWaitAppTransport)
+            System.Diagnostics.Stopwatch waited = System.Diagnostics.Stopwatch.StartNew();
+            while (GlobalProperty.Instance.IsWaitAppTransport && waited.ElapsedMilliseconds < 10000)
             {
                 log.Debug("等待手机待传图消息传递后在传递");
                 Thread.Sleep(100);
@@ -54,7 +55,8 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
                 appTransportPicMsgs.FileName = Path.Combine(Constants.TcpTempFileDirPath,appTransportPicMsgs.FileName);
             }
             //Execute结果发送
-            while (GlobalProperty.Instance.IsWaitAppTcpTransport)
+            System.Diagnostics.Stopwatch waited = System.Diagnostics.Stopwatch.StartNew();
+            while (GlobalProperty.Instance.IsWaitAppTcpTransport && waited.ElapsedMilliseconds < 10000)
             {
                 log.Debug("等待手机待传图消息传递后在传递");
                 Thread.Sleep(100);
