@@ -347,11 +347,12 @@ namespace Com.Zenvelin.Net
                         readWriteEventArg = null;
                     }
 
+                    // The args of the last accepted client may still have a receive pending, so their
+                    // buffer is left alone.
                     if (listenEventArgs != null)
                     {
                         listenEventArgs.Completed -= IO_Completed;
                         listenEventArgs.UserToken = null;
-                        listenEventArgs.SetBuffer(null, 0, 0);
                         listenEventArgs = null;
                     }
 

@@ -102,7 +102,9 @@ namespace Com.Zenvelin.AppInteraction.Interaction.Net
                 Log.Debug("Ini:");
                 //设置文件传输的信息处理
                 processThread = new Thread(this.Process);
-                processThread.SetApartmentState(ApartmentState.STA);
+                // apartments are Windows's
+                if (OperatingSystem.IsWindows())
+                    processThread.SetApartmentState(ApartmentState.STA);
 
                 processThread.IsBackground = true;
                 processThread.Start();

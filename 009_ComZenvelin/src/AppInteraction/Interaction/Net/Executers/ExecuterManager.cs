@@ -96,7 +96,15 @@ namespace Com.Zenvelin.AppInteraction.Interaction.Net.Executers
                 // Scans every type in this assembly. The first class that implements IExecute and
                 // carries a ClassAttribute with this number is used; if two classes share a
                 // number, which one is picked depends on type order.
-                pluginInterfaceTypes = imageAssembly.GetTypes();
+                try
+                {
+                    pluginInterfaceTypes = imageAssembly.GetTypes();
+                }
+                catch (ReflectionTypeLoadException e)
+                {
+                    // a type that cannot load (its base's assembly is missing) hides no executer
+                    pluginInterfaceTypes = Array.FindAll(e.Types, t => t != null);
+                }
 
                 foreach (Type nextInterfaceType in pluginInterfaceTypes)
                 {

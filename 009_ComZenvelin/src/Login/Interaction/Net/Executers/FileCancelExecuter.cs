@@ -39,12 +39,12 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
                 var request = JsonConvert.DeserializeObject<FileTransResponse>(Encoding.UTF8.GetString(mainMsg.Body));
                 Log.Debug("取消文件传输:" + request.RequestId);
                 FileUtil.DelectDir(Path.Combine(Constants.TcpTempFileDirPath, request.RequestId.ToString()), true);
-                FileTransportRecorder.Instance.DeleteFile(request.RequestId);
                 if (ExecuteDoneEvent != null)
                 {
                     mainMsg.Body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new FileTransResponse { RequestId = request.RequestId, ResultCode = 0 }));
                     ExecuteDoneEvent(session, mainMsg.GetMsgStructBytes());
                 }
+                FileTransportRecorder.Instance.DeleteFile(request.RequestId);
             }
             catch (Exception exception)
             {
