@@ -5,8 +5,10 @@ namespace Com.Zenvelin.MQTTInteraction.Model
 {
     /// <summary>
     /// The command of an MQTT message. It is written as its number; a name is read too.
-    /// Cast2Screen is 2003, the number of its executer in the sign-in program; the numbers of the
-    /// others are not known from the parts.
+    /// The four phone commands the sign-in program hands to its executers by number are those
+    /// executers' numbers: Cast2Screen 2003 (the PowerPoint control), then NoticeFromScreen,
+    /// HandIn and InviteJoinClass, in the order it lists them, 2007 to 2009 (the photo
+    /// executers). The numbers of the others are not known from the parts.
     /// </summary>
     public enum MqttType
     {
@@ -25,12 +27,12 @@ namespace Com.Zenvelin.MQTTInteraction.Model
         MobileAfterClass,
         SearchDevice,
         SearchDeviceReply,
-        NoticeFromScreen,
-        HandIn,
-        InviteJoinClass,
         UserAnotherLogin,
         PPTState,
         Cast2Screen = 2003,
+        NoticeFromScreen = 2007,
+        HandIn = 2008,
+        InviteJoinClass = 2009,
 
         // the whiteboard's receiver names the page and shape commands so
         PageMsg = Page,

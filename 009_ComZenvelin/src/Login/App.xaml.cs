@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Text;
+using Com.Zenvelin.Constant;
 using System.Windows;
 using Com.Zenvelin.Login.Dictionaries;
 using Com.Zenvelin.Utils;
@@ -25,6 +27,8 @@ namespace Com.Zenvelin.Login
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
+            LogUtil.UpdateLogFolder(Path.Combine(Constants.LocalFolder, "config", "log4net.config"), Constants.BaseFolder, "LoginMain", true, true);
+            LogUtil.Log.Info("LoginMain V" + Constants.ProductVersion + " start: " + NextWindowType);
             // the name fields count GB2312 bytes
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             DispatcherUnhandledException += (s, ex) =>
