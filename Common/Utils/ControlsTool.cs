@@ -80,7 +80,7 @@ namespace Com.Zenvelin.Utils
         /// Every element of type T below obj in the visual tree, in tree order (depth first), so
         /// the parts of a list's items come in the items' order.
         /// </summary>
-        public static List<T> GetChildObjects<T>(DependencyObject obj) where T : DependencyObject
+        public static List<T> GetChildObjects<T>(this DependencyObject obj) where T : DependencyObject
         {
             var list = new List<T>();
             for (int i = 0; obj != null && i < VisualTreeHelper.GetChildrenCount(obj); i++)

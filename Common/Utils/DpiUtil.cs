@@ -76,6 +76,22 @@ namespace Com.Zenvelin.Utils
         }
 
         /// <summary>
+        /// The DPI scale of the screen a visual is on, or of the system without one (1.5 at 144 dpi).
+        /// </summary>
+        public static (double X, double Y) GetDpiScale(Visual visual)
+        {
+            if (visual != null)
+            {
+                DpiScale dpi = VisualTreeHelper.GetDpi(visual);
+                return (dpi.DpiScaleX, dpi.DpiScaleY);
+            }
+            using (Graphics graphics = Graphics.FromHwnd(IntPtr.Zero))
+            {
+                return (graphics.DpiX / 96d, graphics.DpiY / 96d);
+            }
+        }
+
+        /// <summary>
         /// Scales a window laid out for BaseSize to this screen and keeps it on the screen.
         /// </summary>
         public static void UpdateWindowSize(Window window)

@@ -347,11 +347,12 @@ namespace Com.Zenvelin.Net
                         readWriteEventArg = null;
                     }
 
+                    // The args of the last accepted client may still have a receive pending, so their
+                    // buffer is left alone.
                     if (listenEventArgs != null)
                     {
                         listenEventArgs.Completed -= IO_Completed;
                         listenEventArgs.UserToken = null;
-                        listenEventArgs.SetBuffer(null, 0, 0);
                         listenEventArgs = null;
                     }
 
@@ -417,7 +418,16 @@ namespace Com.Zenvelin.Net
         private void ProcessAccept(SocketAsyncEventArgs e)
         {
             if (e == null || e.AcceptSocket == null || e.AcceptSocket.RemoteEndPoint == null)
+            {
+                // A failed accept takes no client slot; accepting goes on unless the listening
+                // socket was closed.
+                if (e != null && e.SocketError != SocketError.OperationAborted)
+                {
+                    maxNumberAcceptedClients.Release();
+                    StartAccept(e);
+                }
                 return;
+            }
             try
             {
                 Interlocked.Increment(ref clientCount);
@@ -431,8 +441,9 @@ namespace Com.Zenvelin.Net
                 // A new GUID per connection gives each session a distinct name.
                 accessToken.Username = Guid.NewGuid().ToString();
                 accessToken.Socket = e.AcceptSocket;
-                // 开启长连接
-                accessToken.Socket.IOControl(IOControlCode.KeepAliveValues, GetKeepAliveData(), null);
+                // 开启长连接 (the keep-alive times can be set this way on Windows only)
+                if (OperatingSystem.IsWindows())
+                    accessToken.Socket.IOControl(IOControlCode.KeepAliveValues, GetKeepAliveData(), null);
                 accessToken.Socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
                 accessToken.ConnectTime = DateTime.Now;
                 accessToken.Remote = e.AcceptSocket.RemoteEndPoint;
