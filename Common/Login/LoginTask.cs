@@ -1,5 +1,9 @@
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
+using Com.Zenvelin.Utils;
 using Com.Zenvelin.NamedPipe;
 using Newtonsoft.Json;
 
@@ -38,6 +42,24 @@ namespace Com.Zenvelin.Login
         public void Init()
         {
             PipeInterfaces.Instances().Register(PipeHandler);
+        }
+
+        /// <summary>
+        /// Starts LoginMain (LoginMain.exe in the program folder) unless it runs already.
+        /// </summary>
+        public void StartLoginApp()
+        {
+            if (BasicUtil.RunningInstance("LoginMain").Length > 0)
+            {
+                return;
+            }
+            string exe = Path.Combine(Constants.LocalFolder, "LoginMain.exe");
+            if (!File.Exists(exe))
+            {
+                LogUtil.Log.Error("StartLoginApp: " + exe + " not found");
+                return;
+            }
+            Process.Start(new ProcessStartInfo(exe) { UseShellExecute = false, WorkingDirectory = Constants.LocalFolder });
         }
 
         private string PipeHandler(object sender, int type, string msgParams)

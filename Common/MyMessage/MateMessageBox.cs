@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
 
 namespace Com.Zenvelin.MyMessage
@@ -28,6 +29,26 @@ namespace Com.Zenvelin.MyMessage
                 Owner = info.Owner;
             }
             Content = Build();
+            if (info.IsSetMouseHook)
+            {
+                // The box holds the mouse, so a press anywhere on the screen reaches it first.
+                Loaded += (sender, e) => Mouse.Capture(this, CaptureMode.SubTree);
+                PreviewMouseUp += (sender, e) => Dispatcher.BeginInvoke(new System.Action(() => Mouse.Capture(this, CaptureMode.SubTree)));
+                PreviewMouseDown += OutsideMouseDown;
+            }
+        }
+
+        private void OutsideMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            Point point = e.GetPosition(this);
+            if (point.X >= 0 && point.Y >= 0 && point.X <= ActualWidth && point.Y <= ActualHeight)
+            {
+                return;
+            }
+            e.Handled = true;
+            info.MouseHookAction?.Invoke();
+            result = IsYesNo ? MessageBoxResult.No : MessageBoxResult.Cancel;
+            Close();
         }
 
         public static MessageBoxResult Show(MsgInfo info)

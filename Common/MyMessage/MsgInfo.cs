@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 
 namespace Com.Zenvelin.MyMessage
@@ -25,5 +26,12 @@ namespace Com.Zenvelin.MyMessage
         public TextAlignment TxtTextAlignment { get; set; } = TextAlignment.Center;
 
         public double TxtMaxWitth { get; set; } = 360;
+
+        /// <summary>
+        /// A press outside the box closes it (as Cancel), after MouseHookAction runs.
+        /// </summary>
+        public bool IsSetMouseHook { get; set; }
+
+        public Action MouseHookAction { get; set; }
     }
 }

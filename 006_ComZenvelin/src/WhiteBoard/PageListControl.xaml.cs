@@ -515,7 +515,7 @@ namespace Com.Zenvelin.WhiteBoard
             {
                 FirstMsg = SR.GetString("确定删除白板页？"),
                 SecMsg = SR.GetString("将永久性删除，不能撤销"),
-                Owner = this,
+                Owner = Window.GetWindow(this),
                 BtnType = (MessageBoxButton)6,
                 BIcon = MessageBoxImage.Question,
                 OkContent = SR.GetString("Delete")

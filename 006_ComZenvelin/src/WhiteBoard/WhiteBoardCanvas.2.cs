@@ -1,6 +1,7 @@
 using Com.Zenvelin.Utils;
 using Com.Zenvelin.Dot;
 using Com.Zenvelin.SharedResource;
+using Com.Zenvelin.MateFiles;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.MateFiles.Shapes;
 using Com.Zenvelin.MateFiles.Texts;
@@ -206,7 +207,7 @@ namespace Com.Zenvelin.WhiteBoard
             // target.
             while (SlideScal > slideScal)
             {
-                lock (WhiteBoardCanvas.lockObject)
+                lock (this.lockObject)
                 {
                     if (!IsPointer)
                     {

@@ -16,6 +16,7 @@ using log4net;
 using RG.WPF.Chinese;
 using RG.WPF.EventCore;
 using RG.WPF.PlainGeometry.Controls;
+using RG.WPF.PlainGeometry.Controls.Primitives;
 using RG.WPF.SolidGeometry.Constans;
 using RG.WPF.SolidGeometry.Controls;
 using RG.WPF.Toolkit.Controls;
@@ -494,11 +495,11 @@ namespace Com.Zenvelin.WhiteBoard
 					{
 						tempEraTool = (ToolManager.Tools["eraser"] as EraserTool);
 					}
-					tempEraTool.Start((IPageCanvas)this);
+					tempEraTool.Start(this);
 					this.Cursor = System.Windows.Input.Cursors.None;
 					SetEraserSizeRange(isEraserInPen: true);
 					((UIElement)inkControl).Visibility = System.Windows.Visibility.Collapsed;
-					SetAtomMouseHitTest(enable: false);
+					SetAtomMouseHitTest(false);
 					if (IsPointer)
 					{
 						System.Windows.Input.Stylus.Capture((IInputElement)this);
@@ -547,7 +548,7 @@ namespace Com.Zenvelin.WhiteBoard
 					log.Error((object)"之前这里会将橡皮擦重置导致报错：5421");
 				}
 				tempEraTool = null;
-				SetAtomMouseHitTest(enable: true);
+				SetAtomMouseHitTest(true);
 				ReleaseAllTouchCaptures();
 				System.Windows.Input.Mouse.Capture((IInputElement)null);
 				System.Windows.Input.Stylus.Capture((IInputElement)null);

@@ -693,7 +693,7 @@ namespace Com.Zenvelin.WhiteBoard
 		private void AddHanziTool(string data, Point point, bool selected = true, bool focus = true, CharacterMode mode = CharacterMode.First)
 		{
 			SelectAtom = null;
-			HanziCard atom = new HanziCard(data, this, CurPage.PagePara, point, mode, isPPT: false, default(Rect));
+			HanziCard atom = new HanziCard(data, this, CurPage.PagePara, point, mode, isJson: false, default(Rect));
 			AddIAtom(atom);
 			PushNewUro2UndoList(CreateUndoObject(atom));
 			if (selected)
@@ -711,7 +711,7 @@ namespace Com.Zenvelin.WhiteBoard
 
 		public void PPTAddHanziTool(string data, Rect rect)
 		{
-			HanziCard atom = new HanziCard(data, this, CurPage.PagePara, rect.Location, CharacterMode.First, isPPT: true, rect);
+			HanziCard atom = new HanziCard(data, this, CurPage.PagePara, rect.Location, CharacterMode.First, isJson: false, rect);
 			AddIAtom(atom);
 			atom.FirstSelected = false;
 			atom.CharacterControl.ReleaseFocus();

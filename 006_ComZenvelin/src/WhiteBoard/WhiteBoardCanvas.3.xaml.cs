@@ -444,7 +444,7 @@ namespace Com.Zenvelin.WhiteBoard
                 // again.
                 if(curFile != null)
                 {
-                    SetPropretyChanged(this, "CurSlidePage");
+                    SetPropretyChanged(this, "CurPage");
                     SlidesCount = curFile.SlidePages.Count;
                 }
             }

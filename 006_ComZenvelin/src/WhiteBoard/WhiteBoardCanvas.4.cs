@@ -26,6 +26,7 @@ using Com.Zenvelin.Plugin;
 using EventCore;
 using Msg = Com.Zenvelin.WhiteBoard.Msgs.ShapeEventData;
 using log4net;
+using Com.Zenvelin.MateFiles;
 using Com.Zenvelin.MateFiles.Shapes;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.WhiteBoard.Tools;
@@ -526,10 +527,8 @@ namespace Com.Zenvelin.WhiteBoard
         /// <param name="uro">对象</param>
         private void PushUndoList(UndoRedoObject uro)
         {
-            // Because the check is strictly greater than MaxUndoListCount, one entry is dropped
-            // only once the list already holds more than the limit, so the list settles at
-            // MaxUndoListCount + 1 entries; the oldest step is the one lost.
-            if (this.UndoList.Count > WhiteBoardCanvas.MaxUndoListCount)
+            // A full list drops its oldest step first, so it holds at most MaxUndoListCount.
+            if (this.UndoList.Count >= WhiteBoardCanvas.MaxUndoListCount)
             {
                 UndoList.RemoveAt(0);
             }

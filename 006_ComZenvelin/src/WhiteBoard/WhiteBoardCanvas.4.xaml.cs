@@ -892,9 +892,8 @@ namespace Com.Zenvelin.WhiteBoard
                 EventBus.GetInstance().AsycTriggerId(pageEventMsg);
             }
 
-            // The active index only steps back while it stays above 0, so deleting from index 1
-            // leaves it at 1 and not 0.
-            if (this.SlideIndex >= index && this.SlideIndex - 1 > 0)
+            // The active index steps back with the pages after the deleted one, down to 0.
+            if (this.SlideIndex >= index && this.SlideIndex - 1 >= 0)
             {
                 this.SlideIndex--;
             }

@@ -14,6 +14,7 @@ using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.MateFiles.Shapes;
 using Com.Zenvelin.MateFiles.Texts;
 using Com.Zenvelin.Internal;
+using PenType = Com.Zenvelin.Internal.Ink.PenType;
 using Com.Zenvelin.Interaction;
 using Com.Zenvelin.Login.Excel;
 using Com.Zenvelin.Login.Msgs;

@@ -84,7 +84,7 @@ namespace Com.Zenvelin.WhiteBoard
         /// <returns></returns>
         private MateFiles.Pages.Atom AddShape(StylusPointCollection points)
         {
-            IShapeBase shapeBase = null;
+            MateFiles.Shapes.Shape shapeBase = null;
             MateFiles.Pages.Atom iAtom = null;
 
             Com.Zenvelin.WhiteBoard.UndoRedo.UndoRedoObject uro;

@@ -289,36 +289,6 @@ namespace Com.Zenvelin.WhiteBoard
         public InkControl inkControl;
         internal LassoControl lasso;
 
-        private void InitializeComponent()
-        {
-            canvas = this;
-
-            gridCM = new ContextMenu();
-            gridCM.Loaded += GridCM_Loaded;
-            gridCM.Opened += GridCM_Opened;
-            MenuItem pasteItem = new MenuItem { Header = "粘贴" };
-            pasteItem.Click += RbPasteClick;
-            gridCM.Items.Add(pasteItem);
-            ContextMenu = gridCM;
-
-            rectangle = new Border();
-            Children.Add(rectangle);
-
-            bdCanvas = new Border();
-            Children.Add(bdCanvas);
-
-            ToolCanvas = new Canvas();
-            Children.Add(ToolCanvas);
-
-            inkControl = new InkControl();
-            inkControl.PPTModeDeviceUpEvent += inkControl_PPTModeDeviceUpEvent;
-            inkControl.StylusPluginObjectEvent += inkControl_StylusPluginObjectEvent;
-            Children.Add(inkControl);
-
-            lasso = new LassoControl();
-            Children.Add(lasso);
-        }
-
         #endregion
 
         public bool IsPPT

@@ -26,6 +26,7 @@ using Com.Zenvelin.Dot;
 using log4net;
 using Zenvelin.Extensions;
 using Zenvelin.Internal.Ink;
+using PenType = Com.Zenvelin.Internal.Ink.PenType;
 using Zenvelin.Utils;
 using RG.WPF.Chinese.Controls;
 using RG.WPF.Chinese.Helpers;

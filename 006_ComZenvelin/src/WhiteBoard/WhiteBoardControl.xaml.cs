@@ -53,8 +53,8 @@ using Com.Zenvelin.MsgCore;
 using Com.Zenvelin.Constant.Events;
 using SmartClientCommon.Network;
 using Socket.Utils;
-using Zenvelin.Internal.InkControl;
-using Zenvelin.Internal.InkConstants;
+using static Com.Zenvelin.Internal.InkControl;
+using static Com.Zenvelin.InkConstants;
 using Com.Zenvelin.WhiteBoard.Utils;
 using Com.Zenvelin.Internal.InkScene.InkCanvas;
 using Com.Zenvelin.Internal.InkScene.Constans.Old;
@@ -124,7 +124,7 @@ namespace Com.Zenvelin.WhiteBoard
         #region 常量
         private Grid contentGrid = new Grid();
         private PageListControl pageList = new PageListControl();
-        private Rectangle pageSplitLine = new Rectangle();
+        private System.Windows.Shapes.Rectangle pageSplitLine = new System.Windows.Shapes.Rectangle();
         #endregion
 
         #region 公开属性
@@ -2105,7 +2105,7 @@ namespace Com.Zenvelin.WhiteBoard
         private void BtnAddCube_Click(object sender, RoutedEventArgs e)
         {
             this.insertMore.IsChecked = false;
-            this.boardCanvas.AddCube(default(System.Windows.Rect), true, false);
+            this.boardCanvas.AddCube();
             GernerMethod.SendDotModel(DotOperaType.ADD_SOLIDGEOMETRY, 1);
         }
 

@@ -15,9 +15,9 @@ namespace RG.WPF.PlainGeometry.Controls
             Type = PlainGeometryType.Polygon;
         }
 
-        public PlainPolygon(List<Point> points) : this()
+        public PlainPolygon(Point[] points) : this()
         {
-            AddPoints(points?.ToArray());
+            AddPoints(points);
         }
 
         /// <summary>

@@ -19,5 +19,7 @@ namespace Com.Zenvelin.Utils.NativeBean
     {
         IgnoreResize = 0x0001,
         IgnoreMove = 0x0002,
+        SWP_NOSIZE = IgnoreResize,
+        SWP_NOMOVE = IgnoreMove,
     }
 }

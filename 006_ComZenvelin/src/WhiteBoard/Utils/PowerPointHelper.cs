@@ -1,4 +1,5 @@
 using Com.Zenvelin.Utils;
+using Com.Zenvelin.Utils.NativeBean;
 using System;
 using System.Diagnostics;
 using System.Linq;

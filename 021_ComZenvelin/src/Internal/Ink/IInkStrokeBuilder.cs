@@ -173,5 +173,26 @@ namespace Com.Zenvelin.Internal.Ink
         /// Not recognised.
         /// </summary>
         NoneShape,
+        // The names the whiteboard's shape switch uses (WhiteBoardCanvas.5.xaml.cs). The
+        // recogniser tells isosceles triangles from the others, not acute from obtuse: the
+        // whiteboard inserts every triangle alike, so its two names cover the two kinds.
+        AcuteTriangle = Triangle,
+        ObtuseTriangle = IsoscelesTriangle,
+        RightIsoscelesTriangle = IsoscelesRightTriangle,
+        Rhombus = Diamond,
+        IrRegularQuadrilateral = Quadrilateral,
+        TrapeZium = Trapezoid,
+        IrRegularTrapezium = IsoscelesTrapezoid,
+        RectangularParallelogram = Rectangle,
+        IrRegularPentagon = Pentagon,
+        IrRegularHexagon = Hexagon,
+        RegularHeptagon = RegularHeptagonal,
+        IrRegularHeptagon = Heptagonal,
+        RegularOctagon = RegularOctagonal,
+        IrRegularOctagon = Octagonal,
+        RegularNonagon = RegularEnneagon,
+        IrRegularNonagon = Enneagon,
+        RegularDecagon = RegularDecagonal,
+        IrRegularDecagon = Decagonal,
     }
 }

@@ -1,6 +1,7 @@
 using Com.Zenvelin.AiApi;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.Extensions;
+using Com.Zenvelin.MateFiles;
 using Com.Zenvelin.MateFiles.Attributes;
 using Com.Zenvelin.MateFiles.Pages;
 using Com.Zenvelin.MateFiles.Shapes;
@@ -17,7 +18,7 @@ using RG.WPF.English.Controls;
 using RG.WPF.Letter.Controls;
 using RG.WPF.Letter.Model;
 using RG.WPF.Toolkit.Commands;
-using RG.WPF.Toolkit.Controls.LetterTextBox;
+using static RG.WPF.Toolkit.Controls.LetterTextBox;
 using RG.WPF.Toolkit.Manipulation.Utils;
 using System;
 using System.Collections.Generic;
@@ -29,7 +30,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using static Com.Zenvelin.WhiteBoard.Models.ClassToolHwStyle;
 
 namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
 {

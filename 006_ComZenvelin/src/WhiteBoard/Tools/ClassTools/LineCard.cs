@@ -1,5 +1,6 @@
 using RG.WPF.PlainGeometry.Controls;
 using RG.WPF.PlainGeometry.Model;
+using LineSegment = RG.WPF.PlainGeometry.Controls.LineSegment;
 using Com.Zenvelin.MateFiles.Pages;
 using System.Collections.Generic;
 using System.Windows;

@@ -34,6 +34,15 @@ namespace Com.Zenvelin.Utils
         }
 
         /// <summary>
+        /// The current local time as text for log lines, in format (by default
+        /// "yyyy-MM-dd HH:mm:ss.fff").
+        /// </summary>
+        public static string GetCurTime(string format)
+        {
+            return DateTime.Now.ToString(format ?? "yyyy-MM-dd HH:mm:ss.fff");
+        }
+
+        /// <summary>
         /// The IPv4 addresses of the network interfaces that are up, loopback left out.
         /// </summary>
         public static List<string> GetIP()
