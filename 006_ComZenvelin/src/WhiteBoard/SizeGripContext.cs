@@ -76,7 +76,8 @@ namespace Com.Zenvelin.WhiteBoard
         public void OnSelectionChanged()
         {
             IAtom selected = OwnerCanvas?.SelectAtom;
-            if (selected == null || selected is BasePlainGeometryCard)
+            // An atom hidden while it is edited (the text tool) gets no frame either.
+            if (selected == null || selected is BasePlainGeometryCard || selected.Visibility != Visibility.Visible)
             {
                 Hide();
                 return;
@@ -189,7 +190,7 @@ namespace Com.Zenvelin.WhiteBoard
 
         private void OnRendering(object sender, EventArgs e)
         {
-            if (OwnerCanvas == null || OwnerCanvas.SelectAtom != atom)
+            if (OwnerCanvas == null || OwnerCanvas.SelectAtom != atom || atom.Visibility != Visibility.Visible)
             {
                 OnSelectionChanged();
                 return;

@@ -26,6 +26,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools
         // the move in progress
         private Point moveFrom;
         private List<IAtom> beforeMove;
+        private bool moved;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -61,14 +62,15 @@ namespace Com.Zenvelin.WhiteBoard.Tools
         }
 
         /// <summary>
-        /// With a kept loop a press inside it is left to the LassoControl (false) and a press
-        /// outside drops the loop and is consumed (true). Otherwise the press starts a new loop.
+        /// With a kept loop a press inside it or on its popup is left to the LassoControl (false)
+        /// and a press elsewhere drops the loop and is consumed (true). Otherwise the press starts
+        /// a new loop.
         /// </summary>
         public override bool MouseDown(Point pt, bool isDouble = false)
         {
             if (IsKeep)
             {
-                if (Outline != null && Outline.FillContains(pt))
+                if (IsPopupMouseOver() || (Outline != null && Outline.FillContains(pt)))
                 {
                     return false;
                 }
@@ -167,6 +169,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools
                 return;
             }
             moveFrom = pt;
+            moved = false;
             beforeMove = selected.Select(a => a.Clone() as IAtom).ToList();
         }
 
@@ -178,6 +181,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools
             }
             Vector move = pt - moveFrom;
             moveFrom = pt;
+            moved = true;
             Vector onPage = OwnerCanvas.CurPage.PagePara.MatrixInvert.Transform(move);
             foreach (IAtom atom in selected)
             {
@@ -196,8 +200,9 @@ namespace Com.Zenvelin.WhiteBoard.Tools
 
         internal void EndMove()
         {
-            if (beforeMove == null)
+            if (beforeMove == null || !moved)
             {
+                beforeMove = null;
                 return;
             }
             var items = new List<EraserAtom>();

@@ -139,6 +139,8 @@ namespace Com.Zenvelin.WhiteBoard.Tools
                 OwnerCanvas.OperaAtom(atom, ActionType.update);
             }
             atom.InvalidateVisual();
+            // The text is shown again, and with it its selection frame.
+            OwnerCanvas.RefleshSeletion();
         }
 
         private static void SetText(IAtom atom, string str)
