@@ -12,6 +12,8 @@ namespace Com.Zenvelin.Component.TipWindows
     /// </summary>
     public class TipWindow : Window
     {
+        private static readonly System.Collections.Generic.List<TipWindow> tips = new System.Collections.Generic.List<TipWindow>();
+
         private TipWindow(string message)
         {
             WindowStyle = WindowStyle.None;
@@ -53,15 +55,29 @@ namespace Com.Zenvelin.Component.TipWindows
                     tip.Left = area.Left + (area.Width - tip.ActualWidth) / 2 + loacationX;
                     tip.Top = area.Top + (area.Height - tip.ActualHeight) / 2 + loacationY;
                 };
+                tips.Add(tip);
+                tip.Closed += (s, e) => tips.Remove(tip);
                 tip.Show();
                 DispatcherTimer timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(Math.Max(1, sec)) };
                 timer.Tick += (s, e) =>
                 {
                     timer.Stop();
-                    tip.Close();
+                    if (tips.Contains(tip))
+                    {
+                        tip.Close();
+                    }
                 };
                 timer.Start();
             }));
+        }
+
+        /// <summary>
+        /// Closes the tips still showing.
+        /// </summary>
+        public static void CloseMsg()
+        {
+            Dispatcher dispatcher = Application.Current?.Dispatcher;
+            dispatcher?.BeginInvoke(new Action(() => Array.ForEach(tips.ToArray(), tip => tip.Close())));
         }
     }
 }

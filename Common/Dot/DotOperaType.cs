@@ -99,6 +99,8 @@ namespace Com.Zenvelin.Dot
         USER_WHITEBOARD_PEN_DRAW,
         WhiteBoardMouseDownMove,
         WhiteboardCloud,
+        右键菜单_文件列表,
+        文件选中操作_编辑,
     }
 
     public enum DotAction

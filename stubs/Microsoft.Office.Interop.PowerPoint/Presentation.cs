@@ -1,6 +1,6 @@
 // Stands in for Microsoft.Office.Interop.PowerPoint.Presentation, Slides, Slide and Shape
 // (PowerPoint's automation interface): an open presentation, its slides in order and a shape on
-// a slide. The host names the file and adds the slides.
+// a slide. The host names the file and adds the slides; the stand-in holds no slide content.
 namespace Microsoft.Office.Interop.PowerPoint
 {
     using System.Collections.Generic;
@@ -19,6 +19,20 @@ namespace Microsoft.Office.Interop.PowerPoint
         public void Save()
         {
         }
+
+        /// <summary>
+        /// Closes the presentation; it leaves PowerPoint's open presentations.
+        /// </summary>
+        public void Close()
+        {
+            Application?.Presentations.Items.Remove(this);
+            if (Application?.ActivePresentation == this)
+            {
+                Application.ActivePresentation = null;
+            }
+        }
+
+        public Application Application { get; internal set; }
     }
 
     public class Slides
@@ -38,6 +52,14 @@ namespace Microsoft.Office.Interop.PowerPoint
             Items.Add(slide);
             slide.SlideIndex = Items.Count;
         }
+
+        /// <summary>
+        /// The slide at index, 1 for the first.
+        /// </summary>
+        public Slide this[int index]
+        {
+            get { return Items[index - 1]; }
+        }
     }
 
     public class Slide
@@ -45,6 +67,14 @@ namespace Microsoft.Office.Interop.PowerPoint
         public Application Application { get; set; }
 
         public int SlideIndex { get; internal set; }
+
+        /// <summary>
+        /// Writes the slide as a picture of scaleWidth by scaleHeight in the filter's format
+        /// ("png"); the stand-in holds no slide content to draw, so no file is written.
+        /// </summary>
+        public void Export(string fileName, string filterName, int scaleWidth, int scaleHeight)
+        {
+        }
     }
 
     public class Shape

@@ -1,10 +1,8 @@
-using Com.Zenvelin.Cloud.Plugins.Enums;
 using Com.Zenvelin.Cloud.ViewModels;
 using Com.Zenvelin.Cloud.Windows;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
 using Com.Zenvelin.Event;
-using Com.Zenvelin.Serializing;
 using Com.Zenvelin.SQLite.Bll;
 using EventCore;
 using System;

@@ -1,5 +1,4 @@
 using Com.Zenvelin.Cloud.ViewModels;
-using Com.Zenvelin.Cloud.WebInteraction.API;
 using Com.Zenvelin.Web.Model;
 using EventCore;
 using log4net;

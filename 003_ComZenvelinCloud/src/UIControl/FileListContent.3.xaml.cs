@@ -1,11 +1,9 @@
-using Com.Zenvelin.Cloud.AuxiliaryTools;
 using Com.Zenvelin.Cloud.Dictionaries;
 using Com.Zenvelin.Cloud.ViewModels;
 using Com.Zenvelin.Cloud.WebInteraction;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.Extensions;
 using Com.Zenvelin.MyMessage;
-using Com.Zenvelin.SQLite.Model;
 using Com.Zenvelin.Utils;
 using Com.Zenvelin.Web.Model;
 using log4net;

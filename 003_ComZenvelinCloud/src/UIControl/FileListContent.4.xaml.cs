@@ -12,37 +12,23 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;
 using log4net;
-using Com.Zenvelin.Api;
 using Com.Zenvelin.Cloud.ViewModels;
 using Com.Zenvelin.Cloud.WebInteraction;
 using Com.Zenvelin.Utils;
-using SQLite.Net;
-using SQLite.Net.Attributes;
-using SQLite.Net.Interop;
-using Com.Zenvelin.SQLiteInterface.Protocol.Application;
-using Com.Zenvelin.SQLiteInterface;
-using Com.Zenvelin.SQLiteInterface.Model;
-using Com.Zenvelin.SQLiteInterface.Protocol.Management;
-using SQLite.Net.Async;
 using Com.Zenvelin.Cloud.Dictionaries;
 using Com.Zenvelin.Cloud.Windows;
 using Com.Zenvelin.Web;
 using Com.Zenvelin.Web.Model;
-using Com.Zenvelin.Cloud.WebInteraction.Models;
-using RG.WPF.Toolkit.Themes;
 
 using System.Windows.Media.Animation;
 
-using Com.Zenvelin.PPTAgency;
 using RG.WPF.Toolkit.Controls;
 
 
-using Com.Zenvelin.Cloud.CloudConfig;
 using Com.Zenvelin.Constant;
 using Newtonsoft.Json;
 using System.Windows.Threading;
 using Com.Zenvelin.Dot;
-using Com.Zenvelin.Dot.DotDicLoad;
 using Com.Zenvelin.MyMessage;
 
 namespace Com.Zenvelin.Cloud.UIControl

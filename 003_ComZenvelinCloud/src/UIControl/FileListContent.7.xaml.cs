@@ -1,16 +1,10 @@
-using Com.Zenvelin.Cloud.Common;
 using Com.Zenvelin.Cloud.Dictionaries;
-using Com.Zenvelin.Cloud.Enums;
-using Com.Zenvelin.Cloud.Language;
-using Com.Zenvelin.Cloud.Models;
 using Com.Zenvelin.Cloud.RequestMsg;
 using Com.Zenvelin.Cloud.ViewModels;
 using Com.Zenvelin.Cloud.WebInteraction;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
-using Com.Zenvelin.Dot.Enums;
 using Com.Zenvelin.Extensions;
-using Com.Zenvelin.Language;
 using Com.Zenvelin.NamedPipe;
 using Com.Zenvelin.Utils;
 using log4net;

@@ -3,20 +3,14 @@ using System.Collections.Generic;
 using System.Windows.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using Com.Zenvelin.Component.FileEdit;
-using Pagination;
 using Com.Zenvelin.Cloud.ViewModels;
 using Com.Zenvelin.Cloud.WebInteraction;
 using Com.Zenvelin.Cloud.Windows;
 using Com.Zenvelin.MsgCore;
 using Com.Zenvelin.MyMessage;
-using Com.Zenvelin.Cloud.Model;
-using Com.Zenvelin.Cloud.Resources;
 using Com.Zenvelin.Cloud.Dictionaries;
-using System.Windows.Input.Ext;
 using Com.Zenvelin.Extensions;
 using Com.Zenvelin.Utils;
-using System.Windows.Media.Ext;
 using Com.Zenvelin.Web.Model;
 using System.IO;
 using System.Windows.Interop;
@@ -32,18 +26,18 @@ namespace Com.Zenvelin.Cloud.UIControl
 
         /// <summary>
         /// Handles both drop kinds: local files from the shell are uploaded, and a dragged
-        /// CloudFileModel is moved into the folder that is this control's DataContext. Exceptions
+        /// CloudFileModel is moved into the folder it is dropped on. Exceptions
         /// thrown while dispatching are swallowed here.
         /// </summary>
         private void FileListContentDrop(object sender, DragEventArgs e)
         {
             try
             {
-                CloudFileModel moveParentModel = this.DataContext as CloudFileModel;
+                CloudFileModel moveParentModel = (e.OriginalSource as FrameworkElement)?.DataContext is CloudFileModel target && target.IsDir ? target : null;
                 var dataObject = e.Data;
-                // A shell drop only uploads when IsEmpty is true; otherwise the drop falls through
-                // to the CloudFileModel check.
-                if (dataObject.GetDataPresent(DataFormats.FileDrop) && true == IsEmpty)
+                // A shell drop uploads; a drag from this list also carries its files for other
+                // programs, so it falls through to the CloudFileModel check.
+                if (dataObject.GetDataPresent(DataFormats.FileDrop) && !dataObject.GetDataPresent("CloudFileModel"))
                 {
                     object file = dataObject.GetData(DataFormats.FileDrop);
                     CloudFileModel parentModel = null;
@@ -60,14 +54,14 @@ namespace Com.Zenvelin.Cloud.UIControl
                         }
                         else
                         {
-                            // With no folder DataContext, parentModel is always null here, so the
-                            // upload goes to the root branch selected by the third flag.
+                            // Dropped beside the folders, parentModel is null here, so the
+                            // upload goes to the folder on show, selected by the third flag.
                             WaitingBox.Show(this, "上传中...", null, null, null);
                             this.UploadInit((string[])file, false, true, parentModel, true);
                             WaitingBox.CloseMsg(false);
-                            if (null != senderModel)
+                            if (null != parentModel)
                             {
-                                senderModel.IsHover = false;
+                                parentModel.IsHover = false;
                             }
                         }
                     }));

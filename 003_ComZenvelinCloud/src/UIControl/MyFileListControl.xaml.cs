@@ -16,18 +16,14 @@ using Com.Zenvelin.Cloud.ViewModels;
 using Com.Zenvelin.Plugin;
 using Microsoft.Win32;
 using System.Windows.Interop;
-using Com.Zenvelin.Cloud.Models;
 using Com.Zenvelin.Cloud.Events;
-using Com.Zenvelin.Plugin.UIControl;
 using Com.Zenvelin.Constant;
-using Com.Zenvelin.Component.PPT;
 using RG.WPF.Toolkit.Controls;
 using Com.Zenvelin.Cloud.RequestMsg;
 using Newtonsoft.Json;
 using Com.Zenvelin.NamedPipe;
 using Com.Zenvelin.Utils;
 using System.Diagnostics;
-using Com.Zenvelin.Cloud.WebEntity;
 using EventCore;
 
 namespace Com.Zenvelin.Cloud.UIControl

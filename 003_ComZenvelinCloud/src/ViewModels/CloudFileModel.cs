@@ -17,6 +17,7 @@ namespace Com.Zenvelin.Cloud.ViewModels
     {
         None=-1,
         Cloud,//显示云端标记
+        Not = Cloud,//仅在云端，本地没有
         Normal,//无标记
         UpLoad,
         UpLoading,

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Zenvelin.Utils;
 using Newtonsoft.Json;
 using log4net;
 using Com.Zenvelin.Extensions;

@@ -1,0 +1,11 @@
+using Com.Zenvelin.Web.Model;
+
+namespace Com.Zenvelin.Cloud.WebInteraction
+{
+    /// <summary>
+    /// The answer to a rename: Content is the file's address under its new name.
+    /// </summary>
+    public class UrlResult : ResultBase<string>
+    {
+    }
+}
