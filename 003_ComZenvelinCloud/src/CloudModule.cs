@@ -168,6 +168,8 @@ namespace Com.Zenvelin.Cloud
             UserModel user = (string.IsNullOrWhiteSpace(data.EventParams) ? null : JsonConvert.DeserializeObject<UserModel>(data.EventParams)) ?? UserModel.Empty;
             if (!CloudGlobal.CloudUserModel.IsEmpty() && CloudGlobal.CloudUserModel.Id != user.Id)
             {
+                // no list of the old user is asked for while the page is cleared
+                CloudGlobal.CloudUserModel = UserModel.Empty;
                 content.LoginOut();
             }
             CloudGlobal.CloudUserModel = user;

@@ -83,7 +83,7 @@ namespace Com.Zenvelin.Cloud.UIControl
                         }
                     });
                     // Local cleanup runs only after the server confirms the delete; on failure the
-                    // server message is shown and nothing local changes.
+                    // files come back into the list and the server message is shown.
                     DeleteLocalFile(deleteList);
                     ShowFileType(cbxFileType.SelectedIndex);
                     // An empty model list marks the whole cloud as empty for the rest of the
@@ -95,6 +95,11 @@ namespace Com.Zenvelin.Cloud.UIControl
                 }
                 else
                 {
+                    lock (deleteFiles)
+                    {
+                        deleteFiles.RemoveAll(x => deleteList.Exists(d => d.Id == x.Id));
+                    }
+                    ReflesUI();
                     MateMessageBox.Show(responseResult.Message, "", MessageBoxButton.OK);
                 }
             }, null);
@@ -295,14 +300,15 @@ namespace Com.Zenvelin.Cloud.UIControl
                         {
                             file.HasSync = HasSync.DownLoad;
                         }
-                        if (downLoadFiles.Count > 0)
+                        if (downLoadFiles.Contains(file))
                         {
                             // Moves the failed file to the end of the list so the loop picks up a
                             // different queued file next instead of retrying the same one at once.
-                            downLoadFiles.Swap(0, downLoadFiles.Count - 1);
+                            downLoadFiles.Swap(downLoadFiles.IndexOf(file), downLoadFiles.Count - 1);
                         }
 
                         log.Info("文件下载失败：" + responseResult.Code + responseResult.Message);
+                        Thread.Sleep(1000);
                     }
                     else
                     {

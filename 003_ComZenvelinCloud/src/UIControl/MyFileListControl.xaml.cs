@@ -166,18 +166,22 @@ namespace Com.Zenvelin.Cloud.UIControl
                 this.isInit = true;
                 BasicUtil.SetThreads(fileListContent.GetAllModel);
                 fileListContent.InitTimer();
-                // Events and crumbs are registered only once per sign-in; LoginOut sets
+                // Events are registered only once per sign-in (the crumbs once); LoginOut sets
                 // isUnsetEvent back to true so the next Init registers them again, and skipping
-                // that reset would leave the panel without crumbs or event handlers.
+                // that reset would leave the panel without event handlers.
                 if (isUnsetEvent)
                 {
-                    // The root crumb is a synthetic folder with ParentId -1; its width is the
-                    // toolbar width minus a fixed 260 and the file-type combo width, e.g. 900 -
-                    // 260 - 120 = 520.
-                    fileListContent.CrumbPaths.Add(new Crumb() { Address = "我的课件", BindingData = new CloudFileModel() { ParentId = -1, Name = "我的课件", IsDir = true, HasSync = HasSync.Normal }, Width = fileListContent.gridTool.ActualWidth - 260 - fileListContent.cbxFileType.ActualWidth });
-                    // The second crumb has no BindingData and starts hidden; code that reads
-                    // BindingData from the selected crumb must expect null here.
-                    fileListContent.CrumbPaths.Add(new Crumb() { Address = "...", BindingData = null, IsVisibility = false, Width = fileListContent.gridTool.ActualWidth - 260 - fileListContent.cbxFileType.ActualWidth });//文件面板属于隐藏，用于代替Path上个list路径上的文件夹名，在点击单个文件夹和重命名时出现
+                    // After a sign-out the two crumbs are still there (LoginOut goes back to the root).
+                    if (fileListContent.CrumbPaths.Count == 0)
+                    {
+                        // The root crumb is a synthetic folder with ParentId -1; its width is the
+                        // toolbar width minus a fixed 260 and the file-type combo width, e.g. 900 -
+                        // 260 - 120 = 520.
+                        fileListContent.CrumbPaths.Add(new Crumb() { Address = "我的课件", BindingData = new CloudFileModel() { ParentId = -1, Name = "我的课件", IsDir = true, HasSync = HasSync.Normal }, Width = fileListContent.gridTool.ActualWidth - 260 - fileListContent.cbxFileType.ActualWidth });
+                        // The second crumb has no BindingData and starts hidden; code that reads
+                        // BindingData from the selected crumb must expect null here.
+                        fileListContent.CrumbPaths.Add(new Crumb() { Address = "...", BindingData = null, IsVisibility = false, Width = fileListContent.gridTool.ActualWidth - 260 - fileListContent.cbxFileType.ActualWidth });//文件面板属于隐藏，用于代替Path上个list路径上的文件夹名，在点击单个文件夹和重命名时出现
+                    }
                     EventBus.GetInstance().Register<UploadSuccessEventData>(fileListContent.UploadSuccessEvent);
                     EventBus.GetInstance().Register((long)EventTypes.EVENT_CLOUD_FILE_SHOW, fileListContent.GoToMyResource);//课件云窗口可见事件
                     EventBus.GetInstance().Register((long)EventTypes.EVENT_CLOUD_UPLOAD_PPT, fileListContent.UploadPPTSaveToCloud);//上传PPT到课件云 
@@ -384,8 +388,9 @@ namespace Com.Zenvelin.Cloud.UIControl
             EventBus.GetInstance().UnRegister<DownloadSuccessEventData>(fileListContent.DownloadSuccessEvent);//下载事件注销
             EventBus.GetInstance().UnRegister((long)EventTypes.EVENT_CLOUD_FILE_SHOW, fileListContent.GoToMyResource);//课件云窗口可见事件注销
             EventBus.GetInstance().UnRegister((long)EventTypes.EVENT_CLOUD_UPLOAD_PPT, fileListContent.UploadPPTSaveToCloud);//上传PPT到课件云 
-            // Resetting this flag lets the next Init register the crumbs and events again after
-            // they were unregistered above.
+            EventBus.GetInstance().UnRegister((long)MsgCore.ModuleEventTrigger.DownloadCompleted, fileListContent.PPTDownloadFileHandler);
+            // Resetting this flag lets the next Init register the events again after they were
+            // unregistered above; the crumbs stay, back at the root.
             isUnsetEvent = true;
             DataLayer.CloudIsLoaded = false;
             // Dispose must run before fileListContent.LoginOut so the timers stop before the list

@@ -371,7 +371,7 @@ namespace Com.Zenvelin.Cloud.UIControl
                             // already synced.
                             if (File.Exists(wpsFile.ActualPath) && wpsFile.Md5 == sqlFile.Md5)
                             {
-                                if (wpsFile.HasSync != HasSync.DownLoad || wpsFile.HasSync != HasSync.DownLoading)
+                                if (wpsFile.HasSync != HasSync.DownLoad && wpsFile.HasSync != HasSync.DownLoading)
                                 {
                                     wpsFile.HasSync = HasSync.Normal;
                                 }
