@@ -51,14 +51,6 @@ namespace Com.Zenvelin.Utils
         }
 
         /// <summary>
-        /// The time as the server writes it: milliseconds since 1970-01-01 UTC.
-        /// </summary>
-        public static long ConvertDateTimeToLong(DateTime time)
-        {
-            return new DateTimeOffset(time).ToUnixTimeMilliseconds();
-        }
-
-        /// <summary>
         /// A started timer that runs action on a pool thread every interval ms, or once when
         /// autoReset is false.
         /// </summary>
