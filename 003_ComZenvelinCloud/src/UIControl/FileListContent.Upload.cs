@@ -34,7 +34,13 @@ namespace Com.Zenvelin.Cloud.UIControl
         /// <param name="isScrollHome">scroll the list to the top, where the new items are</param>
         public void UploadInit(string[] files, bool isShowTip, bool isCurrentFolder, CloudFileModel parentModel, bool isScrollHome = false)
         {
-            parentModel = parentModel ?? RunOnUI(() => CrumbPaths[breadPath.SelectedIndex].BindingData as CloudFileModel);
+            parentModel = parentModel ?? RunOnUI(() => CrumbPaths.ElementAtOrDefault(breadPath.SelectedIndex)?.BindingData as CloudFileModel);
+            if (parentModel == null)
+            {
+                // no folder is on show yet (not signed in)
+                log.Info("UploadInit: 没有目标文件夹");
+                return;
+            }
             int count = 0;
             foreach (string path in files)
             {
@@ -272,7 +278,7 @@ namespace Com.Zenvelin.Cloud.UIControl
                 File_OnChanged(this, new FileSystemEventArgs(WatcherChangeTypes.Changed, Path.GetDirectoryName(path), Path.GetFileName(path)));
                 return;
             }
-            UploadInit(new[] { path }, true, breadPath.SelectedIndex == 0, CrumbPaths[0].BindingData as CloudFileModel);
+            UploadInit(new[] { path }, true, breadPath.SelectedIndex == 0, CrumbPaths.FirstOrDefault()?.BindingData as CloudFileModel);
         }
 
         /// <summary>
@@ -283,7 +289,7 @@ namespace Com.Zenvelin.Cloud.UIControl
         /// <param name="isCurrentFolder">parentModel is the folder on show</param>
         public CloudFileModel CreateDirInit(string name, bool isRename, bool isCurrentFolder, CloudFileModel parentModel)
         {
-            parentModel = parentModel ?? RunOnUI(() => CrumbPaths[0].BindingData as CloudFileModel);
+            parentModel = parentModel ?? RunOnUI(() => CrumbPaths.FirstOrDefault()?.BindingData as CloudFileModel);
             CloudFileModel model = new CloudFileModel
             {
                 Name = name,

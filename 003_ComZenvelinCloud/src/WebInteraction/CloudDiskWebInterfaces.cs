@@ -72,7 +72,7 @@ namespace Com.Zenvelin.Cloud.WebInteraction
             {
                 dict.Add("lastModifiedTime", lastCheckTime);
             }
-            ResultBase<List<CloudFileInfo>> result = await Post<ResultBase<List<CloudFileInfo>>>("/service-file/userFile/list", dict);
+            ResultBase<List<CloudFileInfo>> result = await Post<ResultBase<List<CloudFileInfo>>>("/service-file/userFile/list", dict).ConfigureAwait(false);
             return Convert(result, new CloudFileCollection((result.Content ?? new List<CloudFileInfo>()).Select(f => f.ToModel())));
         }
 
@@ -92,13 +92,13 @@ namespace Com.Zenvelin.Cloud.WebInteraction
         /// </summary>
         public async Task<ResultBase<CloudFileModel>> UserFileMoveTo(long id, long parentId)
         {
-            ResultBase<CloudFileInfo> result = await Post<ResultBase<CloudFileInfo>>("/service-file/userFile/move", new Dictionary<string, object> { { "id", id }, { "parentId", parentId } });
+            ResultBase<CloudFileInfo> result = await Post<ResultBase<CloudFileInfo>>("/service-file/userFile/move", new Dictionary<string, object> { { "id", id }, { "parentId", parentId } }).ConfigureAwait(false);
             return Convert(result, result.Content?.ToModel());
         }
 
         public async Task<ResultBase<CloudFileModel>> CreateDir(string name, long parentId)
         {
-            ResultBase<CloudFileInfo> result = await Post<ResultBase<CloudFileInfo>>("/service-file/userFile/createDir", new Dictionary<string, object> { { "name", name }, { "parentId", parentId } });
+            ResultBase<CloudFileInfo> result = await Post<ResultBase<CloudFileInfo>>("/service-file/userFile/createDir", new Dictionary<string, object> { { "name", name }, { "parentId", parentId } }).ConfigureAwait(false);
             return Convert(result, result.Content?.ToModel());
         }
 
@@ -116,7 +116,7 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                 ResultBase<FileInitModel> init = await Post<ResultBase<FileInitModel>>("/service-file/userFile/upload/init", new Dictionary<string, object>
                 {
                     { "fileName", model.Name }, { "md5", model.Md5 }, { "size", info.Length }, { "parentId", parentId }
-                });
+                }).ConfigureAwait(false);
                 if (!init.Success || init.Content == null)
                 {
                     return Convert<FileInitModel, CloudFileModel>(init, null);
@@ -144,16 +144,16 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                 {
                     parts = await Task.WhenAll(upload.Chunks.Select(async chunk =>
                     {
-                        await slots.WaitAsync();
+                        await slots.WaitAsync().ConfigureAwait(false);
                         try
                         {
-                            return await UploadPart(chunk, model, upload);
+                            return await UploadPart(chunk, model, upload).ConfigureAwait(false);
                         }
                         finally
                         {
                             slots.Release();
                         }
-                    }));
+                    })).ConfigureAwait(false);
                 }
                 ResultBase<string> failed = parts.FirstOrDefault(p => !p.Success);
                 if (failed != null)
@@ -164,7 +164,7 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                 {
                     { "uploadId", upload.UploadId }, { "uploadKey", upload.UploadKey }, { "fileName", model.Name },
                     { "md5", model.Md5 }, { "parentId", parentId }, { "tags", upload.Tags.OrderBy(t => t.partNumber).ToList() }
-                });
+                }).ConfigureAwait(false);
                 return Convert(done, done.Content?.ToModel());
             }
             catch (Exception ex)
@@ -191,9 +191,9 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                     { new StringContent(chunk.Md5), "md5" },
                     { new StreamContent(stream), "file", chunk.FileName },
                 };
-                HttpResponseMessage response = await MainClient.PostAsync("/service-file/userFile/upload/part", content);
+                HttpResponseMessage response = await MainClient.PostAsync("/service-file/userFile/upload/part", content).ConfigureAwait(false);
                 ResultBase<string> result = response.IsSuccessStatusCode
-                    ? JsonConvert.DeserializeObject<ResultBase<string>>(await response.Content.ReadAsStringAsync())
+                    ? JsonConvert.DeserializeObject<ResultBase<string>>(await response.Content.ReadAsStringAsync().ConfigureAwait(false))
                     : new ResultBase<string> { Code = (int)response.StatusCode, Message = (int)response.StatusCode + ":" + response.ReasonPhrase };
                 if (result.Success)
                 {
@@ -285,16 +285,16 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                 {
                     statuses = await Task.WhenAll(download.Chunks.Select(async chunk =>
                     {
-                        await slots.WaitAsync();
+                        await slots.WaitAsync().ConfigureAwait(false);
                         try
                         {
-                            return await DownloadRange(url, chunk, fileModel);
+                            return await DownloadRange(url, chunk, fileModel).ConfigureAwait(false);
                         }
                         finally
                         {
                             slots.Release();
                         }
-                    }));
+                    })).ConfigureAwait(false);
                 }
                 if (statuses.Any(s => s != HttpStatusCode.PartialContent && s != HttpStatusCode.OK))
                 {
@@ -330,13 +330,13 @@ namespace Com.Zenvelin.Cloud.WebInteraction
             long start = (chunk.PartNumber - 1) * chunk.PartSize;
             HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, url);
             request.Headers.Range = new RangeHeaderValue(start, start + chunk.ReadLength - 1);
-            using (HttpResponseMessage response = await MainClient.SendAsync(request))
+            using (HttpResponseMessage response = await MainClient.SendAsync(request).ConfigureAwait(false))
             {
                 if (response.IsSuccessStatusCode)
                 {
                     using (FileStream part = new FileStream(chunk.FileName, FileMode.Create, FileAccess.Write))
                     {
-                        await response.Content.CopyToAsync(part);
+                        await response.Content.CopyToAsync(part).ConfigureAwait(false);
                     }
                     if (fileModel != null)
                     {
@@ -362,20 +362,20 @@ namespace Com.Zenvelin.Cloud.WebInteraction
                 {
                     return new ResultBase<string> { Success = true };
                 }
-                ResultBase<HttpContent> response = await GetAsync(url.Replace(TokenQuery, ""));
+                ResultBase<HttpContent> response = await GetAsync(url.Replace(TokenQuery, "")).ConfigureAwait(false);
                 if (!response.IsSuccessStatusCode)
                 {
                     return new ResultBase<string> { Code = response.Code, Message = response.Message };
                 }
                 if (response.Content.Headers.ContentType?.MediaType == "application/json")
                 {
-                    ResultBase<string> answer = JsonConvert.DeserializeObject<ResultBase<string>>(await response.Content.ReadAsStringAsync());
+                    ResultBase<string> answer = JsonConvert.DeserializeObject<ResultBase<string>>(await response.Content.ReadAsStringAsync().ConfigureAwait(false));
                     return new ResultBase<string> { Code = answer?.Code ?? 0, Message = answer?.Message };
                 }
                 FileUtil.CreateDirectory(Path.GetDirectoryName(path));
                 using (FileStream file = new FileStream(path, FileMode.Create, FileAccess.Write))
                 {
-                    await response.Content.CopyToAsync(file);
+                    await response.Content.CopyToAsync(file).ConfigureAwait(false);
                 }
                 return new ResultBase<string> { Success = true };
             }
@@ -390,7 +390,7 @@ namespace Com.Zenvelin.Cloud.WebInteraction
         {
             try
             {
-                return await PostUrlMetod<T>(url, dict);
+                return await PostUrlMetod<T>(url, dict).ConfigureAwait(false);
             }
             catch (Exception ex)
             {
