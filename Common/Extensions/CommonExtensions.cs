@@ -16,19 +16,6 @@ namespace Com.Zenvelin.Extensions
     /// </summary>
     public static class CommonExtensions
     {
-        /// <summary>
-        /// Writes the value (or a format with arguments) to the console, for tracing.
-        /// </summary>
-        public static void WriteToConsoleLine(this object value)
-        {
-            Console.WriteLine(value);
-        }
-
-        public static void WriteToConsoleLine(this object value, string format, params object[] args)
-        {
-            Console.WriteLine(format, args);
-        }
-
         public static Point Center(this Rect rect)
         {
             return new Point(rect.X + rect.Width / 2, rect.Y + rect.Height / 2);

@@ -40,6 +40,23 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         public PpWindowState WindowState { get; set; } = PpWindowState.ppWindowNormal;
 
+        /// <summary>
+        /// The title of PowerPoint's window, which the host sets.
+        /// </summary>
+        public string Caption { get; set; } = "PowerPoint";
+
+        /// <summary>
+        /// Ends PowerPoint: its presentations close.
+        /// </summary>
+        public void Quit()
+        {
+            foreach (Presentation pres in new System.Collections.Generic.List<Presentation>(System.Linq.Enumerable.Cast<Presentation>(Presentations)))
+            {
+                pres.Close();
+            }
+            ActivePresentation = null;
+        }
+
         public event EApplication_AfterPresentationOpenEventHandler AfterPresentationOpen;
 
         public event EApplication_AfterNewPresentationEventHandler AfterNewPresentation;

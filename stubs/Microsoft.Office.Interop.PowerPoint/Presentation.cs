@@ -34,6 +34,17 @@ namespace Microsoft.Office.Interop.PowerPoint
         }
 
         /// <summary>
+        /// Opens the file ("path::password::" opens a protected one).
+        /// </summary>
+        public Presentation Open(string FileName, MsoTriState ReadOnly, MsoTriState Untitled, MsoTriState WithWindow)
+        {
+            int password = FileName.IndexOf("::");
+            Presentation pres = Make(password < 0 ? FileName : FileName.Substring(0, password));
+            application.OnAfterPresentationOpen(pres);
+            return pres;
+        }
+
+        /// <summary>
         /// A new empty presentation, named as PowerPoint names them ("Presentation1", ...).
         /// </summary>
         public Presentation Add()
