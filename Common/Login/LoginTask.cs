@@ -40,6 +40,15 @@ namespace Com.Zenvelin.Login
             PipeInterfaces.Instances().Register(PipeHandler);
         }
 
+        /// <summary>
+        /// Asks LoginMain for the sign-in: it answers with the token and the user when someone is
+        /// signed in, else it shows its login window.
+        /// </summary>
+        public void GetLoginInfo()
+        {
+            PipeInterfaces.Instances().SendLogin(null);
+        }
+
         private string PipeHandler(object sender, int type, string msgParams)
         {
             switch ((PipeMsgType)(type & ~(int)PipeMsgType.EXIT))

@@ -58,15 +58,21 @@ namespace Com.Zenvelin.Utils
 
         /// <summary>
         /// A started timer that runs action on a pool thread every interval ms, or once when
-        /// autoReset is false.
+        /// autoReset is false; with isUserInvoke, on the dispatcher of the thread that set it.
         /// </summary>
-        public static System.Timers.Timer SetTimers(Action action, double interval, bool autoReset = true)
+        public static System.Timers.Timer SetTimers(Action action, double interval, bool autoReset = true, bool isUserInvoke = false)
         {
+            Dispatcher dispatcher = isUserInvoke ? Dispatcher.CurrentDispatcher : null;
             System.Timers.Timer timer = new System.Timers.Timer(interval) { AutoReset = autoReset };
             timer.Elapsed += (sender, e) =>
             {
                 try
                 {
+                    if (dispatcher != null)
+                    {
+                        dispatcher.BeginInvoke(action);
+                        return;
+                    }
                     action();
                 }
                 catch (Exception ex)
