@@ -1,15 +1,9 @@
-using Com.Zenvelin.Bean;
 using Com.Zenvelin.Class.ExtensionServiceLibrary;
 using Com.Zenvelin.Cloud.ViewModels;
-using Com.Zenvelin.Cloud.ViewModels.Request;
-using Com.Zenvelin.Interaction;
 using Com.Zenvelin.MyMessage;
 using Com.Zenvelin.NamedPipe;
 using Com.Zenvelin.VelriVan.Windows;
-using Com.Zenvelin.StudyBar;
 using Com.Zenvelin.Utils;
-using Zenvelin.Cloud.Entity;
-using Zenvelin.Utils;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -20,10 +14,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using Constant = Com.Zenvelin.Constant;
-using DataBase = Com.Zenvelin.VelriVan.Data.NoteDataBase;
-using LibDataBase = Com.Zenvelin.VelriVan.Data.LibDataBase;
-using NoteDataBase = Com.Zenvelin.VelriVan.Data.NoteDataBase;
-using CourseDB = Com.Zenvelin.VelriVan.Data.CourseDB;
 using LogUtil = Com.Zenvelin.Utils.LogUtil;
 using Newtonsoft.Json;
 
@@ -132,7 +122,8 @@ namespace Com.Zenvelin.VelriVan
         private void Win_Loaded(object sender, RoutedEventArgs e) {
             MainWindow = win;
             // Crash restart and recovery are registered only after the loading window has loaded.
-            ApplicationCrashRecovery.RegisterApplicationRestart("重启信息", CrashRecoveryApi.RestartFlags.NONE);
+            // The restarted program gets the restart marker, which Startup.IsRestart looks for.
+            ApplicationCrashRecovery.RegisterApplicationRestart(((int)Constant.StartType.RESTART).ToString(), CrashRecoveryApi.RestartFlags.NONE);
             ApplicationCrashRecovery.RegisterApplicationRecoveryCallback();
             ApplicationCrashRecovery.OnApplicationCrashed += ApplicationCrashRecovery_OnApplicationCrashed;
         }

@@ -1,9 +1,7 @@
-using Com.Zenvelin.Cloud.Model;
 using Com.Zenvelin.Cloud.UIControl;
 using Com.Zenvelin.DataModel;
 using Com.Zenvelin.MyMessage;
 using Com.Zenvelin.Plugin;
-using Com.Zenvelin.VelriVan.Config;
 using Com.Zenvelin.VelriVan.Windows;
 using EventCore;
 using System;

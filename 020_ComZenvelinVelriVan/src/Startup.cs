@@ -34,8 +34,8 @@ namespace Com.Zenvelin.VelriVan
                     // Without a restart marker, an instance that is already running is either
                     // killed or used to relaunch from its own path.
                     Process lastProcess = BasicUtil.RunningInstance();
-                    KillClosingProcess(lastProcess);
                     OtherStartPathHandle(lastProcess, args);
+                    KillClosingProcess(lastProcess);
                 }
 
                 InstanceApplication application = new InstanceApplication();

@@ -1,21 +1,13 @@
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
 using Com.Zenvelin.Extensions;
-using Com.Zenvelin.Language;
 using Com.Zenvelin.Login.Msgs;
-using Com.Zenvelin.Login.Progress;
 using Com.Zenvelin.Login.Tasks;
 using Com.Zenvelin.Mate.Windows;
 using Com.Zenvelin.MsgCore;
 using Com.Zenvelin.NamedPipe;
-using Com.Zenvelin.ResourceCenter;
 using Com.Zenvelin.VelriVan.DataCenter;
-using Com.Zenvelin.VelriVan.LiveModule;
-using Com.Zenvelin.VelriVan.LiveModule.Live;
-using Com.Zenvelin.VelriVan.LiveModule.Models;
-using Com.Zenvelin.VelriVan.LiveModule.Msgs;
 using Com.Zenvelin.VelriVan.TaskCenter;
-using Com.Zenvelin.VelriVan.Tips;
 using Com.Zenvelin.VelriVan.WebInteraction;
 using Com.Zenvelin.SC.Network.RDEP;
 using Com.Zenvelin.Utils;
@@ -131,6 +123,7 @@ namespace Com.Zenvelin.VelriVan.MessageCenter
                 {
                     ModuleMsgTask.Instances().SendToken(token);
                     GlobalProperty.Instance.Token = token;
+                    WebInterfaces.Instances().SetSevice(Constants.BaseUrl);
                     WebInterfaces.Instances().SetToken(token);
                     MsgInterfaces.Pwd = token;
                     PipeInterfaces.Instances().CheckVersion();
@@ -306,9 +299,9 @@ namespace Com.Zenvelin.VelriVan.MessageCenter
                 Application.Current.Dispatcher.BeginInvoke(new Action(Exit));
                 return;
             }
-            Window win = GlobalConfig.GetParams("StartLoading", null) as Window;
-            if (win != null)
-                win.Close();
+            // Closing the loading window alone is refused while the main window or the whiteboard
+            // is shown; ending the application closes every window.
+            Application.Current.Shutdown();
         }
 
         /// <summary>
@@ -383,8 +376,7 @@ namespace Com.Zenvelin.VelriVan.MessageCenter
             if (winMain != null)//插件界面
                 winMain.Close();
 
-            // UserInfo is cleared before it is sent, so the modules receive an empty string as the
-            // user.
+            // UserInfo is cleared before it is sent, so the modules receive the empty user (Id -1).
             GlobalProperty.Instance.UserInfo = null;
             GlobalProperty.Instance.Token = "";
             MsgInterfaces.Pwd = "";
@@ -477,20 +469,6 @@ namespace Com.Zenvelin.VelriVan.MessageCenter
                 case PipeMsgType.OpenResource://打开资源
                     OnOpenResource(msgParams);
                     break;
-                case PipeMsgType.CloseAboutWindow://关闭关于
-                    Application.Current.Dispatcher.BeginInvoke(new Action(() =>
-                    {
-                        System.Threading.Tasks.Task.Delay(100);
-                        foreach (Window win in Application.Current.Windows)
-                        {
-                            if (win.GetType().FullName == "Com.Zenvelin.Mate.Windows.ShowWindows")
-                            {
-                                win.Close();
-                                break;
-                            }
-                        }
-                    }));
-                    break;
                 case PipeMsgType.SetUserConfig:
                     SetUserConfig(msgParams);
                     break;
@@ -500,6 +478,9 @@ namespace Com.Zenvelin.VelriVan.MessageCenter
                 case PipeMsgType.SetWinMinimized:
                     SetWinMinimized(msgParams);
                     break;
+                // The about window is LoginMain's (VersionCheckTask asks it for one); this program
+                // has none to close, and the whiteboard is not it.
+                case PipeMsgType.CloseAboutWindow://关闭关于
                 case PipeMsgType.WindowActivated:
                 default:
                     break;

@@ -5,22 +5,11 @@ using Com.Zenvelin.NamedPipe;
 using Com.Zenvelin.Plugin;
 using Com.Zenvelin.VelriVan.DataCenter;
 using Com.Zenvelin.VelriVan.ViewModels;
-using Com.Zenvelin.VelriVan.Views;
-using Com.Zenvelin.RGClassStudent.Mesting;
-using Com.Zenvelin.RGClassStudent.Windows;
 using Com.Zenvelin.SC.Network;
-using Com.Zenvelin.SC.Network.client;
 using Com.Zenvelin.SC.Network.RDEP;
 using Com.Zenvelin.Utils;
-using Com.Zenvelin.Utils.MessageBox;
 using EventCore;
-using LoginMain;
-using MC.FileService.VersionInfo;
-using MC.UI.MeetingRoom.Operation;
 using Newtonsoft.Json;
-using RDToast;
-using ServiceCenterLogin;
-using SharedMethod;
 using System;
 using System.CodeDom.Compiler;
 using System.Reflection;
@@ -131,7 +120,8 @@ namespace Com.Zenvelin.VelriVan.Windows
 							obj = contentModule2;
 						}
 					}
-					if (obj != null)
+					// A cloud module cannot be shown without a token: only a native one is taken.
+					if (obj != null && this.nativeView.Items.Contains(obj))
 					{
 						this.nativeView.SelectedItem = obj;
 						return;

@@ -11,21 +11,15 @@ using Com.Zenvelin.VelriVan.DataCenter;
 using Com.Zenvelin.VelriVan.EventCenter;
 using Com.Zenvelin.VelriVan.MessageCenter;
 using Com.Zenvelin.VelriVan.TaskCenter;
-using Com.Zenvelin.VelriVan.Tool;
-using Com.Zenvelin.VelriVan.Windows.TeachingAssistant.Task;
 
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.NamedPipe;
 using Com.Zenvelin.Plugin;
 using Com.Zenvelin.Utils;
 using Com.Zenvelin.MsgCore;
-using Com.Zenvelin.ImageMate;
 using Com.Zenvelin.Cloud.Event;
 using Newtonsoft.Json;
-using Com.Zenvelin.Cloud.ClassMate;
-using Com.Zenvelin.Cloud.Task;
 using Com.Zenvelin.Login;
-using Zenvelin.Task;
 using Com.Zenvelin.Mate.Windows;
 using System.ComponentModel;
 using System.Threading.Tasks;
@@ -60,7 +54,10 @@ namespace Com.Zenvelin.VelriVan.Windows
             {
                 if (mate == null)
                 {
-                    return mate = GlobalConfig.GetParams("MateWindow", null) as ShowWindows;
+                    mate = GlobalConfig.GetParams("MateWindow", null) as ShowWindows;
+                    // Window_Closed forgets the whiteboard once it is closed.
+                    if (mate != null) mate.Closed += Window_Closed;
+                    return mate;
                 }
                 return mate;
             }
@@ -459,10 +456,6 @@ namespace Com.Zenvelin.VelriVan.Windows
                 EventBus.GetInstance().UnRegister<LoginEventData>(LoginEventHandler);
                 EventBus.GetInstance().Register<LoginEventData>(LoginEventHandler);
                 LoginTask.GetLoginTaskInt().GetLoginInfo();
-                Task.Delay(5000).ContinueWith((t) =>
-                {
-                    EventBus.GetInstance().UnRegister<LoginEventData>(LoginEventHandler);
-                });
                 return;
             }
 
@@ -590,6 +583,9 @@ namespace Com.Zenvelin.VelriVan.Windows
             ModuleMsgTask.Instances().Init();
             TaskManager.Instances().AddTask(ModuleMsgTask.Instances());
             LoginTask.GetLoginTaskInt().Init();
+            // Connects to LoginMain once every handler is in place, and asks it for the sign-in.
+            PipeInterfaces.Instances().Start("LoginMainPipe", false);
+            PipeInterfaces.Instances().SendToken("");
         }
 
         /// <summary>
@@ -752,7 +748,7 @@ namespace Com.Zenvelin.VelriVan.Windows
                         if (GlobalConfig.IsScreen == false)
                         {
                             //资源窗体是从屏幕标注打开的，显示主窗体白板选项选中状态
-                            Dispatcher.Invoke(() => { winOpen.MainSelectIndex = this.mainWindow.mudulesView.SelectedIndex; });
+                            Dispatcher.Invoke(() => { winOpen.MainSelectIndex = this.mainWindow?.mudulesView.SelectedIndex ?? -1; });
                         }
                         break;
                     //关闭资源窗体
@@ -764,9 +760,10 @@ namespace Com.Zenvelin.VelriVan.Windows
                             if (GlobalConfig.IsScreen == false)
                             {
                                 //资源窗体是从屏幕标注打开的
-                                this.mainWindow.RefleshContent(winOpen.MainSelectIndex);
+                                this.mainWindow?.RefleshContent(winOpen.MainSelectIndex);
                                 winOpen.MainSelectIndex = -1;
                             }
+                            winOpen = null;
                         }
                         break;
                     //默认打开为我的资源窗体
