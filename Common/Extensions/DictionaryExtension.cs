@@ -8,9 +8,10 @@ namespace Com.Zenvelin.Extensions
         /// The value under key, or defaultValue when there is none (also when the dictionary is
         /// null, as a message without params deserialises to).
         /// </summary>
-        public static TValue GetValue<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key, TValue defaultValue = default)
+        public static TValue GetValue<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key, TValue defaultValue = default)
         {
-            return dictionary != null && dictionary.TryGetValue(key, out TValue value) ? value : defaultValue;
+            TValue value;
+            return dictionary != null && key != null && dictionary.TryGetValue(key, out value) ? value : defaultValue;
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stands in for Microsoft.Office.Interop.PowerPoint.Application, its events and PpWindowState
 // (PowerPoint's automation interface): the running PowerPoint as the add-in sees it. The host opens
-// presentations through Presentations; what happens to them raises the events.
+// presentations through Presentations; what happens to them raises the events. Caption is the
+// window's title, which the host sets.
 namespace Microsoft.Office.Interop.PowerPoint
 {
     public delegate void EApplication_AfterPresentationOpenEventHandler(Presentation Pres);
@@ -33,6 +34,8 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         public Presentation ActivePresentation { get; set; }
 
+        public string Caption { get; set; }
+
         /// <summary>
         /// The document window in front; a window's Activate puts it there.
         /// </summary>
@@ -57,6 +60,15 @@ namespace Microsoft.Office.Interop.PowerPoint
         /// </summary>
         public void Activate()
         {
+        }
+
+        /// <summary>
+        /// Ends PowerPoint: its presentations close.
+        /// </summary>
+        public void Quit()
+        {
+            Presentations.Clear();
+            ActivePresentation = null;
         }
 
         internal void OnAfterPresentationOpen(Presentation pres) => AfterPresentationOpen?.Invoke(pres);
