@@ -51,14 +51,6 @@ namespace Com.Zenvelin.Utils
         }
 
         /// <summary>
-        /// The time as the server writes it: milliseconds since 1970-01-01 UTC.
-        /// </summary>
-        public static long ConvertDateTimeToLong(DateTime time)
-        {
-            return new DateTimeOffset(time).ToUnixTimeMilliseconds();
-        }
-
-        /// <summary>
         /// Now as milliseconds since 1970-01-01 UTC.
         /// </summary>
         public static long GetTickTimes()
@@ -111,6 +103,14 @@ namespace Com.Zenvelin.Utils
             };
             timer.Start();
             return timer;
+        }
+
+        /// <summary>
+        /// The time as the service writes times: milliseconds since 1970-01-01 UTC.
+        /// </summary>
+        public static long ConvertDateTimeToLong(DateTime time)
+        {
+            return new DateTimeOffset(time).ToUnixTimeMilliseconds();
         }
 
         /// <summary>
