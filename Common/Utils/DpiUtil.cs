@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
 using System.Windows;
+using System.Windows.Media;
+using Point = System.Windows.Point;
 using Size = System.Windows.Size;
 
 namespace Com.Zenvelin.Utils
@@ -49,12 +51,43 @@ namespace Com.Zenvelin.Utils
         /// <summary>
         /// The screen against BaseSize, per axis (2560×1440 gives 1.333 on both).
         /// </summary>
-        public static Size ScalSize
+        public static SizeF ScalSize
         {
             get
             {
                 SizeF screen = ScreenSize;
-                return new Size(screen.Width / BaseSize.Width, screen.Height / BaseSize.Height);
+                return new SizeF(screen.Width / BaseSize.Width, screen.Height / BaseSize.Height);
+            }
+        }
+
+        /// <summary>
+        /// Device-independent units per screen pixel for the screen the element is shown on
+        /// (0.8 at 125 %); (1, 1) when it is not shown.
+        /// </summary>
+        public static Point GetScalingFactor(Visual visual)
+        {
+            PresentationSource source = visual == null ? null : PresentationSource.FromVisual(visual);
+            if (source?.CompositionTarget == null)
+            {
+                return new Point(1, 1);
+            }
+            Matrix fromDevice = source.CompositionTarget.TransformFromDevice;
+            return new Point(fromDevice.M11, fromDevice.M22);
+        }
+
+        /// <summary>
+        /// The DPI scale of the screen a visual is on, or of the system without one (1.5 at 144 dpi).
+        /// </summary>
+        public static (double X, double Y) GetDpiScale(Visual visual)
+        {
+            if (visual != null)
+            {
+                DpiScale dpi = VisualTreeHelper.GetDpi(visual);
+                return (dpi.DpiScaleX, dpi.DpiScaleY);
+            }
+            using (Graphics graphics = Graphics.FromHwnd(IntPtr.Zero))
+            {
+                return (graphics.DpiX / 96d, graphics.DpiY / 96d);
             }
         }
 
@@ -63,7 +96,7 @@ namespace Com.Zenvelin.Utils
         /// </summary>
         public static void UpdateWindowSize(Window window)
         {
-            Size scale = ScalSize;
+            SizeF scale = ScalSize;
             if (!double.IsNaN(window.Width))
             {
                 window.Width = window.Width * scale.Width;

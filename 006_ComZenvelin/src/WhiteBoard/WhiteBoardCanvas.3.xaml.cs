@@ -1,3 +1,5 @@
+using Com.Zenvelin.Utils;
+using Com.Zenvelin.Dot;
 using Com.Zenvelin.Component.TipWindows;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.Dot.Extensions;
@@ -8,7 +10,6 @@ using Com.Zenvelin.Plugin;
 using Com.Zenvelin.Tools;
 using Com.Zenvelin.WhiteBoard.Enums;
 using Com.Zenvelin.WhiteBoard.Msgs;
-using Com.Zenvelin.WhiteBoard.Shapes;
 using Com.Zenvelin.WhiteBoard.Tools;
 using Com.Zenvelin.WhiteBoard.Tools.ClassTools;
 using Com.Zenvelin.WhiteBoard.Tools.ClassTools.Erasors;

@@ -1,5 +1,6 @@
 namespace Com.Zenvelin.WhiteBoard
 {
+    using Com.Zenvelin.Dot;
     using global::Zenvelin.Internal.Ink.Utils;
     using Com.Zenvelin.WhiteBoard.Msgs;
     using Com.Zenvelin.Utils;
@@ -20,6 +21,7 @@ namespace Com.Zenvelin.WhiteBoard
     using Com.Zenvelin.MateFiles;
     using static System.Windows.Input.StylusPointCollection;
     using Com.Zenvelin.Internal.Ink;
+    using ShapeType = Com.Zenvelin.Internal.Ink.ShapeType;
     using Com.Zenvelin.WhiteBoard.UndoRedo;
     using Com.Zenvelin.Constant;
     using Com.Zenvelin.Internal.Event;
