@@ -15,7 +15,7 @@ namespace Com.Zenvelin.Login
     /// </summary>
     public enum ViewControlMenu
     {
-        LoginByPassword = 1,
+        LoginByPassword = 4,
     }
 
     /// <summary>
@@ -31,7 +31,7 @@ namespace Com.Zenvelin.Login
         /// <summary>
         /// The signed-in page.
         /// </summary>
-        public const int ScreencastAndDotInit = 3;
+        public const int ScreencastAndDotInit = 1;
     }
 
     /// <summary>

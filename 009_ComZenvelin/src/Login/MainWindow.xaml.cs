@@ -429,6 +429,7 @@ namespace Com.Zenvelin.Login
                         Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
                             this.Opacity = 1;
+                            viewModel.CurControl = viewModel.RegisterMemory;
                             Show();
                             // Going through Minimized to Normal restores a minimized window and
                             // brings it to the front.

@@ -151,7 +151,8 @@ namespace Com.Zenvelin.Login.UserControls
         private void ResetRegisterView()
         {
             this.regView.Reset();
-            this.ViewModel.CurControl = this.ViewModel.RegisterMemory;
+            if (this.ViewModel.IsRegister)
+                this.ViewModel.CurControl = this.ViewModel.RegisterMemory;
             this.txtUserName.Text = this.regView.Code = string.Empty;
         }
 

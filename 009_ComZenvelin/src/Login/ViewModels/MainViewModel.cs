@@ -237,7 +237,7 @@ namespace Com.Zenvelin.Login.ViewModels
             {
                 // This reads the field rather than the property so the check does not create the
                 // window.
-                return openResourceQrCodeWindow != null && openResourceQrCodeWindow.LoginWindow.IsVisible;
+                return openResourceQrCodeWindow != null && openResourceQrCodeWindow.IsLoginWindowExist && openResourceQrCodeWindow.LoginWindow.IsVisible;
             }
         }
 
@@ -409,7 +409,7 @@ namespace Com.Zenvelin.Login.ViewModels
         }
 
         /// <summary>
-        /// 当前显示那个Control，1 登录，2 注册输入手机，3 注册输入密码
+        /// 当前显示那个Control，0 启动，1 已登录，2 注册，3 忘记密码，4 登录
         /// </summary>
         public int CurControl
         {
@@ -1700,6 +1700,7 @@ namespace Com.Zenvelin.Login.ViewModels
             if (userData.User != UserModel.Empty)
             {
                 this.InitInterfaces(TokenModel.Token);
+                CurControl = Operate.ScreencastAndDotInit;
                 var existModel = System.Linq.Enumerable.FirstOrDefault(LoginViewModel.Global.LoginPhone, x => x.Phone == userData.User.Phone);
                 if (existModel == null)
                 {

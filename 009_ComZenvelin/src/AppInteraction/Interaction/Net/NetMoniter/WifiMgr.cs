@@ -329,9 +329,7 @@ namespace Com.Zenvelin.AppInteraction.Interaction.Net.NetMoniter
                 for (int i = 0; i < DwNumrerOfItems; i++)
                 {
                     int availarleNetworkSzie = Marshal.SizeOf(typeof(WLAN_AVAILABLE_NETWORK));
-                    // ToInt32 truncates the address, so this pointer arithmetic holds only in a
-                    // 32-bit process.
-                    IntPtr availarleNetworkPtr = new IntPtr(ppAvailarleNetworkList.ToInt32() + i * availarleNetworkSzie + 8);
+                    IntPtr availarleNetworkPtr = new IntPtr(ppAvailarleNetworkList.ToInt64() + i * availarleNetworkSzie + 8);
 
                     WlanAvailarleNetwork[i] = (WLAN_AVAILABLE_NETWORK)Marshal.PtrToStructure(availarleNetworkPtr, typeof(WLAN_AVAILABLE_NETWORK));
                 }
@@ -353,9 +351,8 @@ namespace Com.Zenvelin.AppInteraction.Interaction.Net.NetMoniter
                 for (int index = 0; index < DwNumrerOfItems; ++index)
                 {
                     // Each interface entry takes 532 bytes: a 16-byte GUID, 512 bytes for the
-                    // 256-char description, and a 4-byte state. ToInt32 limits this to 32-bit
-                    // processes as well.
-                    IntPtr p = new IntPtr(pList.ToInt32() + (index * 532) + 8);
+                    // 256-char description, and a 4-byte state.
+                    IntPtr p = new IntPtr(pList.ToInt64() + (index * 532) + 8);
                     WLAN_INTERFACE_INFO wii = new WLAN_INTERFACE_INFO();
                     wii = (WLAN_INTERFACE_INFO)Marshal.PtrToStructure(p, typeof(WLAN_INTERFACE_INFO));
                     InterfaceInfo[index] = wii;

@@ -1,0 +1,23 @@
+using System;
+using System.Windows;
+using System.Windows.Data;
+
+namespace Com.Zenvelin.Login.Converters
+{
+    /// <summary>
+    /// Visible when the value's text equals the parameter (a page number of
+    /// MainViewModel.CurControl, or True/False), collapsed otherwise.
+    /// </summary>
+    public class ValueVisConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return Equals(value?.ToString(), parameter as string) ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return null;
+        }
+    }
+}
