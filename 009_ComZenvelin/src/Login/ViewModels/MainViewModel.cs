@@ -409,7 +409,7 @@ namespace Com.Zenvelin.Login.ViewModels
         }
 
         /// <summary>
-        /// 当前显示那个Control，0 启动，1 已登录，2 注册，3 忘记密码，4 登录
+        /// 当前显示那个Control，0 启动，1 已登录，2 注册，3 忘记密码，4 登录，6 扫码登录，7 验证码登录
         /// </summary>
         public int CurControl
         {
