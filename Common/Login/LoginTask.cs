@@ -62,6 +62,15 @@ namespace Com.Zenvelin.Login
             Process.Start(new ProcessStartInfo(exe) { UseShellExecute = false, WorkingDirectory = Constants.LocalFolder });
         }
 
+        /// <summary>
+        /// Asks LoginMain for the sign-in: it answers with the token and the user when someone is
+        /// signed in, else it shows its login window.
+        /// </summary>
+        public void GetLoginInfo()
+        {
+            PipeInterfaces.Instances().SendLogin(null);
+        }
+
         private string PipeHandler(object sender, int type, string msgParams)
         {
             switch ((PipeMsgType)(type & ~(int)PipeMsgType.EXIT))

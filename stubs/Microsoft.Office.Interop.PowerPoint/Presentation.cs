@@ -43,9 +43,32 @@ namespace Microsoft.Office.Interop.PowerPoint
             return pres;
         }
 
+        /// <summary>
+        /// Opens the file ("path::password::" opens a protected one); with WithWindow msoTrue in a
+        /// window of its own, in front, else with no window.
+        /// </summary>
+        public Presentation Open(string FileName, MsoTriState ReadOnly, MsoTriState Untitled, MsoTriState WithWindow)
+        {
+            int password = FileName.IndexOf("::");
+            string fullName = password < 0 ? FileName : FileName.Substring(0, password);
+            if (WithWindow == MsoTriState.msoTrue)
+            {
+                return Open(fullName);
+            }
+            Presentation pres = new Presentation(application) { FullName = fullName };
+            items.Add(pres);
+            application.OnAfterPresentationOpen(pres);
+            return pres;
+        }
+
         internal void Remove(Presentation pres)
         {
             items.Remove(pres);
+        }
+
+        internal void Clear()
+        {
+            items.Clear();
         }
 
         public IEnumerator GetEnumerator()
@@ -99,6 +122,10 @@ namespace Microsoft.Office.Interop.PowerPoint
         {
             Application.OnPresentationClose(this);
             Application.Presentations.Remove(this);
+            if (Application.ActivePresentation == this)
+            {
+                Application.ActivePresentation = null;
+            }
         }
     }
 
