@@ -34,5 +34,13 @@ namespace Com.Zenvelin.Extensions
             child = ControlsTool.GetChildObjects<T>(obj).Find(c => c.Name == name);
             return child != null;
         }
+
+        /// <summary>
+        /// The first descendant of type T in obj's visual tree (ControlsTool.FindVisualChild).
+        /// </summary>
+        public static T FindVisualChild<T>(this DependencyObject obj, bool includeSelf) where T : DependencyObject
+        {
+            return ControlsTool.FindVisualChild<T>(obj, includeSelf);
+        }
     }
 }

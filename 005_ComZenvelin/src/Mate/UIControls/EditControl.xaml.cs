@@ -1,13 +1,10 @@
 using EventCore;
 using log4net;
-using Com.Zenvelin.Component.Control;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.Event;
-using Com.Zenvelin.Language;
 using Com.Zenvelin.Mate.Dictionaries;
 using Com.Zenvelin.Mate.Interaction.WebInteraction.Model;
 using Com.Zenvelin.Mate.Msgs;
-using Com.Zenvelin.Mate.UserControls;
 using Com.Zenvelin.Mate.ViewModels;
 using Com.Zenvelin.Mate.WebInteraction;
 using Com.Zenvelin.MateFiles.Pages;
@@ -1369,7 +1366,7 @@ namespace Com.Zenvelin.Mate.UIControls
 
         private void BtnClose_Click(object sender, RoutedEventArgs e)
         {
-            boardControl.userHead.btnClose.InvokeIt();
+            renderCanvas.UserHead.btnClose.InvokeIt();
         }
 
         private void BtnMin_Click(object sender, RoutedEventArgs e)

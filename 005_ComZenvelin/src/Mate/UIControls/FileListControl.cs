@@ -22,7 +22,6 @@ using System.Runtime.CompilerServices;
 using Com.Zenvelin.DataModel;
 using Com.Zenvelin.Plugin;
 using Com.Zenvelin.MateFiles.FileHelpers;
-using Com.Zenvelin.Interaction;
 using Com.Zenvelin.MsgCore;
 using Com.Zenvelin.WhiteBoard;
 using System.Windows.Controls;
@@ -153,7 +152,7 @@ namespace Com.Zenvelin.Mate.UIControls
                 isInit = false;
                 UnInitTimer();
                 pageList.CbSel.IsChecked = false;
-                pageList.SetFile(null);
+                pageList.SetFile((FileContent)null);
                 EventBus.GetInstance().UnRegister(3L, SetUserHandler);
             }
         }

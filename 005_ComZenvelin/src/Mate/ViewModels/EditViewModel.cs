@@ -1,11 +1,7 @@
 using System.Windows;
-using Com.Zenvelin.Mate.Pages;
 using System.Windows.Controls;
-using Com.Zenvelin.WhiteBoard.Models;
 using Com.Zenvelin.Mate.Dictionaries;
 using Com.Zenvelin.WhiteBoard;
-using Com.Zenvelin.Mate.Helpers;
-using Com.Zenvelin.Mate.Views;
 
 namespace Com.Zenvelin.Mate.ViewModels {
     public class EditViewModel : NotifyProperty {

@@ -1,0 +1,54 @@
+using Com.Zenvelin.Constant;
+using Com.Zenvelin.Mate.Dictionaries;
+using Com.Zenvelin.MQTT.Msgs;
+using Com.Zenvelin.MQTTInteraction.Communicator;
+using Com.Zenvelin.Utils;
+using EventCore;
+using Newtonsoft.Json;
+using System;
+
+namespace Com.Zenvelin.Mate.Msgs
+{
+    /// <summary>
+    /// The whiteboard's MQTT connection, on the broadcast topic of the signed-in user: the page
+    /// and shape edits made on the user's other devices arrive here and go to the event bus as
+    /// MqttMsgEventData&lt;TextMsg&gt;, read by TextMsgConverter into PageMsg, ShapeMsg or BatchMsg.
+    /// </summary>
+    public class MqttInterfaces : MsgInterfaces<TextMsg>
+    {
+        public MqttInterfaces()
+        {
+            PushTopic = "client/broadcast/" + MateGlobal.Instance.UserInfo.Id;
+        }
+
+        /// <summary>
+        /// The running connection, started on the server and port of the token event with the
+        /// token as password. The process has one connection: while the host's own runs, this
+        /// logs that and gives null.
+        /// </summary>
+        public static new MqttInterfaces Instances()
+        {
+            MqttApp.HostName = Constants.BaseService;
+            MqttApp.HostPort = Constants.MqHostPort;
+            Pwd = MateGlobal.Instance.Token;
+            if (string.IsNullOrEmpty(ClientId))
+            {
+                ClientId = MateGlobal.Instance.UserInfo.UserName + "_" + Guid.NewGuid().ToString("N");
+            }
+            try
+            {
+                return Instances<MqttInterfaces>();
+            }
+            catch (InvalidCastException)
+            {
+                LogUtil.Log.Info("MqttInterfaces: another MQTT connection runs in this process");
+                return null;
+            }
+        }
+
+        protected override void OnMsgReceived(string topic, string payload)
+        {
+            EventBus.GetInstance().AsycTriggerAction(new MqttMsgEventData<TextMsg>(payload, new JsonConverter[] { new TextMsgConverter() }));
+        }
+    }
+}
