@@ -1,14 +1,13 @@
 using Com.Zenvelin.DataModel;
-using Com.Zenvelin.Event;
+using Com.Zenvelin.Mate.WebInteraction;
 using Com.Zenvelin.MateFiles.Pages;
-using EventCore;
 using System.Collections.ObjectModel;
 
 namespace Com.Zenvelin.Mate.Dictionaries
 {
     /// <summary>
     /// The whiteboard module's shared state: the signed-in user and token, the user's whiteboard
-    /// file and the network state (from NetChangedEventData).
+    /// file and the network state.
     /// </summary>
     public class MateGlobal : NotifyProperty
     {
@@ -62,20 +61,16 @@ namespace Com.Zenvelin.Mate.Dictionaries
 
         public bool IsUpdateWhiteBoard { get; set; }
 
-        public bool IsNetError { get; private set; }
+        /// <summary>
+        /// True while the web client's network check finds no network.
+        /// </summary>
+        public bool IsNetError
+        {
+            get { return WebInterfaces.Main.IsNetError; }
+        }
 
         private MateGlobal()
         {
-            EventBus.GetInstance().Register<NetChangedEventData>(NetChangedHandle);
-        }
-
-        private void NetChangedHandle(object sender, IEventData eventData)
-        {
-            NetChangedEventData netChanged = eventData as NetChangedEventData;
-            if (netChanged != null)
-            {
-                IsNetError = netChanged.IsError;
-            }
         }
     }
 }

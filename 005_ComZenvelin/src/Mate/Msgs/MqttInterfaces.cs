@@ -6,6 +6,7 @@ using Com.Zenvelin.Utils;
 using EventCore;
 using Newtonsoft.Json;
 using System;
+using System.ComponentModel;
 
 namespace Com.Zenvelin.Mate.Msgs
 {
@@ -13,12 +14,29 @@ namespace Com.Zenvelin.Mate.Msgs
     /// The whiteboard's MQTT connection, on the broadcast topic of the signed-in user: the page
     /// and shape edits made on the user's other devices arrive here and go to the event bus as
     /// MqttMsgEventData&lt;TextMsg&gt;, read by TextMsgConverter into PageMsg, ShapeMsg or BatchMsg.
+    /// The topic follows the user, who may arrive after the token.
     /// </summary>
     public class MqttInterfaces : MsgInterfaces<TextMsg>
     {
         public MqttInterfaces()
         {
-            PushTopic = "client/broadcast/" + MateGlobal.Instance.UserInfo.Id;
+            PushTopic = UserTopic();
+            MateGlobal.Instance.PropertyChanged += MateGlobal_PropertyChanged;
+        }
+
+        private static string UserTopic()
+        {
+            return "client/broadcast/" + MateGlobal.Instance.UserInfo.Id;
+        }
+
+        private void MateGlobal_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "UserInfo" && PushTopic != UserTopic())
+            {
+                Unsubscribe(PushTopic);
+                PushTopic = UserTopic();
+                Subscribe(PushTopic, 1);
+            }
         }
 
         /// <summary>

@@ -105,6 +105,8 @@ namespace Com.Zenvelin.Mate.UIControls
         public EditControl()
         {
             InitializeComponent();
+            Loaded += UiControl_Loaded;
+            Unloaded += UiControl_Unloaded;
             Init();
             this.InitEventBus();
 
@@ -119,8 +121,6 @@ namespace Com.Zenvelin.Mate.UIControls
         {
             if (isInit) return;
             isInit = true;
-            Loaded += UiControl_Loaded;
-            Unloaded += UiControl_Unloaded;
             this.InitCanvas();
             this.SizeChanged += EditControl_SizeChanged;
 
@@ -139,7 +139,7 @@ namespace Com.Zenvelin.Mate.UIControls
 
         private void AddImages()
         {
-            while (true)
+            while (isInit)
             {
                 if (appDownloadPics.Count <= 0)
                 {
@@ -188,7 +188,8 @@ namespace Com.Zenvelin.Mate.UIControls
         {
             if (!isInit) return;
             this.SizeChanged -= EditControl_SizeChanged;
-            isInit = true;
+            this.UnInitEvent();
+            isInit = false;
             this.editView.Dispose();
         }
 
@@ -203,9 +204,16 @@ namespace Com.Zenvelin.Mate.UIControls
             log.Info("EditControl: UiControl_Loaded");
             try
             {
+                if (!isInit)
+                {
+                    Init();
+                    this.InitEventBus();
+                }
                 this.show = Window.GetWindow(this);
+                this.show.Closed -= MainWindow_Closed;
                 this.show.Closed += MainWindow_Closed;
                 this.isShowClose = false;
+                this.IsVisibleChanged -= EditControl_IsVisibleChanged;
                 this.IsVisibleChanged += EditControl_IsVisibleChanged;
                 Altimeter a = new Altimeter();
                 this.boardControl.AddExtTool(a, true);
@@ -751,7 +759,6 @@ namespace Com.Zenvelin.Mate.UIControls
         {
             try
             {
-                if (eventData.EventSource == null) return;
                 if (eventData.EventId == BoardSlideEventId)
                 {
 
@@ -857,7 +864,7 @@ namespace Com.Zenvelin.Mate.UIControls
                                 }
                                 else if (transportState == 1)
                                 {
-                                    appTranStates.Add(appImagePaths.ToString(), transportType);//添加队列定时循环检测
+                                    lock (locker) appTranStates.Add(appImagePaths.ToString(), transportType);//添加队列定时循环检测
                                 }
 
 
@@ -883,7 +890,7 @@ namespace Com.Zenvelin.Mate.UIControls
 
         private void LoadAppImagesThread()
         {
-            while (renderCanvas.AppReceivePhotoDic != null && appTranStates != null)
+            while (renderCanvas.AppReceivePhotoDic != null && appTranStates != null && isInit)
             {
                 if (appTranStates.Count < 1)
                 {
@@ -892,15 +899,16 @@ namespace Com.Zenvelin.Mate.UIControls
                 else
                 {
                     successCheckCunt++;
-                    var loadImg = appTranStates.FirstOrDefault();
-                    if (renderCanvas.AppReceivePhotoDic.FirstOrDefault(c => loadImg.Key.Contains(c.Key.FileId)).Key != null)
+                    KeyValuePair<string, int> loadImg;
+                    lock (locker) loadImg = appTranStates.FirstOrDefault();
+                    if (Dispatcher.Invoke(() => renderCanvas.AppReceivePhotoDic.FirstOrDefault(c => loadImg.Key.Contains(c.Key.FileId)).Key) != null)
                     {
                         if (LoadAPPImage(loadImg.Key, loadImg.Value == 0))
                         {
                             timeOut = 0;
                             successCheckCunt = 0;
                             log.Debug("加载图片成功，删除成功的队列消息");
-                            appTranStates.Remove(loadImg.Key);
+                            lock (locker) appTranStates.Remove(loadImg.Key);
                         }
                         Thread.Sleep(100);
                     }
@@ -909,7 +917,7 @@ namespace Com.Zenvelin.Mate.UIControls
                         Thread.Sleep(1000);
                         if (successCheckCunt > 6)
                         {
-                            appTranStates.Remove(loadImg.Key);
+                            lock (locker) appTranStates.Remove(loadImg.Key);
                             successCheckCunt = 0;
                         }
                         log.Debug("没有存在App上传的图片Id, 等待加载占位图后，再次获取");
@@ -921,7 +929,7 @@ namespace Com.Zenvelin.Mate.UIControls
 
         private void DeleteTimeOutAppImg()
         {
-            while (renderCanvas.AppReceivePhotoDic != null)
+            while (renderCanvas.AppReceivePhotoDic != null && isInit)
             {
                 if (renderCanvas.AppReceivePhotoDic.Count < 1)
                 {
@@ -937,22 +945,37 @@ namespace Com.Zenvelin.Mate.UIControls
                 else
                 {
                     //选出sortime最小值最早时间
-                    var deleteAtom = renderCanvas.AppReceivePhotoDic.FirstOrDefault();
-                    foreach (var atom in renderCanvas.AppReceivePhotoDic)
+                    KeyValuePair<ImageMsg, Atom> deleteAtom = default(KeyValuePair<ImageMsg, Atom>);
+                    Dispatcher.Invoke(new Action(() =>
                     {
-                        if (atom.Key.sortTime < deleteAtom.Key.sortTime)
+                        deleteAtom = renderCanvas.AppReceivePhotoDic.FirstOrDefault();
+                        foreach (var atom in renderCanvas.AppReceivePhotoDic)
                         {
-                            deleteAtom = atom;
+                            if (atom.Key.sortTime < deleteAtom.Key.sortTime)
+                            {
+                                deleteAtom = atom;
+                            }
                         }
+                        if (deleteAtom.Key != null)
+                        {
+                            renderCanvas.AppReceivePhotoDic.Remove(deleteAtom.Key);         //服务器下载失败后删除字典信息
+                        }
+                    }));
+                    if (deleteAtom.Key == null)
+                    {
+                        timeOut = 0;
+                        continue;
                     }
                     log.Debug($"DeleteTimeOutAppImg: FileId:{deleteAtom.Key.FileId} FileName:{deleteAtom.Key.FileName}");
-                    renderCanvas.AppReceivePhotoDic.Remove(deleteAtom.Key);         //服务器下载失败后删除字典信息
 
 
-                    var appTransState = appTranStates.FirstOrDefault(f => f.Key.Contains(deleteAtom.Key.FileId));
-                    if (appTransState.Key != null)
+                    lock (locker)
                     {
-                        appTranStates.Remove(appTransState.Key);
+                        var appTransState = appTranStates.FirstOrDefault(f => f.Key.Contains(deleteAtom.Key.FileId));
+                        if (appTransState.Key != null)
+                        {
+                            appTranStates.Remove(appTransState.Key);
+                        }
                     }
 
 
@@ -1219,7 +1242,7 @@ namespace Com.Zenvelin.Mate.UIControls
                 return true;
             }
             PhotoMsg photoMsg = JsonConvert.DeserializeObject<PhotoMsg>(imageMsg);
-            KeyValuePair<ImageMsg, Atom> resultAtom = renderCanvas.AppReceivePhotoDic.FirstOrDefault(d => d.Key.FileId == photoMsg.FileId);
+            KeyValuePair<ImageMsg, Atom> resultAtom = Dispatcher.Invoke(() => renderCanvas.AppReceivePhotoDic.FirstOrDefault(d => d.Key.FileId == photoMsg.FileId));
 
             if (resultAtom.Value == null || resultAtom.Key == null)
             {
@@ -1312,7 +1335,7 @@ namespace Com.Zenvelin.Mate.UIControls
         {
             if (resultAtom.Value != null && resultAtom.Key != null)
             {
-                renderCanvas.AppReceivePhotoDic.Remove(resultAtom.Key);         //服务器下载失败后删除字典信息
+                Application.Current.Dispatcher.Invoke(() => renderCanvas.AppReceivePhotoDic.Remove(resultAtom.Key));         //服务器下载失败后删除字典信息
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     (resultAtom.Value.Shape as Image).IsErrorImage = true;
