@@ -1,13 +1,10 @@
 using EventCore;
 using log4net;
-using Com.Zenvelin.Component.Control;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.Event;
-using Com.Zenvelin.Language;
 using Com.Zenvelin.Mate.Dictionaries;
 using Com.Zenvelin.Mate.Interaction.WebInteraction.Model;
 using Com.Zenvelin.Mate.Msgs;
-using Com.Zenvelin.Mate.UserControls;
 using Com.Zenvelin.Mate.ViewModels;
 using Com.Zenvelin.Mate.WebInteraction;
 using Com.Zenvelin.MateFiles.Pages;
@@ -108,6 +105,8 @@ namespace Com.Zenvelin.Mate.UIControls
         public EditControl()
         {
             InitializeComponent();
+            Loaded += UiControl_Loaded;
+            Unloaded += UiControl_Unloaded;
             Init();
             this.InitEventBus();
 
@@ -122,8 +121,6 @@ namespace Com.Zenvelin.Mate.UIControls
         {
             if (isInit) return;
             isInit = true;
-            Loaded += UiControl_Loaded;
-            Unloaded += UiControl_Unloaded;
             this.InitCanvas();
             this.SizeChanged += EditControl_SizeChanged;
 
@@ -142,7 +139,7 @@ namespace Com.Zenvelin.Mate.UIControls
 
         private void AddImages()
         {
-            while (true)
+            while (isInit)
             {
                 if (appDownloadPics.Count <= 0)
                 {
@@ -191,7 +188,8 @@ namespace Com.Zenvelin.Mate.UIControls
         {
             if (!isInit) return;
             this.SizeChanged -= EditControl_SizeChanged;
-            isInit = true;
+            this.UnInitEvent();
+            isInit = false;
             this.editView.Dispose();
         }
 
@@ -206,9 +204,16 @@ namespace Com.Zenvelin.Mate.UIControls
             log.Info("EditControl: UiControl_Loaded");
             try
             {
+                if (!isInit)
+                {
+                    Init();
+                    this.InitEventBus();
+                }
                 this.show = Window.GetWindow(this);
+                this.show.Closed -= MainWindow_Closed;
                 this.show.Closed += MainWindow_Closed;
                 this.isShowClose = false;
+                this.IsVisibleChanged -= EditControl_IsVisibleChanged;
                 this.IsVisibleChanged += EditControl_IsVisibleChanged;
                 Altimeter a = new Altimeter();
                 this.boardControl.AddExtTool(a, true);
@@ -754,7 +759,6 @@ namespace Com.Zenvelin.Mate.UIControls
         {
             try
             {
-                if (eventData.EventSource == null) return;
                 if (eventData.EventId == BoardSlideEventId)
                 {
 
@@ -860,7 +864,7 @@ namespace Com.Zenvelin.Mate.UIControls
                                 }
                                 else if (transportState == 1)
                                 {
-                                    appTranStates.Add(appImagePaths.ToString(), transportType);//添加队列定时循环检测
+                                    lock (locker) appTranStates.Add(appImagePaths.ToString(), transportType);//添加队列定时循环检测
                                 }
 
 
@@ -886,7 +890,7 @@ namespace Com.Zenvelin.Mate.UIControls
 
         private void LoadAppImagesThread()
         {
-            while (renderCanvas.AppReceivePhotoDic != null && appTranStates != null)
+            while (renderCanvas.AppReceivePhotoDic != null && appTranStates != null && isInit)
             {
                 if (appTranStates.Count < 1)
                 {
@@ -895,15 +899,16 @@ namespace Com.Zenvelin.Mate.UIControls
                 else
                 {
                     successCheckCunt++;
-                    var loadImg = appTranStates.FirstOrDefault();
-                    if (renderCanvas.AppReceivePhotoDic.FirstOrDefault(c => loadImg.Key.Contains(c.Key.FileId)).Key != null)
+                    KeyValuePair<string, int> loadImg;
+                    lock (locker) loadImg = appTranStates.FirstOrDefault();
+                    if (Dispatcher.Invoke(() => renderCanvas.AppReceivePhotoDic.FirstOrDefault(c => loadImg.Key.Contains(c.Key.FileId)).Key) != null)
                     {
                         if (LoadAPPImage(loadImg.Key, loadImg.Value == 0))
                         {
                             timeOut = 0;
                             successCheckCunt = 0;
                             log.Debug("加载图片成功，删除成功的队列消息");
-                            appTranStates.Remove(loadImg.Key);
+                            lock (locker) appTranStates.Remove(loadImg.Key);
                         }
                         Thread.Sleep(100);
                     }
@@ -912,7 +917,7 @@ namespace Com.Zenvelin.Mate.UIControls
                         Thread.Sleep(1000);
                         if (successCheckCunt > 6)
                         {
-                            appTranStates.Remove(loadImg.Key);
+                            lock (locker) appTranStates.Remove(loadImg.Key);
                             successCheckCunt = 0;
                         }
                         log.Debug("没有存在App上传的图片Id, 等待加载占位图后，再次获取");
@@ -924,7 +929,7 @@ namespace Com.Zenvelin.Mate.UIControls
 
         private void DeleteTimeOutAppImg()
         {
-            while (renderCanvas.AppReceivePhotoDic != null)
+            while (renderCanvas.AppReceivePhotoDic != null && isInit)
             {
                 if (renderCanvas.AppReceivePhotoDic.Count < 1)
                 {
@@ -940,22 +945,37 @@ namespace Com.Zenvelin.Mate.UIControls
                 else
                 {
                     //选出sortime最小值最早时间
-                    var deleteAtom = renderCanvas.AppReceivePhotoDic.FirstOrDefault();
-                    foreach (var atom in renderCanvas.AppReceivePhotoDic)
+                    KeyValuePair<ImageMsg, Atom> deleteAtom = default(KeyValuePair<ImageMsg, Atom>);
+                    Dispatcher.Invoke(new Action(() =>
                     {
-                        if (atom.Key.sortTime < deleteAtom.Key.sortTime)
+                        deleteAtom = renderCanvas.AppReceivePhotoDic.FirstOrDefault();
+                        foreach (var atom in renderCanvas.AppReceivePhotoDic)
                         {
-                            deleteAtom = atom;
+                            if (atom.Key.sortTime < deleteAtom.Key.sortTime)
+                            {
+                                deleteAtom = atom;
+                            }
                         }
+                        if (deleteAtom.Key != null)
+                        {
+                            renderCanvas.AppReceivePhotoDic.Remove(deleteAtom.Key);         //服务器下载失败后删除字典信息
+                        }
+                    }));
+                    if (deleteAtom.Key == null)
+                    {
+                        timeOut = 0;
+                        continue;
                     }
                     log.Debug($"DeleteTimeOutAppImg: FileId:{deleteAtom.Key.FileId} FileName:{deleteAtom.Key.FileName}");
-                    renderCanvas.AppReceivePhotoDic.Remove(deleteAtom.Key);         //服务器下载失败后删除字典信息
 
 
-                    var appTransState = appTranStates.FirstOrDefault(f => f.Key.Contains(deleteAtom.Key.FileId));
-                    if (appTransState.Key != null)
+                    lock (locker)
                     {
-                        appTranStates.Remove(appTransState.Key);
+                        var appTransState = appTranStates.FirstOrDefault(f => f.Key.Contains(deleteAtom.Key.FileId));
+                        if (appTransState.Key != null)
+                        {
+                            appTranStates.Remove(appTransState.Key);
+                        }
                     }
 
 
@@ -1222,7 +1242,7 @@ namespace Com.Zenvelin.Mate.UIControls
                 return true;
             }
             PhotoMsg photoMsg = JsonConvert.DeserializeObject<PhotoMsg>(imageMsg);
-            KeyValuePair<ImageMsg, Atom> resultAtom = renderCanvas.AppReceivePhotoDic.FirstOrDefault(d => d.Key.FileId == photoMsg.FileId);
+            KeyValuePair<ImageMsg, Atom> resultAtom = Dispatcher.Invoke(() => renderCanvas.AppReceivePhotoDic.FirstOrDefault(d => d.Key.FileId == photoMsg.FileId));
 
             if (resultAtom.Value == null || resultAtom.Key == null)
             {
@@ -1315,7 +1335,7 @@ namespace Com.Zenvelin.Mate.UIControls
         {
             if (resultAtom.Value != null && resultAtom.Key != null)
             {
-                renderCanvas.AppReceivePhotoDic.Remove(resultAtom.Key);         //服务器下载失败后删除字典信息
+                Application.Current.Dispatcher.Invoke(() => renderCanvas.AppReceivePhotoDic.Remove(resultAtom.Key));         //服务器下载失败后删除字典信息
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     (resultAtom.Value.Shape as Image).IsErrorImage = true;
@@ -1369,7 +1389,7 @@ namespace Com.Zenvelin.Mate.UIControls
 
         private void BtnClose_Click(object sender, RoutedEventArgs e)
         {
-            boardControl.userHead.btnClose.InvokeIt();
+            renderCanvas.UserHead.btnClose.InvokeIt();
         }
 
         private void BtnMin_Click(object sender, RoutedEventArgs e)
