@@ -1,5 +1,4 @@
 using Com.Zenvelin.Constant;
-using Com.Zenvelin.MateAddin.Data;
 using Com.Zenvelin.MateAddin.Windows;
 using Com.Zenvelin.Utils;
 using log4net;

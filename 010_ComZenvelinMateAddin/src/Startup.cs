@@ -4,12 +4,8 @@ using System.Diagnostics;
 using System.Threading;
 using Com.Zenvelin.Utils;
 using Com.Zenvelin.Constant;
-using Com.Zenvelin.MateAddin.Constant;
 using Com.Zenvelin.Dot;
-using Zenvelin.Extensions.CustomUserControl;
 using Com.Zenvelin.SQLite;
-using Zenvelin.Extensions.Utils;
-using Com.Zenvelin.Data;
 
 namespace Com.Zenvelin.MateAddin
 {

@@ -29,6 +29,24 @@ namespace Com.Zenvelin.SQLite
         }
 
         /// <summary>
+        /// Opens the program's database file once, so that a missing or unreadable file shows in
+        /// the log when the program starts using it; with create a missing file is made (empty).
+        /// </summary>
+        public static void SetConnectionString(string file, bool create)
+        {
+            try
+            {
+                using (create ? OpenOrCreate(file) : GetSQLiteConnection(new SQLiteConnectionStringBuilder { DataSource = file, Version = 3 }.ConnectionString))
+                {
+                }
+            }
+            catch (System.Exception ex)
+            {
+                Com.Zenvelin.Utils.LogUtil.Log.Error("RGSQlite " + file, ex);
+            }
+        }
+
+        /// <summary>
         /// An open connection to a database file of this program, made (empty) when missing.
         /// </summary>
         public static SQLiteConnection OpenOrCreate(string file)

@@ -73,6 +73,7 @@ namespace Com.Zenvelin.MateAddin.Utils
             // Every LoginEventData, including those raised on logout and token invalidation, goes
             // through LoginEvent and refreshes the PPT login state.
             EventBus.Instance.Register<LoginEventData>(new BusEventHanlder(LoginEvent));
+            EventBus.Instance.Register<MqttMsgEventData<DataMsg>>(new BusEventHanlder(MqttMsgEvent));
         }
 
         public void UnInitial()
@@ -154,6 +155,7 @@ namespace Com.Zenvelin.MateAddin.Utils
                     GlobalProperty.Instance.UserInfo = user;
                     GlobalConfig.SetParams("UserInfo", user);
                     loginUser = user.Phone;
+                    Interaction.MQTTInteraction.MsgInterfaces.UnInstances();
                     EventBus.Instance.AsycTriggerAction<LoginEventData>(new LoginEventData());
                     if (!user.IsEmpty())
                     {
@@ -267,11 +269,11 @@ namespace Com.Zenvelin.MateAddin.Utils
                 pptLoginModel.IsLogin = true;
                 var showContent = GlobalProperty.Instance.UserInfo.ImgName;
                 // Names longer than 6 characters are cut to 6 plus "...", so "Alexander" becomes
-                // "Alexan...". The screen tip is set only when the name is cut.
+                // "Alexan...". The screen tip, the full name, is set only when the name is cut.
                 if (showContent.Length > 6)
                 {
                     pptLoginModel.LabelName = showContent.Substring(0, 6) + "...";
-                    pptLoginModel.ScreenTip = showContent.Substring(0, 6) + "...";
+                    pptLoginModel.ScreenTip = showContent;
                 }
                 else
                 {
@@ -370,6 +372,7 @@ namespace Com.Zenvelin.MateAddin.Utils
                 if (!isSqilteInied)
                 {
                     RGSQlite.SetConnectionString(Constants.DatabaseFile, false);
+                    isSqilteInied = true;
                 }
                 GlobalProperty.Instance.BLLCloud.UpdateLoginUser("");
             }
@@ -510,6 +513,7 @@ namespace Com.Zenvelin.MateAddin.Utils
                 // still close after the user has cancelled.
                 if (dataMsg.Action == ActionType.isLogin)
                 {
+                    GlobalProperty.Instance.IsPhoneOnline = dataMsg.Data.IsLogin;
                     if (dataMsg.Data.IsLogin && downloadApp != null)
                     {
                         downloadApp.Close();
@@ -609,6 +613,7 @@ namespace Com.Zenvelin.MateAddin.Utils
                             img.Save(filePath);
                         }
                     }
+                    EventBus.Instance.AsycTriggerAction(new ImageEventData(filePath));
                     totalCount++;
                 }
             }
@@ -670,7 +675,8 @@ namespace Com.Zenvelin.MateAddin.Utils
                         if (!string.IsNullOrWhiteSpace(content))
                         {
                             string replaceChar = "\n";
-                            content.Replace(replaceChar, "\r\n");
+                            content = content.Replace(replaceChar, "\r\n");
+                            System.Windows.Application.Current.Dispatcher.Invoke(() => Clipboard.SetText(content));
                         }
                     }
                     else
@@ -707,7 +713,7 @@ namespace Com.Zenvelin.MateAddin.Utils
         /// </summary>
         /// <param name="actionType"></param>
         /// <returns></returns>
-        private bool SendOperaMsg(ActionType actionType)
+        internal bool SendOperaMsg(ActionType actionType)
         {
             // Not logged in starts a login, and the phone being offline starts the phone check. In
             // both cases no request is pushed and false is returned.
@@ -755,6 +761,14 @@ namespace Com.Zenvelin.MateAddin.Utils
             // This is the box that ReciveImages, ReciveText and OperaCancle later update and
             // close.
             myMsg = new MyMessageBox();
+            MyMessageBox box = myMsg;
+            box.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                if (box.Show("请在手机上操作", "", Resources.ico_jiazaizhong, box) == System.Windows.MessageBoxResult.OK)
+                {
+                    GlobalProperty.Instance.IsCancel = true;
+                }
+            }));
 
             return true;
            
@@ -783,9 +797,10 @@ namespace Com.Zenvelin.MateAddin.Utils
             // reports that it is logged in.
             PushMsg(data);
 
-            if (!GlobalProperty.Instance.IsPhoneOnline && downloadApp != null)
+            if (!GlobalProperty.Instance.IsPhoneOnline)
             {
-                downloadApp.Close();
+                downloadApp = new DownloadAppBox();
+                downloadApp.Show();
             }
             log.Info("BtnPhone_Click End");
         }

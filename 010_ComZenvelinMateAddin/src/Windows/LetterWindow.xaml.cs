@@ -156,22 +156,18 @@ namespace Com.Zenvelin.MateAddin.Windows
             Storyboard.SetTargetProperty(doubleAnimation2, new PropertyPath(Window.OpacityProperty));
             closeStory.Completed += (s, a) =>
             {
-                // "insert" means the insert button was used. Any other non-empty value runs
-                // CancelAction. An empty value runs neither callback.
-                if (!string.IsNullOrEmpty(letterData))
+                // "insert" means the insert button was used. Any other value runs CancelAction.
+                if (letterData == "insert")
                 {
-                    if (letterData == "insert")
-                    {
-                        // The screenshot result replaces letterData and must parse as
-                        // SaveLetterInfo to supply Path.
-                        letterData = letterControl.CreateElementScreenshot();
-                        var data = JsonConvert.DeserializeObject<SaveLetterInfo>(letterData);
-                        InsertAction?.Invoke(this.letterData, data.Path);
-                    }
-                    else {
+                    // The screenshot result replaces letterData and must parse as
+                    // SaveLetterInfo to supply Path.
+                    letterData = letterControl.CreateElementScreenshot();
+                    var data = JsonConvert.DeserializeObject<SaveLetterInfo>(letterData);
+                    InsertAction?.Invoke(this.letterData, data.Path);
+                }
+                else {
 
-                        CancelAction?.Invoke();
-                    }
+                    CancelAction?.Invoke();
                 }
                 // The popup is a separate window, so it is closed explicitly alongside this one.
                 this.popup.IsOpen = false;
@@ -202,6 +198,9 @@ namespace Com.Zenvelin.MateAddin.Windows
         protected override void OnClosed(EventArgs e)
         {
             base.OnClosed(e);
+            // a closed window cannot be shown again, so Instance makes a new one
+            if (instance == this)
+                instance = null;
         }
 
         public void Cancel()

@@ -104,35 +104,28 @@ namespace Com.Zenvelin.MateAddin.Windows
             }
         }
         /// <summary>
-        /// Only the cross-thread path changes the spinner and image. A call on the UI thread
-        /// updates the text alone.
+        /// Runs on myBox's thread, whichever thread calls.
         /// </summary>
         public void UpdateMsg(MyMessageBox myBox, string msg, System.Drawing.Bitmap img,bool isProgress=false)
         {
             try
             {
-                if (myBox.Dispatcher.Thread != Thread.CurrentThread)
+                myBox.Dispatcher.Invoke(new Action(() =>
                 {
-                    myBox.Dispatcher.Invoke(new Action(() =>
+                    myBox.lb_msg.Text = msg;
+                    if (isProgress)
                     {
-                        myBox.lb_msg.Text = msg;
-                        if (isProgress)
-                        {
-                            myBox.Progress.Visibility = Visibility.Visible;
-                            myBox.image.Visibility = Visibility.Collapsed;
-                        }
-                        else
-                        {
-                            // Hidden keeps the spinner's space in the layout. The image is still
-                            // collapsed after its source is replaced.
-                            myBox.Progress.Visibility = Visibility.Hidden;
-                            myBox.image.Visibility = Visibility.Collapsed;
-                            myBox.image.Source = ImageUtil.BitmapToBitmapImage(img);
-                        }
-                    }));
-                    return;
-                }
-                myBox.lb_msg.Text = msg;
+                        myBox.Progress.Visibility = Visibility.Visible;
+                        myBox.image.Visibility = Visibility.Collapsed;
+                    }
+                    else
+                    {
+                        // Hidden keeps the spinner's space in the layout.
+                        myBox.Progress.Visibility = Visibility.Hidden;
+                        myBox.image.Visibility = Visibility.Visible;
+                        myBox.image.Source = ImageUtil.BitmapToBitmapImage(img);
+                    }
+                }));
             }
             catch
             {

@@ -1,9 +1,11 @@
+using Com.Zenvelin.Constant;
 using Com.Zenvelin.Login.Msgs;
 using Com.Zenvelin.MateAddin.Dictionaries;
 using Com.Zenvelin.MateAddin.Events;
 using Com.Zenvelin.MateAddin.Interaction.MQTTInteraction.Msgs;
 using Com.Zenvelin.MateAddin.Models;
 using Com.Zenvelin.MQTT.Msgs;
+using Com.Zenvelin.MQTTInteraction.Communicator;
 using Com.Zenvelin.MQTTInteraction.Model;
 using EventCore;
 using Newtonsoft.Json;
@@ -15,8 +17,8 @@ namespace Com.Zenvelin.MateAddin.Interaction.MQTTInteraction
     {
         public MsgInterfaces()
         {
-            // The push topic is fixed per user id at construction, so a later change of user does
-            // not move an existing instance to a new channel.
+            // The push topic is fixed per user id at construction; DataLayer drops the instance
+            // when the user changes.
             PushTopic = string.Format("client/broadcast/{0}", GlobalProperty.Instance.UserInfo.Id);
         }
         /// <summary>
@@ -25,12 +27,11 @@ namespace Com.Zenvelin.MateAddin.Interaction.MQTTInteraction
         /// <returns></returns>        
         public static new MsgInterfaces Instances()
         {
-            // Client id and password are filled only when unset, so they must be assigned before
-            // the first call; later logins keep the earlier values.
-            if (string.IsNullOrEmpty(ClientId))
-                ClientId = GlobalProperty.Instance.UserInfo.UserName + "_ppt";
-            if (string.IsNullOrWhiteSpace(Pwd))
-                Pwd = GlobalProperty.Instance.Token;
+            // The current user, token and broker (from GET_TOKEN) are used from the next connect on.
+            ClientId = GlobalProperty.Instance.UserInfo.UserName + "_ppt";
+            Pwd = GlobalProperty.Instance.Token;
+            MqttApp.HostName = Constants.BaseService;
+            MqttApp.HostPort = Constants.MqHostPort;
             return MsgInterfaces<DataMsg>.Instances<MsgInterfaces>();
         }
 
