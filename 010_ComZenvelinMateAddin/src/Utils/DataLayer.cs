@@ -155,7 +155,6 @@ namespace Com.Zenvelin.MateAddin.Utils
                     GlobalProperty.Instance.UserInfo = user;
                     GlobalConfig.SetParams("UserInfo", user);
                     loginUser = user.Phone;
-                    Interaction.MQTTInteraction.MsgInterfaces.UnInstances();
                     EventBus.Instance.AsycTriggerAction<LoginEventData>(new LoginEventData());
                     if (!user.IsEmpty())
                     {
@@ -513,7 +512,7 @@ namespace Com.Zenvelin.MateAddin.Utils
                 // still close after the user has cancelled.
                 if (dataMsg.Action == ActionType.isLogin)
                 {
-                    GlobalProperty.Instance.IsPhoneOnline = dataMsg.Data.IsLogin;
+                    GlobalProperty.Instance.IsPhoneOnline |= dataMsg.Data.IsLogin;
                     if (dataMsg.Data.IsLogin && downloadApp != null)
                     {
                         downloadApp.Close();

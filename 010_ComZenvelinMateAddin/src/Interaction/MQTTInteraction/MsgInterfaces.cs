@@ -17,8 +17,8 @@ namespace Com.Zenvelin.MateAddin.Interaction.MQTTInteraction
     {
         public MsgInterfaces()
         {
-            // The push topic is fixed per user id at construction; DataLayer drops the instance
-            // when the user changes.
+            // The push topic is fixed per user id at construction; Instances drops an instance
+            // made for another user.
             PushTopic = string.Format("client/broadcast/{0}", GlobalProperty.Instance.UserInfo.Id);
         }
         /// <summary>
@@ -32,6 +32,11 @@ namespace Com.Zenvelin.MateAddin.Interaction.MQTTInteraction
             Pwd = GlobalProperty.Instance.Token;
             MqttApp.HostName = Constants.BaseService;
             MqttApp.HostPort = Constants.MqHostPort;
+            MsgInterfaces running = Com.Zenvelin.Login.Msgs.MsgInterfaces.Instances() as MsgInterfaces;
+            if (running != null && running.PushTopic != string.Format("client/broadcast/{0}", GlobalProperty.Instance.UserInfo.Id))
+            {
+                UnInstances();
+            }
             return MsgInterfaces<DataMsg>.Instances<MsgInterfaces>();
         }
 

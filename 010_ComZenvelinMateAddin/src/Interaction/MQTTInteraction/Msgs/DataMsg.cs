@@ -85,6 +85,7 @@ namespace Com.Zenvelin.MateAddin.Interaction.MQTTInteraction.Msgs
     }
 
     
+    [JsonObject(MemberSerialization.OptIn)]
     public class ResData
     {
         /// <summary>
