@@ -155,8 +155,9 @@ namespace Com.Zenvelin.MateAddin
         }
 
         /// <summary>
-        /// Puts a whiteboard window (from the pool) over the show: its owner is the show's window,
-        /// one page per slide. The add-in is told the window's handle.
+        /// Puts a whiteboard window (from the pool) over the show: on the screen of the show's
+        /// window, which owns it, one page per slide. The add-in is told the window's handle and
+        /// asked for the slide pictures (a window used before gets no new Loaded to ask).
         /// </summary>
         private void SlideShowBegin(string key, PPTInfo info, PPTSlideShowModel show)
         {
@@ -170,10 +171,17 @@ namespace Com.Zenvelin.MateAddin
             window.SetPageCount(show.SlideCount);
             window.HidePageList(true);
             window.SetOwner(new IntPtr(show.SlideShowWindowHandle));
+            System.Drawing.Rectangle screen = System.Windows.Forms.Screen.FromHandle(new IntPtr(show.SlideShowWindowHandle)).Bounds;
+            double scale = DpiUtil.DPI / 96d;
+            window.Left = screen.Left / scale;
+            window.Top = screen.Top / scale;
+            window.Width = screen.Width / scale;
+            window.Height = screen.Height / scale;
             window.Show();
             window.Activate();
             MateSlideShowBeginModel begin = new MateSlideShowBeginModel { WhiteBoardWindowHandle = WindowUtil.GetWindowHandle(window).ToInt32() };
             SendMateMsgToPPT(key, MateAddinToPPTMsgTypes.MateSlideShowBegin, JsonConvert.SerializeObject(begin));
+            StartPowerPointImage(window, 0);
             // keeps a window ready for the next show
             PreWhiteBoardManager.Instance.CreateWhiteboardWin();
         }
