@@ -13,7 +13,9 @@ namespace Com.Zenvelin.MateAddin.Interaction.WebInteraction
     /// <summary>
     /// MateAddin's client of the file service: the user's settings (the same calls as 020's
     /// Com.Zenvelin.VelriVan.WebInteraction.WebInterfaces GetUserConfig/SetUserConfig) and the
-    /// cloud pictures the whiteboard adds. Failures come back as results, never as exceptions.
+    /// cloud pictures the whiteboard adds (those of 005's Com.Zenvelin.Mate.WebInteraction
+    /// .WebInterfaces GetImageToWhriteBoard/GetUrlImage). Failures come back as results, never as
+    /// exceptions.
     /// </summary>
     public class MateWebInterfaces : HttpInterfaces
     {
@@ -64,20 +66,20 @@ namespace Com.Zenvelin.MateAddin.Interaction.WebInteraction
         }
 
         /// <summary>
-        /// The size of the user's cloud picture id.
+        /// Puts the cloud drive's picture cloudFileId on the whiteboard: the answer is its size.
         /// </summary>
-        public Task<ResultBase<CloudImgModel>> GetImageToWhriteBoard(long id)
+        public Task<ResultBase<CloudImgModel>> GetImageToWhriteBoard(long cloudFileId)
         {
-            return Post<ResultBase<CloudImgModel>>("/service-file/userFile/imageInfo", new Dictionary<string, object> { { "id", id } });
+            return Post<ResultBase<CloudImgModel>>("/service-file/whiteboard/cloudImage", new Dictionary<string, object> { { "fileId", cloudFileId } });
         }
 
         /// <summary>
-        /// The content of the cloud picture id: the picture, or the service's JSON error. A failed
-        /// request gives null.
+        /// The body of the file id: the picture, or the service's JSON error. A failed request
+        /// gives null.
         /// </summary>
         public async Task<Stream> GetUrlImage(string id)
         {
-            ResultBase<HttpContent> response = await GetAsync("/service-file/userFile/download?id=" + Uri.EscapeDataString(id ?? "")).ConfigureAwait(false);
+            ResultBase<HttpContent> response = await GetAsync("/service-file/whiteboard/download?id=" + Uri.EscapeDataString(id ?? "")).ConfigureAwait(false);
             if (!response.IsSuccessStatusCode)
             {
                 Log.Error("GetUrlImage " + id + " " + response.Code + ":" + response.Message);
