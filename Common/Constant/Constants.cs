@@ -142,6 +142,16 @@ namespace Com.Zenvelin.Constant
 
         public static bool IsAltimeter { get; set; }
 
+        private static PlatformInfo platformInfo;
+
+        /// <summary>
+        /// This computer's processor, read once.
+        /// </summary>
+        public static PlatformInfo PlatformInfo
+        {
+            get { return platformInfo ?? (platformInfo = PlatformInfo.Read()); }
+        }
+
         public static bool IsPen { get; set; }
 
         public static bool? IsMicrosoftOpenPPT { get; set; }

@@ -50,7 +50,7 @@ namespace Com.Zenvelin.Utils
         /// The first descendant of type T in the visual tree, depth first, or null. With
         /// includeSelf the element itself may be the one.
         /// </summary>
-        public static T FindVisualChild<T>(DependencyObject obj, bool includeSelf = false) where T : DependencyObject
+        public static T FindVisualChild<T>(this DependencyObject obj, bool includeSelf = false) where T : DependencyObject
         {
             if (obj == null)
             {

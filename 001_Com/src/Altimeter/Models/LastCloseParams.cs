@@ -60,8 +60,7 @@ namespace Altimeter.Models
         }
 
         /// <summary>
-        /// Null or empty falls back to Constants.ParameterRecord. The text written comes from
-        /// GlobalProperty.Instance.LastParams, not from this instance.
+        /// Null or empty falls back to Constants.ParameterRecord.
         /// </summary>
         public void Save(string fileName = null)
         {
@@ -70,7 +69,7 @@ namespace Altimeter.Models
             {
                 path = Constants.ParameterRecord;
             }
-            string parametersString = JsonConvert.SerializeObject(GlobalProperty.Instance.LastParams);
+            string parametersString = JsonConvert.SerializeObject(this);
             FileUtil.WriteFile(path, parametersString, (Encoding)null);
         }
         /// <summary>

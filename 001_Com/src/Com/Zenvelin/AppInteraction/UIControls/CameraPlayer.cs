@@ -560,12 +560,11 @@ namespace Com.Zenvelin.AppInteraction.UIControls
                         await mediaCapture.CapturePhotoToStreamAsync(imgformat, memoryStream);
 
                         memoryStream.Seek(0);
-                        // The stream is read once into array, so the stream position is at its end
-                        // when Bitmap reads it. array itself is not used later.
                         using (Stream stream = memoryStream.AsStream())
                         {
                             byte[] array = new byte[stream.Length];
                             stream.Read(array, 0, array.Length);
+                            stream.Position = 0;
                             var bitmap = new Bitmap(stream);
                             //步骤1：根据TakePhotoEditWindow中的旋转角度，确认最终保存图片需要的旋转角度
                             RotateFlipType rotateType;
@@ -1004,15 +1003,11 @@ namespace Com.Zenvelin.AppInteraction.UIControls
             
         }
 
-        /// <summary>
-        /// The key handler is removed with the argument 10, while Register used the generic
-        /// KeyEventMsg form.
-        /// </summary>
         public void UnInit()
         {
             if (isInit)
             {
-                EventBus.GetInstance().UnRegister(10, ShowcaseKeyHandler);
+                EventBus.GetInstance().UnRegister<KeyEventMsg>(ShowcaseKeyHandler);
                 EventBus.GetInstance().UnRegister<PicControlEventMsg>(PicProcessHandler);
                 isInit = false;
             }

@@ -420,7 +420,7 @@ namespace Com.Zenvelin.AppInteraction.UIControls
             ScollToItem();
             await GlobalProperty.Instance.CameraWin.DisplayPhoto(file.SnapThumbsFilePath, index);
             EventBus.GetInstance().AsycTriggerAction<ChangePhotoEventMsg>(new ChangePhotoEventMsg() { Index = index });
-            GernerMethod.SendDotModel(Com.Zenvelin.DataModel.Constant.DotOperaType.PHOTO_SWITCH);
+            GernerMethod.SendDotModel(Com.Zenvelin.Dot.DotOperaType.PHOTO_SWITCH);
         }
 
         /// <summary>
