@@ -45,15 +45,6 @@ namespace Com.Zenvelin.Login
         }
 
         /// <summary>
-        /// Asks LoginMain for the sign-in: it answers with the token and the user when someone is
-        /// signed in, else it shows its login window.
-        /// </summary>
-        public void GetLoginInfo()
-        {
-            PipeInterfaces.Instances().SendLogin(null);
-        }
-
-        /// <summary>
         /// Starts LoginMain (LoginMain.exe in the program folder) unless it runs already.
         /// </summary>
         public void StartLoginApp()
@@ -69,6 +60,15 @@ namespace Com.Zenvelin.Login
                 return;
             }
             Process.Start(new ProcessStartInfo(exe) { UseShellExecute = false, WorkingDirectory = Constants.LocalFolder });
+        }
+
+        /// <summary>
+        /// Asks LoginMain for the sign-in: it answers with the token and the user when someone is
+        /// signed in, else it shows its login window.
+        /// </summary>
+        public void GetLoginInfo()
+        {
+            PipeInterfaces.Instances().SendLogin(null);
         }
 
         private string PipeHandler(object sender, int type, string msgParams)
