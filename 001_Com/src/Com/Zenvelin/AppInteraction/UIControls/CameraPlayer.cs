@@ -882,6 +882,10 @@ namespace Com.Zenvelin.AppInteraction.UIControls
                 st.ScaleX = 1;
                 st.ScaleY = 1;
                 PhotoShow.Margin = new Thickness();
+                if (!photoTransforms.ContainsKey(0))
+                {
+                    photoTransforms.Add(0, new PageTransform());
+                }
                 photoTransforms[0].RotateAngle = 0;
                 photoTransforms[0].Scale = 1;
                 photoTransforms[0].Margin = new Thickness();
@@ -1189,14 +1193,13 @@ namespace Com.Zenvelin.AppInteraction.UIControls
                 downSlideScal = downTransform.ScaleX;
                 return;
             }
-            if (photoTransforms.Keys.Count == 0)
+            if (!photoTransforms.ContainsKey(currentPageIndex))
             {
                 return;
             }
             // The pan bound is half of (control size + scaled size) minus 10 px, so at least 10 px
             // of the image stays on screen. For example, a width of 1000 at scale 2 gives maxLeft
-            // = (1000+2000)/2-10 = 1490. This reads the entry for the current page and throws if
-            // that page has no entry while other pages do.
+            // = (1000+2000)/2-10 = 1490.
             var width = ActualWidth * photoTransforms[currentPageIndex].Scale;
             var height = ActualHeight * photoTransforms[currentPageIndex].Scale;
             var maxLeft = (ActualWidth + width) / 2 - 10;

@@ -36,14 +36,10 @@ namespace Com.Zenvelin.AppInteraction.Windows
             boardCanvas.NeedUpdateThums = false;
             FileContent file = new FileContent();
             file.SlidePages.Add(new SlidePage { SnapThumbsFilePath = "" });
-            foreach (var photo in last.PhotoMap.OrderBy(p => p.Key).ToList())
+            // PhotoMap's keys are the pages 1, 2, ... in the order the photos were taken
+            foreach (var photo in last.PhotoMap.OrderBy(p => p.Key))
             {
-                last.PhotoMap.Remove(photo.Key);
-                if (System.IO.File.Exists(photo.Value))
-                {
-                    last.PhotoMap[file.SlidePages.Count] = photo.Value;
-                    file.SlidePages.Add(new SlidePage { SnapThumbsFilePath = photo.Value });
-                }
+                file.SlidePages.Add(new SlidePage { SnapThumbsFilePath = photo.Value });
             }
             boardCanvas.CurFile = file;
             camControl.WhiteBoardCanvas = boardCanvas;
@@ -51,6 +47,8 @@ namespace Com.Zenvelin.AppInteraction.Windows
             camControl.CapturePhotoEnd += CamControl_CapturePhotoEnd;
 
             boardControl.Init(boardCanvas);
+            // pages come from photos only
+            boardControl.CanAddPage(false);
             toolSetting = new ToolSetting(boardControl);
             toolSetting.SetCameraControl(camControl);
             toolTakePhoto.TakePhotoClick += ToolTakePhoto_TakePhotoClick;
