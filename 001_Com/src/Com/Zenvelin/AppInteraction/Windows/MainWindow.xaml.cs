@@ -35,6 +35,7 @@ namespace Com.Zenvelin.AppInteraction.Windows
             // the page thumbnails are the photos, not drawings of the pages
             boardCanvas.NeedUpdateThums = false;
             FileContent file = new FileContent();
+            // page 0, the live picture, has no photo
             file.SlidePages.Add(new SlidePage { SnapThumbsFilePath = "" });
             // PhotoMap's keys are the pages 1, 2, ... in the order the photos were taken
             foreach (var photo in last.PhotoMap.OrderBy(p => p.Key))
