@@ -560,12 +560,11 @@ namespace Com.Zenvelin.AppInteraction.UIControls
                         await mediaCapture.CapturePhotoToStreamAsync(imgformat, memoryStream);
 
                         memoryStream.Seek(0);
-                        // The stream is read once into array, so the stream position is at its end
-                        // when Bitmap reads it. array itself is not used later.
                         using (Stream stream = memoryStream.AsStream())
                         {
                             byte[] array = new byte[stream.Length];
                             stream.Read(array, 0, array.Length);
+                            stream.Position = 0;
                             var bitmap = new Bitmap(stream);
                             //步骤1：根据TakePhotoEditWindow中的旋转角度，确认最终保存图片需要的旋转角度
                             RotateFlipType rotateType;
@@ -883,6 +882,10 @@ namespace Com.Zenvelin.AppInteraction.UIControls
                 st.ScaleX = 1;
                 st.ScaleY = 1;
                 PhotoShow.Margin = new Thickness();
+                if (!photoTransforms.ContainsKey(0))
+                {
+                    photoTransforms.Add(0, new PageTransform());
+                }
                 photoTransforms[0].RotateAngle = 0;
                 photoTransforms[0].Scale = 1;
                 photoTransforms[0].Margin = new Thickness();
@@ -1004,15 +1007,11 @@ namespace Com.Zenvelin.AppInteraction.UIControls
             
         }
 
-        /// <summary>
-        /// The key handler is removed with the argument 10, while Register used the generic
-        /// KeyEventMsg form.
-        /// </summary>
         public void UnInit()
         {
             if (isInit)
             {
-                EventBus.GetInstance().UnRegister(10, ShowcaseKeyHandler);
+                EventBus.GetInstance().UnRegister<KeyEventMsg>(ShowcaseKeyHandler);
                 EventBus.GetInstance().UnRegister<PicControlEventMsg>(PicProcessHandler);
                 isInit = false;
             }
@@ -1194,14 +1193,13 @@ namespace Com.Zenvelin.AppInteraction.UIControls
                 downSlideScal = downTransform.ScaleX;
                 return;
             }
-            if (photoTransforms.Keys.Count == 0)
+            if (!photoTransforms.ContainsKey(currentPageIndex))
             {
                 return;
             }
             // The pan bound is half of (control size + scaled size) minus 10 px, so at least 10 px
             // of the image stays on screen. For example, a width of 1000 at scale 2 gives maxLeft
-            // = (1000+2000)/2-10 = 1490. This reads the entry for the current page and throws if
-            // that page has no entry while other pages do.
+            // = (1000+2000)/2-10 = 1490.
             var width = ActualWidth * photoTransforms[currentPageIndex].Scale;
             var height = ActualHeight * photoTransforms[currentPageIndex].Scale;
             var maxLeft = (ActualWidth + width) / 2 - 10;
