@@ -233,10 +233,10 @@ namespace Com.Zenvelin.Cloud.UIControl
                     }
                     // Iterate over a copy, because removing from AllModels while enumerating it
                     // directly would break the loop. Entries whose HasSync is anything other than
-                    // Normal or Cloud (not looked at yet) are kept even when the server no longer lists them.
+                    // Normal or None are kept even when the server no longer lists them.
                     var cloudWatiDeleteModel = new List<CloudFileModel>(CloudGlobal.Instance.AllModels);
                     cloudWatiDeleteModel.ForEach(f => {
-                        if (f.HasSync == HasSync.Normal || f.HasSync == HasSync.Cloud)
+                        if (f.HasSync == HasSync.Normal || f.HasSync == HasSync.None)
                         {
                             if (resultTask.Content.Find(x => x.Id == f.Id) == null)
                             {

@@ -35,9 +35,9 @@ namespace Com.Zenvelin.Cloud.UIControl
             {
                 CloudFileModel moveParentModel = (e.OriginalSource as FrameworkElement)?.DataContext is CloudFileModel target && target.IsDir ? target : null;
                 var dataObject = e.Data;
-                // A shell drop uploads; a drag from this list also carries its files for other
-                // programs, so it falls through to the CloudFileModel check.
-                if (dataObject.GetDataPresent(DataFormats.FileDrop) && !dataObject.GetDataPresent("CloudFileModel"))
+                // A shell drop only uploads when IsEmpty is true; otherwise the drop falls through
+                // to the CloudFileModel check.
+                if (dataObject.GetDataPresent(DataFormats.FileDrop) && true == IsEmpty)
                 {
                     object file = dataObject.GetData(DataFormats.FileDrop);
                     CloudFileModel parentModel = null;
@@ -54,8 +54,8 @@ namespace Com.Zenvelin.Cloud.UIControl
                         }
                         else
                         {
-                            // Dropped beside the folders, parentModel is null here, so the
-                            // upload goes to the folder on show, selected by the third flag.
+                            // With no folder DataContext, parentModel is always null here, so the
+                            // upload goes to the root branch selected by the third flag.
                             WaitingBox.Show(this, "上传中...", null, null, null);
                             this.UploadInit((string[])file, false, true, parentModel, true);
                             WaitingBox.CloseMsg(false);

@@ -58,6 +58,15 @@ namespace Com.Zenvelin.Cloud.UIControl
             }
         }
 
+        /// <summary>
+        /// No file of this list is being dragged (PreviewDoDrag shows its preview until the drag
+        /// ends), so a drop carrying files comes from another program.
+        /// </summary>
+        private bool IsEmpty
+        {
+            get { return this.adorner == null; }
+        }
+
         private List<CloudFileModel> GetDropCloudModel()
         {
             return CloudGlobal.Instance.CloudFileModels.GetDropingModel.ToList();

@@ -83,7 +83,7 @@ namespace Com.Zenvelin.Cloud.UIControl
                         }
                     });
                     // Local cleanup runs only after the server confirms the delete; on failure the
-                    // files come back into the list and the server message is shown.
+                    // server message is shown and nothing local changes.
                     DeleteLocalFile(deleteList);
                     ShowFileType(cbxFileType.SelectedIndex);
                     // An empty model list marks the whole cloud as empty for the rest of the
@@ -95,11 +95,6 @@ namespace Com.Zenvelin.Cloud.UIControl
                 }
                 else
                 {
-                    lock (deleteFiles)
-                    {
-                        deleteFiles.RemoveAll(x => deleteList.Exists(d => d.Id == x.Id));
-                    }
-                    ReflesUI();
                     MateMessageBox.Show(responseResult.Message, "", MessageBoxButton.OK);
                 }
             }, null);
@@ -308,7 +303,6 @@ namespace Com.Zenvelin.Cloud.UIControl
                         }
 
                         log.Info("文件下载失败：" + responseResult.Code + responseResult.Message);
-                        Thread.Sleep(1000);
                     }
                     else
                     {

@@ -388,7 +388,6 @@ namespace Com.Zenvelin.Cloud.UIControl
             EventBus.GetInstance().UnRegister<DownloadSuccessEventData>(fileListContent.DownloadSuccessEvent);//下载事件注销
             EventBus.GetInstance().UnRegister((long)EventTypes.EVENT_CLOUD_FILE_SHOW, fileListContent.GoToMyResource);//课件云窗口可见事件注销
             EventBus.GetInstance().UnRegister((long)EventTypes.EVENT_CLOUD_UPLOAD_PPT, fileListContent.UploadPPTSaveToCloud);//上传PPT到课件云 
-            EventBus.GetInstance().UnRegister((long)MsgCore.ModuleEventTrigger.DownloadCompleted, fileListContent.PPTDownloadFileHandler);
             // Resetting this flag lets the next Init register the events again after they were
             // unregistered above; the crumbs stay, back at the root.
             isUnsetEvent = true;

@@ -117,6 +117,9 @@ namespace Com.Zenvelin.Courseware.UIContent
 
         public void Init()
         {
+            player.OnNextClicked += Player_OnNextClicked;
+            player.OnPreviewousClicked += Player_OnPreviewousClicked;
+            Window.GetWindow(this).Closed += WindowClosed;
             if (CoursewareGlobal.Instance.IsNetError)
             {
                 gridMainNetError.Visibility = Visibility.Visible;
@@ -127,9 +130,6 @@ namespace Com.Zenvelin.Courseware.UIContent
             {
                 return;
             }
-            player.OnNextClicked += Player_OnNextClicked;
-            player.OnPreviewousClicked += Player_OnPreviewousClicked;
-            Window.GetWindow(this).Closed += WindowClosed;
             EventBus.GetInstance().Register<DownloadCoursewareFileSuccessEventData>(DownloadCoursewareFileSuccessEvent);
             isInit = true;
             gridMainNetError.Visibility = Visibility.Collapsed;

@@ -546,7 +546,7 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                         HttpCompletionOption.ResponseHeadersRead)
                     .Result;
                 // A JSON content type means the server sent an error body rather than the file.
-                if (response.Content.Headers.ContentType.MediaType == "application/json")
+                if (response.Content.Headers.ContentType.ToString() == "application/json")
                 {
                     fileStream.Close();
                     result = JsonConvert.DeserializeObject<ResultBase<string>>(
@@ -570,7 +570,7 @@ namespace Com.Zenvelin.Courseware.WebInteraction
 
                 // Chunked download needs byte-range support. Without an Accept-Ranges header the
                 // call fails with code 5757.
-                if (response.Headers.AcceptRanges.Contains("bytes"))
+                if (response.Headers.AcceptRanges != null)
                 {
                     length = response.Content.Headers.ContentLength;
                 }
@@ -880,7 +880,8 @@ namespace Com.Zenvelin.Courseware.WebInteraction
             {
                 throw new ArgumentException("资源库 DownloadingEnd fileChunk is Null");
             }
-            // The table is cleared on an account switch. Late callbacks then return here.
+            // The table is cleared on an account switch. Late callbacks then return here, but the
+            // finally block still runs and counts them toward progress.
             if (downPartTagFiles.Count <= 0)
             {
                 //被其他线程意外清空
@@ -899,11 +900,10 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                     msg = $"资源库 DownloadingEnd  IsCanceled Chunks :{status}";
                     Log.Info(msg);
                 }
-                // A cancelled (timed-out) request, like a failed one or an error status, is asked
-                // for again.
+                else
                 {
                     //下载成功并且UserId!=-1
-                    if (obj.Status == TaskStatus.RanToCompletion && obj.Result.IsSuccessStatusCode &&
+                    if (obj.Status == TaskStatus.RanToCompletion &&
                         (long)GlobalConfig.GetParams("UserId") != -1)
                     {
                         using (Stream stream = obj.Result.Content.ReadAsStreamAsync().Result)
@@ -920,13 +920,6 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                                 fileNew.Write(buffer, 0, readCount);
                             }
                         }
-                        // Only a written chunk counts toward progress. The global percentage is
-                        // floored: 3 done out of 8 gives 37.
-                        successPart++;
-                        CoursewareGlobal.Instance.TotalSuccessPartCount++;
-                        CoursewareGlobal.Instance.SuccessPartCount =
-                            (int)Math.Floor(CoursewareGlobal.Instance.TotalSuccessPartCount /
-                                            ((double)CoursewareGlobal.Instance.TotalPartCount) * 100);
                     }
                     else
                     {
@@ -995,6 +988,13 @@ namespace Com.Zenvelin.Courseware.WebInteraction
             }
             finally
             {
+                // Runs for every callback, including ones that re-requested their chunk. The
+                // global percentage is floored: 3 done out of 8 gives 37.
+                successPart++;
+                CoursewareGlobal.Instance.TotalSuccessPartCount++;
+                CoursewareGlobal.Instance.SuccessPartCount =
+                    (int)Math.Floor(CoursewareGlobal.Instance.TotalSuccessPartCount /
+                                    ((double)CoursewareGlobal.Instance.TotalPartCount) * 100);
                 // Each chunk request owns its HttpClient, which is disposed only after its
                 // response has been handled.
                 HttpClient httpClient = ((object[])status)[5] as HttpClient;
@@ -1016,8 +1016,9 @@ namespace Com.Zenvelin.Courseware.WebInteraction
             List<string> listDirectory = Directory.GetFiles(strInputDirectory).ToList();
             int intFiles = listDirectory.Count;
             // Part files are named 1..n, and they are sorted as integers because a string sort
-            // would put 10 before 2.
-            listDirectory = listDirectory.OrderBy(n => Convert.ToInt32(Path.GetFileName(n)))
+            // would put 10 before 2. The name is taken after the last backslash, so this relies on
+            // Windows path separators.
+            listDirectory = listDirectory.OrderBy(n => Convert.ToInt32(n.Split('\\').ToList().LastOrDefault()))
                 .ToList();
 
             Log.Info("开始合成下载的分片：分片总数[" + intFiles.ToString() + "] 文件名 - 【" + strMergeResultFile + "】");
