@@ -147,7 +147,9 @@ namespace Com.Zenvelin.Cloud
         {
             CloudGlobal.Instance.Token = token;
             CloudDiskWebInterfaces.Main.SetToken(token);
-            if (!string.IsNullOrEmpty(token) && content != null)
+            // a page not yet loaded starts on its Loaded: Init before it would only mark the
+            // cloud loaded (DataLayer.CloudIsLoaded) with nothing registered
+            if (!string.IsNullOrEmpty(token) && content != null && content.IsLoaded)
             {
                 content.Init();
                 content.StartTimerByTokenChanged();
@@ -175,7 +177,10 @@ namespace Com.Zenvelin.Cloud
             CloudGlobal.CloudUserModel = user;
             if (!user.IsEmpty())
             {
-                content.Init();
+                if (content.IsLoaded)
+                {
+                    content.Init();
+                }
                 content.fileListContent.ReflesUI();
             }
         }

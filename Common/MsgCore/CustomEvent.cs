@@ -13,7 +13,8 @@ namespace Com.Zenvelin.MsgCore
         HandleWBAlimeterMsgRcv = 15,
         AppPhotoDisplayInWb = 16,
         GestureSettingChanged = 18,
-        ResourceToModel = 19,
+        /// <summary>an add-in's file request for "我的资源" (a PPTDownloadFileMsg); 19 is the library's "saved, back to the root"</summary>
+        ResourceToModel = 22,
         HandleSaveToCloud = 20,
         WindowMinimize = 21,
     }

@@ -66,7 +66,8 @@ namespace Com.Zenvelin.Cloud.UIControl
                         }
                     }));
                 }
-                else if (dataObject.GetDataPresent("CloudFileModel"))
+                // A file of the list dropped beside the folders goes nowhere.
+                else if (null != moveParentModel && dataObject.GetDataPresent("CloudFileModel"))
                 {
                     // The lambda is async void, so exceptions after the await are not caught by
                     // the outer try.

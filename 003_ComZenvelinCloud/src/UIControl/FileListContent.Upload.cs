@@ -256,6 +256,9 @@ namespace Com.Zenvelin.Cloud.UIControl
                 lock (FilesUpLoading)
                 {
                     FilesUpLoading.Remove(model);
+                    // one renamed while it waited for a free slot (LocalRename, see TxtName_LostFocus)
+                    // is queued again, to be sent under its new name
+                    CloudGlobal.Instance.UploadListModels.Where(u => u.HasSync == HasSync.LocalRename && !FilesUpLoading.Contains(u)).ToList().ForEach(u => u.HasSync = HasSync.UpLoad);
                 }
                 autoreflesh.Set();
             }
