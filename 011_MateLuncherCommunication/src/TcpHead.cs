@@ -30,20 +30,19 @@ namespace MateLuncher.Communication
 
         public byte[] ToBytes()
         {
-            byte[] pdu = Pdu;
             switch (Encrypt)
             {
                 case 0:
                     break;
                 case 1:
-                    pdu = Common.DesEncrypt(Pdu); //加密
+                    Pdu = Common.DesEncrypt(Pdu); //加密
                     break;
                 default:
                     break;
             }
-            MLen = BitConverter.GetBytes(pdu.Length + 16);
+            MLen = BitConverter.GetBytes(Pdu.Length + 16);
             Array.Reverse(MLen);
-            byte[] mType = MType.Reverse().ToArray();
+            Array.Reverse(MType);
             Fcs = 0x00;
             foreach (var item in SRC_ID.ToBytes())
             {
@@ -53,7 +52,7 @@ namespace MateLuncher.Communication
             {
                 Fcs ^= item;
             }
-            foreach (var item in mType)
+            foreach (var item in MType)
             {
                 Fcs ^= item;
             }
@@ -66,7 +65,7 @@ namespace MateLuncher.Communication
             Fcs ^= Level;
             Fcs ^= Rule;
 
-            foreach (var item in pdu)
+            foreach (var item in Pdu)
             {
                 Fcs ^= item;
             }
@@ -75,13 +74,13 @@ namespace MateLuncher.Communication
             bytes.Add(Fcs);
             bytes.AddRange(SRC_ID.ToBytes());
             bytes.AddRange(DST_ID.ToBytes());
-            bytes.AddRange(mType);
+            bytes.AddRange(MType);
             bytes.AddRange(MLen);
             bytes.Add(Encrypt);
             bytes.Add(Service_Index);
             bytes.Add(Level);
             bytes.Add(Rule);
-            bytes.AddRange(pdu);
+            bytes.AddRange(Pdu);
             return SendTrans(bytes);
         }
         public static byte[] SendTrans(List<byte> lst)

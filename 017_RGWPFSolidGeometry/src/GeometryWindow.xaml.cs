@@ -917,7 +917,7 @@ namespace RG.WPF.SolidGeometry
             var txtBox = sender as TextBox;
             if (txtBox == null || !int.TryParse(txtBox.Text, out int value)) return;
             // Box values are hundredths, so 250 gives 2.5. The old vector is captured before the
-            // change and the new one after; a commit that changes nothing adds no step.
+            // change and the new one after, so each commit adds one Stretch step.
             var d = value / 100.00;
             operation = new Operation()
             {
@@ -941,8 +941,7 @@ namespace RG.WPF.SolidGeometry
                 Geometry.ResetViewportState(false);
             }
             operation.Stretch.New = Geometry.BaseViewModel.Vector;
-            if (operation.Stretch.New != operation.Stretch.Old)
-                Geometry.Steps.Add(operation);
+            Geometry.Steps.Add(operation);
         }
 
         private void UpdateFillCorosr()

@@ -150,7 +150,7 @@ namespace Com.Zenvelin.SC.Network.RDEP {
                 if (disposed)
                     throw new ObjectDisposedException(this.GetType().Name);
 
-                if (this.Encryptor != null && maxEnryptoSize > 0 && packet.AllowEncrypt && packet.Header.EncryptByteCount == 0 && packet.Body.ByteCount > 0) {
+                if (this.Encryptor != null && maxEnryptoSize > 0 && packet.AllowEncrypt && packet.Header.EncryptByteCount == 0) {
                     CryptoPacketWrapper wrappedPacket = new CryptoPacketWrapper(packet, this.Encryptor, Math.Min(maxEnryptoSize, packet.Body.ByteCount));
                     wrappedPacket.WriteTo(this.stream);
 

@@ -60,9 +60,9 @@ namespace Com.Zenvelin.Constant
 
         public static string InstallMateLuncherDirectory { get { return LocalFolder; } }
 
-        public static string HanziDbFile { get { return Path.Combine(LocalFolder, "Data", "hanzi.db"); } }
+        public static string HanziDbFile { get { return Path.Combine(LocalFolder, "ChineseCharactersLite.db"); } }
 
-        public static string ECDictDbFile { get { return Path.Combine(LocalFolder, "Data", "ecdict.db"); } }
+        public static string ECDictDbFile { get { return Path.Combine(LocalFolder, "ECDict.db"); } }
 
         public static string DatabaseFile { get { return Path.Combine(BaseFolder, "data", "zenvelin.db"); } }
 

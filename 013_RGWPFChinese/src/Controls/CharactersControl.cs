@@ -88,7 +88,7 @@ namespace RG.WPF.Chinese.Controls
                 Add(this, CharacterMode.TextInput);
                 this.RaiseEvent(new RoutedEventArgs(TextChangedEvent, this));
             });
-            DbAddress = Constants.HanziDbFile;
+            DbAddress = Path.Combine(Constants.LocalFolder, "ChineseCharactersLite.db");
             Id = Guid.NewGuid().ToString();
             // Every control starts with one blank item, created after DbAddress is set so that it
             // receives the database objects.
@@ -190,10 +190,10 @@ namespace RG.WPF.Chinese.Controls
             var cuts = new JiebaNet.Segmenter.JiebaSegmenter().Cut(input, false, true);
             List<Phrases> phrases;
             // When HanziManager.IsPPT is set, the lookup blocks the calling thread. Otherwise it
-            // is awaited. Without the database there are no phrases.
-            if (HanziManager.IsPPT || bllChinesePhrases == null)
+            // is awaited.
+            if (HanziManager.IsPPT)
             {
-                phrases = bllChinesePhrases?.FindAll("Phrase", cuts.ToArray());
+                phrases = bllChinesePhrases.FindAll("Phrase", cuts.ToArray());
             }
             else
             {
@@ -213,8 +213,8 @@ namespace RG.WPF.Chinese.Controls
         {
             List<PinyinExact> exacts = new List<PinyinExact>();
             // ToDictionary throws ArgumentException if phrases holds the same Phrase twice. If
-            // phrases is null, phraseDic is empty.
-            var phraseDic = phrases?.ToDictionary(it => it.Phrase, it => it.Pinyin) ?? new Dictionary<string, string>();
+            // phrases is null, phraseDic is null too.
+            var phraseDic = phrases?.ToDictionary(it => it.Phrase, it => it.Pinyin);
             cuts.ForEach(cut =>
             {
                 var pinyins = phraseDic.ContainsKey(cut) ? phraseDic[cut] : string.Empty;

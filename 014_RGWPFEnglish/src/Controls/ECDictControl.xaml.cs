@@ -681,7 +681,7 @@ namespace RG.WPF.English.Controls
                 log.Error("初始化声音失败：", e);
             }
             Id = Guid.NewGuid().ToString();
-            DbAddress = Constants.ECDictDbFile;
+            DbAddress = System.IO.Path.Combine(Constants.LocalFolder, "ECDict.db");
            
             this.PreviewKeyDown += ECDictControl_KeyDown;
             

@@ -169,7 +169,7 @@ namespace RG.WPF.English.Controls
             Id = Guid.NewGuid().ToString();
             // This assignment runs OnDbAddressChanged, which opens the database when the file
             // exists.
-            DbAddress = Constants.ECDictDbFile;
+            DbAddress = System.IO.Path.Combine(Constants.LocalFolder, "ECDict.db");
             PreviewKeyDown += ECDictControl_KeyDown;
             Loaded += ECDictControl_Loaded;
             // The stylus buttons call InvokeAction instead of raising mouse events. The handlers

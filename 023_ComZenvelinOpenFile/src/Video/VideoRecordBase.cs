@@ -194,9 +194,10 @@ namespace Com.Zenvelin.OpenFile.Video
         protected void Begion() {
             var infos = frames.ToArray();
             frames.Clear();
-            // Counted before queueing, so Stop waits for a batch that has not started yet.
-            Interlocked.Increment(ref interlocked);
             System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback((obj) => {
+                // Counting happens inside the callback, so Stop can read zero while a batch is
+                // queued but not yet started.
+                Interlocked.Increment(ref interlocked);
                 // Only one batch encodes at a time because merges must append in order and all
                 // batches share concat.txt and filelist.txt.
                 autoReset.WaitOne();

@@ -52,7 +52,7 @@ namespace Com.Zenvelin.SC.Network.RDEP.Packet {
 
             if (allPacketTypes.Count > 0) {
                 int typeCode = CalculatePacketTypeCode(headerBytes);
-                if (allPacketTypes.ContainsKey(typeCode) && headerBytes[1] <= 127) {
+                if (allPacketTypes.ContainsKey(typeCode)) {
                     IPacket packet = (IPacket)Activator.CreateInstance(allPacketTypes[typeCode]);
                     packet.Header.EncryptByteCount = headerBytes[1];
                     packet.Header.MinorType = headerBytes[3];

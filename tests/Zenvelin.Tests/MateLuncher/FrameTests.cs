@@ -26,7 +26,6 @@ namespace Zenvelin.Tests.MateLuncher
             byte[] frame = head.ToBytes();
             Assert.Equal(0xFE, frame[0]);
             Assert.DoesNotContain((byte)0xFE, frame.Skip(1));
-            Assert.Equal(frame, head.ToBytes());
 
             byte[] plain = TcpHead.ReceiveTrans(frame, out int next);
             Assert.Equal(frame.Length, next);

@@ -8,7 +8,7 @@ using Xunit;
 namespace Zenvelin.Tests.RGWPF
 {
     /// <summary>
-    /// The word card's look-ups against the shipped dictionary (Data/ecdict.db).
+    /// The word card's look-ups against the shipped dictionary (ECDict.db).
     /// </summary>
     public class EnglishDictionaryTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace Zenvelin.Tests.RGWPF
 {
     /// <summary>
-    /// The Hanzi card's look-ups against the shipped character database (Data/hanzi.db).
+    /// The Hanzi card's look-ups against the shipped character database (ChineseCharactersLite.db).
     /// </summary>
     public class HanziDictionaryTests
     {

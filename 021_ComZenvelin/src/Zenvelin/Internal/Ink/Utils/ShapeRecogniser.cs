@@ -122,19 +122,20 @@ namespace Zenvelin.Internal.Ink.Utils
                 points.Add(new Point((int)stroke.StylusPoints[i].X, (int)stroke.StylusPoints[i].Y));
             }
             // The last stylus point is always appended, even when the step already landed on it.
-            // The pass below then drops the duplicate.
+            // The pass below then handles the duplicate.
             points.Add(new Point((int)stroke.StylusPoints[stroke.StylusPoints.Count - 1].X, (int)stroke.StylusPoints[stroke.StylusPoints.Count - 1].Y));
             int n1Z = points.Count;
             List<Point> newPoints = new List<Point>();
-            // A point is kept when it differs from its successor; the last point is always kept.
+            // A point is kept only when it differs from its successor. That successor is then
+            // skipped by the extra increment, so each kept point consumes two entries.
             for (int i = 0; i < n1Z - 1; i++)
             {
                 if (points[i] != points[i + 1])
                 {
                     newPoints.Add(points[i]);
+                    i++;
                 }
             }
-            newPoints.Add(points[n1Z - 1]);
             points = newPoints;
             return points.ToArray();
         }
@@ -450,9 +451,9 @@ namespace Zenvelin.Internal.Ink.Utils
                 bool resultFit = LeastSquaresFit(points4, ref center, ref radiusX, ref radiusY, ref angle, ref pointA, ref pointB);
 
 
-                // 9999 is also the initial dRMin in LeastSquaresFit, left when no fit was found. Radii
-                // from 9999 up are treated as a failed fit and fall through to the polygon path.
-                if (resultFit && radiusX < 9999 && radiusY < 9999)
+                // 9999 is also the initial dRMin in LeastSquaresFit. Radii above it are treated as
+                // a failed fit and fall through to the polygon path.
+                if (resultFit && radiusX <= 9999 && radiusY <= 9999)
                 {
                     shape.Center = center;
                     bool isError = false;
