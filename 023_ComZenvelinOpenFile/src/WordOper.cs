@@ -143,6 +143,7 @@ namespace Com.Zenvelin.OpenFile
                 wordApp.Dispose();
             }
         }
+        public override void Uinit() => UnInit();
         /// <summary>
         /// 打开文档
         /// </summary>

@@ -37,7 +37,18 @@ namespace Com.Zenvelin.Constant
 
         public static string ConfigFolder { get { return Path.Combine(BaseFolder, "config"); } }
 
-        public static string TempFolder { get { return Path.Combine(BaseFolder, "temp"); } }
+        /// <summary>
+        /// Ends with a separator, and the folder is made: callers append a file name to it.
+        /// </summary>
+        public static string TempFolder
+        {
+            get
+            {
+                string folder = Path.Combine(BaseFolder, "temp") + Path.DirectorySeparatorChar;
+                Directory.CreateDirectory(folder);
+                return folder;
+            }
+        }
 
         public static string CacheFolder { get { return Path.Combine(BaseFolder, "cache"); } }
 

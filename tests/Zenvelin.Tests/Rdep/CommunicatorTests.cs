@@ -130,6 +130,35 @@ namespace Zenvelin.Tests.Rdep
         }
 
         [Fact]
+        public void FileDisposeDeletesOnlyTheReceivedTempFile()
+        {
+            string source = Path.GetTempFileName();
+            string received = null;
+            try
+            {
+                File.WriteAllBytes(source, new byte[] { 1, 2, 3, 4, 5 });
+                MemoryStream wire = new MemoryStream();
+                var sent = new FilePacket(FilePacketType.FragmentFirst) { Body = new FileBody { TempFilePath = source } };
+                new Communicator(wire, false).Send(sent);
+                sent.Dispose();
+                Assert.True(File.Exists(source));
+
+                wire.Position = 0;
+                var packet = Assert.IsType<FilePacket>(new Communicator(wire, false) { MinimizTempFileSize = 0 }.Receive());
+                received = packet.Body.TempFilePath;
+                Assert.NotEqual(source, received);
+                Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(received));
+                packet.Dispose();
+                Assert.False(File.Exists(received));
+            }
+            finally
+            {
+                File.Delete(source);
+                if (received != null) File.Delete(received);
+            }
+        }
+
+        [Fact]
         public void NegativeLengthIsRejected()
         {
             MemoryStream wire = new MemoryStream(new byte[] { 0xFF, 0x00, 0x7F, 0x01, 0xFF, 0xFF, 0xFF, 0xFE });

@@ -11,6 +11,11 @@ namespace Com.Zenvelin.SC.Network.RDEP.Packet.Body {
         /// </summary>
         public string TempFilePath { get; set; }
 
+        /// <summary>
+        /// 由LoadFrom写入的临时文件；Dispose只删除它，不删除发送方指定的源文件
+        /// </summary>
+        private string madeFilePath;
+
         public override int ByteCount {
             get {
                 if (TempFilePath != null && File.Exists(TempFilePath)) {
@@ -28,6 +33,7 @@ namespace Com.Zenvelin.SC.Network.RDEP.Packet.Body {
             if (count < 0)
                 throw new ArgumentOutOfRangeException("count");
 
+            madeFilePath = TempFilePath;
             using (FileStream fs = new FileStream(TempFilePath, FileMode.Create, FileAccess.Write)) {
                 byte[] buffer = new byte[81920];
                 int readed = 0;
@@ -69,9 +75,10 @@ namespace Com.Zenvelin.SC.Network.RDEP.Packet.Body {
         }
 
         public void Dispose() {
-            if (TempFilePath != null && File.Exists(TempFilePath)) {
-                File.Delete(TempFilePath);
+            if (madeFilePath != null && File.Exists(madeFilePath)) {
+                File.Delete(madeFilePath);
             }
+            madeFilePath = null;
             TempFilePath = null;
             this.bytes = null;
         }
