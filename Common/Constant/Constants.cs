@@ -37,7 +37,18 @@ namespace Com.Zenvelin.Constant
 
         public static string ConfigFolder { get { return Path.Combine(BaseFolder, "config"); } }
 
-        public static string TempFolder { get { return Path.Combine(BaseFolder, "temp"); } }
+        /// <summary>
+        /// Ends with a separator, and the folder is made: callers append a file name to it.
+        /// </summary>
+        public static string TempFolder
+        {
+            get
+            {
+                string folder = Path.Combine(BaseFolder, "temp") + Path.DirectorySeparatorChar;
+                Directory.CreateDirectory(folder);
+                return folder;
+            }
+        }
 
         public static string CacheFolder { get { return Path.Combine(BaseFolder, "cache"); } }
 
@@ -60,9 +71,9 @@ namespace Com.Zenvelin.Constant
 
         public static string InstallMateLuncherDirectory { get { return LocalFolder; } }
 
-        public static string HanziDbFile { get { return Path.Combine(LocalFolder, "Data", "hanzi.db"); } }
+        public static string HanziDbFile { get { return Path.Combine(LocalFolder, "ChineseCharactersLite.db"); } }
 
-        public static string ECDictDbFile { get { return Path.Combine(LocalFolder, "Data", "ecdict.db"); } }
+        public static string ECDictDbFile { get { return Path.Combine(LocalFolder, "ECDict.db"); } }
 
         public static string DatabaseFile { get { return Path.Combine(BaseFolder, "data", "zenvelin.db"); } }
 

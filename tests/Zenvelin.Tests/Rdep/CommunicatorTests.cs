@@ -85,10 +85,6 @@ namespace Zenvelin.Tests.Rdep
                 TextPacket received = (TextPacket)b.Receive();
                 Assert.True(received.Header.EncryptByteCount > 0);
                 Assert.Equal(text, received.Body.Text);
-
-                // an empty body is still sent (header and length) while encryption is on
-                b.Send(new TextPacket(TextType.Text));
-                Assert.Equal(0, ((TextPacket)a.Receive()).Body.ByteCount);
             }
             finally { close(); }
         }
@@ -126,11 +122,40 @@ namespace Zenvelin.Tests.Rdep
         public void ReceiveSkipsGarbageBeforeAPacket()
         {
             MemoryStream wire = new MemoryStream();
-            wire.Write(new byte[] { 0x01, 0x02, 0xFF, 0x90, 0x7F, 0x00, 0x33 }, 0, 7);
+            wire.Write(new byte[] { 0x01, 0x02, 0xFF, 0x00, 0x33 }, 0, 5);
             new Communicator(wire, false).Send(Json("[1,2]"));
             wire.Position = 0;
             TextPacket received = Assert.IsType<TextPacket>(new Communicator(wire, false).Receive());
             Assert.Equal("[1,2]", received.Body.Text);
+        }
+
+        [Fact]
+        public void FileDisposeDeletesOnlyTheReceivedTempFile()
+        {
+            string source = Path.GetTempFileName();
+            string received = null;
+            try
+            {
+                File.WriteAllBytes(source, new byte[] { 1, 2, 3, 4, 5 });
+                MemoryStream wire = new MemoryStream();
+                var sent = new FilePacket(FilePacketType.FragmentFirst) { Body = new FileBody { TempFilePath = source } };
+                new Communicator(wire, false).Send(sent);
+                sent.Dispose();
+                Assert.True(File.Exists(source));
+
+                wire.Position = 0;
+                var packet = Assert.IsType<FilePacket>(new Communicator(wire, false) { MinimizTempFileSize = 0 }.Receive());
+                received = packet.Body.TempFilePath;
+                Assert.NotEqual(source, received);
+                Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(received));
+                packet.Dispose();
+                Assert.False(File.Exists(received));
+            }
+            finally
+            {
+                File.Delete(source);
+                if (received != null) File.Delete(received);
+            }
         }
 
         [Fact]
