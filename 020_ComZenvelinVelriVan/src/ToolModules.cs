@@ -118,23 +118,6 @@ namespace Com.Zenvelin.VelriVan
 			this.ContentModules.Clear();
 			this.AddModules(this.MateModule);
 			this.AddModules(this.CloudModule);
-			this.LoadPlugins(folderPath);
-			// The host assembly is scanned last, so plug-in modules with the same ID take
-			// precedence over its own.
-			this.LoadAssembly(Assembly.GetExecutingAssembly());
-			// Sort relies on the content modules' own comparison; an element that cannot be
-			// compared makes Sort throw.
-			this.ContentModules.Sort();
-			this.InitModeuls();
-			return true;
-		}
-
-		/// <summary>
-		/// Creates the [Module] classes of every DLL in the folder. LoadFolder adds the built-in
-		/// modules before and starts them all on the UI thread after.
-		/// </summary>
-		internal void LoadPlugins(string folderPath)
-		{
 			if (Directory.Exists(folderPath))
 			{
 				string[] files = Directory.GetFiles(folderPath, "*.dll");
@@ -158,6 +141,14 @@ namespace Com.Zenvelin.VelriVan
 					}
 				}
 			}
+			// The host assembly is scanned last, so plug-in modules with the same ID take
+			// precedence over its own.
+			this.LoadAssembly(Assembly.GetExecutingAssembly());
+			// Sort relies on the content modules' own comparison; an element that cannot be
+			// compared makes Sort throw.
+			this.ContentModules.Sort();
+			this.InitModeuls();
+			return true;
 		}
 
 		public bool LoadFile(string filePath)
@@ -220,7 +211,7 @@ namespace Com.Zenvelin.VelriVan
 			}
 		}
 
-		internal void AddModules(IModule module)
+		private void AddModules(IModule module)
 		{
 			// A module whose ID is already present is skipped, so the first one registered wins.
 			if (this.AllModules.Find((IModule x) => x.ID == module.ID) != null)

@@ -299,9 +299,9 @@ namespace Com.Zenvelin.VelriVan.MessageCenter
                 Application.Current.Dispatcher.BeginInvoke(new Action(Exit));
                 return;
             }
-            // Closing the loading window alone is refused while the main window or the whiteboard
-            // is shown; ending the application closes every window.
-            Application.Current.Shutdown();
+            Window win = GlobalConfig.GetParams("StartLoading", null) as Window;
+            if (win != null)
+                win.Close();
         }
 
         /// <summary>
@@ -376,7 +376,8 @@ namespace Com.Zenvelin.VelriVan.MessageCenter
             if (winMain != null)//插件界面
                 winMain.Close();
 
-            // UserInfo is cleared before it is sent, so the modules receive the empty user (Id -1).
+            // UserInfo is cleared before it is sent, so the modules receive an empty string as the
+            // user.
             GlobalProperty.Instance.UserInfo = null;
             GlobalProperty.Instance.Token = "";
             MsgInterfaces.Pwd = "";
@@ -469,6 +470,20 @@ namespace Com.Zenvelin.VelriVan.MessageCenter
                 case PipeMsgType.OpenResource://打开资源
                     OnOpenResource(msgParams);
                     break;
+                case PipeMsgType.CloseAboutWindow://关闭关于
+                    Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                    {
+                        System.Threading.Tasks.Task.Delay(100);
+                        foreach (Window win in Application.Current.Windows)
+                        {
+                            if (win.GetType().FullName == "Com.Zenvelin.Mate.Windows.ShowWindows")
+                            {
+                                win.Close();
+                                break;
+                            }
+                        }
+                    }));
+                    break;
                 case PipeMsgType.SetUserConfig:
                     SetUserConfig(msgParams);
                     break;
@@ -478,9 +493,6 @@ namespace Com.Zenvelin.VelriVan.MessageCenter
                 case PipeMsgType.SetWinMinimized:
                     SetWinMinimized(msgParams);
                     break;
-                // The about window is LoginMain's (VersionCheckTask asks it for one); this program
-                // has none to close, and the whiteboard is not it.
-                case PipeMsgType.CloseAboutWindow://关闭关于
                 case PipeMsgType.WindowActivated:
                 default:
                     break;

@@ -54,10 +54,7 @@ namespace Com.Zenvelin.VelriVan.Windows
             {
                 if (mate == null)
                 {
-                    mate = GlobalConfig.GetParams("MateWindow", null) as ShowWindows;
-                    // Window_Closed forgets the whiteboard once it is closed.
-                    if (mate != null) mate.Closed += Window_Closed;
-                    return mate;
+                    return mate = GlobalConfig.GetParams("MateWindow", null) as ShowWindows;
                 }
                 return mate;
             }
@@ -456,6 +453,10 @@ namespace Com.Zenvelin.VelriVan.Windows
                 EventBus.GetInstance().UnRegister<LoginEventData>(LoginEventHandler);
                 EventBus.GetInstance().Register<LoginEventData>(LoginEventHandler);
                 LoginTask.GetLoginTaskInt().GetLoginInfo();
+                Task.Delay(5000).ContinueWith((t) =>
+                {
+                    EventBus.GetInstance().UnRegister<LoginEventData>(LoginEventHandler);
+                });
                 return;
             }
 
@@ -748,7 +749,7 @@ namespace Com.Zenvelin.VelriVan.Windows
                         if (GlobalConfig.IsScreen == false)
                         {
                             //资源窗体是从屏幕标注打开的，显示主窗体白板选项选中状态
-                            Dispatcher.Invoke(() => { winOpen.MainSelectIndex = this.mainWindow?.mudulesView.SelectedIndex ?? -1; });
+                            Dispatcher.Invoke(() => { winOpen.MainSelectIndex = this.mainWindow.mudulesView.SelectedIndex; });
                         }
                         break;
                     //关闭资源窗体
@@ -760,10 +761,9 @@ namespace Com.Zenvelin.VelriVan.Windows
                             if (GlobalConfig.IsScreen == false)
                             {
                                 //资源窗体是从屏幕标注打开的
-                                this.mainWindow?.RefleshContent(winOpen.MainSelectIndex);
+                                this.mainWindow.RefleshContent(winOpen.MainSelectIndex);
                                 winOpen.MainSelectIndex = -1;
                             }
-                            winOpen = null;
                         }
                         break;
                     //默认打开为我的资源窗体

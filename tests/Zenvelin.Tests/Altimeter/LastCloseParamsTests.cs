@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Altimeter.Models;
+using Com.Zenvelin.AppInteraction.Dictionaries;
 using Com.Zenvelin.AppInteraction.Models;
 using Com.Zenvelin.Constant;
 using Xunit;
@@ -39,6 +40,8 @@ namespace Zenvelin.Tests.Altimeter
                 CurMatrix = new PageMatrix { M11 = 2, M22 = 2, OffsetX = 30 }
             };
             string file = Path.Combine(folder, "session.json");
+            // what the camera window saves on closing: the session it keeps in GlobalProperty
+            GlobalProperty.Instance.LastParams = session;
 
             session.Save(file);
             LastCloseParams loaded = new LastCloseParams().Load(file);
@@ -56,7 +59,8 @@ namespace Zenvelin.Tests.Altimeter
         [Fact]
         public void WithNoFileNameItIsSavedAsTheParameterRecordWhichLoadDoesNotReadByItself()
         {
-            new LastCloseParams { LastPageIndex = 3 }.Save();
+            GlobalProperty.Instance.LastParams = new LastCloseParams { LastPageIndex = 3 };
+            GlobalProperty.Instance.LastParams.Save();
 
             Assert.Equal(3, new LastCloseParams().Load(Constants.ParameterRecord).LastPageIndex);
             Assert.Null(new LastCloseParams().Load());

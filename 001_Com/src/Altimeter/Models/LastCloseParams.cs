@@ -60,7 +60,8 @@ namespace Altimeter.Models
         }
 
         /// <summary>
-        /// Null or empty falls back to Constants.ParameterRecord.
+        /// Null or empty falls back to Constants.ParameterRecord. The text written comes from
+        /// GlobalProperty.Instance.LastParams, not from this instance.
         /// </summary>
         public void Save(string fileName = null)
         {
@@ -69,7 +70,7 @@ namespace Altimeter.Models
             {
                 path = Constants.ParameterRecord;
             }
-            string parametersString = JsonConvert.SerializeObject(this);
+            string parametersString = JsonConvert.SerializeObject(GlobalProperty.Instance.LastParams);
             FileUtil.WriteFile(path, parametersString, (Encoding)null);
         }
         /// <summary>
