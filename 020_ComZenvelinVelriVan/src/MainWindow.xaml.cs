@@ -57,6 +57,15 @@ namespace Com.Zenvelin.VelriVan
             IsVisibleChanged += MainWindow_IsVisibleChanged;
             KeyDown += MainWindow_KeyDown;
             this.Activated += new System.EventHandler(this.MainWindow_Activated);
+            showHead.MouseLeftButtonUp += ShowHead_MouseLeftButtonUp;
+        }
+
+        /// <summary>
+        /// 点击用户头像，打开用户菜单
+        /// </summary>
+        private void ShowHead_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            mainPopup.IsOpen = true;
         }
 
         private void MainWindow_Activated(object sender, EventArgs e)

@@ -13,8 +13,12 @@ namespace Com.Zenvelin.Plugin
         bool IsSelect { get; set; }
     }
 
+    /// <summary>
+    /// A module with a window of its own, which the host opens through it.
+    /// </summary>
     public interface IWindowModule : IModule
     {
+        void ShowWindow();
     }
 
     public interface IOperaModule : IModule

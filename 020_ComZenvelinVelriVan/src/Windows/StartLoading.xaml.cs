@@ -585,6 +585,8 @@ namespace Com.Zenvelin.VelriVan.Windows
             TaskManager.Instances().AddTask(ModuleMsgTask.Instances());
             LoginTask.GetLoginTaskInt().Init();
             // Connects to LoginMain once every handler is in place, and asks it for the sign-in.
+            // LoginMain is started first when it does not run (the restart after a crash ended it).
+            LoginTask.GetLoginTaskInt().StartLoginApp();
             PipeInterfaces.Instances().Start("LoginMainPipe", false);
             PipeInterfaces.Instances().SendToken("");
         }
@@ -616,6 +618,7 @@ namespace Com.Zenvelin.VelriVan.Windows
             EventBus.GetInstance().Register((int)ModuleEvents.OpenMate, MateCloseHandler);
             EventBus.GetInstance().Register((int)EventDefine.SetToken, SetTokenHandler);
             EventBus.GetInstance().Register((int)EventDefine.OpenResource, SetOpenResourceHandler);
+            EventBus.GetInstance().Register((int)CustomEvent.AlimeterWhiteBoard, AlimeterWhiteBoardHandler);
         }
 
         /// <summary>
@@ -626,6 +629,7 @@ namespace Com.Zenvelin.VelriVan.Windows
             EventBus.GetInstance().UnRegister((int)ModuleEvents.OpenMate, MateCloseHandler);
             EventBus.GetInstance().UnRegister((int)EventDefine.SetToken, SetTokenHandler);
             EventBus.GetInstance().UnRegister((int)EventDefine.OpenResource, SetOpenResourceHandler);
+            EventBus.GetInstance().UnRegister((int)CustomEvent.AlimeterWhiteBoard, AlimeterWhiteBoardHandler);
         }
 
         private void MateCloseHandler(Object sender, IEventData eventData)
@@ -652,6 +656,15 @@ namespace Com.Zenvelin.VelriVan.Windows
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The document camera ("展台"), asked for by a whiteboard's tool or relayed from LoginMain:
+        /// its window opens through the plug-in module (001 Altimeter).
+        /// </summary>
+        private void AlimeterWhiteBoardHandler(Object sender, IEventData eventData)
+        {
+            ToolModules.Instances().GetAltimeter()?.ShowWindow();
         }
         #endregion
 

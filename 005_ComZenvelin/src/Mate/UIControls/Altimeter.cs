@@ -1,16 +1,13 @@
-using Com.Zenvelin.Constant;
-using Com.Zenvelin.Utils;
-using System;
-using System.Diagnostics;
-using System.IO;
+using Com.Zenvelin.MsgCore;
+using EventCore;
 using System.Windows;
 using System.Windows.Controls;
 
 namespace Com.Zenvelin.Mate.UIControls
 {
     /// <summary>
-    /// The whiteboard's document-camera tool ("展台"): it starts the document camera the way its
-    /// desktop shortcut does, the launcher RGMate.exe in the program folder with the start type 1.
+    /// The whiteboard's document-camera tool ("展台"): it asks the main program, in whose process
+    /// the whiteboard runs, for the camera window (CustomEvent.AlimeterWhiteBoard on the bus).
     /// </summary>
     public class Altimeter : Button
     {
@@ -23,15 +20,7 @@ namespace Com.Zenvelin.Mate.UIControls
 
         private void Altimeter_Click(object sender, RoutedEventArgs e)
         {
-            string exe = Path.Combine(Constants.LocalFolder, "RGMate.exe");
-            try
-            {
-                Process.Start(new ProcessStartInfo(exe, "1") { UseShellExecute = false, WorkingDirectory = Constants.LocalFolder });
-            }
-            catch (Exception ex)
-            {
-                LogUtil.Log.Error("Altimeter: " + exe, ex);
-            }
+            EventBus.GetInstance().AsycTriggerId(new ModuleEventData((int)CustomEvent.AlimeterWhiteBoard, ""));
         }
     }
 }
