@@ -54,10 +54,7 @@ namespace Com.Zenvelin.VelriVan.Windows
             {
                 if (mate == null)
                 {
-                    mate = GlobalConfig.GetParams("MateWindow", null) as ShowWindows;
-                    // Window_Closed forgets the whiteboard once it is closed.
-                    if (mate != null) mate.Closed += Window_Closed;
-                    return mate;
+                    return mate = GlobalConfig.GetParams("MateWindow", null) as ShowWindows;
                 }
                 return mate;
             }
@@ -456,6 +453,10 @@ namespace Com.Zenvelin.VelriVan.Windows
                 EventBus.GetInstance().UnRegister<LoginEventData>(LoginEventHandler);
                 EventBus.GetInstance().Register<LoginEventData>(LoginEventHandler);
                 LoginTask.GetLoginTaskInt().GetLoginInfo();
+                Task.Delay(5000).ContinueWith((t) =>
+                {
+                    EventBus.GetInstance().UnRegister<LoginEventData>(LoginEventHandler);
+                });
                 return;
             }
 
@@ -584,6 +585,8 @@ namespace Com.Zenvelin.VelriVan.Windows
             TaskManager.Instances().AddTask(ModuleMsgTask.Instances());
             LoginTask.GetLoginTaskInt().Init();
             // Connects to LoginMain once every handler is in place, and asks it for the sign-in.
+            // LoginMain is started first when it does not run (the restart after a crash ended it).
+            LoginTask.GetLoginTaskInt().StartLoginApp();
             PipeInterfaces.Instances().Start("LoginMainPipe", false);
             PipeInterfaces.Instances().SendToken("");
         }
@@ -615,6 +618,7 @@ namespace Com.Zenvelin.VelriVan.Windows
             EventBus.GetInstance().Register((int)ModuleEvents.OpenMate, MateCloseHandler);
             EventBus.GetInstance().Register((int)EventDefine.SetToken, SetTokenHandler);
             EventBus.GetInstance().Register((int)EventDefine.OpenResource, SetOpenResourceHandler);
+            EventBus.GetInstance().Register((int)CustomEvent.AlimeterWhiteBoard, AlimeterWhiteBoardHandler);
         }
 
         /// <summary>
@@ -625,6 +629,7 @@ namespace Com.Zenvelin.VelriVan.Windows
             EventBus.GetInstance().UnRegister((int)ModuleEvents.OpenMate, MateCloseHandler);
             EventBus.GetInstance().UnRegister((int)EventDefine.SetToken, SetTokenHandler);
             EventBus.GetInstance().UnRegister((int)EventDefine.OpenResource, SetOpenResourceHandler);
+            EventBus.GetInstance().UnRegister((int)CustomEvent.AlimeterWhiteBoard, AlimeterWhiteBoardHandler);
         }
 
         private void MateCloseHandler(Object sender, IEventData eventData)
@@ -651,6 +656,15 @@ namespace Com.Zenvelin.VelriVan.Windows
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The document camera ("展台"), asked for by a whiteboard's tool or relayed from LoginMain:
+        /// its window opens through the plug-in module (001 Altimeter).
+        /// </summary>
+        private void AlimeterWhiteBoardHandler(Object sender, IEventData eventData)
+        {
+            ToolModules.Instances().GetAltimeter()?.ShowWindow();
         }
         #endregion
 
@@ -748,7 +762,7 @@ namespace Com.Zenvelin.VelriVan.Windows
                         if (GlobalConfig.IsScreen == false)
                         {
                             //资源窗体是从屏幕标注打开的，显示主窗体白板选项选中状态
-                            Dispatcher.Invoke(() => { winOpen.MainSelectIndex = this.mainWindow?.mudulesView.SelectedIndex ?? -1; });
+                            Dispatcher.Invoke(() => { winOpen.MainSelectIndex = this.mainWindow.mudulesView.SelectedIndex; });
                         }
                         break;
                     //关闭资源窗体
@@ -760,10 +774,9 @@ namespace Com.Zenvelin.VelriVan.Windows
                             if (GlobalConfig.IsScreen == false)
                             {
                                 //资源窗体是从屏幕标注打开的
-                                this.mainWindow?.RefleshContent(winOpen.MainSelectIndex);
+                                this.mainWindow.RefleshContent(winOpen.MainSelectIndex);
                                 winOpen.MainSelectIndex = -1;
                             }
-                            winOpen = null;
                         }
                         break;
                     //默认打开为我的资源窗体
