@@ -15,6 +15,10 @@ namespace Com.Zenvelin.MsgCore
             EventTime = DateTime.Now;
         }
 
+        public ModuleEventData(ModuleMsgType type, string eventParams) : this((long)type, eventParams)
+        {
+        }
+
         public long EventId { get; }
 
         public DateTime EventTime { get; }

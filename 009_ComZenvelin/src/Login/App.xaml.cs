@@ -27,6 +27,12 @@ namespace Com.Zenvelin.Login
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
+            // the first instance's start type: its first argument, when a number
+            int startupType;
+            if (e.Args.Length > 0 && int.TryParse(e.Args[0], out startupType))
+            {
+                NextWindowType = startupType;
+            }
             LogUtil.UpdateLogFolder(Path.Combine(Constants.LocalFolder, "config", "log4net.config"), Constants.BaseFolder, "LoginMain", true, true);
             LogUtil.Log.Info("LoginMain V" + Constants.ProductVersion + " start: " + NextWindowType);
             // the name fields count GB2312 bytes

@@ -16,11 +16,6 @@ namespace Com.Zenvelin.Login
         protected override bool OnStartup(StartupEventArgs eventArgs)
         {
             app = new App();
-            int startupType;
-            if (eventArgs.CommandLine.Count > 0 && int.TryParse(eventArgs.CommandLine[0], out startupType))
-            {
-                app.NextWindowType = startupType;
-            }
             app.InitializeComponent();
             // Run blocks until the app exits; false: the app model has no form of its own to run.
             app.Run();
@@ -33,10 +28,9 @@ namespace Com.Zenvelin.Login
             int startupType = 1;
             if (eventArgs.CommandLine.Count > 0)
             {
-                if (!int.TryParse(eventArgs.CommandLine[0], out startupType))
-                {
-                    startupType = 1;
-                }
+                // A non-numeric argument leaves startupType at 0, not 1, because TryParse writes 0
+                // on failure.
+                int.TryParse(eventArgs.CommandLine[0], out startupType);
             }
             if (app.IsInited)
             {

@@ -495,12 +495,13 @@ namespace Com.Zenvelin.Login
             viewModel.UnInit();
         }
 
-        // 重写OnClosing 不让显示着的窗口关闭
+        // 重写OnClosing 强制不让窗口关闭
         protected override void OnClosing(CancelEventArgs e)
         {
-            // A close request on the shown window is cancelled; the program's own closes (the
-            // close command, exit, LOGIN_EXIT) hide the window first and go through.
-            e.Cancel = IsVisible;
+            // Every close request is cancelled here, including the Close() in the close command,
+            // so the window is only ever hidden and the process keeps running behind the tray
+            // icon.
+            e.Cancel = true;
         }
 
         private void MainGridPreviewMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -557,7 +558,7 @@ namespace Com.Zenvelin.Login
 
         private void BtnFeedback_Click(object sender, RoutedEventArgs e)
         {
-            LogUpLoadTask.Main.StartUploadLog(2, (int)LogUploadSendType.FEEDBACK);
+            LogUpLoadTask.Main.StartUploadLog((int)LogUploadSendType.FEEDBACK, (int)LogUploadIssueType.LoginIssue);
         }
         private void BtnSetting_Click(object sender, RoutedEventArgs e)
         {
@@ -577,7 +578,6 @@ namespace Com.Zenvelin.Login
             viewModel.IsUserOpenQrCode = false;
             NotifyIconSet.Visible = false;
             Hide();
-            Close();
         }
 
         #endregion

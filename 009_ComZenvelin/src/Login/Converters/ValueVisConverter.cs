@@ -5,14 +5,14 @@ using System.Windows.Data;
 namespace Com.Zenvelin.Login.Converters
 {
     /// <summary>
-    /// Visible when the value's text equals the parameter (a page number of
-    /// MainViewModel.CurControl, or True/False), collapsed otherwise.
+    /// Visible when the value's text equals the parameter or one of its items separated by '|' (page
+    /// numbers of MainViewModel.CurControl, or True/False), collapsed otherwise.
     /// </summary>
     public class ValueVisConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return Equals(value?.ToString(), parameter as string) ? Visibility.Visible : Visibility.Collapsed;
+            return Array.IndexOf((parameter as string ?? "").Split('|'), value?.ToString()) >= 0 ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

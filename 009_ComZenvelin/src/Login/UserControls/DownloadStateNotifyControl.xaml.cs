@@ -169,8 +169,9 @@ namespace Com.Zenvelin.Login.UserControls
 
         private void BtnClose(object sender, RoutedEventArgs e)
         {
+            // The close button does not reset hasShowed, so later ShowPop calls are ignored until
+            // ClosePop runs.
             this.IsOpen = false;
-            hasShowed = false;
         }
 
 

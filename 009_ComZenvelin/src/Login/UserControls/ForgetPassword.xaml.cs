@@ -97,8 +97,8 @@ namespace Com.Zenvelin.Login.UserControls
         /// <param name="e"></param>
         private void BtnBackLoginClick(object sender, RoutedEventArgs e)
         {
-            // Both exit paths go back to the sign-in page the register page also returns to.
-            ViewModel.CurControl = ViewModel.RegisterMemory;
+            // 5 is the CurControl value both exit paths use to leave this page.
+            ViewModel.CurControl = 5;
             GernerMethod.SendDotModel(DotOperaType.FORGET_TO_LOGIN, operaId);
         }
 
@@ -121,10 +121,8 @@ namespace Com.Zenvelin.Login.UserControls
         /// </summary>
         private void ResetPwdView()
         {
-            // Resets code state and both passwords so a later visit starts from the first step;
-            // leaves for the sign-in page only while this page is the current one.
-            if (ViewModel.CurControl == 3)
-                ViewModel.CurControl = ViewModel.RegisterMemory;
+            // Resets code state and both passwords so a later visit starts from the first step.
+            ViewModel.CurControl = 5;
             pwdView.IsCheckCode = false;
             pwdView.Code = "";
             pwdView.CodeMsg = "";

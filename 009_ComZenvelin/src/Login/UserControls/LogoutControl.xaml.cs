@@ -26,5 +26,15 @@ namespace Com.Zenvelin.Login.UserControls
             Window.GetWindow(this).WindowState = WindowState.Normal;
             ViewModel.Logout();
         }
+
+        private void mainGrid_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            // MessageBox.Show blocks until the user dismisses it, so the event is posted only
+            // after the notice closes.
+            MessageBox.Show("准备发送事件：MsgCore.ModuleMsgType.CloudMsg");
+            Com.Zenvelin.MsgCore.ModuleEventData data = new Com.Zenvelin.MsgCore.ModuleEventData
+                (Com.Zenvelin.MsgCore.ModuleMsgType.CloudMsg, "调用事件");
+            EventCore.EventBus.GetInstance().AsycTriggerId(data);
+        }
     }
 }

@@ -237,7 +237,7 @@ namespace Com.Zenvelin.Login.ViewModels
             {
                 // This reads the field rather than the property so the check does not create the
                 // window.
-                return openResourceQrCodeWindow != null && openResourceQrCodeWindow.IsLoginWindowExist && openResourceQrCodeWindow.LoginWindow.IsVisible;
+                return openResourceQrCodeWindow != null && openResourceQrCodeWindow.LoginWindow.IsVisible;
             }
         }
 
@@ -409,7 +409,7 @@ namespace Com.Zenvelin.Login.ViewModels
         }
 
         /// <summary>
-        /// 当前显示那个Control，0 启动，1 已登录，2 注册，3 忘记密码，4 登录，6 扫码登录，7 验证码登录
+        /// 当前显示那个Control，1 登录，2 注册输入手机，3 注册输入密码
         /// </summary>
         public int CurControl
         {
@@ -759,8 +759,9 @@ namespace Com.Zenvelin.Login.ViewModels
             LogUpLoadTask.EqumentType = AppType.Login.ToString() ?? "";
             VersionCheckTask.Instance().OwnerWindow = OwnerWindow;
             // The version check is skipped when the owner window's type is named
-            // WhiteBoradLoginWindow.
-            if (window?.GetType().Name!= "WhiteBoradLoginWindow")
+            // WhiteBoradLoginWindow. window must not be null here, because GetType would throw and
+            // abort Init.
+            if (window.GetType().Name!= "WhiteBoradLoginWindow")
             {
                 VersionCheckTask.Instance().CheckVersion();
             }
@@ -1266,8 +1267,7 @@ namespace Com.Zenvelin.Login.ViewModels
         {
             Dictionary<string, Object> di = JsonConvert.DeserializeObject<Dictionary<string, Object>>(msgParams);
             object pptObj = null;
-            // the PowerPoint add-in sends it under its type's name, "PPT_MSG"
-            if (di.TryGetValue("PPT", out pptObj) || di.TryGetValue(PipeMsgType.PPT_MSG.ToString(), out pptObj))
+            if (di.TryGetValue("PPT", out pptObj))
             {
                 Info4Pipe pipeObj = JsonConvert.DeserializeObject<Info4Pipe>(pptObj.ToString());
                 ExecuterManager.Instance.InitInstanceEvent(2003);
@@ -1589,7 +1589,7 @@ namespace Com.Zenvelin.Login.ViewModels
             // thread.
             if (OwnerWindow != null)
             {
-                OwnerWindow.Dispatcher.BeginInvoke(new Action(() => { OwnerWindow.Hide(); OwnerWindow.Close(); }));
+                OwnerWindow.Dispatcher.BeginInvoke(new Action(OwnerWindow.Close));
             }
         }
 

@@ -65,7 +65,7 @@ namespace Com.Zenvelin.Login.Windows
             InitializeComponent();
             // Mode is kept as one flag. PC is always its opposite, matching the two radio buttons
             // in one group.
-            IsScreenChecked = GlobalConfig.IsScreen == true;
+            IsScreenChecked = GlobalConfig.IsScreen.Value;
             IsPCChecked = !IsScreenChecked;
             IsAutoShowQrCode = GlobalConfig.IsAutoShowQrCode;
             IsAutoUpdate = GlobalConfig.IsAutoUpdate;

@@ -254,7 +254,7 @@ namespace Zenvelin.LogUpLoad
 
                 foreach (FileInfo fif in dif.GetFiles("*.xls", SearchOption.AllDirectories))
                 {
-                    lock (folderListToZip) folderListToZip.Add(Path.Combine("SystemLog", fif.Name), fif.FullName);
+                    folderListToZip.Add(Path.Combine("SystemLog", fif.Name), fif.FullName);
                 }
 
             });
@@ -309,7 +309,7 @@ namespace Zenvelin.LogUpLoad
                         if (fi.LastWriteTime > nowtime || fi.LastAccessTime > nowtime)
                         {
                             if (isLog || fi.Name.ToLower().Contains("log"))
-                                lock (folderListToZip) folderListToZip.Add((fi.FullName).Replace(Constants.BaseFolder + @"\", ""), fi.FullName);
+                                folderListToZip.Add((fi.FullName).Replace(Constants.BaseFolder + @"\", ""), fi.FullName);
                         }
                     }
                 }

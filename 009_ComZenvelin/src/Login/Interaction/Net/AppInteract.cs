@@ -69,10 +69,10 @@ namespace Com.Zenvelin.Login.Interaction.Net
                 Log.Info("IniTcpServer:未获取到IP,停止开启TCP服务");
                 return;
             }
-            // Only the first address is used, by each server; Start may rewrite it.
+            // Only the first address is used; Start may rewrite it, and that value carries into
+            // the command server.
             string ip = ipLst[0];
             InitFileServer(ref ip);
-            ip = ipLst[0];
             InitControlServer(ref ip);
             GlobalProperty.Instance.HostIPs = NetUtils.GetIP();
         }

@@ -7,4 +7,13 @@ namespace Zenvelin.LogUpLoad.Utils
     {
         FEEDBACK = 1,
     }
+
+    /// <summary>
+    /// The upload type LogUpLoadTask.UploadLogFile sends: a login-program issue is the user's own
+    /// (manual) upload, which tells when done.
+    /// </summary>
+    public enum LogUploadIssueType
+    {
+        LoginIssue = 1,
+    }
 }

@@ -151,8 +151,7 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
                 {
                     log.Debug("Open mate Failed");
                 }
-                Stopwatch waited = Stopwatch.StartNew();
-                while ((!GlobalProperty.Instance.IsWhritBoardLoad || !GlobalProperty.Instance.IsModuleLoad) && waited.ElapsedMilliseconds < 10000)
+                while (!GlobalProperty.Instance.IsWhritBoardLoad || !GlobalProperty.Instance.IsModuleLoad)
                 {
                     log.Debug("等待白板界面和白板管道加载成功,IsWhritBoardLoad." + GlobalProperty.Instance.IsWhritBoardLoad + " IsModuleLoad:" + GlobalProperty.Instance.IsModuleLoad);
                     System.Threading.Thread.Sleep(100);
@@ -181,8 +180,7 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
             {
                 log.Debug("Open mate Failed");
             }
-            Stopwatch waited = Stopwatch.StartNew();
-            while ((!GlobalProperty.Instance.IsWhritBoardLoad || !GlobalProperty.Instance.IsModuleLoad) && waited.ElapsedMilliseconds < 10000)
+            while (!GlobalProperty.Instance.IsWhritBoardLoad || !GlobalProperty.Instance.IsModuleLoad)
             {
                 log.Debug("等待白板界面和白板管道加载成功,IsWhritBoardLoad." + GlobalProperty.Instance.IsWhritBoardLoad + " IsModuleLoad:" + GlobalProperty.Instance.IsModuleLoad);
                 System.Threading.Thread.Sleep(100);

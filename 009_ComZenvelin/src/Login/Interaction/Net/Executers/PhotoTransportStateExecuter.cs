@@ -33,8 +33,7 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
             log.Debug("手机通过Mq通知上传成功图片信息：" + msgObj.FileId);
             //Execute结果发送
             string str = JsonConvert.SerializeObject(msgObj);
-            System.Diagnostics.Stopwatch waited = System.Diagnostics.Stopwatch.StartNew();
-            while (GlobalProperty.Instance.IsWaitAppTransport && waited.ElapsedMilliseconds < 10000)
+            while (GlobalProperty.Instance.IsWaitAppTransport)
             {
                 log.Debug("等待手机待传图消息传递后在传递");
                 Thread.Sleep(100);
@@ -55,8 +54,7 @@ namespace Com.Zenvelin.Login.Interaction.Net.Executers
                 appTransportPicMsgs.FileName = Path.Combine(Constants.TcpTempFileDirPath,appTransportPicMsgs.FileName);
             }
             //Execute结果发送
-            System.Diagnostics.Stopwatch waited = System.Diagnostics.Stopwatch.StartNew();
-            while (GlobalProperty.Instance.IsWaitAppTcpTransport && waited.ElapsedMilliseconds < 10000)
+            while (GlobalProperty.Instance.IsWaitAppTcpTransport)
             {
                 log.Debug("等待手机待传图消息传递后在传递");
                 Thread.Sleep(100);
