@@ -26,7 +26,6 @@ namespace Com.Zenvelin.NamedPipe
         CHECKVERSION = CHECK_VERSION,
         /// <summary>{startlocation, Handle}: show the update window.</summary>
         SHOW_NEW_VERSION = 8,
-        AppParentHandle = SHOW_NEW_VERSION,
         ABOUT_MATE = 9,
         WHITEBOARD_LOGIN = 10,
         WHITEBOARD_SWITCH_SIMPLE_MODE = 11,
@@ -89,6 +88,8 @@ namespace Com.Zenvelin.NamedPipe
         ResDownloadFile = 53,
         TestCoursewareEvent = 54,
         CoursewareEvent = 55,
+        /// <summary>{Handle}: VelriVan shows the about window over that window.</summary>
+        AppParentHandle = 56,
         /// <summary>
         /// Not a message of its own: the bit set on a type marks an answer or notice, which
         /// receivers handle as the plain type and never answer (019 masks with it).

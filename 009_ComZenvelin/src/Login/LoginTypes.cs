@@ -1,16 +1,6 @@
 namespace Com.Zenvelin.Login
 {
     /// <summary>
-    /// How the program was started (its first argument); MainWindow.WindowType.
-    /// </summary>
-    public enum LoginShowWindow
-    {
-        NORMAL_WINDOW = 0,
-        START_WINDOW = 1,
-        AUTO_START_WINDOW = 2,
-    }
-
-    /// <summary>
     /// The pages of the main window (MainViewModel.CurControl) that other windows open.
     /// </summary>
     public enum ViewControlMenu
@@ -47,16 +37,6 @@ namespace Com.Zenvelin.Login
         HandWriting,
         IndependentCloud,
         CourseCloud,
-    }
-
-    /// <summary>
-    /// The argument of the desktop shortcuts and the autorun entry for the launcher RGMate.exe.
-    /// </summary>
-    public enum StartAppType
-    {
-        ScreenTogo = 1,
-        MateClient = 2,
-        AutoRun = 3,
     }
 
     /// <summary>

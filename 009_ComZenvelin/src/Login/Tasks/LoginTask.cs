@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
 using Com.Zenvelin.Login.DataModel;
 using Com.Zenvelin.Login.Dictionaries;
@@ -183,8 +184,16 @@ namespace Com.Zenvelin.Login
             global.Phone = phone;
             global.TokenModel = result.Content;
             global.CurUser = user.Content;
-            // the other programs keep the token they were given: they get the new one
+            // the other programs keep the token and user they were given: they get the new ones,
+            // the user as an answer to SEND_USER_INFO gives it (with whether the cloud space is empty)
             PipeInterfaces.Instances().SendToken(result.Content.Token);
+            if (Constants.IsCloudEmpty == null)
+            {
+                ResultBase<List<object>> files = await AuthInterfaces.Main.GetMyResourceIsData().ConfigureAwait(false);
+                Constants.IsCloudEmpty = !files.Success || files.Content.Count <= 0;
+            }
+            user.Content.IsCloudDataEmpty = Constants.IsCloudEmpty;
+            PipeInterfaces.Instances().SendUserInfo(user.Content.ToString());
             return result;
         }
 

@@ -182,22 +182,6 @@ namespace Com.Zenvelin.Login.Utils
             }
             // Logout is sent after the whiteboard is gone and before anything is relaunched.
             PipeInterfaces.Instances().SendLogout(null, false);
-            // In screen mode this program relaunches itself with the desktop start argument
-            // instead of starting the whiteboard directly.
-            if (isScreen)
-            {
-                string location = Process.GetCurrentProcess().MainModule.FileName;
-                var pro = new Process()
-                {
-                    StartInfo = new ProcessStartInfo
-                    {
-                        FileName = location,
-                        Arguments = ((int)StartType.PcDeskTop).ToString()
-                    }
-                };
-                pro.Start();
-                return;
-            }
             LoadingThreadAsync(((int)StartType.PcDeskTop).ToString(), true);
         }
 

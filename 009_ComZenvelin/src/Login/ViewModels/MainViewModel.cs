@@ -1284,6 +1284,8 @@ namespace Com.Zenvelin.Login.ViewModels
                 PPTDownloadFileMsg pipeObj = JsonConvert.DeserializeObject<PPTDownloadFileMsg>(msgObj.ToString());
                 EventBus.GetInstance().AsycTriggerAction(pipeObj);
             }
+            // handed on as the other types are: VelriVan's cloud module takes it (BackToCloudLogo)
+            PipeInterfaces.Instances().SendMsg(msgParams);
         }
 
         private void Login(Com.Zenvelin.SC.Network.RDEP.Communicator comm)

@@ -198,6 +198,11 @@ namespace Com.Zenvelin.Login.WebInteraction
                 if (string.IsNullOrEmpty(fileName))
                 {
                     fileName = GetNameFromRes(res); //使用默认的文件名
+                    if (string.IsNullOrEmpty(fileName))
+                    {
+                        // no name in the header: the url's last path segment
+                        fileName = Path.GetFileName(new Uri(url).LocalPath);
+                    }
                 }
                 // Path.GetFileName keeps only the last segment, so a header name cannot point
                 // outside downPath.
