@@ -111,7 +111,21 @@ namespace Com.Zenvelin.Constant
             get { return GlobalConfig.GetConfigValue("HelpUrl", BaseUrl + "/help"); }
         }
 
-        public static int MqHostPort { get; set; }
+        private static int? mqHostPort;
+
+        /// <summary>
+        /// The MQTT broker's port, from config.ini (MqHostPort, 1883 when not set) until the login
+        /// program sends one.
+        /// </summary>
+        public static int MqHostPort
+        {
+            get
+            {
+                int port;
+                return mqHostPort ?? (int.TryParse(GlobalConfig.GetConfigValue("MqHostPort", "1883"), out port) ? port : 1883);
+            }
+            set { mqHostPort = value; }
+        }
 
         /// <summary>
         /// The server environment chosen in the settings window (0 is production).

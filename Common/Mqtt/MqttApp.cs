@@ -1,3 +1,5 @@
+using System;
+
 namespace Com.Zenvelin.MQTTInteraction.Communicator
 {
     /// <summary>
@@ -6,8 +8,28 @@ namespace Com.Zenvelin.MQTTInteraction.Communicator
     /// </summary>
     public static class MqttApp
     {
-        public static string HostName { get; set; }
+        private static string hostName;
+
+        /// <summary>
+        /// The broker's host: the host part of the service address it is set to, which may be
+        /// "host", "host:port" or a URL (the service's HTTP address).
+        /// </summary>
+        public static string HostName
+        {
+            get { return hostName; }
+            set { hostName = HostOf(value); }
+        }
 
         public static int HostPort { get; set; }
+
+        private static string HostOf(string service)
+        {
+            Uri uri;
+            if (string.IsNullOrEmpty(service) || !Uri.TryCreate(service.Contains("://") ? service : "http://" + service, UriKind.Absolute, out uri))
+            {
+                return service;
+            }
+            return uri.IdnHost;
+        }
     }
 }
