@@ -22,6 +22,7 @@ namespace ZenvelinServer
             return Pictures.Contains(Path.GetExtension(name ?? "").ToLowerInvariant());
         }
 
+        /// <summary>The types 004's download accepts; anything else is sent as octet-stream.</summary>
         public static string ContentType(string name)
         {
             switch (Path.GetExtension(name ?? "").ToLowerInvariant())
@@ -30,7 +31,6 @@ namespace ZenvelinServer
                 case ".mp3": return "audio/mpeg";
                 case ".mp4": return "video/mp4";
                 case ".png": return "image/png";
-                case ".jpg": case ".jpeg": return "image/jpeg";
                 default: return "application/octet-stream";
             }
         }
@@ -294,14 +294,14 @@ namespace ZenvelinServer
                 Drive drive = Store.DriveOf(c.User.Id);
                 return Ok(Info(c, AddFile(c.User.Id, drive, c.LongArg("parentId"), c.Arg("fileName"), md5, size)));
             });
-            Api(app, "GET", "/service-file/userFile/file/{id}", true, c =>
+            Api(app, "GET", "/service-file/userFile/file/{id:long}", true, c =>
             {
-                CloudFile file = Store.DriveOf(c.User.Id).Files.FirstOrDefault(f => !f.IsDir && f.Id.ToString() == (string)c.Http.Request.RouteValues["id"]);
+                CloudFile file = Store.DriveOf(c.User.Id).Files.FirstOrDefault(f => !f.IsDir && f.Id == c.LongArg("id"));
                 return file == null ? Fail("文件不存在", 404) : Serve(Store.BlobPath(file.Md5), ContentType(file.Name));
             });
-            Api(app, "GET", "/service-file/userFile/thumb/{id}", true, c =>
+            Api(app, "GET", "/service-file/userFile/thumb/{id:long}", true, c =>
             {
-                CloudFile file = Store.DriveOf(c.User.Id).Files.FirstOrDefault(f => IsPicture(f.Name) && f.Id.ToString() == (string)c.Http.Request.RouteValues["id"]);
+                CloudFile file = Store.DriveOf(c.User.Id).Files.FirstOrDefault(f => IsPicture(f.Name) && f.Id == c.LongArg("id"));
                 return file == null ? Fail("文件不存在", 404) : Serve(Store.BlobPath(file.Md5), "application/octet-stream");
             });
         }

@@ -16,6 +16,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
+using MQTTnet;
 using MQTTnet.Protocol;
 using MQTTnet.Server;
 using Newtonsoft.Json;
@@ -73,6 +74,8 @@ namespace ZenvelinServer
             WebApplication app = builder.Build();
             MapAuth(app);
             FileService.Map(app);
+            Library.Map(app);
+            Whiteboard.Map(app);
 
             MqttServerOptions options = new MqttServerFactory().CreateServerOptionsBuilder().WithDefaultEndpoint().WithDefaultEndpointPort(mqttPort).Build();
             using MqttServer broker = new MqttServerFactory().CreateMqttServer(options);
@@ -89,6 +92,16 @@ namespace ZenvelinServer
                     {
                         e.SessionItems["uid"] = user.Id;
                     }
+                }
+                return Task.CompletedTask;
+            };
+            broker.InterceptingPublishAsync += e =>
+            {
+                // the whiteboard's edits, published on the user's own topic, change the stored file
+                object uid = e.SessionItems["uid"];
+                if (uid != null && e.ApplicationMessage.Topic == "client/broadcast/" + uid)
+                {
+                    Whiteboard.Apply((long)uid, e.ApplicationMessage.ConvertPayloadToString());
                 }
                 return Task.CompletedTask;
             };
@@ -142,10 +155,14 @@ namespace ZenvelinServer
             });
         }
 
-        /// <summary>The query, then the form fields or the JSON object of the body.</summary>
+        /// <summary>The route's values and the query, then the form fields or the JSON object of the body.</summary>
         private static async Task<JObject> ReadArgs(HttpContext http)
         {
             JObject args = new JObject();
+            foreach (KeyValuePair<string, object> pair in http.Request.RouteValues)
+            {
+                args[pair.Key] = pair.Value?.ToString();
+            }
             foreach (KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues> pair in http.Request.Query)
             {
                 args[pair.Key] = pair.Value.ToString();
