@@ -285,11 +285,16 @@ namespace ZenvelinServer
                     }
                 }
                 long size = new FileInfo(whole).Length;
-                string md5 = Store.AddBlob(whole);
+                string md5;
+                using (FileStream stream = File.OpenRead(whole))
+                {
+                    md5 = Store.Md5(stream);
+                }
                 if (md5 != (c.Arg("md5") ?? "").ToLowerInvariant() || size != ((long?)upload["size"] ?? size))
                 {
                     return Fail("文件校验失败");
                 }
+                Store.AddBlob(whole);
                 Directory.Delete(folder, true);
                 Drive drive = Store.DriveOf(c.User.Id);
                 return Ok(Info(c, AddFile(c.User.Id, drive, c.LongArg("parentId"), c.Arg("fileName"), md5, size)));
