@@ -674,8 +674,7 @@ namespace Com.Zenvelin.MateAddin.Utils
                         if (!string.IsNullOrWhiteSpace(content))
                         {
                             string replaceChar = "\n";
-                            content = content.Replace(replaceChar, "\r\n");
-                            System.Windows.Application.Current.Dispatcher.Invoke(() => Clipboard.SetText(content));
+                            content.Replace(replaceChar, "\r\n");
                         }
                     }
                     else
@@ -796,10 +795,9 @@ namespace Com.Zenvelin.MateAddin.Utils
             // reports that it is logged in.
             PushMsg(data);
 
-            if (!GlobalProperty.Instance.IsPhoneOnline)
+            if (!GlobalProperty.Instance.IsPhoneOnline && downloadApp != null)
             {
-                downloadApp = new DownloadAppBox();
-                downloadApp.Show();
+                downloadApp.Close();
             }
             log.Info("BtnPhone_Click End");
         }

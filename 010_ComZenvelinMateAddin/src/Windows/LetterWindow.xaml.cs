@@ -156,18 +156,22 @@ namespace Com.Zenvelin.MateAddin.Windows
             Storyboard.SetTargetProperty(doubleAnimation2, new PropertyPath(Window.OpacityProperty));
             closeStory.Completed += (s, a) =>
             {
-                // "insert" means the insert button was used. Any other value runs CancelAction.
-                if (letterData == "insert")
+                // "insert" means the insert button was used. Any other non-empty value runs
+                // CancelAction. An empty value runs neither callback.
+                if (!string.IsNullOrEmpty(letterData))
                 {
-                    // The screenshot result replaces letterData and must parse as
-                    // SaveLetterInfo to supply Path.
-                    letterData = letterControl.CreateElementScreenshot();
-                    var data = JsonConvert.DeserializeObject<SaveLetterInfo>(letterData);
-                    InsertAction?.Invoke(this.letterData, data.Path);
-                }
-                else {
+                    if (letterData == "insert")
+                    {
+                        // The screenshot result replaces letterData and must parse as
+                        // SaveLetterInfo to supply Path.
+                        letterData = letterControl.CreateElementScreenshot();
+                        var data = JsonConvert.DeserializeObject<SaveLetterInfo>(letterData);
+                        InsertAction?.Invoke(this.letterData, data.Path);
+                    }
+                    else {
 
-                    CancelAction?.Invoke();
+                        CancelAction?.Invoke();
+                    }
                 }
                 // The popup is a separate window, so it is closed explicitly alongside this one.
                 this.popup.IsOpen = false;

@@ -104,28 +104,35 @@ namespace Com.Zenvelin.MateAddin.Windows
             }
         }
         /// <summary>
-        /// Runs on myBox's thread, whichever thread calls.
+        /// Only the cross-thread path changes the spinner and image. A call on the UI thread
+        /// updates the text alone.
         /// </summary>
         public void UpdateMsg(MyMessageBox myBox, string msg, System.Drawing.Bitmap img,bool isProgress=false)
         {
             try
             {
-                myBox.Dispatcher.Invoke(new Action(() =>
+                if (myBox.Dispatcher.Thread != Thread.CurrentThread)
                 {
-                    myBox.lb_msg.Text = msg;
-                    if (isProgress)
+                    myBox.Dispatcher.Invoke(new Action(() =>
                     {
-                        myBox.Progress.Visibility = Visibility.Visible;
-                        myBox.image.Visibility = Visibility.Collapsed;
-                    }
-                    else
-                    {
-                        // Hidden keeps the spinner's space in the layout.
-                        myBox.Progress.Visibility = Visibility.Hidden;
-                        myBox.image.Visibility = Visibility.Visible;
-                        myBox.image.Source = ImageUtil.BitmapToBitmapImage(img);
-                    }
-                }));
+                        myBox.lb_msg.Text = msg;
+                        if (isProgress)
+                        {
+                            myBox.Progress.Visibility = Visibility.Visible;
+                            myBox.image.Visibility = Visibility.Collapsed;
+                        }
+                        else
+                        {
+                            // Hidden keeps the spinner's space in the layout. The image is still
+                            // collapsed after its source is replaced.
+                            myBox.Progress.Visibility = Visibility.Hidden;
+                            myBox.image.Visibility = Visibility.Collapsed;
+                            myBox.image.Source = ImageUtil.BitmapToBitmapImage(img);
+                        }
+                    }));
+                    return;
+                }
+                myBox.lb_msg.Text = msg;
             }
             catch
             {

@@ -272,7 +272,7 @@ namespace Com.Zenvelin.MateAddin.Windows
                     image.BakFile = atom.Id + ".png";
                     out_file = Path.Combine(folder, image.BakFile);
                     //打开文件
-                    using (FileStream fs = new FileStream(out_file, FileMode.Create))
+                    using (FileStream fs = new FileStream(out_file, FileMode.OpenOrCreate))
                     {
                         stream.CopyTo(fs);
                     }
@@ -553,6 +553,9 @@ namespace Com.Zenvelin.MateAddin.Windows
             LogUtil.Log.Debug("WhiteBoardWindow_Loaded:");
             boardControl.Init(boardCanvas);
             boardControl.AddExtTool(new Altimeter(), false);
+            // Start with the pointer when the show is opened by Microsoft PowerPoint and with the
+            // pen otherwise.
+            boardCanvas.SetActiveTool(Constants.IsMicrosoftOpenPPT == true ? "pointer" : "pen");
             Constants.IsPPT = true;
             this.boardCanvas.UserHead.btnClose.Content = "结束放映";
             this.boardCanvas.SetInkControlType(AppTypeEnum.PPT);
