@@ -13,6 +13,9 @@ using Com.Zenvelin.Utils;
 using Com.Zenvelin.WhiteBoard.PPTAddInEvent;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using RG.WPF.Chinese;
+using RG.WPF.Chinese.Controls;
+using RG.WPF.Chinese.Model;
 using RG.WPF.English.Model;
 using RG.WPF.SolidGeometry.Constans;
 
@@ -220,6 +223,25 @@ namespace Com.Zenvelin.MateAddin
                         word.Close();
                     };
                     word.Show();
+                    break;
+                case ShowClassToolTypes.SHOW_CLASS_TOOL_CHINESE_TABLE:
+                    // in the companion the card looks its phrases up on the calling thread
+                    HanziManager.IsPPT = true;
+                    HanziWindow hanzi = new HanziWindow();
+                    hanzi.charactersControl.InsertClick += (s, e) =>
+                    {
+                        // the picture shows the card as it is inserted, without the input box
+                        hanzi.charactersControl.Mode = CharacterMode.Show;
+                        string data = hanzi.charactersControl.CreateElementScreenshot();
+                        InsertClassTool(key, toolKey, ShowClassToolTypes.HanziDict, JsonConvert.DeserializeObject<SaveCharacterInfo>(data).Path, data, 0);
+                        hanzi.Close();
+                    };
+                    hanzi.charactersControl.CancelClick += (s, e) =>
+                    {
+                        CancelClassTool(key, toolKey);
+                        hanzi.Close();
+                    };
+                    hanzi.Show();
                     break;
                 default:
                     LogUtil.Log.Info("ShowClassToolWindow: MateAddin has no window for " + model.ShowClassToolType);

@@ -191,8 +191,9 @@ namespace SollaRo.Applications
         }
 
         /// <summary>
-        /// Ends the show of the presentation fullName, or every show when isAll; isReply tells
-        /// LoginMain each show stopped.
+        /// Ends the show of the presentation fullName, or every show when isAll. LoginMain hears
+        /// of each end from the show's StopPlayed notice (Application_SlideShowEnd), isReply or
+        /// not.
         /// </summary>
         public void StopPlay(string fullName, bool isReply, bool isAll)
         {
@@ -201,10 +202,6 @@ namespace SollaRo.Applications
                 if (info.PPTSlideShowWindow != null && (isAll || info.PPTPresentation.FullName == fullName))
                 {
                     info.PPTSlideShowWindow.View.Exit();
-                    if (isReply)
-                    {
-                        SendPPTInfo(PPTActionType.StopPlayed, info.PPTPresentation);
-                    }
                 }
             }
         }
@@ -279,18 +276,21 @@ namespace SollaRo.Applications
 
         /// <summary>
         /// MateAddin puts its whiteboard over the show: it gets the show's window and slide count.
+        /// LoginMain hears Played, Paged on each slide and StopPlayed, for the phone's remote.
         /// </summary>
         private void Application_SlideShowBegin(SlideShowWindow Wn)
         {
             PPTVariableInfo info = GetPPTVarInfo(Wn.Presentation);
             info.PPTSlideShowWindow = Wn;
             SendPPTMsgToMateAddin(info.PresentationMD5, PPTToMateAddinMsgTypes.PPT_SLIDE_SHOW_BEGIN, JsonConvert.SerializeObject(new PPTSlideShowModel { SlideShowWindowHandle = Wn.HWND, SlideCount = Wn.Presentation.Slides.Count }));
+            SendPPTInfo(PPTActionType.Played, Wn.Presentation);
         }
 
         private void Application_SlideShowNextSlide(SlideShowWindow Wn)
         {
             PPTVariableInfo info = GetPPTVarInfo(Wn.Presentation);
             SendPPTMsgToMateAddin(info.PresentationMD5, PPTToMateAddinMsgTypes.PPT_SLIDE_SHOW_NEXT_SLIDE, JsonConvert.SerializeObject(new PPTSlideShowModel { SlideShowWindowHandle = Wn.HWND, SlideCount = Wn.Presentation.Slides.Count, SlideIndex = Wn.View.Slide.SlideIndex - 1 }));
+            SendPPTInfo(PPTActionType.Paged, Wn.Presentation);
         }
 
         private void Application_SlideShowEnd(Presentation Pres)
@@ -298,6 +298,7 @@ namespace SollaRo.Applications
             PPTVariableInfo info = GetPPTVarInfo(Pres);
             info.PPTSlideShowWindow = null;
             SendPPTMsgToMateAddin(info.PresentationMD5, PPTToMateAddinMsgTypes.PPT_SLIDE_SHOW_END, string.Empty);
+            SendPPTInfo(PPTActionType.StopPlayed, Pres);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.ComponentModel.Design;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -7,6 +8,7 @@ using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel.PPTMateAddinMsgModels;
 using Com.Zenvelin.NamedPipe;
 using Microsoft.Office.Interop.PowerPoint;
+using Microsoft.Office.Tools;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SollaRo;
@@ -17,8 +19,9 @@ using Xunit;
 namespace Zenvelin.Tests.SollaRo
 {
     /// <summary>
-    /// The add-in as ThisAddIn_Startup joins it (without the WPF App), on a PowerPoint stand-in
-    /// with one open presentation, linked to a LoginMain pipe server of the test.
+    /// The add-in as the host loads it (ThisAddIn through the VSTO stand-in, started on the test's
+    /// thread, where it goes without the WPF App), on a PowerPoint stand-in with one open
+    /// presentation, linked to a LoginMain pipe server of the test.
     /// </summary>
     public class SollaRoFixture : IDisposable
     {
@@ -29,6 +32,7 @@ namespace Zenvelin.Tests.SollaRo
         public readonly LoginMain Server = new LoginMain();
         public readonly Application App = new Application();
         public readonly Presentation Lesson;
+        public readonly ThisAddIn AddIn;
 
         public class LoginMain : PipeInterfaces
         {
@@ -45,18 +49,20 @@ namespace Zenvelin.Tests.SollaRo
         public SollaRoFixture()
         {
             Constants.BaseFolder = Folder;
+            // the add-in's pipe goes to the test's LoginMain: its own start on "LoginMainPipe" is
+            // then a later start, which does nothing
+            string name = "ZenvelinTest" + Guid.NewGuid().ToString("N");
+            PipeInterfaces.Instances().Start(name, false);
+            ServiceContainer services = new ServiceContainer();
+            services.AddService(typeof(Application), App);
+            AddIn = new ThisAddIn(new Factory(), services);
+            AddIn.PerformStartup();
             Lesson = App.Presentations.Open(Path.Combine(Folder, "lesson.pptx"));
             for (int i = 0; i < 3; i++)
             {
                 Lesson.Slides.Add(new Slide());
             }
-            OfficeApplication.GetInstance().Init(App);
-            DataLayer.Instance.OfficApplication = OfficeApplication.GetInstance();
-            DataLayer.Instance.Init();
-            new MateAddinMsgDealHelper().Initial();
-            string name = "ZenvelinTest" + Guid.NewGuid().ToString("N");
             Server.Start(name, true);
-            PipeInterfaces.Instances().Start(name, false);
         }
 
         /// <summary>
@@ -67,6 +73,23 @@ namespace Zenvelin.Tests.SollaRo
             JObject[] found = null;
             Assert.True(SpinWait.SpinUntil(() => (found = Server.Received.Where(match).ToArray()).Length > 0, Wait), "LoginMain got no such message");
             return found;
+        }
+
+        /// <summary>
+        /// The add-in's notices about its presentations, as LoginMain reads them (Send2LoginMsg,
+        /// under "PPT"), in order, once one matches.
+        /// </summary>
+        public Info4Pipe[] Notices(Func<Info4Pipe, bool> match)
+        {
+            Info4Pipe[] notices = null;
+            All(m =>
+            {
+                if ((int)m["type"] != (0x1000 | (int)PipeMsgType.Send2LoginMsg) || m["PPT"] == null)
+                    return false;
+                notices = Server.Received.Where(r => (int)r["type"] == (0x1000 | (int)PipeMsgType.Send2LoginMsg) && r["PPT"] != null).Select(r => r["PPT"].ToObject<Info4Pipe>()).ToArray();
+                return notices.Any(match);
+            });
+            return notices;
         }
 
         /// <summary>
@@ -95,7 +118,7 @@ namespace Zenvelin.Tests.SollaRo
 
         public void Dispose()
         {
-            PipeInterfaces.UnInstances();
+            AddIn.PerformShutdown();
             Server.Close();
             Constants.BaseFolder = oldBase;
             if (Directory.Exists(Folder))
@@ -120,9 +143,8 @@ namespace Zenvelin.Tests.SollaRo
         {
             // no user yet: LoginMain is asked for its sign-in
             addIn.All(m => (int)m["type"] == (int)PipeMsgType.REGISTER_AUTOSTART);
-            // the notices come as LoginMain reads them: Send2LoginMsg, under "PPT"
-            Info4Pipe[] notices = addIn.All(m => (int)m["type"] == (0x1000 | (int)PipeMsgType.Send2LoginMsg) && m["PPT"] != null).Select(m => m["PPT"].ToObject<Info4Pipe>()).ToArray();
-            Assert.Equal(PPTActionType.PipeConnected, notices[0].InfoActionType);
+            Info4Pipe[] notices = addIn.Notices(n => n.InfoActionType == PPTActionType.ResoponseInfo);
+            Assert.Contains(notices, n => n.InfoActionType == PPTActionType.PipeConnected);
             Info4Pipe basic = notices.First(n => n.InfoActionType == PPTActionType.ResoponseInfo);
             Assert.Equal(addIn.Lesson.FullName, basic.FullName);
             Assert.Equal(3, basic.TotalPageCount);
@@ -131,7 +153,7 @@ namespace Zenvelin.Tests.SollaRo
         }
 
         [Fact]
-        public void SlideShowGoesToMateAddinAndLogoutEndsIt()
+        public void SlideShowGoesToMateAddinAndThePhonesRemoteAndLogoutEndsIt()
         {
             SlideShowWindow show = addIn.Lesson.SlideShowSettings.Run();
             PPTToMateAddinMsgModel begin = addIn.ForMateAddin(PPTToMateAddinMsgTypes.PPT_SLIDE_SHOW_BEGIN);
@@ -139,10 +161,15 @@ namespace Zenvelin.Tests.SollaRo
             Assert.Equal(3, JsonConvert.DeserializeObject<PPTSlideShowModel>(begin.Message).SlideCount);
             show.View.Next();
             addIn.ForMateAddin(PPTToMateAddinMsgTypes.PPT_SLIDE_SHOW_NEXT_SLIDE, m => JsonConvert.DeserializeObject<PPTSlideShowModel>(m.Message).SlideIndex == 1);
+            // LoginMain's PPTControlExecuter tells the phone: opened, then the slide (from 1)
+            Info4Pipe[] notices = addIn.Notices(n => n.InfoActionType == PPTActionType.Paged && n.CurPageIndex == 2);
+            Assert.Contains(notices, n => n.InfoActionType == PPTActionType.Played && n.MD5 == addIn.LessonInfo.PresentationMD5);
+            Assert.Equal(3, notices.Last(n => n.InfoActionType == PPTActionType.Paged).TotalPageCount);
 
             addIn.Server.SendLogout(null, false);
             Assert.Equal(addIn.LessonInfo.PresentationMD5, addIn.ForMateAddin(PPTToMateAddinMsgTypes.PPT_SLIDE_SHOW_END).Key);
             Assert.Null(addIn.LessonInfo.PPTSlideShowWindow);
+            Assert.Equal(addIn.Lesson.FullName, addIn.Notices(n => n.InfoActionType == PPTActionType.StopPlayed).Last().FullName);
         }
 
         [Fact]
