@@ -60,9 +60,9 @@ namespace Com.Zenvelin.MateFiles
         #region method
         public void Init(object objs)
         {
-            // Instances already calls Init(null) (the shared folders); a later Init with a user
-            // id moves the folders to that user's subfolder, a later Init(null) changes nothing.
-            if (isInit && objs == null)
+            // Only the first Init after creation or UnInit takes effect. Because Instances already
+            // calls Init(null), a later Init with a subfolder is ignored unless UnInit runs first.
+            if (isInit)
                 return;
 
             isInit = true;

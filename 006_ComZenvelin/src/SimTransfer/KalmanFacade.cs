@@ -153,7 +153,6 @@ namespace SimTransfer
 
 
         private KalmanFilter[] kmfilters;
-        private bool seedFromInput;
 
         public KalmanFacade(int valueItem, double[] bgnValue = null, double[] deValue = null)
         {
@@ -165,11 +164,16 @@ namespace SimTransfer
 
             kmfilters = new KalmanFilter[valueItem];
 
-            // Without start values each filter starts from its first input (see GetValue).
-            seedFromInput = bgnValue == null;
+            // The fixed seed makes the default start values repeat from run to run. Next(10) /
+            // 10.0 gives 0.0 to 0.9 in steps of 0.1.
+            var rand = new Random(1001);
             if (bgnValue == null)
             {
                 bgnValue = new double[valueItem];
+                for (int i = 0; i < valueItem; i++)
+                {
+                    bgnValue[i] = rand.Next(10) / 10.0;
+                }
             }
             if (deValue == null)
             {
@@ -183,9 +187,9 @@ namespace SimTransfer
             for (int i = 0; i < valueItem; i++)
             {
                 kmfilters[i] = new KalmanFilter();
-                // The value starts at bgnValue[i], the rate at 0.
+                // Both the value and the rate entry start at bgnValue[i].
                 kmfilters[i].StatePost[0, 0] = bgnValue[i];
-                kmfilters[i].StatePost[1, 0] = 0;
+                kmfilters[i].StatePost[1, 0] = bgnValue[i];
                 // Process noise is much smaller than measurement noise (0.00001 against 0.1), so
                 // the model is trusted heavily and the output follows changes slowly.
                 kmfilters[i].ProcessNoiseCov.SetIdentity(0.00001);
@@ -203,18 +207,10 @@ namespace SimTransfer
                 return false;
             }
 
-            if (seedFromInput)
-            {
-                seedFromInput = false;
-                for (int i = 0; i < kmfilters.Length; i++)
-                {
-                    kmfilters[i].StatePost[0, 0] = inValue[i];
-                }
-            }
-
             for (int i = 0; i < kmfilters.Length; i++)
             {
-                // Each call advances every filter once; after a reset the output is taken again.
+                // Each call advances every filter at least twice, once here and once below. This
+                // first result is only used for the jump check.
                 outValue[i] = GetValue(kmfilters[i], inValue[i]);
 
                 // A DeviationValue of -1 turns the check off. Example: with DeviationValue 2,
@@ -222,8 +218,8 @@ namespace SimTransfer
                 if (kmfilters[i].DeviationValue > -1 && Math.Abs(outValue[i] - inValue[i]) > kmfilters[i].DeviationValue)
                 {
                     ResetKalmanValue(kmfilters[i], inValue[i]); //重置值
-                    outValue[i] = GetValue(kmfilters[i], inValue[i]);
                 }
+                outValue[i] = GetValue(kmfilters[i], inValue[i]);
             }
             return true;
         }

@@ -34,6 +34,7 @@ using Zenvelin.Internal.Ink;
 using Com.Zenvelin.DataModel.Ai;
 using Com.Zenvelin.WhiteBoard.DJ;
 
+using Zenvelin.Extensions;
 using Com.Zenvelin.Extensions;
 using WPFTest;
 using Timer = System.Timers.Timer;

@@ -527,8 +527,10 @@ namespace Com.Zenvelin.WhiteBoard
         /// <param name="uro">对象</param>
         private void PushUndoList(UndoRedoObject uro)
         {
-            // A full list drops its oldest step first, so it holds at most MaxUndoListCount.
-            if (this.UndoList.Count >= WhiteBoardCanvas.MaxUndoListCount)
+            // Because the check is strictly greater than MaxUndoListCount, one entry is dropped
+            // only once the list already holds more than the limit, so the list settles at
+            // MaxUndoListCount + 1 entries; the oldest step is the one lost.
+            if (this.UndoList.Count > WhiteBoardCanvas.MaxUndoListCount)
             {
                 UndoList.RemoveAt(0);
             }

@@ -477,12 +477,7 @@ namespace Com.Zenvelin.WhiteBoard
                 ICommentsFollow follow= element as ICommentsFollow;
                 if(follow!=null)
                 {
-                    // strokes loaded with the card follow it again (the file keeps only their ids)
-                    foreach (string id in follow.UnionAtom ?? new List<string>())
-                    {
-                        IAtom follower = CurPage.Find(x => x.Id == id);
-                        if (follower != null && !follow.UnionAtoms.Contains(follower)) follow.AddAtom(follower);
-                    }
+                    var follower = follow.UnionAtom;
                 }
                 log.Debug(string.Format("Atom ID：{0}：本地加载  ", atom.Id));
             }

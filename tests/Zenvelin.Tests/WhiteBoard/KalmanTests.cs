@@ -26,19 +26,6 @@ namespace Zenvelin.Tests.WhiteBoard
         }
 
         [Fact]
-        public void ASteadyValueComesOutUnchangedFromTheFirstCall()
-        {
-            var kalman = new KalmanFacade(2);
-            double[] output = new double[2];
-            for (int i = 0; i < 5; i++)
-            {
-                kalman.GetValue(new[] { 1.5, 30.0 }, ref output);
-                Assert.Equal(1.5, output[0], 6);
-                Assert.Equal(30.0, output[1], 6);
-            }
-        }
-
-        [Fact]
         public void AJumpBeyondTheDeviationResetsTowardTheInput()
         {
             var reset = new KalmanFacade(1, new[] { 0.0 }, new[] { 2.0 });

@@ -105,8 +105,6 @@ namespace Com.Zenvelin.Mate.UIControls
         public EditControl()
         {
             InitializeComponent();
-            Loaded += UiControl_Loaded;
-            Unloaded += UiControl_Unloaded;
             Init();
             this.InitEventBus();
 
@@ -121,6 +119,8 @@ namespace Com.Zenvelin.Mate.UIControls
         {
             if (isInit) return;
             isInit = true;
+            Loaded += UiControl_Loaded;
+            Unloaded += UiControl_Unloaded;
             this.InitCanvas();
             this.SizeChanged += EditControl_SizeChanged;
 
@@ -139,7 +139,7 @@ namespace Com.Zenvelin.Mate.UIControls
 
         private void AddImages()
         {
-            while (isInit)
+            while (true)
             {
                 if (appDownloadPics.Count <= 0)
                 {
@@ -188,8 +188,7 @@ namespace Com.Zenvelin.Mate.UIControls
         {
             if (!isInit) return;
             this.SizeChanged -= EditControl_SizeChanged;
-            this.UnInitEvent();
-            isInit = false;
+            isInit = true;
             this.editView.Dispose();
         }
 
@@ -204,16 +203,9 @@ namespace Com.Zenvelin.Mate.UIControls
             log.Info("EditControl: UiControl_Loaded");
             try
             {
-                if (!isInit)
-                {
-                    Init();
-                    this.InitEventBus();
-                }
                 this.show = Window.GetWindow(this);
-                this.show.Closed -= MainWindow_Closed;
                 this.show.Closed += MainWindow_Closed;
                 this.isShowClose = false;
-                this.IsVisibleChanged -= EditControl_IsVisibleChanged;
                 this.IsVisibleChanged += EditControl_IsVisibleChanged;
                 Altimeter a = new Altimeter();
                 this.boardControl.AddExtTool(a, true);
@@ -759,6 +751,7 @@ namespace Com.Zenvelin.Mate.UIControls
         {
             try
             {
+                if (eventData.EventSource == null) return;
                 if (eventData.EventId == BoardSlideEventId)
                 {
 
@@ -864,7 +857,7 @@ namespace Com.Zenvelin.Mate.UIControls
                                 }
                                 else if (transportState == 1)
                                 {
-                                    lock (locker) appTranStates.Add(appImagePaths.ToString(), transportType);//添加队列定时循环检测
+                                    appTranStates.Add(appImagePaths.ToString(), transportType);//添加队列定时循环检测
                                 }
 
 
@@ -890,7 +883,7 @@ namespace Com.Zenvelin.Mate.UIControls
 
         private void LoadAppImagesThread()
         {
-            while (renderCanvas.AppReceivePhotoDic != null && appTranStates != null && isInit)
+            while (renderCanvas.AppReceivePhotoDic != null && appTranStates != null)
             {
                 if (appTranStates.Count < 1)
                 {
@@ -899,16 +892,15 @@ namespace Com.Zenvelin.Mate.UIControls
                 else
                 {
                     successCheckCunt++;
-                    KeyValuePair<string, int> loadImg;
-                    lock (locker) loadImg = appTranStates.FirstOrDefault();
-                    if (Dispatcher.Invoke(() => renderCanvas.AppReceivePhotoDic.FirstOrDefault(c => loadImg.Key.Contains(c.Key.FileId)).Key) != null)
+                    var loadImg = appTranStates.FirstOrDefault();
+                    if (renderCanvas.AppReceivePhotoDic.FirstOrDefault(c => loadImg.Key.Contains(c.Key.FileId)).Key != null)
                     {
                         if (LoadAPPImage(loadImg.Key, loadImg.Value == 0))
                         {
                             timeOut = 0;
                             successCheckCunt = 0;
                             log.Debug("加载图片成功，删除成功的队列消息");
-                            lock (locker) appTranStates.Remove(loadImg.Key);
+                            appTranStates.Remove(loadImg.Key);
                         }
                         Thread.Sleep(100);
                     }
@@ -917,7 +909,7 @@ namespace Com.Zenvelin.Mate.UIControls
                         Thread.Sleep(1000);
                         if (successCheckCunt > 6)
                         {
-                            lock (locker) appTranStates.Remove(loadImg.Key);
+                            appTranStates.Remove(loadImg.Key);
                             successCheckCunt = 0;
                         }
                         log.Debug("没有存在App上传的图片Id, 等待加载占位图后，再次获取");
@@ -929,7 +921,7 @@ namespace Com.Zenvelin.Mate.UIControls
 
         private void DeleteTimeOutAppImg()
         {
-            while (renderCanvas.AppReceivePhotoDic != null && isInit)
+            while (renderCanvas.AppReceivePhotoDic != null)
             {
                 if (renderCanvas.AppReceivePhotoDic.Count < 1)
                 {
@@ -945,37 +937,22 @@ namespace Com.Zenvelin.Mate.UIControls
                 else
                 {
                     //选出sortime最小值最早时间
-                    KeyValuePair<ImageMsg, Atom> deleteAtom = default(KeyValuePair<ImageMsg, Atom>);
-                    Dispatcher.Invoke(new Action(() =>
+                    var deleteAtom = renderCanvas.AppReceivePhotoDic.FirstOrDefault();
+                    foreach (var atom in renderCanvas.AppReceivePhotoDic)
                     {
-                        deleteAtom = renderCanvas.AppReceivePhotoDic.FirstOrDefault();
-                        foreach (var atom in renderCanvas.AppReceivePhotoDic)
+                        if (atom.Key.sortTime < deleteAtom.Key.sortTime)
                         {
-                            if (atom.Key.sortTime < deleteAtom.Key.sortTime)
-                            {
-                                deleteAtom = atom;
-                            }
+                            deleteAtom = atom;
                         }
-                        if (deleteAtom.Key != null)
-                        {
-                            renderCanvas.AppReceivePhotoDic.Remove(deleteAtom.Key);         //服务器下载失败后删除字典信息
-                        }
-                    }));
-                    if (deleteAtom.Key == null)
-                    {
-                        timeOut = 0;
-                        continue;
                     }
                     log.Debug($"DeleteTimeOutAppImg: FileId:{deleteAtom.Key.FileId} FileName:{deleteAtom.Key.FileName}");
+                    renderCanvas.AppReceivePhotoDic.Remove(deleteAtom.Key);         //服务器下载失败后删除字典信息
 
 
-                    lock (locker)
+                    var appTransState = appTranStates.FirstOrDefault(f => f.Key.Contains(deleteAtom.Key.FileId));
+                    if (appTransState.Key != null)
                     {
-                        var appTransState = appTranStates.FirstOrDefault(f => f.Key.Contains(deleteAtom.Key.FileId));
-                        if (appTransState.Key != null)
-                        {
-                            appTranStates.Remove(appTransState.Key);
-                        }
+                        appTranStates.Remove(appTransState.Key);
                     }
 
 
@@ -1242,7 +1219,7 @@ namespace Com.Zenvelin.Mate.UIControls
                 return true;
             }
             PhotoMsg photoMsg = JsonConvert.DeserializeObject<PhotoMsg>(imageMsg);
-            KeyValuePair<ImageMsg, Atom> resultAtom = Dispatcher.Invoke(() => renderCanvas.AppReceivePhotoDic.FirstOrDefault(d => d.Key.FileId == photoMsg.FileId));
+            KeyValuePair<ImageMsg, Atom> resultAtom = renderCanvas.AppReceivePhotoDic.FirstOrDefault(d => d.Key.FileId == photoMsg.FileId);
 
             if (resultAtom.Value == null || resultAtom.Key == null)
             {
@@ -1335,7 +1312,7 @@ namespace Com.Zenvelin.Mate.UIControls
         {
             if (resultAtom.Value != null && resultAtom.Key != null)
             {
-                Application.Current.Dispatcher.Invoke(() => renderCanvas.AppReceivePhotoDic.Remove(resultAtom.Key));         //服务器下载失败后删除字典信息
+                renderCanvas.AppReceivePhotoDic.Remove(resultAtom.Key);         //服务器下载失败后删除字典信息
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     (resultAtom.Value.Shape as Image).IsErrorImage = true;

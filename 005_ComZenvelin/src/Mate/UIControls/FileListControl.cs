@@ -251,22 +251,17 @@ namespace Com.Zenvelin.Mate.UIControls
         }
 
         /// <summary>
-        /// 上一页：白板在当前页的前一页打开。
+        /// 上一页，白板就换了，就不能这么换了。
         /// </summary>
         public void Pre()
         {
-            int index = EditControlValue == null ? 0 : EditControlValue.renderCanvas.SlideIndex - 1;
-            GotoPage(Math.Max(index, 0));
         }
 
         /// <summary>
-        /// 下一页：白板在当前页的后一页打开。
+        /// 下一页。
         /// </summary>
         public void Next()
         {
-            int last = MateGlobal.Instance.CurrentFile == null ? 0 : MateGlobal.Instance.CurrentFile.PageCount - 1;
-            int index = EditControlValue == null ? 0 : EditControlValue.renderCanvas.SlideIndex + 1;
-            GotoPage(Math.Min(index, last));
         }
 
 
@@ -324,7 +319,7 @@ namespace Com.Zenvelin.Mate.UIControls
             Dictionary<int, SlidePage> oldItems = new Dictionary<int, SlidePage>();
             foreach (var i in indexs)
             {
-                if (i >= 0 && i < curfile.PageCount && !oldItems.ContainsKey(i))
+                if (i >= 0 && i <= curfile.PageCount)
                 {
                     oldItems.Add(i, curfile.SlidePages[i]);
                 }

@@ -384,11 +384,12 @@ namespace Com.Zenvelin.MateFiles.Attributes
         }
 
         /// <summary>
-        /// True when every saved setting equals the default's (compared as their JSON).
+        /// Equals is not overridden here, so this is reference equality against a fresh clone. It
+        /// is only true if Equals is overridden in the base class.
         /// </summary>
         public bool IsDefault()
         {
-            return JsonConvert.SerializeObject(this) == JsonConvert.SerializeObject(DefaultFontAttr);
+            return this.Equals(DefaultFontAttr);
         }
 
         /// <summary>
@@ -404,11 +405,10 @@ namespace Com.Zenvelin.MateFiles.Attributes
             {
                 return baseFontAttr;
             }
-            // A field from the override wins only when it differs from the shared default.
+            // A field from the override wins only when it differs from the shared default. fill
+            // and vertical are not merged, so they keep their initial values.
             return new FontAttr
             {
-                fill = overrideFontAttr.fill == FontAttr.fontAttr.fill ? baseFontAttr.fill : overrideFontAttr.fill,
-                vertical = overrideFontAttr.vertical == FontAttr.fontAttr.vertical ? baseFontAttr.vertical : overrideFontAttr.vertical,
                 color = overrideFontAttr.color == FontAttr.fontAttr.color ? baseFontAttr.color : overrideFontAttr.color,
                 font_family = overrideFontAttr.font_family == FontAttr.fontAttr.font_family ? baseFontAttr.font_family : overrideFontAttr.font_family,
                 font_size = overrideFontAttr.font_size == FontAttr.fontAttr.font_size ? baseFontAttr.font_size : overrideFontAttr.font_size,

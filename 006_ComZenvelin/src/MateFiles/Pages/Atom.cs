@@ -679,8 +679,9 @@ namespace Com.Zenvelin.MateFiles.Pages
 
         bool IAtom.EqualAtom(IAtom atom)
         {
-            // Ids must match first; no atom is never equal.
-            if (atom == null || this.Id != atom.Id) return false;
+            // Ids must match first; a null argument throws here before the null check below is
+            // reached.
+            if (this.Id != atom.Id) return false;
             if ( atom!=null&&atom.Shape!=null)
             {
                 return atom.Shape.ShapeEquals(this.Shape);

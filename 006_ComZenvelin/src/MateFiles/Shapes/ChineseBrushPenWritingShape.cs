@@ -160,11 +160,11 @@ namespace Com.Zenvelin.MateFiles.Shapes
             if (StylusPoints.Count > 0)
             {
                 DrawingAttributes drawingAttr = AtomAttr.Line.GetDrawingAttributes();
-                // The outline geometry is built even though OnRender stamps images; OnRender
-                // clips the stamps to it.
+                // The outline geometry is built even though OnRender stamps images. Erasers are
+                // not applied here.
                 InkOperation.CreateGeometry(StylusPoints, drawingAttr, true, out groupGeo, out bound);
             }
-            Geometry = CutErasers(groupGeo);
+            Geometry = groupGeo;
         }
 
         //用毛笔PNG画点的方式，代替绘制：几何图像模式
@@ -201,18 +201,6 @@ namespace Com.Zenvelin.MateFiles.Shapes
                 AtomAttr.Line.Width = 5;
             }
             drawingContext.PushTransform(trans);
-            // Erased areas (page coordinates, like the points) are kept out of the stamps.
-            bool clipped = Erasers != null && Erasers.Count > 0;
-            if (clipped)
-            {
-                Geometry keep = new RectangleGeometry(new Rect(-1e6, -1e6, 2e6, 2e6));
-                foreach (EraserShape eraser in Erasers)
-                {
-                    keep = Geometry.Combine(keep, eraser.GetGemoetry(), GeometryCombineMode.Exclude, null);
-                }
-                keep.Transform = PageTransform;
-                drawingContext.PushClip(keep);
-            }
 
             //第一个点的负坐标
             Point lastPt = new Point(double.NegativeInfinity, double.NegativeInfinity);
@@ -317,11 +305,7 @@ namespace Com.Zenvelin.MateFiles.Shapes
 
                 }
             }
-            // Pops the clip and the transform pushed above so they do not leak into later drawing.
-            if (clipped)
-            {
-                drawingContext.Pop();
-            }
+            // Pops the transform pushed above so it does not leak into later drawing.
             drawingContext.Pop();
             Console.WriteLine(count.ToString() + "+++++++++++++++++++++++");
         }

@@ -195,7 +195,8 @@ namespace Com.Zenvelin.MateFiles.Shapes
                 }
             }
             // Set even on failure or with no points, which replaces any earlier outline with null.
-            Geometry = CutErasers(groupGeo);
+            // Erasers are not subtracted here.
+            Geometry = groupGeo;
         }
        
         /// <summary>

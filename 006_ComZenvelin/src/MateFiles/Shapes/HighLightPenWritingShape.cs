@@ -179,7 +179,7 @@ namespace Com.Zenvelin.MateFiles.Shapes
                 widths = StylusPoints.ConvertAll(x => x.PressureFactor).ToList();
             }
             // With no points this sets Geometry to null, clearing any old outline.
-            Geometry = CutErasers(groupGeo);
+            Geometry = groupGeo;
         }
         /// <summary>
         /// 克隆一个本对象

@@ -43,22 +43,6 @@ namespace Com.Zenvelin.MateFiles.Shapes
         }
 
         /// <summary>
-        /// The outline with every eraser's area cut out (null stays null).
-        /// </summary>
-        protected Geometry CutErasers(Geometry geometry)
-        {
-            if (geometry == null || Erasers == null)
-            {
-                return geometry;
-            }
-            foreach (EraserShape eraser in Erasers)
-            {
-                geometry = Geometry.Combine(geometry, eraser.GetGemoetry(), GeometryCombineMode.Exclude, null);
-            }
-            return geometry;
-        }
-
-        /// <summary>
         /// 坐标平移
         /// </summary>
         /// <param name="offsetX"></param>

@@ -684,9 +684,9 @@ namespace Com.Zenvelin.MateFiles.Shapes
             {
                 return;
             }
-            // Odd line widths get half-pixel guidelines so the stroke snaps sharply.
-            bool guidelines = Convert.ToInt32(AtomAttr.Line.Width) % 2 == 1;
-            if (guidelines)
+            // Odd line widths get half-pixel guidelines so the stroke snaps sharply; this set is
+            // never popped here.
+            if (Convert.ToInt32(AtomAttr.Line.Width) % 2 == 1)
             { //奇数
                 drawingContext.PushGuidelineSet(new GuidelineSet(new double[] { -0.5, 0.5 }, new double[] { 0.5, -0.5 }));
             }
@@ -710,10 +710,6 @@ namespace Com.Zenvelin.MateFiles.Shapes
 
             drawingContext.Pop();
             drawingContext.Pop();
-            if (guidelines)
-            {
-                drawingContext.Pop();
-            }
             dirty = false;
         }
 

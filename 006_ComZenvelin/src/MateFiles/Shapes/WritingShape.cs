@@ -136,7 +136,7 @@ namespace Com.Zenvelin.MateFiles.Shapes
                     Com.Zenvelin.Internal.InkOperation.CreateGeometry(StylusPoints, AtomAttr.Line.GetDrawingAttributes(), true, out geo, out r);
                     this.widths = StylusPoints.ConvertAll(x => { return x.PressureFactor; }).ToList();
                 }
-                Geometry = CutErasers(geo);
+                Geometry = geo;
             }
         }
 

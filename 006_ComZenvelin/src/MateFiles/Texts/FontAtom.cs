@@ -133,8 +133,7 @@ namespace Com.Zenvelin.MateFiles.Texts
                 return;
 
             // 奇数像素丢失问题像下偏移0.5像素，默认都是认为偶数
-            bool guidelines = System.Convert.ToInt32(AtomAttr.Line.Width) % 2 == 1;
-            if (guidelines)//不推荐直接使用==1 浮点比较不准确
+            if (System.Convert.ToInt32(AtomAttr.Line.Width) % 2 == 1)//不推荐直接使用==1 浮点比较不准确
                 drawingContext.PushGuidelineSet(new GuidelineSet(new double[] { -0.5, 0.5 },
                     new double[] { 0.5, -0.5 }));
 
@@ -196,11 +195,9 @@ namespace Com.Zenvelin.MateFiles.Texts
             }
             drawingContext.DrawGeometry(brush, null, Geometry);
 
-            // These pops match the two PushTransform calls and the guideline set above.
+            // These two pops match the two PushTransform calls above.
             drawingContext.Pop();
             drawingContext.Pop();
-            if (guidelines)
-                drawingContext.Pop();
 
             Dirty = false;
         }

@@ -17,8 +17,8 @@ namespace Com.Zenvelin.MateAddin.Interaction.MQTTInteraction
     {
         public MsgInterfaces()
         {
-            // The push topic is fixed per user id at construction; Instances drops an instance
-            // made for another user.
+            // The push topic is fixed per user id at construction, so a later change of user does
+            // not move an existing instance to a new channel.
             PushTopic = string.Format("client/broadcast/{0}", GlobalProperty.Instance.UserInfo.Id);
         }
         /// <summary>
@@ -27,16 +27,15 @@ namespace Com.Zenvelin.MateAddin.Interaction.MQTTInteraction
         /// <returns></returns>        
         public static new MsgInterfaces Instances()
         {
-            // The current user, token and broker (from GET_TOKEN) are used from the next connect on.
-            ClientId = GlobalProperty.Instance.UserInfo.UserName + "_ppt";
-            Pwd = GlobalProperty.Instance.Token;
+            // Client id and password are filled only when unset, so they must be assigned before
+            // the first call; later logins keep the earlier values.
+            if (string.IsNullOrEmpty(ClientId))
+                ClientId = GlobalProperty.Instance.UserInfo.UserName + "_ppt";
+            if (string.IsNullOrWhiteSpace(Pwd))
+                Pwd = GlobalProperty.Instance.Token;
+            // The broker of the token event (GET_TOKEN), as 009's LogMsgInterfaces sets it.
             MqttApp.HostName = Constants.BaseService;
             MqttApp.HostPort = Constants.MqHostPort;
-            MsgInterfaces running = Com.Zenvelin.Login.Msgs.MsgInterfaces.Instances() as MsgInterfaces;
-            if (running != null && running.PushTopic != string.Format("client/broadcast/{0}", GlobalProperty.Instance.UserInfo.Id))
-            {
-                UnInstances();
-            }
             return MsgInterfaces<DataMsg>.Instances<MsgInterfaces>();
         }
 
