@@ -14,18 +14,19 @@ using Newtonsoft.Json;
 namespace Com.Zenvelin.Login.Msgs
 {
     /// <summary>
-    /// The process's one MQTT connection (a subclass of MsgInterfaces&lt;T&gt; per program), to the
-    /// broker in MqttApp, as ClientId with the token Pwd as password. Once connected it subscribes
+    /// An MQTT connection of one kind (a subclass of MsgInterfaces&lt;T&gt;), one per kind in a
+    /// process (VelriVan holds its own and the whiteboard's), to the broker in MqttApp, as ClientId
+    /// (or the kind's own OwnClientId) with the token Pwd as password. Once connected it subscribes
     /// its own PushTopic and every topic given to Subscribe, again after each reconnect, then calls
-    /// OnConnectioned. Messages pushed wait in a queue, keyed, until the broker has them; received
-    /// ones go to OnMsgReceived.
+    /// OnConnectioned; a client is not sent back what it published itself. Messages pushed wait in
+    /// a queue, keyed, until the broker has them; received ones go to OnMsgReceived.
     /// </summary>
     public class MsgInterfaces
     {
         private const int ReconnectDelay = 5000;
 
         private static readonly object instanceLock = new object();
-        private static MsgInterfaces instance;
+        private static readonly List<MsgInterfaces> instances = new List<MsgInterfaces>();
         private static MsgInterfaces idle;
 
         private readonly List<KeyValuePair<string, MqttApplicationMessage>> pushing = new List<KeyValuePair<string, MqttApplicationMessage>>();
@@ -40,6 +41,12 @@ namespace Com.Zenvelin.Login.Msgs
         }
 
         public static string ClientId { get; set; }
+
+        /// <summary>
+        /// The client id of this kind's connection when it shares the process with another kind;
+        /// null uses ClientId.
+        /// </summary>
+        protected string OwnClientId { get; set; }
 
         /// <summary>
         /// The sign-in token, the password of the connection; a new one is used from the next
@@ -60,16 +67,16 @@ namespace Com.Zenvelin.Login.Msgs
         public bool IsInit { get; private set; }
 
         /// <summary>
-        /// The running connection; while none runs, an idle one that sends nothing and has nothing
-        /// pending.
+        /// The first running connection of the process; while none runs, an idle one that sends
+        /// nothing.
         /// </summary>
         public static MsgInterfaces Instances()
         {
             lock (instanceLock)
             {
-                if (instance != null)
+                if (instances.Count > 0)
                 {
-                    return instance;
+                    return instances[0];
                 }
                 if (idle == null)
                 {
@@ -80,33 +87,47 @@ namespace Com.Zenvelin.Login.Msgs
         }
 
         /// <summary>
-        /// The running connection, made and started as a TI when none runs. When one of another
-        /// kind runs, the cast throws InvalidCastException.
+        /// The running connection of the kind TI, made and started when none runs.
         /// </summary>
         public static TI Instances<TI>() where TI : MsgInterfaces, new()
         {
             lock (instanceLock)
             {
-                if (instance == null)
+                TI result = (TI)instances.FirstOrDefault(i => i.GetType() == typeof(TI));
+                if (result == null)
                 {
-                    instance = new TI();
+                    result = new TI();
+                    instances.Add(result);
                 }
-                TI result = (TI)instance;
                 result.Init();
                 return result;
             }
         }
 
         /// <summary>
-        /// Closes the running connection and drops what it had not sent.
+        /// Closes every connection of the process and drops what they had not sent.
         /// </summary>
         public static void UnInstances()
+        {
+            List<MsgInterfaces> old;
+            lock (instanceLock)
+            {
+                old = instances.ToList();
+                instances.Clear();
+            }
+            old.ForEach(i => i.UnInit());
+        }
+
+        /// <summary>
+        /// Closes the connection of the kind TI and drops what it had not sent.
+        /// </summary>
+        public static void UnInstances<TI>() where TI : MsgInterfaces
         {
             MsgInterfaces old;
             lock (instanceLock)
             {
-                old = instance;
-                instance = null;
+                old = instances.FirstOrDefault(i => i.GetType() == typeof(TI));
+                instances.Remove(old);
             }
             old?.UnInit();
         }
@@ -213,7 +234,8 @@ namespace Com.Zenvelin.Login.Msgs
         }
 
         /// <summary>
-        /// True while a queued message's key contains id (a shape or page id).
+        /// True while a message queued on one of the process's connections has a key that
+        /// contains id (a shape or page id).
         /// </summary>
         public bool CheckIsPushing(string id)
         {
@@ -221,10 +243,18 @@ namespace Com.Zenvelin.Login.Msgs
             {
                 return false;
             }
-            lock (pushing)
+            List<MsgInterfaces> all;
+            lock (instanceLock)
             {
-                return pushing.Any(p => p.Key.Contains(id));
+                all = instances.ToList();
             }
+            return all.Any(i =>
+            {
+                lock (i.pushing)
+                {
+                    return i.pushing.Any(p => p.Key.Contains(id));
+                }
+            });
         }
 
         protected virtual void OnMsgReceived(string topic, string payload)
@@ -237,7 +267,7 @@ namespace Com.Zenvelin.Login.Msgs
         /// </summary>
         protected virtual void OnConnectioned(string topic)
         {
-            Log.Info("MQTT 已连接:" + ClientId + " " + topic);
+            Log.Info("MQTT 已连接:" + (OwnClientId ?? ClientId) + " " + topic);
         }
 
         /// <summary>
@@ -270,13 +300,14 @@ namespace Com.Zenvelin.Login.Msgs
             }
             try
             {
+                string clientId = OwnClientId ?? ClientId;
                 MqttClientOptionsBuilder options = new MqttClientOptionsBuilder()
                     .WithTcpServer(MqttApp.HostName, MqttApp.HostPort)
-                    .WithClientId(ClientId ?? string.Empty)
+                    .WithClientId(clientId ?? string.Empty)
                     .WithCleanSession();
                 if (!string.IsNullOrEmpty(Pwd))
                 {
-                    options.WithCredentials(ClientId, Pwd);
+                    options.WithCredentials(clientId, Pwd);
                 }
                 await mqtt.ConnectAsync(options.Build(), token).ConfigureAwait(false);
                 await SubscribeAllAsync(mqtt, token).ConfigureAwait(false);
@@ -314,7 +345,7 @@ namespace Com.Zenvelin.Login.Msgs
         private Task SubscribeAsync(IMqttClient mqtt, string topic, int qos, CancellationToken token)
         {
             return mqtt.SubscribeAsync(new MqttClientSubscribeOptionsBuilder()
-                .WithTopicFilter(topic, (MqttQualityOfServiceLevel)qos)
+                .WithTopicFilter(topic, (MqttQualityOfServiceLevel)qos, true)
                 .Build(), token);
         }
 

@@ -2,7 +2,6 @@ using Com.Zenvelin.Constant;
 using Com.Zenvelin.Mate.Dictionaries;
 using Com.Zenvelin.MQTT.Msgs;
 using Com.Zenvelin.MQTTInteraction.Communicator;
-using Com.Zenvelin.Utils;
 using EventCore;
 using Newtonsoft.Json;
 using System;
@@ -13,14 +12,17 @@ namespace Com.Zenvelin.Mate.Msgs
     /// <summary>
     /// The whiteboard's MQTT connection, on the broadcast topic of the signed-in user: the page
     /// and shape edits made on the user's other devices arrive here and go to the event bus as
-    /// MqttMsgEventData&lt;TextMsg&gt;, read by TextMsgConverter into PageMsg, ShapeMsg or BatchMsg.
-    /// The topic follows the user, who may arrive after the token.
+    /// MqttMsgEventData&lt;TextMsg&gt;, read by TextMsgConverter into PageMsg, ShapeMsg, BatchMsg or
+    /// PageAttrMsg. WhiteBoardSync publishes the board's own changes through it.
+    /// The topic follows the user, who may arrive after the token. In VelriVan it is the second
+    /// connection of the process, beside the host's, so it has a client id of its own.
     /// </summary>
     public class MqttInterfaces : MsgInterfaces<TextMsg>
     {
         public MqttInterfaces()
         {
             PushTopic = UserTopic();
+            OwnClientId = MateGlobal.Instance.UserInfo.UserName + "_" + Guid.NewGuid().ToString("N");
             MateGlobal.Instance.PropertyChanged += MateGlobal_PropertyChanged;
         }
 
@@ -41,27 +43,22 @@ namespace Com.Zenvelin.Mate.Msgs
 
         /// <summary>
         /// The running connection, started on the server and port of the token event with the
-        /// token as password. The process has one connection: while the host's own runs, this
-        /// logs that and gives null.
+        /// token as password.
         /// </summary>
         public static new MqttInterfaces Instances()
         {
             MqttApp.HostName = Constants.BaseService;
             MqttApp.HostPort = Constants.MqHostPort;
             Pwd = MateGlobal.Instance.Token;
-            if (string.IsNullOrEmpty(ClientId))
-            {
-                ClientId = MateGlobal.Instance.UserInfo.UserName + "_" + Guid.NewGuid().ToString("N");
-            }
-            try
-            {
-                return Instances<MqttInterfaces>();
-            }
-            catch (InvalidCastException)
-            {
-                LogUtil.Log.Info("MqttInterfaces: another MQTT connection runs in this process");
-                return null;
-            }
+            return Instances<MqttInterfaces>();
+        }
+
+        /// <summary>
+        /// Closes the whiteboard's connection; the host's stays.
+        /// </summary>
+        public static new void UnInstances()
+        {
+            UnInstances<MqttInterfaces>();
         }
 
         protected override void OnMsgReceived(string topic, string payload)
