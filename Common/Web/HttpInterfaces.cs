@@ -8,8 +8,10 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Com.Zenvelin.Constant;
+using Com.Zenvelin.Event;
 using Com.Zenvelin.Utils;
 using Com.Zenvelin.Web.Model;
+using EventCore;
 using log4net;
 using Newtonsoft.Json;
 
@@ -153,12 +155,18 @@ namespace Com.Zenvelin.Web
         }
 
         /// <summary>
-        /// Records the new state; subclasses pass it on first and can still read the old one.
+        /// Records the new state and, when it changed, tells the process's modules on the event
+        /// bus (NetChangedEventData); subclasses pass it on first and can still read the old one.
         /// </summary>
         protected virtual void OnNetChanged(bool isNetError)
         {
             Log.Info("网络状态变化 IsNetError:" + isNetError + " IPs:" + string.Join(",", CurIPs));
+            bool changed = IsNetError != isNetError;
             IsNetError = isNetError;
+            if (changed)
+            {
+                EventBus.GetInstance().AsycTriggerAction(new NetChangedEventData(isNetError, this));
+            }
         }
 
         /// <summary>
@@ -174,7 +182,7 @@ namespace Com.Zenvelin.Web
         /// POSTs data, a JSON text. With the form content type its fields are sent as form
         /// fields; every value must then be a string.
         /// </summary>
-        protected async Task<T> PostUrlMetod<T>(string url, string data, string contentType)
+        protected Task<T> PostUrlMetod<T>(string url, string data, string contentType)
             where T : ResultBase, new()
         {
             HttpContent content;
@@ -186,6 +194,15 @@ namespace Com.Zenvelin.Web
             {
                 content = new StringContent(data ?? string.Empty, Encoding.UTF8, contentType);
             }
+            return PostUrlMetod<T>(url, content);
+        }
+
+        /// <summary>
+        /// POSTs content as it is (multipart form data, say).
+        /// </summary>
+        protected async Task<T> PostUrlMetod<T>(string url, HttpContent content)
+            where T : ResultBase, new()
+        {
             HttpClient client = MainClient;
             ResultBase<HttpContent> response = await SendAsync(() => client.PostAsync(url, content)).ConfigureAwait(false);
             return await ReadResult<T>(url, response).ConfigureAwait(false);

@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Com.Zenvelin.Mate.Interaction.WebInteraction.Model;
 using Com.Zenvelin.Mate.WebInteraction;
@@ -92,6 +93,32 @@ namespace Zenvelin.Tests.Mate
 
             Assert.Equal("/service-file/whiteboard/download?id=page%201", context.Request.Url.PathAndQuery);
             Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, copy.ToArray());
+        }
+
+        [Fact]
+        public async Task AFileIsUploadedUnderItsIdAsMultipartFormData()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "zv-upload-" + Guid.NewGuid().ToString("N") + ".png");
+            File.WriteAllBytes(file, Encoding.ASCII.GetBytes("PNGDATA"));
+            try
+            {
+                Task<ResultBase<object>> call = web.UploadFile("page-7", file);
+                HttpListenerContext context = await server.GetContextAsync();
+                string body = ReadBody(context);
+                Answer(context, "{\"success\":true}");
+                ResultBase<object> result = await call;
+
+                Assert.Equal("/service-file/whiteboard/upload", context.Request.Url.AbsolutePath);
+                Assert.Equal("tok-mate", context.Request.Headers["X-Authorization"]);
+                Assert.StartsWith("multipart/form-data", context.Request.ContentType);
+                Assert.Matches("name=\"?id\"?\\r\\n(Content-Type[^\\n]*\\r\\n)?\\r\\npage-7\\r\\n", body);
+                Assert.Matches("name=\"?file\"?; filename=\"?" + Regex.Escape(Path.GetFileName(file)) + "[^\\n]*\\r\\n(Content-Type[^\\n]*\\r\\n)?\\r\\nPNGDATA\\r\\n", body);
+                Assert.True(result.Success);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
 
         [Fact]

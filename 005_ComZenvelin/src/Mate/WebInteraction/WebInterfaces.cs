@@ -15,8 +15,8 @@ namespace Com.Zenvelin.Mate.WebInteraction
 {
     /// <summary>
     /// The whiteboard's client of the file service (/service-file/whiteboard/...): the user's
-    /// whiteboard files, their pages, the files (page thumbnails, pictures) by id, and the user
-    /// settings. Pages are read with their shapes (ShapeConverter).
+    /// whiteboard files, their pages, the files (page thumbnails, pictures) by id, up and down,
+    /// and the user settings. Pages are read with their shapes (ShapeConverter).
     /// </summary>
     public class WebInterfaces : HttpInterfaces
     {
@@ -97,6 +97,23 @@ namespace Com.Zenvelin.Mate.WebInteraction
         public Task<ResultBase<CloudImgModel>> GetImageToWhriteBoard(long cloudFileId)
         {
             return PostUrlMetod<ResultBase<CloudImgModel>>("/service-file/whiteboard/cloudImage", new Dictionary<string, object> { { "fileId", cloudFileId } });
+        }
+
+        /// <summary>
+        /// Uploads the local file (a page thumbnail, a picture) under id, the id download?id=
+        /// then serves it by. Code 0 means the service was not reached.
+        /// </summary>
+        public async Task<ResultBase<object>> UploadFile(string id, string file)
+        {
+            using (FileStream stream = File.OpenRead(file))
+            using (MultipartFormDataContent content = new MultipartFormDataContent
+            {
+                { new StringContent(id), "id" },
+                { new StreamContent(stream), "file", Path.GetFileName(file) },
+            })
+            {
+                return await PostUrlMetod<ResultBase<object>>("/service-file/whiteboard/upload", content).ConfigureAwait(false);
+            }
         }
 
         public Task<ResultBase<object>> SetUserConfig(string propertyName, bool propertyValue)
