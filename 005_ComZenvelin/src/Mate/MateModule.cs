@@ -17,6 +17,7 @@ using EventCore;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows;
@@ -30,6 +31,8 @@ namespace Com.Zenvelin.Mate
     public class MateModule : ContentModule
     {
         private FileListControl content;
+
+        private readonly WhiteBoardSync sync = new WhiteBoardSync();
 
         public override UIElement Content
         {
@@ -83,6 +86,7 @@ namespace Com.Zenvelin.Mate
             // Handlers are registered before content exists. A token event arriving in between,
             // with no current file, would dereference a null content.
             InitEvent();
+            MateGlobal.Instance.PropertyChanged += CurrentFileChanged;
 
             content = new FileListControl();
             content.EditControlValue = new EditControl() ;
@@ -100,6 +104,8 @@ namespace Com.Zenvelin.Mate
             // Handlers are removed before content is nulled and before EventBus is torn down, so
             // no late event reaches a missing control.
             UnInitEvent();
+            MateGlobal.Instance.PropertyChanged -= CurrentFileChanged;
+            sync.Stop();
             content = null;
 
             PipeInterfaces.UnInstances();
@@ -134,6 +140,24 @@ namespace Com.Zenvelin.Mate
         {
             EventBus.GetInstance().UnRegister((long)ModuleEvents.METHOD_CAST_SETTOKEN, SetTokenHandler);
             EventBus.GetInstance().UnRegister((long)ModuleEvents.METHOD_CAST_SETUSERINFO, SetUserHandler);
+        }
+
+        /// <summary>
+        /// The board's changes are sent while the user's file is there.
+        /// </summary>
+        private void CurrentFileChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "CurrentFile")
+            {
+                if (MateGlobal.Instance.CurrentFile != null)
+                {
+                    sync.Start();
+                }
+                else
+                {
+                    sync.Stop();
+                }
+            }
         }
 
         private void SetTokenHandler(object sender, IEventData eventData)

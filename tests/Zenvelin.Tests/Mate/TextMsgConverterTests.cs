@@ -17,7 +17,7 @@ namespace Zenvelin.Tests.Mate
         // PresentationCore as Json.NET looks for the default constructor.
 
         [Fact]
-        public void AShapeCommandIsAShapeMessageUnlessItsTypeIsBatch()
+        public void ACommandIsReadAsItsMessageAndAShapeCommandOfTypeBatchAsABatch()
         {
             ShapeMsg shape = Assert.IsType<ShapeMsg>(Read("{\"commandType\":1,\"type\":\"Add\",\"pageId\":\"p2\",\"shapeId\":\"s1\",\"shapeIdx\":4,\"tag\":{\"shapeId\":\"s1\"}}"));
             Assert.Equal(ActionType.Add, shape.ActionType);
@@ -30,7 +30,12 @@ namespace Zenvelin.Tests.Mate
             Assert.Equal(ActionType.SetIdx, batch.Operations.Last().ActionType);
             Assert.Equal(0, batch.Operations.Last().NewIdx);
 
-            Assert.Equal(typeof(TextMsg), Read("{\"commandType\":2,\"type\":\"SetLandscape\",\"pageId\":\"p2\"}").GetType());
+            PageAttrMsg attr = Assert.IsType<PageAttrMsg>(Read("{\"commandType\":2,\"type\":\"set\",\"pageId\":\"p2\",\"propertyName\":\"bgBrush\",\"propertyValue\":\"#FF000000\"}"));
+            Assert.Equal(PageAction.set, attr.PageAction);
+            Assert.Equal("bgBrush", attr.PropertyName);
+            Assert.Equal("#FF000000", attr.PropertyValue);
+
+            Assert.Equal(typeof(TextMsg), Read("{\"commandType\":3,\"pageId\":\"p2\"}").GetType());
         }
     }
 }

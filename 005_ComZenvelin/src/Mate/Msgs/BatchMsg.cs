@@ -14,7 +14,7 @@ namespace Com.Zenvelin.Mate.Msgs
         [JsonProperty("operations")]
         private List<ShapeMsg> operations = new List<ShapeMsg>();
 
-        public IEnumerable<ShapeMsg> Operations { get => operations; }
+        public List<ShapeMsg> Operations { get => operations; }
 
         public BatchMsg()
         {

@@ -123,7 +123,13 @@ namespace Com.Zenvelin.Mate.Msgs
                         textMsg = info.ToObject<ShapeMsg>();
                     }
                     break;
-                // Other command types, including PageAttr, come back as a plain TextMsg.
+                // 页面属性消息
+                case MqttType.PageAttr:
+                    {
+                        textMsg = info.ToObject<PageAttrMsg>();
+                    }
+                    break;
+                // Other command types come back as a plain TextMsg.
                 default:
                     break;
             }
