@@ -1,4 +1,6 @@
 using Com.Zenvelin.Constant;
+using Com.Zenvelin.MsgCore;
+using EventCore;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -7,13 +9,21 @@ namespace Com.Zenvelin.WhiteBoard
     /// <summary>
     /// The signed-in user's head at the board's lower left (a popup with the name and phone),
     /// and the buttons that show the desktop (minimise the board's window) and close the board
-    /// (close its window; the slide show's window ends the show when it closes).
+    /// (close its window; the slide show's window ends the show when it closes). The board's
+    /// module event (17) says "open" when the panel is shown and "close" when the board closes.
     /// </summary>
     public partial class UserLeftPanel : UserControl
     {
         public UserLeftPanel()
         {
             InitializeComponent();
+            IsVisibleChanged += (sender, e) =>
+            {
+                if (IsVisible)
+                {
+                    EventBus.GetInstance().AsycTriggerId(new ModuleEventData((long)ModuleEvents.OpenMate, "open"));
+                }
+            };
         }
 
         /// <summary>
@@ -36,6 +46,7 @@ namespace Com.Zenvelin.WhiteBoard
 
         private void BtnClose_Click(object sender, RoutedEventArgs e)
         {
+            EventBus.GetInstance().AsycTriggerId(new ModuleEventData((long)ModuleEvents.OpenMate, "close"));
             Window.GetWindow(this)?.Close();
         }
     }

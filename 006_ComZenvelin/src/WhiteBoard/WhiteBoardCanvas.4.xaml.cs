@@ -1014,9 +1014,9 @@ namespace Com.Zenvelin.WhiteBoard
         /// <param name="tag"></param>
         public void SetPenType(int tag)
         {
-            // Only 4 and 5 are accepted, and any other tag becomes 0. The early return happens
+            // Only 4, 5 and 7 are accepted, and any other tag becomes 0. The early return happens
             // only when both the canvas and the global pen type already match.
-            if (tag != 5 && tag != 4)
+            if (tag != 5 && tag != 4 && tag != 7)
             {
                 tag = 0;
             }
