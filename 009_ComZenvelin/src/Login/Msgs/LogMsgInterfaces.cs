@@ -44,7 +44,7 @@ namespace Com.Zenvelin.Login.Msgs
             ScreenResponseInfo info = new ScreenResponseInfo()
             {
                 CommandType = Com.Zenvelin.MQTTInteraction.Model.MqttType.SearchDeviceReply,
-                From = (GlobalConfig.IsScreen == true ? AppType.APP_SCREEN.ToString() : AppType.APP_MOBILE.ToString()).ToLower(),
+                From = GlobalConfig.IsScreen == true ? AppType.APP_SCREEN.ToString() : AppType.APP_MOBILE.ToString(),
                 PushTopic = "client/broadcast/" + GlobalProperty.Instance.CurUser.Id,
                 TriggerCommand = (int)Com.Zenvelin.MQTTInteraction.Model.MqttType.SearchDevice,
                 ClientID = MsgInterfaces.ClientId,
