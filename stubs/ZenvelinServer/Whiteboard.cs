@@ -349,7 +349,18 @@ namespace ZenvelinServer
                     {
                         return false;
                     }
-                    page[name] = message["propertyValue"]?.DeepClone();
+                    // the thumbnail's path and the zoom are kept under the page's extProp
+                    JObject owner = page;
+                    if (name == "PageMatrix" || name == "ThumPath")
+                    {
+                        owner = page["extProp"] as JObject;
+                        if (owner == null)
+                        {
+                            owner = new JObject();
+                            page["extProp"] = owner;
+                        }
+                    }
+                    owner[name] = message["propertyValue"]?.DeepClone();
                     break;
                 case "multiset":
                 case "setlandscape":

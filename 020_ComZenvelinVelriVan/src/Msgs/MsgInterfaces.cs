@@ -20,8 +20,7 @@ namespace Com.Zenvelin.VelriVan.Msgs
         }
 
         /// <summary>
-        /// The running connection, started on the server and port LoginMain sent. While another
-        /// program part's connection runs, this throws InvalidCastException.
+        /// The running connection, started on the server and port LoginMain sent.
         /// </summary>
         public static new MsgInterfaces Instances()
         {

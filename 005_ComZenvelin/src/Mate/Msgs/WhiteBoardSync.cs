@@ -183,7 +183,8 @@ namespace Com.Zenvelin.Mate.Msgs
             }
             else if (ops.Count > 1)
             {
-                BatchMsg batch = new BatchMsg { PageId = pageId };
+                // several pictures inserted at once carry their page in each change only
+                BatchMsg batch = new BatchMsg { PageId = pageId ?? ops[0].PageId };
                 batch.Operations.AddRange(ops);
                 Send(Guid.NewGuid().ToString("N") + string.Join(",", ops.Select(o => o.ShapeId).Distinct()), batch, files);
             }
