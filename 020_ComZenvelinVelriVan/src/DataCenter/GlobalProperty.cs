@@ -1,3 +1,4 @@
+using Com.Zenvelin.Constant;
 using Com.Zenvelin.DataModel;
 using Com.Zenvelin.VelriVan.EventCenter;
 using EventCore;
@@ -29,7 +30,8 @@ namespace Com.Zenvelin.VelriVan.DataCenter
         }
 
         /// <summary>
-        /// The signed-in user; UserModel.Empty when nobody is (null sets that). A user with
+        /// The signed-in user; UserModel.Empty when nobody is (null sets that). Its id is kept
+        /// under GlobalConfig's "UserId", as LoginMain keeps it, before the change is told. A user with
         /// another id than the last one is announced on the bus as a LoginEventData.
         /// </summary>
         public UserModel UserInfo
@@ -39,6 +41,7 @@ namespace Com.Zenvelin.VelriVan.DataCenter
             {
                 UserModel old = userInfo;
                 userInfo = value ?? UserModel.Empty;
+                GlobalConfig.SetParams("UserId", userInfo.Id);
                 SetPropretyChanged(this, nameof(UserInfo));
                 if (!userInfo.IsEmpty() && userInfo.Id != old.Id)
                 {

@@ -238,7 +238,8 @@ namespace Zenvelin.Tests.Courseware
             ResultBase<string> started = CoursewareWebInterfaces.Main.DownloadPart(
                 BaseUrl + "/files/book.pdf?X-Authorization=${X-Authorization}", target, CoursewareModelTests.NewModel());
             string parts = Path.Combine(Path.GetTempPath(), "Zenvelin");
-            Func<byte[]> written = () => Directory.GetDirectories(parts, Path.GetFileName(target) + "*")
+            // the parts' folder is made once the download has started
+            Func<byte[]> written = () => !Directory.Exists(parts) ? new byte[0] : Directory.GetDirectories(parts, Path.GetFileName(target) + "*")
                 .SelectMany(d => Enumerable.Range(1, 3).Select(i => Path.Combine(d, i.ToString())))
                 .SelectMany(part => File.Exists(part) ? ReadShared(part) : new byte[0]).ToArray();
             DateTime until = DateTime.Now.AddSeconds(30);
