@@ -11,11 +11,15 @@ namespace Com.Zenvelin.Cloud
     /// </summary>
     public static class WindowApi
     {
-        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
-        public static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
+        public static IntPtr FindWindow(string lpClassName, string lpWindowName)
+        {
+            return NativeMethods.FindWindow(lpClassName, lpWindowName);
+        }
 
-        [DllImport("user32.dll")]
-        public static extern bool SetForegroundWindow(IntPtr hWnd);
+        public static bool SetForegroundWindow(IntPtr hWnd)
+        {
+            return NativeMethods.SetForegroundWindow(hWnd);
+        }
 
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
         private static extern int GetClassName(IntPtr hWnd, StringBuilder lpClassName, int nMaxCount);

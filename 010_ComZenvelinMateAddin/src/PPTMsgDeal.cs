@@ -118,9 +118,6 @@ namespace Com.Zenvelin.MateAddin
                         SendMateMsgToPPT(model.Key, MateAddinToPPTMsgTypes.PPTSave);
                     }
                     break;
-                case PPTToMateAddinMsgTypes.PPT_PHONE_ACTION:
-                    DataLayer.Instance.SendOperaMsg((ActionType)Enum.Parse(typeof(ActionType), model.Message));
-                    break;
                 case PPTToMateAddinMsgTypes.PPT_SHOW_CLASS_TOOL_WINDOW:
                     ShowClassToolWindow(model.Key, JsonConvert.DeserializeObject<ShowClassToolWindowModel>(model.Message));
                     break;

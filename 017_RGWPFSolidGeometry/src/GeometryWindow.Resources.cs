@@ -1,5 +1,4 @@
-using System;
-using System.Windows;
+using Com.Zenvelin.Utils;
 
 namespace RG.WPF.SolidGeometry
 {
@@ -11,15 +10,7 @@ namespace RG.WPF.SolidGeometry
         /// </summary>
         static GeometryWindow()
         {
-            ResourceDictionary resources = Application.Current?.Resources;
-            if (resources == null || resources.Contains("RG.Storyboard.Window.Show.FadeIn"))
-            {
-                return;
-            }
-            resources.MergedDictionaries.Add(new ResourceDictionary
-            {
-                Source = new Uri("pack://application:,,,/RG.WPF.SolidGeometry;component/Themes/Storyboards.xaml", UriKind.Absolute)
-            });
+            ControlsTool.MergeResourcesWhenMissing("pack://application:,,,/RG.WPF.SolidGeometry;component/Themes/Storyboards.xaml", "RG.Storyboard.Window.Show.FadeIn");
         }
     }
 }

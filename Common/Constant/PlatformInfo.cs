@@ -1,11 +1,13 @@
 using System;
+using System.Management;
 using Microsoft.Win32;
 
 namespace Com.Zenvelin.Constant
 {
     /// <summary>
     /// The computer's processor: its name as Windows lists it ("" where it cannot be read) and
-    /// the number of its cores as text.
+    /// the number of its cores as text (Win32_Processor's NumberOfCores; the logical processors
+    /// where that cannot be read).
     /// </summary>
     public class PlatformInfo
     {
@@ -27,7 +29,22 @@ namespace Com.Zenvelin.Constant
             {
                 Utils.LogUtil.Log.Error("PlatformInfo", ex);
             }
-            return new PlatformInfo { ProcessorName = name.Trim(), NumberOfCores = Environment.ProcessorCount.ToString() };
+            int cores = 0;
+            try
+            {
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT NumberOfCores FROM Win32_Processor"))
+                {
+                    foreach (ManagementBaseObject processor in searcher.Get())
+                    {
+                        cores += Convert.ToInt32(processor["NumberOfCores"]);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Utils.LogUtil.Log.Error("PlatformInfo", ex);
+            }
+            return new PlatformInfo { ProcessorName = name.Trim(), NumberOfCores = (cores > 0 ? cores : Environment.ProcessorCount).ToString() };
         }
     }
 }

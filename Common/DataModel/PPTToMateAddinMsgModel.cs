@@ -19,11 +19,6 @@ namespace Com.Zenvelin.DataModel.PPTMateAddinMsgModels
         /// A slide's picture for the whiteboard's page list.
         /// </summary>
         PPT_SLIDE_THUMB,
-        /// <summary>
-        /// A request to the phone app (the ribbon's phone buttons); Message: the action's name
-        /// (album, takePhoto, scan, recognizeWords).
-        /// </summary>
-        PPT_PHONE_ACTION,
     }
 
     /// <summary>

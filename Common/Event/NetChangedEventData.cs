@@ -3,7 +3,8 @@ using EventCore;
 namespace Com.Zenvelin.Event
 {
     /// <summary>
-    /// The network went down (IsError) or came back; raised by the login program's state.
+    /// The network went down (IsError) or came back; raised in each program by its web clients'
+    /// network check (HttpInterfaces), in LoginMain also by its GlobalProperty.IsNetError.
     /// </summary>
     public class NetChangedEventData : EventData
     {

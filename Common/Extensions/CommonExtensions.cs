@@ -71,28 +71,5 @@ namespace Com.Zenvelin.Extensions
                 NativeMethods.DeleteObject(handle);
             }
         }
-
-        /// <summary>
-        /// The top element of the popup window the control is shown in (its visual root).
-        /// </summary>
-        public static bool TryFindPopupRoot(this ContentControl control, out DependencyObject root)
-        {
-            root = null;
-            DependencyObject current = control;
-            while (current != null)
-            {
-                DependencyObject parent = current is Visual ? VisualTreeHelper.GetParent(current) : null;
-                if (parent == null)
-                {
-                    break;
-                }
-                current = parent;
-            }
-            if (current != null && current != control && current.GetType().Name == "PopupRoot")
-            {
-                root = current;
-            }
-            return root != null;
-        }
     }
 }

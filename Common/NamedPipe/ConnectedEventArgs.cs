@@ -1,5 +1,4 @@
 using System;
-using Com.Zenvelin.SC.Network.RDEP;
 
 namespace Com.Zenvelin.NamedPipe
 {
@@ -10,15 +9,9 @@ namespace Com.Zenvelin.NamedPipe
     public delegate string NamePipeHandler(object sender, int type, string msgParams);
 
     /// <summary>
-    /// The peer that connected or went away.
+    /// A peer connected or went away.
     /// </summary>
     public class ConnectedEventArgs : EventArgs
     {
-        public ConnectedEventArgs(Communicator comm)
-        {
-            Communicator = comm;
-        }
-
-        public Communicator Communicator { get; }
     }
 }

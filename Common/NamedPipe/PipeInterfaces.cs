@@ -120,12 +120,12 @@ namespace Com.Zenvelin.NamedPipe
 
         protected virtual void OnConnected(Communicator comm)
         {
-            Connected?.Invoke(this, new ConnectedEventArgs(comm));
+            Connected?.Invoke(this, new ConnectedEventArgs());
         }
 
         protected virtual void OnDisConnected(Communicator comm)
         {
-            DisConnected?.Invoke(this, new ConnectedEventArgs(comm));
+            DisConnected?.Invoke(this, new ConnectedEventArgs());
         }
 
         private void Serve()

@@ -158,5 +158,20 @@ namespace Com.Zenvelin.Utils
             DependencyObject parent = obj is Visual || obj is Visual3D ? VisualTreeHelper.GetParent(obj) : null;
             return parent ?? LogicalTreeHelper.GetParent(obj);
         }
+
+        /// <summary>
+        /// Merges the dictionary at source (a pack URI) into Application.Resources unless the
+        /// program already defines every one of keys: the parts' windows and cards look up their
+        /// brushes, styles and storyboards there.
+        /// </summary>
+        public static void MergeResourcesWhenMissing(string source, params string[] keys)
+        {
+            ResourceDictionary resources = Application.Current?.Resources;
+            if (resources == null || Array.TrueForAll(keys, resources.Contains))
+            {
+                return;
+            }
+            resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri(source, UriKind.Absolute) });
+        }
     }
 }

@@ -41,7 +41,7 @@ namespace Microsoft.Office.Interop.PowerPoint
         public PpWindowState WindowState { get; set; } = PpWindowState.ppWindowNormal;
 
         /// <summary>
-        /// The title of PowerPoint's window, which the host sets.
+        /// The title of PowerPoint's window.
         /// </summary>
         public string Caption { get; set; } = "PowerPoint";
 
@@ -77,8 +77,6 @@ namespace Microsoft.Office.Interop.PowerPoint
         }
 
         internal void OnAfterPresentationOpen(Presentation pres) => AfterPresentationOpen?.Invoke(pres);
-
-        internal void OnAfterNewPresentation(Presentation pres) => AfterNewPresentation?.Invoke(pres);
 
         internal void OnPresentationClose(Presentation pres) => PresentationClose?.Invoke(pres);
 

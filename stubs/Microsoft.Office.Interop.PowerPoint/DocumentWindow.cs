@@ -3,17 +3,11 @@
 // shows.
 namespace Microsoft.Office.Interop.PowerPoint
 {
-    using System.Collections;
     using System.Collections.Generic;
 
-    public class DocumentWindows : IEnumerable
+    public class DocumentWindows
     {
         readonly List<DocumentWindow> items = new List<DocumentWindow>();
-
-        public int Count
-        {
-            get { return items.Count; }
-        }
 
         /// <summary>
         /// The window at index, 1 for the first.
@@ -26,11 +20,6 @@ namespace Microsoft.Office.Interop.PowerPoint
         internal void Add(DocumentWindow window)
         {
             items.Add(window);
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return items.GetEnumerator();
         }
     }
 
@@ -66,7 +55,6 @@ namespace Microsoft.Office.Interop.PowerPoint
     public class View
     {
         readonly Presentation presentation;
-        Slide slide;
 
         internal View(Presentation presentation)
         {
@@ -74,16 +62,11 @@ namespace Microsoft.Office.Interop.PowerPoint
         }
 
         /// <summary>
-        /// The slide the window shows: the first until another is gone to.
+        /// The slide the window shows: the first.
         /// </summary>
         public Slide Slide
         {
-            get { return slide ?? (presentation.Slides.Count > 0 ? presentation.Slides[1] : null); }
-        }
-
-        public void GotoSlide(int Index)
-        {
-            slide = presentation.Slides[Index];
+            get { return presentation.Slides.Count > 0 ? presentation.Slides[1] : null; }
         }
     }
 }

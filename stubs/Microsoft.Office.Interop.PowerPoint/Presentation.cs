@@ -34,16 +34,6 @@ namespace Microsoft.Office.Interop.PowerPoint
         }
 
         /// <summary>
-        /// A new empty presentation, named as PowerPoint names them ("Presentation1", ...).
-        /// </summary>
-        public Presentation Add()
-        {
-            Presentation pres = Make("Presentation" + (items.Count + 1));
-            application.OnAfterNewPresentation(pres);
-            return pres;
-        }
-
-        /// <summary>
         /// Opens the file ("path::password::" opens a protected one); with WithWindow msoTrue in a
         /// window of its own, in front, else with no window.
         /// </summary>
@@ -64,11 +54,6 @@ namespace Microsoft.Office.Interop.PowerPoint
         internal void Remove(Presentation pres)
         {
             items.Remove(pres);
-        }
-
-        internal void Clear()
-        {
-            items.Clear();
         }
 
         public IEnumerator GetEnumerator()
@@ -194,21 +179,13 @@ namespace Microsoft.Office.Interop.PowerPoint
         /// </summary>
         public Shape AddPicture(string FileName, MsoTriState LinkToFile, MsoTriState SaveWithDocument, float Left, float Top, float Width = -1, float Height = -1)
         {
-            return new Shape { Left = Left, Top = Top, Width = Width, Height = Height };
+            return new Shape();
         }
     }
 
     public class Shape
     {
         public MsoTriState Visible { get; set; } = MsoTriState.msoTrue;
-
-        public float Left { get; set; }
-
-        public float Top { get; set; }
-
-        public float Width { get; set; }
-
-        public float Height { get; set; }
 
         public Tags Tags { get; } = new Tags();
 
@@ -227,11 +204,6 @@ namespace Microsoft.Office.Interop.PowerPoint
     public class Tags
     {
         readonly Dictionary<string, string> values = new Dictionary<string, string>();
-
-        public string this[string Name]
-        {
-            get { return values.TryGetValue(Name, out string value) ? value : ""; }
-        }
 
         public void Add(string Name, string Value)
         {

@@ -9,14 +9,6 @@ namespace System.Windows.Interactivity
     /// </summary>
     public abstract class TriggerAction : DependencyObject
     {
-        /// <summary>
-        /// Runs the action, as a trigger does when it fires.
-        /// </summary>
-        public void CallInvoke(object parameter)
-        {
-            Invoke(parameter);
-        }
-
         protected abstract void Invoke(object parameter);
     }
 

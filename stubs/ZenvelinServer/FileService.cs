@@ -240,7 +240,7 @@ namespace ZenvelinServer
             Api(app, "POST", "/service-file/userFile/upload/part", true, c =>
             {
                 string folder = UploadFolder(c.Arg("uploadId"));
-                JObject upload = File.Exists(Path.Combine(folder, "upload.json")) ? JObject.Parse(File.ReadAllText(Path.Combine(folder, "upload.json"))) : null;
+                JObject upload = Store.Load<JObject>(Path.Combine("uploads", Path.GetFileName(folder), "upload.json"));
                 IFormFile part = c.Http.Request.HasFormContentType ? c.Http.Request.Form.Files["file"] : null;
                 if (upload == null || (long)upload["userId"] != c.User.Id || part == null || c.LongArg("partNumber") < 1)
                 {
@@ -262,7 +262,7 @@ namespace ZenvelinServer
             Api(app, "POST", "/service-file/userFile/upload/complete", true, c =>
             {
                 string folder = UploadFolder(c.Arg("uploadId"));
-                JObject upload = File.Exists(Path.Combine(folder, "upload.json")) ? JObject.Parse(File.ReadAllText(Path.Combine(folder, "upload.json"))) : null;
+                JObject upload = Store.Load<JObject>(Path.Combine("uploads", Path.GetFileName(folder), "upload.json"));
                 if (upload == null || (long)upload["userId"] != c.User.Id || (string)upload["uploadKey"] != c.Arg("uploadKey"))
                 {
                     return Fail("上传不存在", 404);

@@ -32,14 +32,12 @@ namespace ZenvelinServer
 
         private static JObject Load(long userId, string fileId)
         {
-            string path = Path.Combine(Folder(userId), Safe(fileId) + ".json");
-            return Safe(fileId).Length > 0 && File.Exists(path) ? JObject.Parse(File.ReadAllText(path)) : null;
+            return Safe(fileId).Length > 0 ? Store.Load<JObject>(Path.Combine("board", userId.ToString(), Safe(fileId) + ".json")) : null;
         }
 
         private static void Save(long userId, JObject file)
         {
-            Directory.CreateDirectory(Folder(userId));
-            File.WriteAllText(Path.Combine(Folder(userId), Safe((string)file["fileId"]) + ".json"), file.ToString());
+            Store.Save(Path.Combine("board", userId.ToString(), Safe((string)file["fileId"]) + ".json"), file);
         }
 
         private static List<JObject> Files(long userId)
@@ -51,8 +49,7 @@ namespace ZenvelinServer
 
         private static IResult Download(Call c)
         {
-            string path = ImagePath(c.User.Id, c.Arg("id"));
-            return File.Exists(path) ? Results.File(path, "application/octet-stream") : Results.Json(new { success = false, code = 404, message = "文件不存在" }, statusCode: 404);
+            return FileService.Serve(ImagePath(c.User.Id, c.Arg("id")), "application/octet-stream");
         }
 
         public static void Map(WebApplication app)

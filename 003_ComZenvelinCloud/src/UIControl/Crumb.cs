@@ -27,7 +27,7 @@ namespace Com.Zenvelin.Cloud.UIControl
         }
 
         /// <summary>
-        /// The room the breadcrumb has; a crumb is never wider.
+        /// The room the breadcrumb has (set on resize; the breadcrumb caps a name at its own MaxWidth).
         /// </summary>
         public double Width
         {

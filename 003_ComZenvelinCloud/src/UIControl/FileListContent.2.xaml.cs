@@ -251,7 +251,7 @@ namespace Com.Zenvelin.Cloud.UIControl
         }
 
         private Grid _dragAdornerGrid = new Grid();
-        private string GetThumbnailColor(string path)
+        internal static string GetThumbnailColor(string path)
         {
             // Path.GetExtension returns an empty string for a name without an extension, which the
             // "" case maps to its own colour. ToLower makes the match case-insensitive, so ".PDF"
@@ -312,7 +312,7 @@ namespace Com.Zenvelin.Cloud.UIControl
                     return SR.GetString("Color.Rainbow.Green");
             }
         }
-        private string GetThumbnailFontIcon(string path)
+        internal static string GetThumbnailFontIcon(string path)
         {
             // Extensions are matched case-insensitively; an empty or unlisted extension falls to
             // the default icon.

@@ -1,4 +1,5 @@
 using Com.Zenvelin.Cloud.Dictionaries;
+using Com.Zenvelin.Cloud.UIControl;
 using Com.Zenvelin.Constant;
 using Com.Zenvelin.Utils;
 using System.Collections.Generic;
@@ -19,7 +20,6 @@ namespace Com.Zenvelin.Cloud.ViewModels
         private static readonly string[] Pictures = { ".png", ".jpg", ".jpeg", ".bmp", ".gif", ".svg", ".tif", ".tiff" };
         private static readonly string[] Audios = { ".mp3", ".wav", ".wma", ".ogg", ".aac" };
         private static readonly string[] Videos = { ".3gp", ".mkv", ".flv", ".avi", ".mov", ".mp4", ".rmvb", ".rm", ".wmv", ".mpg", ".swf" };
-        private static readonly string[] Sheets = { ".xls", ".xlsx", ".xlsm", ".xmsb", ".xmt", ".xmtx", ".xmtl", ".xmam" };
 
         private string name;
         private HasSync hasSync;
@@ -156,39 +156,12 @@ namespace Com.Zenvelin.Cloud.ViewModels
         }
 
         /// <summary>
-        /// The colour ("#AARRGGBB") of the file's icon, by its kind.
+        /// The colour ("#AARRGGBB") of the file's icon, by its kind (a folder's as a name with no
+        /// extension).
         /// </summary>
         public string ThumbnailColor
         {
-            get
-            {
-                string ext = Extension;
-                if (ext == ".ppt" || ext == ".pptx")
-                {
-                    return SR.GetString("Color.Rainbow.Orange");
-                }
-                if (ext == ".doc" || ext == ".docx" || IsZip || Pictures.Contains(ext))
-                {
-                    return SR.GetString("Color.Rainbow.Blue");
-                }
-                if (ext == ".pdf")
-                {
-                    return SR.GetString("Color.Rainbow.Red");
-                }
-                if (ext == ".txt")
-                {
-                    return SR.GetString("Color.Rainbow.Violet");
-                }
-                if (Audios.Contains(ext))
-                {
-                    return SR.GetString("Color.Rainbow.05");
-                }
-                if (Videos.Contains(ext))
-                {
-                    return SR.GetString("Color.Rainbow.08");
-                }
-                return SR.GetString(ext == "" ? "Color.Rainbow.06" : "Color.Rainbow.Green");
-            }
+            get { return FileListContent.GetThumbnailColor(IsDir ? "" : Name ?? ""); }
         }
 
         /// <summary>
@@ -196,44 +169,7 @@ namespace Com.Zenvelin.Cloud.ViewModels
         /// </summary>
         public string ThumbnailFontIcon
         {
-            get
-            {
-                string ext = Extension;
-                string kind = "default";
-                if (ext == ".ppt" || ext == ".pptx")
-                {
-                    kind = "ppt";
-                }
-                else if (ext == ".doc" || ext == ".docx")
-                {
-                    kind = "doc";
-                }
-                else if (ext == ".pdf" || ext == ".txt")
-                {
-                    kind = ext.Substring(1);
-                }
-                else if (Sheets.Contains(ext))
-                {
-                    kind = "xls";
-                }
-                else if (Pictures.Contains(ext))
-                {
-                    kind = "img";
-                }
-                else if (Audios.Contains(ext))
-                {
-                    kind = "mp3";
-                }
-                else if (Videos.Contains(ext))
-                {
-                    kind = "video";
-                }
-                else if (IsZip)
-                {
-                    kind = "zip";
-                }
-                return SR.GetString("icon_file_" + kind + "_2");
-            }
+            get { return FileListContent.GetThumbnailFontIcon(IsDir ? "" : Name ?? ""); }
         }
 
         public HasSync HasSync

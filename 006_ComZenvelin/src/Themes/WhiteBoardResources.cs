@@ -1,6 +1,5 @@
-using System;
 using System.Text;
-using System.Windows;
+using Com.Zenvelin.Utils;
 
 namespace Com.Zenvelin.WhiteBoard
 {
@@ -13,15 +12,7 @@ namespace Com.Zenvelin.WhiteBoard
     {
         internal static void Merge()
         {
-            ResourceDictionary resources = Application.Current?.Resources;
-            if (resources == null || resources.Contains("Brushes.Pen.Red"))
-            {
-                return;
-            }
-            resources.MergedDictionaries.Add(new ResourceDictionary
-            {
-                Source = new Uri("pack://application:,,,/Com.Zenvelin.WhiteBoard;component/Themes/WhiteBoard.xaml", UriKind.Absolute)
-            });
+            ControlsTool.MergeResourcesWhenMissing("pack://application:,,,/Com.Zenvelin.WhiteBoard;component/Themes/WhiteBoard.xaml", "Brushes.Pen.Red");
         }
     }
 

@@ -1,34 +1,16 @@
-using System;
 using System.Windows;
 
 namespace Com.Zenvelin.MateAddin.Windows
 {
     /// <summary>
-    /// Asks the user to sign in to the phone app; shown while no phone is online and closed when
-    /// the phone answers that it is signed in.
+    /// Asks the user to sign in to the phone app. DataLayer closes the one it holds when the
+    /// phone answers; nothing in this code opens one (BtnPhone_Click creates none).
     /// </summary>
     public partial class DownloadAppBox : Window
     {
-        private bool closed;
-
         public DownloadAppBox()
         {
             InitializeComponent();
-            Closed += (s, e) => closed = true;
-        }
-
-        /// <summary>
-        /// Closes the box from any thread; once closed this does nothing.
-        /// </summary>
-        public new void Close()
-        {
-            Dispatcher.BeginInvoke(new Action(() =>
-            {
-                if (!closed)
-                {
-                    base.Close();
-                }
-            }));
         }
 
         private void BtnClose_Click(object sender, RoutedEventArgs e)

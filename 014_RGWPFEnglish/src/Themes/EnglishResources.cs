@@ -1,5 +1,4 @@
-using System;
-using System.Windows;
+using Com.Zenvelin.Utils;
 
 namespace RG.WPF.English.Controls
 {
@@ -11,15 +10,7 @@ namespace RG.WPF.English.Controls
     {
         internal static void MergeBrushes()
         {
-            ResourceDictionary resources = Application.Current?.Resources;
-            if (resources == null || (resources.Contains("Brushes.Border.02") && resources.Contains("Brushes.Border.03")))
-            {
-                return;
-            }
-            resources.MergedDictionaries.Add(new ResourceDictionary
-            {
-                Source = new Uri("pack://application:,,,/RG.WPF.English;component/Themes/Brushes.xaml", UriKind.Absolute)
-            });
+            ControlsTool.MergeResourcesWhenMissing("pack://application:,,,/RG.WPF.English;component/Themes/Brushes.xaml", "Brushes.Border.02", "Brushes.Border.03");
         }
     }
 

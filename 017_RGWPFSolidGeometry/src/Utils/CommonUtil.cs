@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Media.Animation;
-using System.Windows.Threading;
+using Com.Zenvelin.Utils;
 
 namespace RG.WPF.SolidGeometry.Utils
 {
@@ -11,13 +11,7 @@ namespace RG.WPF.SolidGeometry.Utils
         /// </summary>
         public static void StartTimer(double seconds, Action action)
         {
-            DispatcherTimer timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(seconds) };
-            timer.Tick += (sender, e) =>
-            {
-                timer.Stop();
-                action?.Invoke();
-            };
-            timer.Start();
+            BasicUtil.SetDispatcherTimer(() => action?.Invoke(), (long)(seconds * 1000), true);
         }
 
         /// <summary>

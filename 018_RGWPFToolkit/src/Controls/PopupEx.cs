@@ -1,8 +1,9 @@
 using System;
-using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
+using Com.Zenvelin.Utils;
+using Com.Zenvelin.Utils.NativeBean;
 
 namespace RG.WPF.Toolkit.Controls
 {
@@ -13,11 +14,7 @@ namespace RG.WPF.Toolkit.Controls
     /// </summary>
     public class PopupEx : Popup
     {
-        private static readonly IntPtr HWND_TOPMOST = new IntPtr(-1);
-        private static readonly IntPtr HWND_NOTOPMOST = new IntPtr(-2);
-        private const uint SWP_NOSIZE = 0x0001;
-        private const uint SWP_NOMOVE = 0x0002;
-        private const uint SWP_NOACTIVATE = 0x0010;
+        private const SetWindowPosFlags SWP_NOACTIVATE = (SetWindowPosFlags)0x0010;
 
         public static readonly DependencyProperty TopmostProperty =
             DependencyProperty.Register(nameof(Topmost), typeof(bool), typeof(PopupEx), new PropertyMetadata(true, OnTopmostChanged));
@@ -50,10 +47,8 @@ namespace RG.WPF.Toolkit.Controls
             {
                 return;
             }
-            SetWindowPos(source.Handle, Topmost ? HWND_TOPMOST : HWND_NOTOPMOST, 0, 0, 0, 0, SWP_NOMOVE | SWP_NOSIZE | SWP_NOACTIVATE);
+            NativeMethods.SetWindowPos(source.Handle, Topmost ? SetWindowPosAfter.TOPMOST : SetWindowPosAfter.NOTOPMOST, 0, 0, 0, 0,
+                SetWindowPosFlags.SWP_NOMOVE | SetWindowPosFlags.SWP_NOSIZE | SWP_NOACTIVATE);
         }
-
-        [DllImport("user32.dll")]
-        private static extern bool SetWindowPos(IntPtr hWnd, IntPtr hWndInsertAfter, int x, int y, int cx, int cy, uint flags);
     }
 }

@@ -1,13 +1,17 @@
+using RG.WPF.Toolkit.Controls.Helper;
 using RG.WPF.Toolkit.StylusplugIn;
 using System;
+using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 
 namespace RG.WPF.Toolkit.Controls
 {
     /// <summary>
     /// A button that also works under an ink surface: a pen press on it is handed to the ink
     /// surface (InkPassThroughProcess), which runs InvokeAction for a tap. Mouse and touch
-    /// clicks go the ordinary way.
+    /// clicks go the ordinary way. A button given no content shows its ControlsHelper.Iconfont
+    /// glyph.
     /// </summary>
     public class StylusPlugInButton : Button
     {
@@ -15,6 +19,7 @@ namespace RG.WPF.Toolkit.Controls
         {
             PassThrough = new InkPassThroughProcess();
             StylusPlugIns.Add(PassThrough);
+            SetBinding(ContentProperty, new Binding { Path = new PropertyPath(ControlsHelper.IconfontProperty), RelativeSource = RelativeSource.Self });
         }
 
         /// <summary>

@@ -17,14 +17,12 @@ namespace Com.Zenvelin.SQLite.Bll
         private const string Columns = "LocalId, Id, ParentId, IsDir, ActualPath, Md5, HasSync";
         private readonly object sync = new object();
         private readonly string connectionString;
-        private readonly bool create;
 
         /// <summary>
         /// With create the database file and the table are made when missing.
         /// </summary>
         public BLLCloudFile(bool create) : base("CloudFile")
         {
-            this.create = create;
             connectionString = "data source=" + Constants.DatabaseFile + ";version=3;";
             if (create)
             {
@@ -38,26 +36,15 @@ namespace Com.Zenvelin.SQLite.Bll
         }
 
         /// <summary>
-        /// The id of the user whose records are read and written.
+        /// The id of the signed-in user ("" when nobody is), as the programs hand it on a sign-in
+        /// and a sign-out. The records are kept by the service's file ids, which no two users
+        /// share, so no query needs it.
         /// </summary>
         public string LoginUser { get; private set; }
 
-        /// <summary>
-        /// Switches to the user who signed in, and keeps the id in the database (table Config,
-        /// key LoginUser) for the other programs.
-        /// </summary>
         public void UpdateLoginUser(string userId)
         {
             LoginUser = userId;
-            using (SQLiteConnection conn = create ? RGSQlite.OpenOrCreate(Constants.DatabaseFile)
-                : RGSQlite.GetSQLiteConnection("data source=" + Constants.DatabaseFile + ";version=3;"))
-            using (SQLiteCommand cmd = conn.CreateCommand())
-            {
-                cmd.CommandText = "CREATE TABLE IF NOT EXISTS Config (Key TEXT PRIMARY KEY, Value TEXT);"
-                    + "INSERT OR REPLACE INTO Config (Key, Value) VALUES ('LoginUser', @user);";
-                cmd.Parameters.AddWithValue("@user", userId);
-                cmd.ExecuteNonQuery();
-            }
         }
 
         /// <summary>

@@ -30,11 +30,6 @@ namespace Zenvelin.Tests.Mate
             Assert.Equal(ActionType.SetIdx, batch.Operations.Last().ActionType);
             Assert.Equal(0, batch.Operations.Last().NewIdx);
 
-            PageAttrMsg attr = Assert.IsType<PageAttrMsg>(Read("{\"commandType\":2,\"type\":\"set\",\"pageId\":\"p2\",\"propertyName\":\"bgBrush\",\"propertyValue\":\"#FF000000\"}"));
-            Assert.Equal(PageAction.set, attr.PageAction);
-            Assert.Equal("bgBrush", attr.PropertyName);
-            Assert.Equal("#FF000000", attr.PropertyValue);
-
             Assert.Equal(typeof(TextMsg), Read("{\"commandType\":3,\"pageId\":\"p2\"}").GetType());
         }
     }

@@ -39,7 +39,7 @@ namespace Zenvelin.Tests.NamedPipe
         private static ManualResetEventSlim On(Action<EventHandler<ConnectedEventArgs>> subscribe)
         {
             var raised = new ManualResetEventSlim();
-            subscribe((sender, e) => { Assert.NotNull(e.Communicator); raised.Set(); });
+            subscribe((sender, e) => raised.Set());
             return raised;
         }
 

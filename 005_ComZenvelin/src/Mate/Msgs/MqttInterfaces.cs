@@ -12,8 +12,9 @@ namespace Com.Zenvelin.Mate.Msgs
     /// <summary>
     /// The whiteboard's MQTT connection, on the broadcast topic of the signed-in user: the page
     /// and shape edits made on the user's other devices arrive here and go to the event bus as
-    /// MqttMsgEventData&lt;TextMsg&gt;, read by TextMsgConverter into PageMsg, ShapeMsg, BatchMsg or
-    /// PageAttrMsg. WhiteBoardSync publishes the board's own changes through it.
+    /// MqttMsgEventData&lt;TextMsg&gt;, read by TextMsgConverter into PageMsg, ShapeMsg or BatchMsg
+    /// (page attributes stay a plain TextMsg). WhiteBoardSync publishes the board's own changes
+    /// through it.
     /// The topic follows the user, who may arrive after the token. In VelriVan it is the second
     /// connection of the process, beside the host's, so it has a client id of its own.
     /// </summary>

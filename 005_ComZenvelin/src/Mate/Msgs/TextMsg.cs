@@ -123,13 +123,7 @@ namespace Com.Zenvelin.Mate.Msgs
                         textMsg = info.ToObject<ShapeMsg>();
                     }
                     break;
-                // 页面属性消息
-                case MqttType.PageAttr:
-                    {
-                        textMsg = info.ToObject<PageAttrMsg>();
-                    }
-                    break;
-                // Other command types come back as a plain TextMsg.
+                // Other command types, including PageAttr, come back as a plain TextMsg.
                 default:
                     break;
             }

@@ -24,8 +24,8 @@ namespace Com.Zenvelin.Mate.Msgs
     /// becomes the message the receiving side reads (EditControl.UpdateShapes and UpdatePages,
     /// through TextMsgConverter), published by MqttInterfaces on client/broadcast/&lt;uid&gt;; the
     /// files the change brings (UpFiles: id -> local file) are uploaded first. While the service
-    /// cannot be reached the changes wait, in order, in GlobalConfig.MsgInterfaceDic (the board
-    /// keeps their shapes meanwhile), and go out when the network is back or the next change comes.
+    /// cannot be reached the changes wait, in order, in its own list (their keys also in
+    /// GlobalConfig.MsgInterfaceDic, so the board keeps their shapes meanwhile), and go out when the network is back or the next change comes.
     /// MateModule starts it with the user's file and stops it with it.
     /// </summary>
     public class WhiteBoardSync

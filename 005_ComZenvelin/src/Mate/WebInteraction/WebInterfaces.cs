@@ -40,8 +40,8 @@ namespace Com.Zenvelin.Mate.WebInteraction
         }
 
         /// <summary>
-        /// The user's whiteboard files, newest first (pageSize of them from page pageIndex), only
-        /// those changed after lastModifiedTime when it is given.
+        /// The user's whiteboard files, newest first (pageSize of them from page pageIndex);
+        /// lastModifiedTime, when given, is passed on to the service.
         /// </summary>
         public Task<ResultBase<FileCollection>> GetWhiteboardList(int pageIndex, int pageSize, long? lastModifiedTime)
         {

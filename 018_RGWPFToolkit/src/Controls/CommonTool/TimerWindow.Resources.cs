@@ -1,5 +1,4 @@
-using System;
-using System.Windows;
+using Com.Zenvelin.Utils;
 
 namespace RG.WPF.Toolkit.Controls.CommonTool
 {
@@ -11,15 +10,7 @@ namespace RG.WPF.Toolkit.Controls.CommonTool
         /// </summary>
         static TimerWindow()
         {
-            ResourceDictionary resources = Application.Current?.Resources;
-            if (resources == null || resources.Contains("Brushes.Brand.Main"))
-            {
-                return;
-            }
-            resources.MergedDictionaries.Add(new ResourceDictionary
-            {
-                Source = new Uri("pack://application:,,,/RG.WPF.Toolkit;component/Themes/Brushes.xaml", UriKind.Absolute)
-            });
+            ControlsTool.MergeResourcesWhenMissing("pack://application:,,,/RG.WPF.Toolkit;component/Themes/Brushes.xaml", "Brushes.Brand.Main");
         }
     }
 }

@@ -4,9 +4,10 @@ using System.Windows.Media;
 namespace RG.WPF.Toolkit.Controls.Helper
 {
     /// <summary>
-    /// Attached properties the toolkit's templates read: item font sizes, corner radius, hover and
-    /// pressed backgrounds, icon glyphs and the arrows of popup contents. Font sizes and item
-    /// brushes are inherited, so setting them on a list reaches its items.
+    /// Attached properties the cards set on their parts: item font sizes (the word card's list
+    /// items read FontSize1 and FontSize2), corner radius, hover and pressed backgrounds, icon
+    /// glyphs (the pack-up button shows Iconfont) and the arrows of popup contents. Font sizes and
+    /// item brushes are inherited, so setting them on a list reaches its items.
     /// </summary>
     public static class ControlsHelper
     {
@@ -123,7 +124,7 @@ namespace RG.WPF.Toolkit.Controls.Helper
         }
 
         /// <summary>
-        /// The icon-font glyph the control's template shows.
+        /// The icon-font glyph the control shows (a StylusPlugInButton with no content of its own).
         /// </summary>
         public static readonly DependencyProperty IconfontProperty =
             DependencyProperty.RegisterAttached("Iconfont", typeof(string), typeof(ControlsHelper), new FrameworkPropertyMetadata("", FrameworkPropertyMetadataOptions.None));

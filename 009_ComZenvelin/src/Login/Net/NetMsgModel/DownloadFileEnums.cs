@@ -1,7 +1,7 @@
 namespace Com.Zenvelin.Login.Net.NetMsgModel
 {
-    // The states of a cloud download request (PPTDownloadFileMsg), by number as the cloud module's
-    // Com.Zenvelin.Cloud.RequestMsg enums send them.
+    // The states of a cloud download request (PPTDownloadFileMsg), as the cloud module's
+    // Com.Zenvelin.Cloud.RequestMsg enums name them (they travel by name; Json.NET reads the names).
 
     public enum State
     {
