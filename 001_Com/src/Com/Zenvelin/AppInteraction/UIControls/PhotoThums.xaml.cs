@@ -166,8 +166,12 @@ namespace Com.Zenvelin.AppInteraction.UIControls
                     index--;
                 }
                 log.Debug("Page:CurGotoIndex:" + index);
-                // index is not range-checked here, so stepping before the first photo or past the
-                // last one throws from the SlidePages indexer.
+                // Stepping before the first photo or past the last one restores index and does nothing.
+                if (index < 0 || index >= cureentContent.SlidePages.Count)
+                {
+                    index = next ? index - 1 : index + 1;
+                    return;
+                }
                 var slidePage = cureentContent.SlidePages[index];
                 await DisplaySelectedPhoto(slidePage);
             }
