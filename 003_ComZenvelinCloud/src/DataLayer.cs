@@ -21,6 +21,7 @@ namespace Com.Zenvelin.Cloud
         public static bool CloudIsLoaded;
         private static DataLayer instance;
         private Dictionary<string, string> configs;
+        private bool configsReadFailed;
 
         private DataLayer()
         {
@@ -146,13 +147,14 @@ namespace Com.Zenvelin.Cloud
 
         /// <summary>
         /// Any read failure leaves an empty dictionary, so the instance is always usable.
-        /// ArgumentException is swallowed without a log entry, while other errors are logged. The
+        /// All errors are logged, and after an ArgumentException SetConfig leaves the file untouched. The
         /// log field is already set here because field initializers run before the constructor
         /// body.
         /// </summary>
         private void InitConfigFiles()
         {
             string path = Path.Combine(Constants.ConfigFolder, "iibMate.ini");
+            this.configsReadFailed = false;
             try
             {
                 if (File.Exists(path))
@@ -164,9 +166,11 @@ namespace Com.Zenvelin.Cloud
                     this.configs = new Dictionary<string, string>();
                 }
             }
-            catch (ArgumentException)
+            catch (ArgumentException exception)
             {
                 this.configs = new Dictionary<string, string>();
+                this.configsReadFailed = true;
+                this.log.Error("InitConfigFiles Init", exception);
             }
             catch (Exception exception)
             {
@@ -185,7 +189,10 @@ namespace Com.Zenvelin.Cloud
             {
                 string iniPath = Path.Combine(Constants.ConfigFolder, "iibMate.ini");
                 this.configs[key] = value;
-                FileUtil.WriteSysIni(this.configs, iniPath, Constants.SectionName);
+                if (!this.configsReadFailed)
+                {
+                    FileUtil.WriteSysIni(this.configs, iniPath, Constants.SectionName);
+                }
             }
             catch (Exception exception)
             {
