@@ -47,9 +47,8 @@ namespace Com.Zenvelin.Cloud
                     Directory.CreateDirectory(options.OutDir);
                 }
                 string outDir = options.OutDir;
-                // Combine with a single element adds nothing, so this is plain concatenation.
-                // OutDir must therefore end with a separator, e.g. "C:\out\" + "thumbnail.png".
-                string imagefilePath = Path.Combine(new string[] { outDir + options.OutThumbnailName });
+                // Combine inserts a separator when OutDir does not already end with one.
+                string imagefilePath = Path.Combine(new string[] { outDir, options.OutThumbnailName });
                 string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(options.FilePath);
                 int count = presentation.Slides.Count;
                 if (count == 0)
@@ -84,16 +83,15 @@ namespace Com.Zenvelin.Cloud
                 }
                 if (Applications != null)
                 {
-                    string fullPath = Path.GetFullPath(options.FilePath);
-                    // The application is quit and released only when its caption equals the input
-                    // path; otherwise the instance is left running.
-                    if (Applications.Caption == fullPath)
+                    // The application is quit only when no other presentation is open in it;
+                    // the COM reference is always released.
+                    if (Applications.Presentations.Count == 0)
                     {
-                        log.Info("application标题为生成文件的标题，结束ppt");
+                        log.Info("没有其他打开的演示文稿，结束ppt");
                         Applications.Quit();
-                        Marshal.FinalReleaseComObject(Applications);
-                        Applications = null;
                     }
+                    Marshal.FinalReleaseComObject(Applications);
+                    Applications = null;
                 }
                 // Collecting twice lets finalizers release the COM wrappers left by Slides and
                 // Slides[i], so PowerPoint can shut down.
