@@ -233,7 +233,8 @@ namespace Com.Zenvelin.Cloud.UIControl
                 }
 
                 // The folder is renamed locally first. If a folder with the new name already
-                // exists, the move is skipped. The old path is then deleted anyway.
+                // exists, the move is skipped and the old folder is kept.
+                bool movedLocally = false;
                 if (file.IsDir && Directory.Exists(file.ActualPath))
                 {
                     string dirName = Path.GetDirectoryName(file.ActualPath) + "\\" + newFileName;
@@ -241,12 +242,14 @@ namespace Com.Zenvelin.Cloud.UIControl
                     if (!Directory.Exists(dirName))
                     {
                         d.MoveTo(dirName);
+                        movedLocally = true;
+                        FileUtil.DelectDir(file.ActualPath, true);
                     }
-                    FileUtil.DelectDir(file.ActualPath, true);
                 }
                 else if (File.Exists(file.ActualPath) && file.HasSync != HasSync.DownLoad)
                 {
                     FileUtil.MoveFile(file.ActualPath, Path.GetDirectoryName(file.ActualPath) + "\\" + newFileName);
+                    movedLocally = true;
                 }
 
                 UrlResult result = await CloudDiskWebInterfaces.Main.UserFileRename(file.Id, newFileName);
@@ -280,6 +283,10 @@ namespace Com.Zenvelin.Cloud.UIControl
                 else
                 {
                     GernerMethod.SendDotModel(DotOperaType.FileListContent_FileRename_7, operaId);
+                    if (movedLocally)
+                    {
+                        FileUtil.MoveFile(Path.GetDirectoryName(file.ActualPath) + "\\" + newFileName, file.ActualPath);
+                    }
                     MateMessageBox.Show(new MsgInfo() { FirstMsg = SR.GetString("云端重命名失败！"), Owner = Window.GetWindow(this), BtnType = MessageBoxButton.OK, BIcon = MessageBoxImage.Exclamation, OkContent = SR.GetString("OK") });
                 }
             }
@@ -538,6 +545,10 @@ namespace Com.Zenvelin.Cloud.UIControl
                                 {
                                     visible = i;
                                 }
+                            }
+                            if (visible + 1 >= CrumbPaths.Count)
+                            {
+                                break;
                             }
                             CrumbPaths[visible + 1].IsVisibility = false;
                             FormattedText text1 = new FormattedText(CrumbPaths[visible + 1].Address, Thread.CurrentThread.CurrentCulture, this.FlowDirection, tf, this.FontSize, this.Foreground);
