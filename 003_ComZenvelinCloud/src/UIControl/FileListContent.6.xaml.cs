@@ -284,11 +284,11 @@ namespace Com.Zenvelin.Cloud.UIControl
                                     upmodel.ParentModel = model;
                             }
 
-                            // Stored paths that contain the old folder path are rewritten, so
-                            // descendants follow the folder in the database as well.
-                            CloudGlobal.Bll.All().Where(a => a.ActualPath.Contains(oldFilePath)).ToList().ForEach(f =>
+                            // Stored paths that are the old folder path or lie under it are
+                            // rewritten, so descendants follow the folder in the database as well.
+                            CloudGlobal.Bll.All().Where(a => a.ActualPath == oldFilePath || a.ActualPath.StartsWith(oldFilePath + "\\")).ToList().ForEach(f =>
                             {
-                                f.ActualPath = f.ActualPath.Replace(oldFilePath, model.ActualPath);
+                                f.ActualPath = model.ActualPath + f.ActualPath.Substring(oldFilePath.Length);
                                 CloudGlobal.Bll.UpdateActualPath(f.Id, f.ActualPath);
                             });
                         }
@@ -447,14 +447,18 @@ namespace Com.Zenvelin.Cloud.UIControl
                                 {
                                     FileUtil.CreateDirectory(moveParentModel.ActualPath);
                                 }
-                                // A folder is moved only when no folder exists at the new path.
-                                // The source folder is removed in both cases.
+                                // A folder is moved when no folder exists at the new path, and
+                                // merged into it otherwise. The source folder is removed in both cases.
                                 if (f.IsDir && Directory.Exists(f.ActualPath))
                                 {
                                     var dir = new DirectoryInfo(f.ActualPath + "\\");//文件移动前
                                     if (!Directory.Exists(newPath))
                                     {
                                         dir.MoveTo(newPath);
+                                    }
+                                    else
+                                    {
+                                        MoveUpdateDir(f.ActualPath, newPath);
                                     }
                                     FileUtil.DelectDir(f.ActualPath, true);
                                 }
