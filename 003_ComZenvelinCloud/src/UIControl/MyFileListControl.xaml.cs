@@ -546,9 +546,9 @@ namespace Com.Zenvelin.Cloud.UIControl
         {
             if (e.Key == Key.Delete)
             {
-                // Delete acts only while the bulk action bar is visible, and then the key is not
-                // passed on to other handlers.
-                if (this.wpMore.Visibility == System.Windows.Visibility.Visible)
+                // Delete acts only while the bulk action bar is visible and no text box has the
+                // key, and then the key is not passed on to other handlers.
+                if (this.wpMore.Visibility == System.Windows.Visibility.Visible && !(e.OriginalSource is TextBoxBase))
                 {
                     this.btnDeleteMore.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
                     e.Handled = true;//是否经过此事件阻断该键盘的其他事件
