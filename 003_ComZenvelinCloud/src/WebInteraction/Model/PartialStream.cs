@@ -98,8 +98,8 @@ namespace Com.Zenvelin.Cloud.WebInteraction.Model
             {
                 ex.WriteToConsoleLine();
                 log.Error("PartialStream Read",ex);
+                throw;
             }
-            return 0;
         }
 
         /// <summary>
