@@ -156,7 +156,7 @@ namespace Com.Zenvelin.Courseware.ViewModels
             {
                 // Keys on the extension of Name, not FileExt. A null Name gives an empty extension
                 // and falls to the default.
-                switch (System.IO.Path.GetExtension(this.Name).ToLower())
+                switch ((System.IO.Path.GetExtension(this.Name) ?? string.Empty).ToLower())
                 {
                     case ".ppt":
                     case ".pptx":
@@ -223,7 +223,7 @@ namespace Com.Zenvelin.Courseware.ViewModels
             {
                 // This list differs from ThumbnailColor: .svg gets an image icon here, while
                 // .tif/.tiff and .7z fall to the default icon.
-                switch (System.IO.Path.GetExtension(this.Name).ToLower())
+                switch ((System.IO.Path.GetExtension(this.Name) ?? string.Empty).ToLower())
                 {
                     case ".ppt":
                     case ".pptx":
