@@ -519,6 +519,7 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                 BaseAddress = new Uri(uri.Scheme + "://" + uri.Authority),
                 Timeout = TimeSpan.FromMinutes(10)
             };
+            FileStream fileStream = null;
             try
             {
                 // A non-empty target file is treated as already downloaded, and the success event
@@ -536,7 +537,7 @@ namespace Com.Zenvelin.Courseware.WebInteraction
 
                 // The stream is opened before the request so it can be handed to
                 // DownloadPartStart. Every early return below closes it first.
-                FileStream fileStream = File.OpenWrite(desFilePath);
+                fileStream = File.OpenWrite(desFilePath);
                 httpClient.DefaultRequestHeaders.Remove("X-Authorization");
                 httpClient.DefaultRequestHeaders.Add("X-Authorization", Token);
                 // The placeholder query is removed and the token goes in the X-Authorization
@@ -568,9 +569,9 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                     return result;
                 }
 
-                // Chunked download needs byte-range support. Without an Accept-Ranges header the
-                // call fails with code 5757.
-                if (response.Headers.AcceptRanges != null)
+                // Chunked download needs byte-range support. Without an Accept-Ranges: bytes header
+                // the call fails with code 5757.
+                if (response.Headers.AcceptRanges.Contains("bytes", StringComparer.OrdinalIgnoreCase))
                 {
                     length = response.Content.Headers.ContentLength;
                 }
@@ -597,15 +598,21 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                         result.Success = true;
                         return result;
                     }
+                    fileStream.Close();
                     result = JsonConvert.DeserializeObject<ResultBase<string>>(
                         response.Content.ReadAsStringAsync().Result);
                     return result;
                 }
+                fileStream.Close();
                 result.Code = (int)response.StatusCode;
                 result.Message = "网络异常，请检查网络设置";
             }
             catch (Exception e)
             {
+                if (fileStream != null)
+                {
+                    fileStream.Close();
+                }
                 result.Message = e.ToString();
             }
             finally
@@ -763,13 +770,16 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                         // Starts a chunk only when fewer than MaxActiveNum are in flight. The
                         // chunk moves from Chunks to CurDownloadObjs before its request, and
                         // DownloadingEnd removes it when the request finishes.
-                        if (downModel.MaxActiveNum > downModel.CurDownloadObjs.Count)
+                        lock (downModel.CurDownloadObjs)
                         {
-                            DownChunkModel chunk = downModel.Chunks.First();
-                            downModel.Chunks.Remove(chunk);
-                            downModel.CurDownloadObjs.Add(chunk);
-                            DownloadFileing(chunk, url, partCount, contentLength.Value, fileModel, fileStream,
-                                partNewSize);
+                            if (downModel.MaxActiveNum > downModel.CurDownloadObjs.Count)
+                            {
+                                DownChunkModel chunk = downModel.Chunks.First();
+                                downModel.Chunks.Remove(chunk);
+                                downModel.CurDownloadObjs.Add(chunk);
+                                DownloadFileing(chunk, url, partCount, contentLength.Value, fileModel, fileStream,
+                                    partNewSize);
+                            }
                         }
 
                         // Short sleep so the polling loop does not spin while all slots are busy.
@@ -785,6 +795,15 @@ namespace Com.Zenvelin.Courseware.WebInteraction
             catch (Exception e)
             {
                 Log.Error("资源库 DownloadPartStart: " + e.ToString());
+                fileStream.Close();
+                downPartTagFiles.Remove(desFilePath);
+                ResultBase<string> downRes = new ResultBase<string>();
+                downRes.Success = false;
+                DownloadCoursewareFileSuccessEventData eventData =
+                    new DownloadCoursewareFileSuccessEventData(fileModel,
+                        downRes, desFilePath);
+                EventBus.GetInstance()
+                    .AsycTriggerAction(eventData);
             }
         }
 
@@ -903,7 +922,7 @@ namespace Com.Zenvelin.Courseware.WebInteraction
                 else
                 {
                     //下载成功并且UserId!=-1
-                    if (obj.Status == TaskStatus.RanToCompletion &&
+                    if (obj.Status == TaskStatus.RanToCompletion && obj.Result.IsSuccessStatusCode &&
                         (long)GlobalConfig.GetParams("UserId") != -1)
                     {
                         using (Stream stream = obj.Result.Content.ReadAsStreamAsync().Result)
@@ -943,14 +962,16 @@ namespace Com.Zenvelin.Courseware.WebInteraction
 
                 // Callbacks run concurrently, so removing from the in-flight list is done under a
                 // lock on that list.
+                bool allDone;
                 lock (downModel.CurDownloadObjs)
                 {
                     downModel.CurDownloadObjs.Remove(chunk);
+                    allDone = downModel.Chunks.Count + downModel.CurDownloadObjs.Count < 1;
                 }
 
                 // Nothing is queued or in flight, so this callback is the one that closes the
                 // target stream, merges the parts into it and raises success.
-                if (downModel.Chunks.Count + downModel.CurDownloadObjs.Count < 1)
+                if (allDone)
                 {
                     (((object[])status)[6] as FileStream).Close();
                     MergeFiles(downModel.PartDir, downModel.FileName);

@@ -177,12 +177,34 @@ namespace Zenvelin.Tests.Courseware
         }
 
         /// <summary>
-        /// A 250000-byte file comes in three ranges, six at most at once, each written to its
-        /// numbered part; the second range fails once (the connection drops) and is asked again.
-        /// The merge that follows names parts by Windows paths, so the parts are read here.
+        /// A server that does not say it serves byte ranges is refused (code 5757), not asked for
+        /// ranges that would each bring the whole file.
         /// </summary>
         [Fact]
-        public async Task FileComesInRangesAndAFailedRangeIsAskedAgain()
+        public void DownloadFromAServerWithoutRangesIsRefused()
+        {
+            server.Start();
+            string target = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pdf");
+            Task serve = server.GetContextAsync().ContinueWith(t =>
+                Answer(t.Result, 200, "application/octet-stream", new byte[1000]));
+
+            ResultBase<string> result = CoursewareWebInterfaces.Main.DownloadPart(BaseUrl + "/files/plain.pdf", target, null);
+
+            Assert.False(result.Success);
+            Assert.Equal(5757, result.Code);
+            File.Delete(target);
+        }
+
+        /// <summary>
+        /// A 250000-byte file comes in three ranges, six at most at once, each written to its
+        /// numbered part; the second range fails once (the connection drops, or the server answers
+        /// it with an error) and is asked again.
+        /// The merge that follows names parts by Windows paths, so the parts are read here.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task FileComesInRangesAndAFailedRangeIsAskedAgain(bool answeredWithAnError)
         {
             byte[] file = new byte[250000];
             new Random(4).NextBytes(file);
@@ -216,6 +238,11 @@ namespace Zenvelin.Tests.Courseware
                     long[] ends = range.Substring("bytes=".Length).Split('-').Select(long.Parse).ToArray();
                     if (ends[0] == 102400 && Interlocked.Increment(ref failures) == 1)
                     {
+                        if (answeredWithAnError)
+                        {
+                            Answer(context, 500, "application/json", Encoding.UTF8.GetBytes("{\"success\":false}"));
+                            continue;
+                        }
                         // the connection drops halfway through the range
                         context.Response.StatusCode = 206;
                         context.Response.ContentLength64 = 102400;
