@@ -559,6 +559,7 @@ namespace Com.Zenvelin.Mate.UIControls
                     if (obj.IsFaulted || obj.Result == null)
                     {
                         log.Error("WriteImage Error: Result Is Null", obj.Exception);
+                        image.IsDownLoading = false;
                         return;
                     }
 
@@ -585,6 +586,7 @@ namespace Com.Zenvelin.Mate.UIControls
                                 ResultBase<string> result = JsonConvert.DeserializeObject<ResultBase<string>>(json);
                                 log.Error(result.Message);
                                 FileUtil.DeleteFile(fullName, throwError: true);
+                                image.IsDownLoading = false;
                                 return;
                             }
                         }
