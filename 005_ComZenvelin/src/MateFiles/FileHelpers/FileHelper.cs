@@ -131,9 +131,9 @@ namespace Com.Zenvelin.MateFiles.FileHelpers
             {
                 slide = new SlidePage();
             }
-            // Index 0, a negative index or one at or past PageCount appends instead, and index is
+            // A negative index or one at or past PageCount appends instead, and index is
             // rewritten to the new last position.
-            if (index > 0 && index < CurContent.PageCount)
+            if (index >= 0 && index < CurContent.PageCount)
             {
                 CurContent.SlidePages.Insert(index, slide);
             }
@@ -167,7 +167,7 @@ namespace Com.Zenvelin.MateFiles.FileHelpers
 
         public int MovePageIndex(SlidePage slidePage, int newIdx)
         {
-            // newIdx is taken against the list after removal, and 0 or out-of-range sends the page
+            // newIdx is taken against the list after removal, and out-of-range sends the page
             // to the end.
             CurContent.SlidePages.Remove(slidePage);
             AddNewPage(ref newIdx, slidePage);
