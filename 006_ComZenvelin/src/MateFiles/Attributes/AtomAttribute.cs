@@ -195,10 +195,10 @@ namespace Com.Zenvelin.MateFiles.Attributes
             // clone of the override.
             if (baseAttr == null || baseAttr.IsDefault())
             {
-                return overrideAttr.Clone();
+                return overrideAttr != null ? overrideAttr.Clone()
+                    : (baseAttr != null ? baseAttr.Clone() : DefaultDrawingAttribute);
             }
-            // overrideAttr is null here only when baseAttr is non-default, so the clone above is
-            // never reached with null.
+            // Here baseAttr is non-default; a null or default override keeps a clone of the base.
             if (overrideAttr == null || overrideAttr.IsDefault())
             {
                 return baseAttr.Clone();
