@@ -206,7 +206,10 @@ namespace Com.Zenvelin.MateFiles.Attributes
         public FontStyle Font_style
         {
             get { return font_style; }
-            set { font_style = value; }
+            set {
+                font_style = value;
+                base.SetPropretyChanged(this, nameof(Italic));
+            }
         }
 
         /// <summary>
@@ -405,11 +408,12 @@ namespace Com.Zenvelin.MateFiles.Attributes
             {
                 return baseFontAttr;
             }
-            // A field from the override wins only when it differs from the shared default. fill
-            // and vertical are not merged, so they keep their initial values.
+            // A field from the override wins only when it differs from the shared default.
             return new FontAttr
             {
                 color = overrideFontAttr.color == FontAttr.fontAttr.color ? baseFontAttr.color : overrideFontAttr.color,
+                fill = overrideFontAttr.fill == FontAttr.fontAttr.fill ? baseFontAttr.fill : overrideFontAttr.fill,
+                vertical = overrideFontAttr.vertical == FontAttr.fontAttr.vertical ? baseFontAttr.vertical : overrideFontAttr.vertical,
                 font_family = overrideFontAttr.font_family == FontAttr.fontAttr.font_family ? baseFontAttr.font_family : overrideFontAttr.font_family,
                 font_size = overrideFontAttr.font_size == FontAttr.fontAttr.font_size ? baseFontAttr.font_size : overrideFontAttr.font_size,
                 background_fill = overrideFontAttr.background_fill == FontAttr.fontAttr.background_fill ? baseFontAttr.background_fill : overrideFontAttr.background_fill,
