@@ -81,9 +81,9 @@ namespace Com.Zenvelin.MateFiles.Texts
                     textwidth = text.TextWidth;
                     textheight = text.TextHeight;
                 }
-                else
+                else if (item is FontAtom nestedAtom)
                 {
-                    geometry = GetTextGeometry(nextlocation, fontAttr, out textwidth, out textheight);
+                    geometry = nestedAtom.GetTextGeometry(nextlocation, fontAttr, out textwidth, out textheight);
                 }
 
                 // Zero-width items are dropped and do not move the next item. Example: widths 20,
