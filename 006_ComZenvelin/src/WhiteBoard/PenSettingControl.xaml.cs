@@ -199,7 +199,9 @@ namespace Com.Zenvelin.WhiteBoard
                 case false:
 
                     //提取这种笔之前记录的粗细颜色
-                    string saveKey = $"{Constants.SavePenMode}{(UserHead.DataContext as UserModel)?.Id}" + "_" + penType;
+                    // The key is the one SavePenKindMode writes: the user's id, else "UserId", else -1.
+                    string userId = (UserHead?.DataContext as UserModel)?.Id.ToString() ?? GlobalConfig.GetParams("UserId")?.ToString();
+                    string saveKey = $"{Constants.SavePenMode}{(string.IsNullOrEmpty(userId) ? "-1" : userId)}" + "_" + penType;
                     // The flag suppresses SavePenKindMode in the colour and size handlers fired
                     // while the stored values are applied.
                     OwnerCanvas.IsGettingPenSizeAndColor = true;
@@ -377,37 +379,22 @@ namespace Com.Zenvelin.WhiteBoard
                 //绑定笔颜色事件
                 foreach (var radioBtn in WrapColor.Children.OfType<RadioButton>())
                 {
+                    radioBtn.Checked -= RadioButton_PenColorChecked;
                     radioBtn.Checked += RadioButton_PenColorChecked;
-                    // Clicking a colour, even the one already checked, returns the canvas to pen
-                    // mode.
-                    radioBtn.Click += (sss, eee) =>
-                    {
-                        if (!OwnerCanvas.IsPen)
-                        {
-                            if (OwnerCanvas.IsLoaded)
-                            {
-                                UpdatePenType(((int)InkConstants.PenType).ToString());
-
-                                if (!OwnerCanvas.IsPen)
-                                {
-                                    if (OwnerCanvas.IsLoaded)
-                                    {
-                                        SetToPenMode(OwnerCanvas);
-                                    }
-                                }
-                            }
-                        }
-                    };
+                    radioBtn.Click -= ColorButton_Click;
+                    radioBtn.Click += ColorButton_Click;
                 }
 
 
                 //绑定类型切换事件
                 foreach (var radioBtn in StkPenType.Children.OfType<RadioButton>())
                 {
+                    radioBtn.Checked -= PenTypeChecked;
                     radioBtn.Checked += PenTypeChecked;
                 }
 
                 //绑定粗细改变事件
+                penSize.ValueChanged -= PenSizeChanged;
                 penSize.ValueChanged += PenSizeChanged;
                 //画笔类型预览图，目前是路径
                 UpdatePathGeometry();
@@ -423,6 +410,27 @@ namespace Com.Zenvelin.WhiteBoard
                 LogUtil.Log.Error("PenSettingControl Loaded", exception);
             }
 
+        }
+
+        private void ColorButton_Click(object sender, RoutedEventArgs e)
+        {
+            // Clicking a colour, even the one already checked, returns the canvas to pen
+            // mode.
+            if (!OwnerCanvas.IsPen)
+            {
+                if (OwnerCanvas.IsLoaded)
+                {
+                    UpdatePenType(((int)InkConstants.PenType).ToString());
+
+                    if (!OwnerCanvas.IsPen)
+                    {
+                        if (OwnerCanvas.IsLoaded)
+                        {
+                            SetToPenMode(OwnerCanvas);
+                        }
+                    }
+                }
+            }
         }
 
         /// <summary>
