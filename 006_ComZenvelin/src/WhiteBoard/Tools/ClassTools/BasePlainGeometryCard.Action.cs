@@ -205,6 +205,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
                         Owner.RefleshSeletion();
                         break;
                 }
+                Upload(Owner.CurPage.IndexOf(this));
             });
         }
 
