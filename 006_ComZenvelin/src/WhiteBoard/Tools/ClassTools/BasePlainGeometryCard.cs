@@ -257,7 +257,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
                 // takes precedence.
                 if (string.IsNullOrEmpty(id))
                 {
-                    id = geometry.Id;
+                    id = geometry?.Id;
                 }
                 return id;
             }
@@ -394,7 +394,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
             get
             {
                 // A null from the geometry keeps the last known info instead of clearing it.
-                var i = geometry.GetSaveInfo();
+                var i = geometry?.GetSaveInfo();
                 info = i ?? info;
                 return info;
             }
@@ -441,7 +441,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
         public override Plugin.IBaseAtom Clone()
         {
             // The clone shares PagePara and the same sync Shape object with this card.
-            return new BasePlainGeometryCard() { Rotate = Rotate, Location = Location, PagePara = PagePara, EditType = EditType, RealWidth = RealWidth, RealHeight = RealHeight, Shape = Shape, ClassToolControl = ClassToolControl };
+            return new BasePlainGeometryCard() { Rotate = Rotate, Location = Location, PagePara = PagePara, EditType = EditType, RealWidth = RealWidth, RealHeight = RealHeight, Shape = Shape, ClassToolControl = ClassToolControl, Id = Id, Info = Info };
         }
 
         public override void Dispose()
