@@ -447,7 +447,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
                 {
                     rect = PagePara.Transform.Inverse.TransformBounds(rect);
                     viewbox.Height = rect.Height;
-                    point = PagePara.MatrixInvert.Transform(rect.TopLeft);
+                    point = rect.TopLeft;
                 }
                 else
                 {
