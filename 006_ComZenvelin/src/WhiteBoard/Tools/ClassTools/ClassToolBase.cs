@@ -271,6 +271,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
             // ".png".
             shape.Href = Guid.NewGuid().ToString();
             var bakFile = shape.BakFile = shape.Href + ".png";
+            shape.FileMd5 = "";
             var file = Path.Combine(FileConstants.TempFolder, "images", bakFile);
             UpFiles.Add(shape.Href, file);
             if (File.Exists(file))
@@ -358,13 +359,14 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
                         // Rotation is relative to each stroke's BaseAngle. It is rounded to 5
                         // decimals so floating noise does not count as a rotation.
                         var rotateA = Math.Round(angle - lineShape.BaseAngle, 5);
-                        // With no scale and no rotation the edit becomes a plain move. Index stays
-                        // 5 for every remaining stroke in the loop.
+                        // With no scale and no rotation the edit becomes a plain move. This applies
+                        // to the current stroke only.
+                        var strokeIndex = index;
                         if (scale == 1 && rotateA == 0)
                         {
-                            index = 5;
+                            strokeIndex = 5;
                         }
-                        switch (index)
+                        switch (strokeIndex)
                         {
                             case 9:
                                 lineShape.Scale(scale, scale, scaleCenter, rotateCenter, new Vector(), rotateA);
