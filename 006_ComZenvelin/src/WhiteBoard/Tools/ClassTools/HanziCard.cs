@@ -45,7 +45,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
             if ((bool)e.NewValue == false)
             {
                 card.Owner.IsHanziEditing = false;
-                card.CharacterControl.Mode = CharacterMode.HandInked;
+                card.CharacterControl?.Mode = CharacterMode.HandInked;
             }
             
         }
@@ -308,7 +308,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
             {
                 if (string.IsNullOrEmpty(id))
                 {
-                    id = CharacterControl.Id;
+                    id = CharacterControl?.Id;
                 }
                 return id;
             }
@@ -349,7 +349,8 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
         {
             get
             {
-                
+                // A clone has no viewbox or control; it keeps the last margins.
+                if (viewbox == null || CharacterControl == null) return marginBound;
                 // The scale follows the viewbox-to-control height ratio times the page zoom. With
                 // viewbox 418, control 418 and M11 1.5, the margins become 84 on the left and 57
                 // on the right.
@@ -421,8 +422,8 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
             set
             {
                 // Only Handwriting switches to recognition; every other listed mode uses
-                // hand-inked. Values not listed still get stored without changing the control.
-                switch (value)
+                // hand-inked. Values not listed, or a clone without a control, still get stored.
+                if (CharacterControl != null) switch (value)
                 {
                     case ClassToolEditMode.Default:
                         CharacterControl.Mode = CharacterMode.HandInked;
@@ -530,7 +531,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
 
         public override IBaseAtom Clone()
         {
-            return new HanziCard(CharacterControl.Text, owner) { AtomAttr = AtomAttr.Clone(), ViewboxWidth = ViewboxWidth, ViewboxHeight = ViewboxHeight, Rotate = Rotate, Location = Location, PagePara = PagePara, EditType = EditType, Info = CharacterControl == null ? null : CharacterControl.GetInfo(), ClassToolControl = ClassToolControl, Shape = Shape };
+            return new HanziCard(CharacterControl?.Text ?? Hanzi, owner) { Id = Id, AtomAttr = AtomAttr.Clone(), ViewboxWidth = ViewboxWidth, ViewboxHeight = ViewboxHeight, Rotate = Rotate, Location = Location, PagePara = PagePara, EditType = EditType, Info = Info, ClassToolControl = ClassToolControl, Shape = Shape };
         }
 
         public override void Dispose()
