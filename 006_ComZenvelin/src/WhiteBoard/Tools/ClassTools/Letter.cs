@@ -228,7 +228,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
                     rect = this.showRect;
                     // A synced location is taken raw. A local one is mapped back through the
                     // page's inverse matrix.
-                    this.Location = IsCloudAsync ? this.showRect.Location : PagePara.MatrixInvert.Transform(this.showRect.Location);
+                    this.Location = IsCloudAsync || PagePara == null ? this.showRect.Location : PagePara.MatrixInvert.Transform(this.showRect.Location);
                 }
                 else
                 {
@@ -240,7 +240,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
 
                 // A synced rect is already in page units and is used as is. Any other rect is
                 // mapped through the inverse page transform.
-                rect = IsCloudAsync ? showRect : PagePara.Transform.Inverse.TransformBounds(rect);
+                rect = IsCloudAsync ? showRect : (PagePara != null ? PagePara.Transform.Inverse.TransformBounds(rect) : rect);
 
                 
                 if (IsCloudAsync)
@@ -424,7 +424,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
             {
                 if (string.IsNullOrEmpty(this.id))
                 {
-                    this.id = this.classtool.Id;
+                    this.id = this.classtool?.Id;
                 }
 
                 return this.id;
