@@ -61,12 +61,17 @@ namespace Com.Zenvelin.WhiteBoard.UIControls
 
         private void GeometryPopup_Closed(object sender, EventArgs e)
         {
-            // This removes the entry by the current main-window handle, which is the same key the
-            // instance was stored under.
-            var myWindowMainHandle = new WindowInteropHelper(Application.Current.MainWindow).Handle;
-            if (instanceDict.ContainsKey(myWindowMainHandle))
+            // This removes the entry that holds this instance, whatever key it was stored under.
+            lock (lockObj)
             {
-                instanceDict.Remove(myWindowMainHandle);
+                foreach (var pair in instanceDict)
+                {
+                    if (pair.Value == this)
+                    {
+                        instanceDict.Remove(pair.Key);
+                        break;
+                    }
+                }
             }
         }
 
