@@ -131,11 +131,14 @@ namespace Com.Zenvelin.WhiteBoard.Utils
 					bool flag = graphicsPath != null;
 					if (flag)
 					{
-						Region region = new Region(graphicsPath);
-						graphics2.SetClip(region, CombineMode.Replace);
+						using (Region region = new Region(graphicsPath))
+						{
+							graphics2.SetClip(region, CombineMode.Replace);
+						}
 					}
 					graphics2.DrawImage(bitmap, 0, 0);
 				}
+				bitmap.Dispose();
 				return bitmap2;
 			}
 			return bitmap;
