@@ -379,6 +379,10 @@ namespace Com.Zenvelin.WhiteBoard.ViewModels
                             showPages.Add(CurPages[bgnIndex + i]);
 						}
 					}
+					while (showPages.Count > showCount)
+					{
+						showPages.RemoveAt(showPages.Count - 1);
+					}
 					showIndex = bgnIndex;
                 }
 				SetPropretyChanged(this, "ShowPages");
@@ -404,6 +408,18 @@ namespace Com.Zenvelin.WhiteBoard.ViewModels
 							{
 								// A Reset drops the cache so it is rebuilt whole.
 								pages = null;
+								showPages.Clear();
+							}
+							else
+							{
+								foreach (SlidePage page5 in e.OldItems)
+								{
+									pages.Remove(page5);
+								}
+								foreach (SlidePage page6 in e.NewItems)
+								{
+									pages.Insert(e.NewStartingIndex, page6);
+								}
 							}
 						}
 						else
