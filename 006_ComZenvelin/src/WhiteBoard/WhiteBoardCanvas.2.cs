@@ -72,6 +72,7 @@ namespace Com.Zenvelin.WhiteBoard
             // Clamp so an index past the end becomes an append instead of throwing.
             newIndex = Math.Min(CurPage.Atoms.Count, newIndex);
             CurPage.InsertShape(IAtom, newIndex);
+            int pageIndex = newIndex;
             // Children holds baseCount non-atom elements ahead of the atoms, so the layer index is
             // shifted by that amount. For example, layer 3 with baseCount 2 becomes child index 5.
             newIndex = Math.Min(Children.Count, newIndex + baseCount);
@@ -104,7 +105,9 @@ namespace Com.Zenvelin.WhiteBoard
                     // Clamp to Children.Count, which is the largest index Insert accepts.
                     newIndex = newIndex > Children.Count ? Children.Count : newIndex;
 
-                    CurPage.InsertShape(one, newIndex);
+                    pageIndex++;
+                    pageIndex = Math.Min(CurPage.Atoms.Count, pageIndex);
+                    CurPage.InsertShape(one, pageIndex);
                     Children.Insert(newIndex, one as UIElement);
                 }
                 comIAtom.UnionAtoms = lst;
@@ -254,8 +257,10 @@ namespace Com.Zenvelin.WhiteBoard
             {
                 log.Error("又出错了，缩放还是不对，需要再次排查");
                 Console.WriteLine("!!!" + CurPage.PagePara.Matrix.M11);
+                double targetScal = SlideScal;
                 CurPage.PagePara.Matrix = new Matrix();
-                CanvasScal(new Point(ActualWidth / 2, ActualHeight / 2), SlideScal);
+                SlideScal = 1;
+                CanvasScal(new Point(ActualWidth / 2, ActualHeight / 2), targetScal);
             }
 
 
