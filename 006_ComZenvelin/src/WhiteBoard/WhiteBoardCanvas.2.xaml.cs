@@ -830,9 +830,9 @@ namespace Com.Zenvelin.WhiteBoard
 			{
 				InvokeBoardTouchUp(e);
 			}
-			// Only lifting the contact that owns the input ends the temporary eraser or the
-			// roaming.
-			if (inputDevice != null && e.TouchDevice.Id == inputDevice.Id)
+			// Lifting the contact that owns the input ends the temporary eraser or the roaming;
+			// the temporary eraser also ends when the last remaining touch lifts.
+			if ((inputDevice != null && e.TouchDevice.Id == inputDevice.Id) || (tempEraTool != null && System.Linq.Enumerable.Count<TouchDevice>(this.TouchesOver) <= 1))
 			{
 				ResetTempEraTool(e.GetTouchPoint((IInputElement)this).Position);
 			}
