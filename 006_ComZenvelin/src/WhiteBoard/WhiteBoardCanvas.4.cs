@@ -151,10 +151,10 @@ namespace Com.Zenvelin.WhiteBoard
                         UndoEraser(uro);
                         return;
                     case ActionType.batch:
-                        // The inner steps of a batch are undone in the order they were stored,
-                        // with each one broadcasting its own event; the batch itself then yields
-                        // no event because CreateShapeEvent has no case for batch.
-                        foreach (var uro2 in (uro as UndoRedoList).UndoRedoObjects)
+                        // The inner steps of a batch are undone in the reverse of the order they
+                        // were stored, with each one broadcasting its own event; the batch itself
+                        // then yields no event because CreateShapeEvent has no case for batch.
+                        foreach (var uro2 in Enumerable.Reverse((uro as UndoRedoList).UndoRedoObjects))
                         {
                             Undo(uro2);
                         }
