@@ -815,7 +815,7 @@ namespace Com.Zenvelin.WhiteBoard
                             {
                                 var info = shape.Info.ToString();
                                 var tempInfo = tempSubjectInfoDic.Where(q => q.Value == info).Select(q => q.Key).FirstOrDefault();
-                                if (tempInfo != null)
+                                if (tempInfo != null && tempSubjectThumbDic.ContainsKey(tempInfo))
                                 {
                                     tempSubjectThumbDic.Add(atom.Id,
                                         new SubjectToolTempThumbClass() { Image = tempSubjectThumbDic[tempInfo].Image.Clone() as MateFiles.Shapes.Image, Json = shape.ToString() });
@@ -825,7 +825,7 @@ namespace Com.Zenvelin.WhiteBoard
                                 }
                                 else
                                 {
-                                    tempSubjectInfoDic.Add(atom.Id, shape.Info.ToString());
+                                    tempSubjectInfoDic[atom.Id] = info;
                                 }
                             }
                             if (image == null || !isContinue)
@@ -862,9 +862,9 @@ namespace Com.Zenvelin.WhiteBoard
                     page1.PagePara.Matrix = GetMostBigMatrix(page1);
                     page1.Render(true);
                     page1.Parent = thumbCanvas; //尝试加 parent
-                    // Laid out at 960x540 and captured at 320x180; the 960,540 center used by
-                    // GetMostBigMatrix assumes a 1920x1080 layout.
-                    var size = new Size(960, 540);
+                    // Laid out at 1920x1080 and captured at 320x180, which matches the 960,540
+                    // center used in GetMostBigMatrix.
+                    var size = new Size(1920, 1080);
                     thumbCanvas.Measure(size);
                     thumbCanvas.Arrange(new Rect(new Point(0, 0), size));
                     thumbCanvas.UpdateLayout();
