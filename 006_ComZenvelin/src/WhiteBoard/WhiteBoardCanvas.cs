@@ -24,6 +24,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Timers;
 using System.Windows;
@@ -67,6 +68,14 @@ namespace Com.Zenvelin.WhiteBoard
         #region 刷新显示
 
         private Window ownerWindow;
+        private HwndSource hwndSource;
+        private IntPtr nextClipboardViewer;
+
+        [DllImport("user32.dll", EntryPoint = "SetClipboardViewer")]
+        private static extern IntPtr RegisterClipboardViewer(IntPtr hWndNewViewer);
+
+        [DllImport("user32.dll", EntryPoint = "ChangeClipboardChain")]
+        private static extern bool UnregisterClipboardViewer(IntPtr hWndRemove, IntPtr hWndNewNext);
 
         #endregion
 
@@ -564,8 +573,9 @@ namespace Com.Zenvelin.WhiteBoard
                 }
                 // Registers as a clipboard viewer and hooks the window procedure so clipboard
                 // changes reach WndProc.
-                NativeMethods.SetClipboardViewer(WindowUtil.GetWindowHandle(Window.GetWindow(this)));
-                (PresentationSource.FromVisual(this) as HwndSource).AddHook(WndProc);
+                hwndSource = PresentationSource.FromVisual(this) as HwndSource;
+                nextClipboardViewer = RegisterClipboardViewer(hwndSource.Handle);
+                hwndSource.AddHook(WndProc);
                 ownerWindow = Window.GetWindow(this);
                 ownerWindow.KeyDown += WhiteBoardCanvas_KeyDown;
                 ownerWindow.Activated += WhiteBoardCanvas_DeactivatedOrActivated;
@@ -593,6 +603,12 @@ namespace Com.Zenvelin.WhiteBoard
                 ownerWindow.Activated -= WhiteBoardCanvas_DeactivatedOrActivated;
                 ownerWindow.Deactivated -= WhiteBoardCanvas_DeactivatedOrActivated;
                 ownerWindow.IsVisibleChanged -= WhiteBoardCanvas_IsVisibleChanged;
+            }
+            if (hwndSource != null)
+            {
+                UnregisterClipboardViewer(hwndSource.Handle, nextClipboardViewer);
+                hwndSource.RemoveHook(WndProc);
+                hwndSource = null;
             }
             Dispose();
         }
