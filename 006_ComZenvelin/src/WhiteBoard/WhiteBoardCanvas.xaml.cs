@@ -718,13 +718,13 @@ namespace Com.Zenvelin.WhiteBoard
                         }
                     }
                     PastImages(isCtrlV, images.ToArray());
-                    // With fewer than two images the selected pasted atom is kept as the clip
-                    // object; with none, SelectAtom may be null and Clone throws into the catch.
-                    if (images.Count < 2)
+                    // With one image pasted, the selected pasted atom is kept as the clip object;
+                    // with none, the previous clip object is kept.
+                    if (images.Count == 1 && SelectAtom != null)
                     {
                         LastClipObject = SelectAtom.Clone();
                     }
-                    else
+                    else if (images.Count > 0)
                     {
                         LastClipObject = images.ToArray();
                     }
@@ -800,8 +800,8 @@ namespace Com.Zenvelin.WhiteBoard
                 {
                     object info = _card.Info;
                     Random random = new Random();
-                    int left = random.Next((int)(this.ActualWidth - _card.Bound.Width));
-                    int top = random.Next((int)(this.ActualHeight - _card.Bound.Height));
+                    int left = random.Next(Math.Max(0, (int)(this.ActualWidth - _card.Bound.Width)));
+                    int top = random.Next(Math.Max(0, (int)(this.ActualHeight - _card.Bound.Height)));
                     // The card is cloned next to the original; left and top above are not used.
                     ClonePlainGeometryCard(GetRandomLocationGapInAtom(_card.Location,0.1f, 0.04f), info);
                 }
