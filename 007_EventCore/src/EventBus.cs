@@ -317,13 +317,14 @@ namespace EventCore
             {
                 lock (list)
                 {
-                    for (int i = 0; i < list.Count; i++)
+                    BusEventHanlder[] snapshot = list.ToArray();
+                    for (int i = 0; i < snapshot.Length; i++)
                     {
                         try
                         {
                             //调用对应事件的处理方法
                             //调用时没有sender的参数，直接传null
-                            list[i].Invoke(null, eventData);
+                            snapshot[i].Invoke(null, eventData);
                         }
                         catch (Exception e)
                         {
@@ -488,11 +489,12 @@ namespace EventCore
             // another thread waits until the loop ends.
             lock (handlers)
             {
-                for (int i = 0; i < handlers.Count; i++)
+                BusEventHanlder[] snapshot = handlers.ToArray();
+                for (int i = 0; i < snapshot.Length; i++)
                 {
                     try
                     {
-                        handlers[i].Invoke(null, item);
+                        snapshot[i].Invoke(null, item);
                     }
                     catch (Exception e)
                     {
@@ -517,14 +519,21 @@ namespace EventCore
                 AddHandler(entryAssembly);
                 AddAction(entryAssembly);
 
-                // Every *.dll in Modules beside the executable is loaded; any exception stops the
-                // scan and is only written to the console.
+                // Every *.dll in Modules beside the executable is loaded; a library that fails is
+                // skipped and its exception is only written to the console.
                 DirectoryInfo directoryInfo = new DirectoryInfo(Path.Combine(Path.GetDirectoryName(entryAssembly.Location), "Modules"));
                 if (directoryInfo.Exists)
                 {
                     foreach (FileInfo fileInfo in directoryInfo.GetFiles("*.dll"))
                     {
-                        MapEventHandler(fileInfo.FullName);
+                        try
+                        {
+                            MapEventHandler(fileInfo.FullName);
+                        }
+                        catch (Exception e)
+                        {
+                            Console.WriteLine(e);
+                        }
                     }
                 }
             }
@@ -557,7 +566,7 @@ namespace EventCore
             }
 
             // GetTypes throws ReflectionTypeLoadException when a dependency is missing, which
-            // aborts the whole Modules scan.
+            // skips that library in the Modules scan.
             foreach (Type type in assembly.GetTypes())
             {
                 if (typeof(IEventHandler).IsAssignableFrom(type))
