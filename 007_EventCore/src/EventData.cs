@@ -64,7 +64,7 @@ namespace EventCore
                 if(target == null)
                 {
                     target = value;
-                    TargetCheckTrue = !(target==null);
+                    TargetCheckTrue = (target==null);
                 }
             }
         }
