@@ -18,7 +18,7 @@ namespace Com.Zenvelin.AppInteraction.Extentions
         public static NetMsgModel.NetMainMsg ParseData(this byte[] data)
         {
             var screenMsgStruct = new NetMsgModel.NetMainMsg();
-            if (data[0] != screenMsgStruct.Placeholder)
+            if (data.Length == 0 || data[0] != screenMsgStruct.Placeholder)
             {
                 return null;
             }
