@@ -62,6 +62,14 @@ namespace Com.Zenvelin.Login.Net.NetMsgModel
             return false;
         }
 
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                return ((MsgID?.GetHashCode() ?? 0) * 397) ^ Id.GetHashCode();
+            }
+        }
+
         /// <summary>
         /// The copy keeps MsgID, so it compares equal to the source. IType is not copied and resets
         /// to 0.
