@@ -278,7 +278,7 @@ namespace Com.Zenvelin.Login.UserControls
             // A task that has not completed is ignored and MiniMized is not called.
             if (!obj.IsCompleted)
                 return;
-            if (obj.Result != null)
+            if (obj.Status == TaskStatus.RanToCompletion && obj.Result != null)
             {
                 log.Info("自动登录获取token成功");
             }
