@@ -29,12 +29,14 @@ namespace Com.Zenvelin.Login.UserControls
 
         private void mainGrid_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
+#if DEBUG
             // MessageBox.Show blocks until the user dismisses it, so the event is posted only
             // after the notice closes.
             MessageBox.Show("准备发送事件：MsgCore.ModuleMsgType.CloudMsg");
             Com.Zenvelin.MsgCore.ModuleEventData data = new Com.Zenvelin.MsgCore.ModuleEventData
                 (Com.Zenvelin.MsgCore.ModuleMsgType.CloudMsg, "调用事件");
             EventCore.EventBus.GetInstance().AsycTriggerId(data);
+#endif
         }
     }
 }
