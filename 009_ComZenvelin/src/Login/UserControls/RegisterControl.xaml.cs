@@ -165,9 +165,8 @@ namespace Com.Zenvelin.Login.UserControls
         private void UserAgreement(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
         {
             ((System.Windows.Documents.Hyperlink)sender).RequestNavigate -= new System.Windows.Navigation.RequestNavigateEventHandler(this.UserAgreement);
-            // The agreement file is resolved against the process working directory, not the
-            // executable folder.
-            ShowRtbWindow showWindow = new ShowRtbWindow(System.Environment.CurrentDirectory + "\\用户协议.rtf");
+            // The agreement file is resolved against the application base folder.
+            ShowRtbWindow showWindow = new ShowRtbWindow(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "用户协议.rtf"));
             showWindow.Owner = Window.GetWindow(this);
             showWindow.ShowDialog();
 
