@@ -49,7 +49,7 @@ namespace Com.Zenvelin.Login.UserControls
             }
             // A touch on the scrollbar thumb is left to the thumb's own drag and does not start
             // panning.
-            if (thumb.IsStylusOver)
+            if (thumb != null && thumb.IsStylusOver)
             {
                 return;
             }
