@@ -23,6 +23,11 @@ namespace Com.Zenvelin.Login.Utils
         /// </summary>
         private static System.Timers.Timer mateTimer;
 
+        /// <summary>
+        /// MateAddin管道等待计时
+        /// </summary>
+        private static readonly Stopwatch mateTimerWatch = new Stopwatch();
+
         public static int PasswordStrength(string password)
         {
             return Converters.PwdConverter.PasswordStrength(password);
@@ -207,24 +212,25 @@ namespace Com.Zenvelin.Login.Utils
                     // The timer is created once and reused; later calls only restart it.
                     if (mateTimer == null)
                     {
-                        sw.Restart();
+                        mateTimerWatch.Restart();
                         mateTimer = BasicUtil.SetTimers(() =>
                         {
                             if (GlobalProperty.Instance.MateAddinPipeConnected)
                             {
-                                LogUtil.Log.Debug("MateAddin 管道连接上了，耗时：" + sw.ElapsedMilliseconds);
-                                sw.Stop();
+                                LogUtil.Log.Debug("MateAddin 管道连接上了，耗时：" + mateTimerWatch.ElapsedMilliseconds);
+                                mateTimerWatch.Stop();
                             }
-                            else if (sw.ElapsedMilliseconds > 10000)
+                            else if (mateTimerWatch.ElapsedMilliseconds > 10000)
                             {
                                 LogUtil.Log.Debug("MateAddin管道10s未连接上，重新启动MateAddin程序...");
                                 mateTimer.Stop();
-                                sw.Restart();
+                                mateTimerWatch.Restart();
                                 LunchMateAddin();
                                 return;
                             }
                         }, 100, true);
                     }
+                    mateTimerWatch.Restart();
                     mateTimer.Start();
                     return;
                 }
