@@ -123,10 +123,10 @@ namespace Com.Zenvelin.MateAddin.Windows
                         }
                         else
                         {
-                            // Hidden keeps the spinner's space in the layout. The image is still
-                            // collapsed after its source is replaced.
+                            // Hidden keeps the spinner's space in the layout. The image is shown
+                            // again with its replaced source.
                             myBox.Progress.Visibility = Visibility.Hidden;
-                            myBox.image.Visibility = Visibility.Collapsed;
+                            myBox.image.Visibility = Visibility.Visible;
                             myBox.image.Source = ImageUtil.BitmapToBitmapImage(img);
                         }
                     }));
