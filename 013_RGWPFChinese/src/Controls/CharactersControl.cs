@@ -191,7 +191,11 @@ namespace RG.WPF.Chinese.Controls
             List<Phrases> phrases;
             // When HanziManager.IsPPT is set, the lookup blocks the calling thread. Otherwise it
             // is awaited.
-            if (HanziManager.IsPPT)
+            if (bllChinesePhrases == null)
+            {
+                phrases = new List<Phrases>();
+            }
+            else if (HanziManager.IsPPT)
             {
                 phrases = bllChinesePhrases.FindAll("Phrase", cuts.ToArray());
             }
