@@ -927,8 +927,8 @@ namespace RG.WPF.English.Controls
         }
 
         /// <summary>
-        /// The offset is measured from the press point. Example: press at Y 100 and move to Y 80
-        /// gives offsetY 20, which scrolls the content 20 further down.
+        /// The offset is measured from the previous mouse position. Example: from Y 100 a move to
+        /// Y 80 gives offsetY 20, which scrolls the content 20 further down.
         /// </summary>
         private void WordScrollViewr_MouseMove(object sender, MouseEventArgs e)
         {
@@ -942,6 +942,7 @@ namespace RG.WPF.English.Controls
                     Point currentPoint = e.MouseDevice.GetPosition(relativeTo);
                     var offsetY = _clickPoint.Y - currentPoint.Y;
                     WordScrollViewr.ScrollToVerticalOffset(WordScrollViewr.VerticalOffset + offsetY);
+                    _clickPoint = currentPoint;
                 }
             }
         }
