@@ -208,7 +208,7 @@ namespace RG.WPF.SolidGeometry.Controls
 
                     // Type 1 draws solid points plus alternate dashed ones. Type 2 draws only the
                     // solid part. Any other type draws alternate dashed points only.
-                    if (Type == 1 ? !isDotted || (flag -1) % mutiple == 0 : Type == 2 ? !isDotted: (flag-1) % mutiple == 0)
+                    if (Type == 1 ? !isDotted || (flag -1) % mutiple == 0 : Type == 2 ? !isDotted: isDotted && (flag-1) % mutiple == 0)
                     {
                         // W holds the segment angle in the XZ plane; each point adds a short tube
                         // of length LineLength in that direction.
