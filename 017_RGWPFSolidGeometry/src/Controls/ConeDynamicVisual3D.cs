@@ -3,6 +3,7 @@ namespace RG.WPF.SolidGeometry.Controls
     using HelixToolkit.Wpf;
     using RG.WPF.SolidGeometry.Utils;
     using System;
+    using System.Globalization;
     using System.Windows.Media;
     using System.Windows.Media.Media3D;
 
@@ -74,7 +75,7 @@ namespace RG.WPF.SolidGeometry.Controls
 
                 // Each step appends a rim point followed by the apex at (0, YHeight, 0). Even
                 // indices are rim points and odd indices are apex copies.
-                points += string.Format("{0},{1},{2} 0,{3},0 ", x1, y1 - halfHeigth, z1, halfHeigth);
+                points += string.Format(CultureInfo.InvariantCulture, "{0},{1},{2} 0,{3},0 ", x1, y1 - halfHeigth, z1, halfHeigth);
                 if (i >= 1)
                 {
                     // Two triangles join consecutive rim and apex pairs. This needs the strict
