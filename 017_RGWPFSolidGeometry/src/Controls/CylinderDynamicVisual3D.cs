@@ -3,6 +3,7 @@ namespace RG.WPF.SolidGeometry.Controls
     using HelixToolkit.Wpf;
     using RG.WPF.SolidGeometry.Utils;
     using System;
+    using System.Globalization;
     using System.Windows.Media;
     using System.Windows.Media.Media3D;
 
@@ -39,8 +40,8 @@ namespace RG.WPF.SolidGeometry.Controls
             // lying in the plane z = −Radius. This also avoids dividing by 1 − delta below.
             if (delta >= 1)
             {
-                points += string.Format("{0},{1},{2} {3},{4},{5} ", Math.PI * Radius, -YHeight, -Radius, -Math.PI * Radius, -YHeight, -Radius);
-                points += string.Format("{0},{1},{2} {3},{4},{5}", -Math.PI * Radius, YHeight, -Radius, Math.PI * Radius, YHeight, -Radius);
+                points += string.Format(CultureInfo.InvariantCulture, "{0},{1},{2} {3},{4},{5} ", Math.PI * Radius, -YHeight, -Radius, -Math.PI * Radius, -YHeight, -Radius);
+                points += string.Format(CultureInfo.InvariantCulture, "{0},{1},{2} {3},{4},{5}", -Math.PI * Radius, YHeight, -Radius, Math.PI * Radius, YHeight, -Radius);
                 indexs += "0,1,2 2,3,0";
 
                 meshBuilder.AddCylinder(new Point3D(Math.PI * Radius, -YHeight, -Radius), new Point3D(-Math.PI * Radius, -YHeight, -Radius), this.Diameter, 8);
@@ -63,8 +64,8 @@ namespace RG.WPF.SolidGeometry.Controls
                     double rotateSinAngle = Radius * (1 / (1 - delta)) * Math.Sin(angle * (1 - delta));
                     // Top and bottom points alternate, so index 2i is at +YHeight and index 2i + 1
                     // is at −YHeight.
-                    points += string.Format("{0},{1},{2} ", rotateSinAngle, YHeight, rotateCosAngle);
-                    points += string.Format("{0},{1},{2} ", rotateSinAngle, -YHeight, rotateCosAngle);
+                    points += string.Format(CultureInfo.InvariantCulture, "{0},{1},{2} ", rotateSinAngle, YHeight, rotateCosAngle);
+                    points += string.Format(CultureInfo.InvariantCulture, "{0},{1},{2} ", rotateSinAngle, -YHeight, rotateCosAngle);
 
                     if (i >= 1)
                     {
