@@ -200,7 +200,7 @@ namespace RG.WPF.SolidGeometry
                 //设置数据
                 Saveinfo = JsonConvert.DeserializeObject<ISaveInfo>(info);
                 //设置图形基类
-                if (Saveinfo != null) type = Saveinfo.Type;
+                if (Saveinfo != null) GeometryType = type = Saveinfo.Type;
             }
             catch (Exception ex)
             {
