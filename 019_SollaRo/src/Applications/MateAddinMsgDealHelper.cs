@@ -116,11 +116,16 @@ namespace SollaRo.Applications
                 }
                 else
                 {
-                    // The bitmap is built from the stream and kept by the ribbon after the stream
-                    // is closed. The PNG copy written to the memory stream is never read.
+                    // A copy of the bitmap built from the stream is kept by the ribbon, so it does
+                    // not depend on the stream once that is closed. The PNG copy written to the
+                    // memory stream is never read.
                     using (FileStream fs = new FileStream(loginModel.HeadFilePath, FileMode.Open))
                     {
-                        Bitmap bitmap = new Bitmap(fs);
+                        Bitmap bitmap;
+                        using (Bitmap source = new Bitmap(fs))
+                        {
+                            bitmap = new Bitmap(source);
+                        }
                         MemoryStream ms = new MemoryStream();
                         bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
                         ribbon.userMenu.Image = bitmap;
