@@ -238,12 +238,13 @@ namespace SollaRo
         public string ThumbnailPath
         {
             // Scans the thumbs folder on every read and returns the first file whose name starts
-            // with the ID, or an empty string. Matching is by prefix, so ID 12 also matches
-            // "123.jpg".
+            // with the ID, or an empty string. The ID must not be followed by another digit, so
+            // ID 12 does not match "123.jpg".
             get
             {
                 DirectoryInfo dir = new DirectoryInfo(Constants.ThumbsFolder);
-                var fileInfos = dir.GetFiles().Where(p => p.Name.StartsWith(this.ID.ToString()));
+                string idText = this.ID.ToString();
+                var fileInfos = dir.GetFiles().Where(p => p.Name.StartsWith(idText) && (p.Name.Length == idText.Length || !char.IsDigit(p.Name[idText.Length])));
                 if (fileInfos.Count() > 0)
                 {
                     return fileInfos.First().FullName;
