@@ -104,8 +104,7 @@ namespace MateAddIn.Models
 
         /// <summary>
         /// Cells of one FontSize square each, laid out left to right and row by row, built once and
-        /// cached. Keys are single characters, so a character that repeats makes Add throw
-        /// ArgumentException.
+        /// cached. Keys are single characters, so a character that repeats keeps only its last cell.
         /// </summary>
         public Dictionary<string, System.Windows.Rect> TextDict
         {
@@ -122,9 +121,9 @@ namespace MateAddIn.Models
                     if (Text.Contains('\r'))
                     {
                         string[] line = Text.Split('\r');
-                        // Lines split on '\r' get cells only when their count matches the fitted
-                        // row count; otherwise the dictionary stays empty.
-                        if (line.Length == i)
+                        // Lines split on '\r' get cells only when their count does not exceed the
+                        // fitted row count; otherwise the dictionary stays empty.
+                        if (line.Length <= i)
                         {
                             //按照多行排序文本
                             for (int k = 1; k <= line.Length; k++)
@@ -132,7 +131,7 @@ namespace MateAddIn.Models
                                 for (int h = 1; h <= line[k - 1].Length; h++)
                                 {
                                     var rrr = new System.Windows.Rect((BoundLeft + FontSize * (h - 1)) * Rate * p, (BoundTop + FontSize * (k - 1)) * Rate * p, FontSize * Rate * p, FontSize * Rate * p);
-                                    textDict.Add(line[k - 1][h - 1].ToString(), rrr);
+                                    textDict[line[k - 1][h - 1].ToString()] = rrr;
                                 }
                             }
                         }
@@ -162,7 +161,7 @@ namespace MateAddIn.Models
                                 for (int h = 1; h <= s.Length; h++)
                                 {
                                     var rrr = new System.Windows.Rect((BoundLeft + FontSize * (h - 1)) * Rate * p, (BoundTop + FontSize * (k - 1)) * Rate * p, FontSize * Rate * p, FontSize * Rate * p);
-                                    textDict.Add(s[h - 1].ToString(), rrr);
+                                    textDict[s[h - 1].ToString()] = rrr;
                                 }
                             }
                         }
@@ -171,10 +170,10 @@ namespace MateAddIn.Models
                         { 
                             for (int h = 1; h <= Text.Length; h++)
                         {
-                            // Text that fits on one line is placed at row offset 1, one FontSize
-                            // below BoundTop, not at row 0.
-                            var rrr = new System.Windows.Rect((BoundLeft + FontSize * (h - 1)) * Rate * p, (BoundTop + FontSize * (1)) * Rate * p, FontSize * Rate * p, FontSize * Rate * p);
-                            textDict.Add(Text[h - 1].ToString(), rrr);
+                            // Text that fits on one line is placed at row 0, starting at
+                            // BoundTop.
+                            var rrr = new System.Windows.Rect((BoundLeft + FontSize * (h - 1)) * Rate * p, (BoundTop + FontSize * (0)) * Rate * p, FontSize * Rate * p, FontSize * Rate * p);
+                            textDict[Text[h - 1].ToString()] = rrr;
                         }
                     }
                     }
