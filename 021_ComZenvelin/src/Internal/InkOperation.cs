@@ -46,7 +46,7 @@ namespace Com.Zenvelin.Internal
                     blResult = CreateStrokeGeometry(stylusPoints, penDrawing, true, out geometry, out bounds);
                     break;
                 case PenType.StrokePlusLine:
-                    blResult = CreateStrokeGeometry(stylusPoints, penDrawing, true, out geometry, out bounds);
+                    blResult = CreateStrokePlusGeometry(stylusPoints, penDrawing, true, out geometry, out bounds);
                     break;
                 default:
                     // Other pen types use the plain overload and keep the pressures the points
