@@ -256,7 +256,7 @@ namespace Zenvelin.Internal.Ink.Utils
                         shape.HotPoints[0] = fstPoint;
                         shape.HotPoints[1] = sndPoint;
                         shape.HotPoints[2] = trdPoint;
-                        pointList.Add(new Point(secondPointIdx, thirdPointIdx));
+                        pointList.Add(new Point(1, 2));
                         log.Info("等腰三角形");
                         shape.Type = ShapeType.IsoscelesTriangle;
                     }
@@ -559,10 +559,10 @@ namespace Zenvelin.Internal.Ink.Utils
                 // Interior angle of a regular n-gon: n = 5 gives 108, n = 7 about 128.57.
                 double cTheta = 180 - 360.0 / pointNum;
                 //正五边形、六边形、七边形、八边形、九边形、十边形
-                if (length.Max(p => Math.Abs(p - lenMean) / lenMean) < REGULAR_POLYGON_LENGTH_RATIO_DIFF && angle.Min(p => Math.Abs(p - cTheta)) / cTheta < REGULAR_POLYGON_ANGLE_RATIO_DIFF)
+                if (length.Max(p => Math.Abs(p - lenMean) / lenMean) < REGULAR_POLYGON_LENGTH_RATIO_DIFF && angle.Max(p => Math.Abs(p - cTheta)) / cTheta < REGULAR_POLYGON_ANGLE_RATIO_DIFF)
                 {
-                    // Reached when every side is within 50% of the mean length and the one angle
-                    // closest to cTheta is within 40% of it; only that closest angle is tested.
+                    // Reached when every side is within 50% of the mean length and every angle
+                    // is within 40% of cTheta.
                     Point p0 = linePointsList[0];
                     // Keeps the direction of the first side from vertex 0 and scales it to the
                     // mean side length, using a turn of 0 degrees with lengthRatio lenMean /
