@@ -824,6 +824,7 @@ namespace Zenvelin.Internal.Ink.Utils
             {
                 List<Point[]> x1 = new List<Point[]>() { points };
                 iCornerList.Add(index);
+                iCornerList.Add(index + 1);
                 return x1;
             }
             List<Point[]> list_p = new List<Point[]> { points };
