@@ -131,16 +131,26 @@ namespace Com.Zenvelin.Utils
             }
             // File.Create truncates any existing file at zipedFile.
             ZipOutputStream zipStream = new ZipOutputStream(File.Create(zipedFile));
-            zipStream.SetLevel(6);
-            if (!string.IsNullOrEmpty(password))
+            try
             {
-                zipStream.Password = password;
-            }
+                zipStream.SetLevel(6);
+                if (!string.IsNullOrEmpty(password))
+                {
+                    zipStream.Password = password;
+                }
 
-            // An empty parent name puts the top folder at the archive root.
-            result = ZipDirectory(folderToZip, zipStream, "", null);
-            zipStream.Finish();
-            zipStream.Close();
+                // An empty parent name puts the top folder at the archive root.
+                result = ZipDirectory(folderToZip, zipStream, "", null);
+                zipStream.Finish();
+            }
+            catch
+            {
+                result = false;
+            }
+            finally
+            {
+                zipStream.Close();
+            }
 
             return result;
         }
