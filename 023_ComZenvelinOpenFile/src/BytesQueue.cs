@@ -114,7 +114,12 @@ namespace Com.Zenvelin.OpenFile
                 int indexW = (_head + i) % _arrayLength;
                 _array[indexW].ReadBgnSeek = bgnSeek;
                 // Stops at the first slot with no data, such as past the end of the file.
-                if (_array[indexW].Length < 1) break;
+                if (_array[indexW].Length < 1)
+                {
+                    _size = i + 1;
+                    _tail = (_head + _size) % _arrayLength;
+                    break;
+                }
                 bgnSeek += 1;
             }
         }

@@ -44,5 +44,30 @@ namespace Zenvelin.Tests.OpenFile
                 File.Delete(file);
             }
         }
+
+        // A page that runs past the end of a 65-block file holds the last five blocks and none of
+        // the earlier page's blocks that are still in the ring.
+        [Fact]
+        public void APagePastTheEndHoldsOnlyTheLastBlocks()
+        {
+            string content = string.Concat(Enumerable.Range(0, 65 * 1024 - 100).Select(i => (char)('a' + i / 1024 % 26)));
+            string file = Path.Combine(Path.GetTempPath(), "zv-txt-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(file, content, Encoding.ASCII);
+            try
+            {
+                using (var stream = new FileStream(file, FileMode.Open, FileAccess.Read))
+                {
+                    var queue = new BytesQueue(20, stream, Encoding.ASCII);
+                    queue.ReadBytes(0, 10);
+                    queue.ReadBytes(60, 10);
+
+                    Assert.Equal(content.Substring(60 * 1024), queue.CopyToString());
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }
