@@ -7,6 +7,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
 using System.Text;
+using System.Globalization;
 using Com.Zenvelin.Utils;
 
 namespace Com.Zenvelin.OpenFile.Video
@@ -97,7 +98,7 @@ namespace Com.Zenvelin.OpenFile.Video
                 // Each frame becomes a concat entry, and its duration in seconds is the time
                 // measured before it was saved.
                 sb.AppendLine(String.Format("file '{0}'", fame.FileName));
-                sb.AppendLine(String.Format("duration {0}", fame.Delay));
+                sb.AppendLine(String.Format(CultureInfo.InvariantCulture, "duration {0}", fame.Delay));
             }
             var manifest = Path.Combine(TempPath,"concat.txt");
             File.WriteAllText(manifest, sb.ToString());
@@ -137,11 +138,11 @@ namespace Com.Zenvelin.OpenFile.Video
                 ////删除临时文件
                 try {
                     File.Delete(videoFile);
-                    // The old output is deleted before the merged file takes its name; if ffmpeg
-                    // wrote nothing, the existing output is lost.
-                    File.Delete(OutVideoFile);
+                    // The old output is deleted only when the merged file exists to take its name;
+                    // if ffmpeg wrote nothing, the existing output is kept.
                     var fi = new FileInfo(filePath);
                     if (fi.Exists) {
+                        File.Delete(OutVideoFile);
                         fi.MoveTo(OutVideoFile);
                     }
                 }
@@ -194,10 +195,10 @@ namespace Com.Zenvelin.OpenFile.Video
         protected void Begion() {
             var infos = frames.ToArray();
             frames.Clear();
+            // Counting happens before queueing, so Stop also waits for batches that are queued
+            // but not yet started.
+            Interlocked.Increment(ref interlocked);
             System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback((obj) => {
-                // Counting happens inside the callback, so Stop can read zero while a batch is
-                // queued but not yet started.
-                Interlocked.Increment(ref interlocked);
                 // Only one batch encodes at a time because merges must append in order and all
                 // batches share concat.txt and filelist.txt.
                 autoReset.WaitOne();
