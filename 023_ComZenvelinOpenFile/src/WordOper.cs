@@ -165,15 +165,18 @@ namespace Com.Zenvelin.OpenFile
                 Log.Info("该Word文档已打开……");
                 return true;
             }
+            InitApplication();
             FilePath = filePath;
             var ret = InitFile(filePath);
             // InitFile returns 2 when the first open fails for a reason other than 0x80004005; the
-            // page count is then not read, yet true is still returned.
+            // page count is then not read, FilePath is cleared and false is returned.
             if (ret == 1)
             {
                 Play();
+                return true;
             }
-            return true;
+            FilePath = null;
+            return false;
         }
 
         /// <summary>
@@ -276,6 +279,7 @@ namespace Com.Zenvelin.OpenFile
             base.SlideIndex = -1;
             FilePath = null;
             appWin = IntPtr.Zero;
+            bInit = false;
             try
             {
                 if (scrollTimer != null)
