@@ -79,14 +79,14 @@ namespace Com.Zenvelin.SC.Network.RDEP.IO
             var numOfBytesToRead = numBytes;
             var numBytesRead = 0;
             // Stream.Read may return fewer bytes than asked, so this loops until the count is met.
-            // A zero-length request still calls Read once and throws if it returns 0.
-            do
+            // A zero-length request does not call Read and returns an empty array.
+            while (numOfBytesToRead > 0)
             {
                 var n = stream.Read(result, numBytesRead, numOfBytesToRead);
                 if (n == 0) throw new EndOfStreamException("Attempted to read past the end of the stream.");
                 numBytesRead += n;
                 numOfBytesToRead -= n;
-            } while (numOfBytesToRead > 0);
+            }
             return result;
         }
 
