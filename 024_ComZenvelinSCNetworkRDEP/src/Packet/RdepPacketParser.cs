@@ -7,14 +7,16 @@ namespace Com.Zenvelin.SC.Network.RDEP.Packet {
 
         private static readonly Dictionary<int, Type> allPacketTypes = new Dictionary<int, Type>();
 
+        private static volatile bool packetTypesInitialized;
+
         private static int CalculatePacketTypeCode(byte[] headerBytes) {
             return (headerBytes[0] << 8) + headerBytes[2];
         }
 
         private static void InitPacketTypes() {
-            if (allPacketTypes.Count == 0) {
+            if (!packetTypesInitialized) {
                 lock (allPacketTypes) {
-                    if (allPacketTypes.Count == 0) {
+                    if (!packetTypesInitialized) {
                         byte[] buffer = new byte[4];
                         using (MemoryStream ms = new MemoryStream(buffer)) {
 
@@ -35,6 +37,7 @@ namespace Com.Zenvelin.SC.Network.RDEP.Packet {
                                 }
                             }
                         }
+                        packetTypesInitialized = true;
                     }
                 }
             }
