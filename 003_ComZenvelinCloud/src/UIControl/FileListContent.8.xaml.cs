@@ -131,15 +131,18 @@ namespace Com.Zenvelin.Cloud.UIControl
                                 {
                                     FileUtil.CreateDirectory(moveParentModel.ActualPath);
                                 }
-                                // The folder is renamed only if the target does not exist yet. The
-                                // source path is then deleted in both cases, so an existing target
-                                // leaves the old local copy removed without being merged.
+                                // The folder is renamed when the target does not exist yet and
+                                // merged into it otherwise. The source path is then deleted in both cases.
                                 if (file.IsDir && Directory.Exists(file.ActualPath))
                                 {
                                     DirectoryInfo dir = new DirectoryInfo(file.ActualPath);
                                     if (!Directory.Exists(newPath))
                                     {
                                         dir.MoveTo(newPath);
+                                    }
+                                    else
+                                    {
+                                        MoveUpdateDir(file.ActualPath, newPath);
                                     }
                                     FileUtil.DelectDir(file.ActualPath, deleteFile: true);
                                 }
