@@ -28,10 +28,9 @@ namespace Com.Zenvelin.Login.Windows
             InitializeComponent();
 
             loadPath = path;
-            // With no path given, the file is taken from the current working directory, not the
-            // executable's folder.
+            // With no path given, the privacy policy is taken from the application base folder.
             if (string.IsNullOrEmpty(loadPath))
-                loadPath = Environment.CurrentDirectory + "\\隐私政策.rtf";
+                loadPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "隐私政策.rtf");
             Loaded += (s, e) =>
               {
                   // Runs on Loaded because child controls are not all present earlier. The button

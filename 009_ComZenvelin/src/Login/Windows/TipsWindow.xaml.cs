@@ -50,8 +50,8 @@ namespace Com.Zenvelin.Login.Windows
             (sender as Hyperlink).RequestNavigate -= this.UserAgreement;
             // The handler is detached while the modal viewer is open and reattached afterwards, so
             // a repeated navigate does not open a second viewer. The agreement file is read from
-            // the current working directory.
-            ShowRtbWindow window = new ShowRtbWindow(Environment.CurrentDirectory + "\\用户协议.rtf");
+            // the application base folder.
+            ShowRtbWindow window = new ShowRtbWindow(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "用户协议.rtf"));
             window.Owner = Window.GetWindow(this);
             window.ShowDialog();
             (sender as Hyperlink).RequestNavigate += this.UserAgreement;
