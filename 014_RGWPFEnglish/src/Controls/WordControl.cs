@@ -631,9 +631,8 @@ namespace RG.WPF.English.Controls
 
         private void WordScrollViewr_MouseMove(object sender, MouseEventArgs e)
         {
-            // The offset is measured from the press point, which is not updated on move. Each move
-            // event adds the whole distance since the press, e.g. 30 px above the press adds 30
-            // each time.
+            // The offset is measured from the previous mouse position, so each move scrolls by the
+            // distance moved since the last event.
             if (e.LeftButton == MouseButtonState.Pressed)
             {
                 if (e.Handled)
@@ -644,6 +643,7 @@ namespace RG.WPF.English.Controls
 
                 double changeY = _clickPoint.Y - current.Y;
                 WordScrollViewr.ScrollToVerticalOffset(WordScrollViewr.VerticalOffset + changeY);
+                _clickPoint = current;
             }
         }
 
