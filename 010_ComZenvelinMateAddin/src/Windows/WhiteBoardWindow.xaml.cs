@@ -259,11 +259,12 @@ namespace Com.Zenvelin.MateAddin.Windows
                 try
                 {
 
-                    // Returning from inside the try still runs the finally log and the
-                    // IsDownLoading reset below.
+                    // The early returns below reset IsDownLoading themselves; the reset at the
+                    // end is not reached from them.
                     if (obj.IsFaulted || obj.Result == null)
                     {
                         LogUtil.Log.Error(string.Format("WriteImage Error: Result Is Null"), obj.Exception);
+                        image.IsDownLoading = false;
                         return;
                     }
                     Stream stream = obj.Result;
@@ -291,6 +292,7 @@ namespace Com.Zenvelin.MateAddin.Windows
                                 var result = JsonConvert.DeserializeObject<ResultBase<string>>(content);
                                 LogUtil.Log.Error(result.Message);
                                 FileUtil.DeleteFile(out_file, true);
+                                image.IsDownLoading = false;
                                 return;
                             }
                         }
