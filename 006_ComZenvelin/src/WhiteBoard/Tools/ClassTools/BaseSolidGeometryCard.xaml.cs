@@ -1098,7 +1098,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
                 // Taken from the geometry the first time if no id was assigned.
                 if (string.IsNullOrEmpty(id))
                 {
-                    id = geometry.Id;
+                    id = geometry?.Id;
                 }
                 return id;
             }
@@ -1222,7 +1222,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
             {
                 // Prefers live state from the geometry and falls back to the last assigned value
                 // when the geometry returns null.
-                ISaveInfo saveInfo = geometry.GetSaveInfo();
+                ISaveInfo saveInfo = geometry?.GetSaveInfo();
                 info = saveInfo == null ? info : saveInfo;
                 return info;
             }
@@ -1277,6 +1277,7 @@ namespace Com.Zenvelin.WhiteBoard.Tools.ClassTools
             // geometry or owner of its own.
             return new BaseSolidGeometryCard()
             {
+                Id = Id,
                 Rotate = Rotate,
                 Location = Location,
                 PagePara = PagePara,
