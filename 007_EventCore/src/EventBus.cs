@@ -280,18 +280,19 @@ namespace EventCore
                 {
                     lock (list)
                     {
-                        for (int i = 0; i < list.Count; i++)
+                        Type[] snapshot = list.ToArray();
+                        for (int i = 0; i < snapshot.Length; i++)
                         {
                             try
                             {
                                 //调用对应事件的处理方法
-                                MethodInfo mi = list[i].GetMethod("OnHandleEvent");
+                                MethodInfo mi = snapshot[i].GetMethod("OnHandleEvent");
                                 if (mi != null)
                                 {
                                     // A new handler object is built for each message; it needs a
                                     // public parameterless constructor or the error is only
                                     // logged.
-                                    object obj = Activator.CreateInstance(list[i]);
+                                    object obj = Activator.CreateInstance(snapshot[i]);
 
                                     mi.Invoke(obj, new object[] { eventData });
                                 }
