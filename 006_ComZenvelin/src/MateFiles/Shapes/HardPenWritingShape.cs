@@ -177,7 +177,7 @@ namespace Com.Zenvelin.MateFiles.Shapes
                     // cleared.
                     if (IsFirstDraw)
                     {
-                        InkOperation.CreateStrokeGeometry(StylusPoints, drawingAttr, true, out groupGeo, out bound);
+                        InkOperation.CreateStrokePlusGeometry(StylusPoints, drawingAttr, true, out groupGeo, out bound);
                         // Pressures are read back so saved widths stay the same length as the
                         // points.
                         widths = StylusPoints.ConvertAll(x => x.PressureFactor).ToList();
