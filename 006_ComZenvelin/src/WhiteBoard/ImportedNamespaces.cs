@@ -1,4 +1,4 @@
-// Namespaces the first-commit files import but take nothing from (the classes they once held are
+// Namespaces the files here import but take nothing from (the classes they once held are
 // not used here). Declaring them lets those using lines stand as they are. Not declared on
 // purpose, because they would hide names the files use: Com.Zenvelin.EventCore (hides the EventCore
 // namespace), Com.Zenvelin.WhiteBoard.Popup (hides Popup), Com.Zenvelin.WhiteBoard.Plugin (hides

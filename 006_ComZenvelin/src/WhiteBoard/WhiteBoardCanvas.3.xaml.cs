@@ -619,7 +619,7 @@ namespace Com.Zenvelin.WhiteBoard
             return id;
         }
 
-        //2016-12-26 添加批注跟随操作git issue37
+        //2016-12-26 添加批注跟随操作
         public void UpdateComments(IAtom atom, long id, object param = null)
         {
             // Annotations follow an atom when either the atom or its shape implements

@@ -1,4 +1,4 @@
-// Namespaces that the first commit's files import but whose members none of them uses: declared
+// Namespaces that the files here import but whose members none of them uses: declared
 // empty here so that those using directives resolve.
 
 namespace Com.Zenvelin.AppInteraction.Entities.NetEntities.FromApp { }
