@@ -55,12 +55,12 @@ namespace MateLuncher.Communication
             }
             int next = 0;
             var receiveDatas = TcpHead.ReceiveTrans(receive.ToArray(), out next);
-            if (receiveDatas.Length < 16 && next < receive.Count) //一条不完整的报文后已有下一条，丢弃它
+            if (receiveDatas.Length < TcpHead.HeadByteCount && next < receive.Count) //一条不完整的报文后已有下一条，丢弃它
             {
                 receive.RemoveRange(0, next);
                 return DoHandle(receive, out needClose);
             }
-            if (receiveDatas.Length < 16)
+            if (receiveDatas.Length < TcpHead.HeadByteCount)
             {
                 //长度小于固定长度16，继续接收（放弃）
                 if (receive.Count > ReadCount) //大于接收最大长度

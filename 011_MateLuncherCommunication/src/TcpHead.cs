@@ -40,7 +40,7 @@ namespace MateLuncher.Communication
                 default:
                     break;
             }
-            MLen = BitConverter.GetBytes(Pdu.Length + 16);
+            MLen = BitConverter.GetBytes(Pdu.Length + HeadByteCount);
             Array.Reverse(MLen);
             Array.Reverse(MType);
             Fcs = 0x00;
@@ -188,8 +188,8 @@ namespace MateLuncher.Communication
                 error = error + "实际接收内容：" + Common.ToHexString(receiveHead);
                 return DataCheckType.LengthError;
             }
-            tcpHead.Pdu = new byte[tcpHead.GetLen() - 16];
-            Array.Copy(receiveHead, 16, tcpHead.Pdu, 0, tcpHead.Pdu.Length);
+            tcpHead.Pdu = new byte[tcpHead.GetLen() - HeadByteCount];
+            Array.Copy(receiveHead, HeadByteCount, tcpHead.Pdu, 0, tcpHead.Pdu.Length);
             //开始检验和
             byte faq = 0x00;
             for (int i = 2; i < len; i++)

@@ -90,7 +90,7 @@ namespace Com.Zenvelin.SC.Network.RDEP {
                 NetworkBinaryReader reader = null;
                 try {
                     reader = new NetworkBinaryReader(this.stream, Settings.DefaultEncoding, true);
-                    byte[] headerBytes = reader.ReadBytes(4);
+                    byte[] headerBytes = reader.ReadBytes(PacketHeader.ByteCount);
                     while (!disposed) {
 
                         IPacket packet = RdepPacketParser.TryParse(headerBytes);

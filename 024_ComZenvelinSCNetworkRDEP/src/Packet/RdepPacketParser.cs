@@ -17,7 +17,7 @@ namespace Com.Zenvelin.SC.Network.RDEP.Packet {
             if (!packetTypesInitialized) {
                 lock (allPacketTypes) {
                     if (!packetTypesInitialized) {
-                        byte[] buffer = new byte[4];
+                        byte[] buffer = new byte[Header.PacketHeader.ByteCount];
                         using (MemoryStream ms = new MemoryStream(buffer)) {
 
                             Type packetType = typeof(IPacket);
@@ -47,7 +47,7 @@ namespace Com.Zenvelin.SC.Network.RDEP.Packet {
             if (headerBytes == null) {
                 throw new ArgumentNullException();
             }
-            if (headerBytes.Length != 4) {
+            if (headerBytes.Length != Header.PacketHeader.ByteCount) {
                 throw new ArgumentException();
             }
 
