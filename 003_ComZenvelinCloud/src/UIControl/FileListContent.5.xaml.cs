@@ -257,7 +257,7 @@ namespace Com.Zenvelin.Cloud.UIControl
                     {"IsOpenResourceToWb",file.HasSync == HasSync.Cloud }
                 });
 
-                MsgCore.ModuleEventData eventData = new MsgCore.ModuleEventData(16, value);
+                MsgCore.ModuleEventData eventData = new MsgCore.ModuleEventData((int)MsgCore.CustomEvent.AppPhotoDisplayInWb, value);
                 EventCore.EventBus.GetInstance().AsycTriggerId(eventData);
             }
         }

@@ -190,7 +190,7 @@ namespace Com.Zenvelin.WhiteBoard
 					};
 					AddIAtom(atom);
 					undoRedoList.Add(CreateUndoObject(atom));
-					ShapeEventData shapeEventData = new ShapeEventData(110L, atom, this)
+					ShapeEventData shapeEventData = new ShapeEventData((long)MsgType.ShapeAdd, atom, this)
 					{
 						PageId = CurPage.Id,
 						ShapeIndex = -1
@@ -291,7 +291,7 @@ namespace Com.Zenvelin.WhiteBoard
 				};
 				AddIAtom(atom);
 				undoRedoList.Add(CreateUndoObject(atom));
-				ShapeEventData shapeEventData = new ShapeEventData(110L, atom, this)
+				ShapeEventData shapeEventData = new ShapeEventData((long)MsgType.ShapeAdd, atom, this)
 				{
 					PageId = CurPage.Id,
 					ShapeIndex = -1
@@ -454,7 +454,7 @@ namespace Com.Zenvelin.WhiteBoard
 						};
 						AddIAtom(atom);
 						undoRedoList.Add(CreateUndoObject(atom));
-						ShapeEventData shapeEventData = new ShapeEventData(110L, atom, this)
+						ShapeEventData shapeEventData = new ShapeEventData((long)MsgType.ShapeAdd, atom, this)
 						{
 							PageId = CurPage.Id,
 							ShapeIndex = -1
@@ -508,7 +508,7 @@ namespace Com.Zenvelin.WhiteBoard
 			};
 			AddIAtom(atom);
 			PushNewUro2UndoList(CreateUndoObject(atom));
-			EventBus.GetInstance().AsycTriggerId(new ShapeEventData(110L, atom, this)
+			EventBus.GetInstance().AsycTriggerId(new ShapeEventData((long)MsgType.ShapeAdd, atom, this)
 			{
 				PageId = CurPage.Id
 			});

@@ -443,7 +443,7 @@ namespace Com.Zenvelin.WhiteBoard
                         if (undo)
                         {
                             InsertIAtom(uroI.IShapeIndex, uroI.OActionObject as IAtom);
-                            notifyEvents = new ShapeEventData(111L, uroI.OActionObject as IAtom, this, null)
+                            notifyEvents = new ShapeEventData(UpdateAtomEvents.UpdateAtomInsert, uroI.OActionObject as IAtom, this, null)
                             {
                                 PageId = CurPage.Id,
                                 ShapeIndex = uroI.IShapeIndex
@@ -452,7 +452,7 @@ namespace Com.Zenvelin.WhiteBoard
                         else
                         {
                             this.RemoveIAtom(uroI.OActionObject as IAtom);
-                            notifyEvents = new ShapeEventData(112L, uroI.OActionObject as IAtom, this, null)
+                            notifyEvents = new ShapeEventData(UpdateAtomEvents.UpdateAtomDelete, uroI.OActionObject as IAtom, this, null)
                             {
                                 PageId = CurPage.Id,
                                 ShapeIndex = uroI.IShapeIndex
@@ -478,7 +478,7 @@ namespace Com.Zenvelin.WhiteBoard
 
 
                         UpdateIAtom(uroI.OActionObject as IAtom);
-                        notifyEvents = new ShapeEventData(106L, uroI.OActionObject as IAtom, this, null)
+                        notifyEvents = new ShapeEventData(UpdateAtomEvents.UpdateAtomUpdate, uroI.OActionObject as IAtom, this, null)
                         {
                             PageId = CurPage.Id,
                             ShapeIndex = uroI.IShapeIndex
@@ -489,7 +489,7 @@ namespace Com.Zenvelin.WhiteBoard
                         if (undo)
                         {
                             RemoveIAtom(uroI.OActionObject as Atom);
-                            notifyEvents = new ShapeEventData(112L, uroI.OActionObject as Atom, this, null)
+                            notifyEvents = new ShapeEventData(UpdateAtomEvents.UpdateAtomDelete, uroI.OActionObject as Atom, this, null)
                             {
                                 PageId = CurPage.Id,
                                 ShapeIndex = uroI.IShapeIndex
@@ -498,7 +498,7 @@ namespace Com.Zenvelin.WhiteBoard
                         else
                         {
                             InsertIAtom(uroI.IShapeIndex, uroI.OActionObject as Atom);
-                            notifyEvents = new ShapeEventData(111L, uroI.OActionObject as Atom, this, null)
+                            notifyEvents = new ShapeEventData(UpdateAtomEvents.UpdateAtomInsert, uroI.OActionObject as Atom, this, null)
                             {
                                 PageId = CurPage.Id,
                                 ShapeIndex = uroI.IShapeIndex
@@ -623,16 +623,16 @@ namespace Com.Zenvelin.WhiteBoard
             switch (uro.EActionType)
             {
                 case ActionType.add:
-                    action = undo ? 112L : 110L;
+                    action = undo ? UpdateAtomEvents.UpdateAtomDelete : UpdateAtomEvents.Default;
                     break;
                 case ActionType.insert:
-                    action = undo ? 112L : 111L;
+                    action = undo ? UpdateAtomEvents.UpdateAtomDelete : UpdateAtomEvents.UpdateAtomInsert;
                     break;
                 case ActionType.delete:
-                    action = undo ? 110L : 112L;
+                    action = undo ? UpdateAtomEvents.Default : UpdateAtomEvents.UpdateAtomDelete;
                     break;
                 case ActionType.update:
-                    action = 106L;
+                    action = UpdateAtomEvents.UpdateAtomUpdate;
                     break;
                 default:
                     break;
@@ -654,7 +654,7 @@ namespace Com.Zenvelin.WhiteBoard
                 // Only add and insert messages carry the image file, because only those make the
                 // shape appear on the receiver, which then needs the picture; removals and updates
                 // send no file.
-                if (action == 110L || action == 111L)
+                if (action == UpdateAtomEvents.Default || action == UpdateAtomEvents.UpdateAtomInsert)
                 {
                     var image = Atom.Shape as Image;
                     if (image != null)

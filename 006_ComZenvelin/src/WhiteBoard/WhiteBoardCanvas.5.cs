@@ -709,7 +709,7 @@ namespace Com.Zenvelin.WhiteBoard
                     page.SnapThumbsFilePath = filePath;
                     page.PagePara.Matrix = matrix;
                     page.Parent = null;
-                    PageEventMsg pageEvent = new PageEventMsg(107L, page, this, null) { PageIndex = index };
+                    PageEventMsg pageEvent = new PageEventMsg((long)MsgType.FileUploadNotify, page, this, null) { PageIndex = index };
                     pageEvent.UpFiles.Add(page.Id, page.SnapThumbsFilePath);
                     EventCore.EventBus.GetInstance().AsycTriggerId(pageEvent);
 
@@ -887,7 +887,7 @@ namespace Com.Zenvelin.WhiteBoard
                     // PageVer unchanged, so the next call still uploads.
                     if (page.PageVer < 10 && isFirst == false)
                     {
-                        PageEventMsg pageEvent = new PageEventMsg(107L, page, this, null) { PageIndex = index };
+                        PageEventMsg pageEvent = new PageEventMsg((long)MsgType.FileUploadNotify, page, this, null) { PageIndex = index };
                         pageEvent.UpFiles.Add(page.Id, filePath);
                         EventCore.EventBus.GetInstance().AsycTriggerId(pageEvent);
                         page.PageVer += 10;

@@ -987,7 +987,7 @@ namespace Com.Zenvelin.WhiteBoard
                 {
                     PenPoint.StopPlay();
                     GridPenGuesture.Visibility = Visibility.Hidden;
-                    ModuleEventData eventData = new ModuleEventData(18, "oneStroke");
+                    ModuleEventData eventData = new ModuleEventData((int)SysEventType.RockerInit, "oneStroke");
                     EventBus.GetInstance().AsycTriggerId(eventData);
                 }
             }
@@ -2178,7 +2178,7 @@ namespace Com.Zenvelin.WhiteBoard
                 else
                 {
                     GridPenGuesture.Visibility = Visibility.Visible;
-                    ModuleEventData eventData = new ModuleEventData(18, "oneStrokeShow");
+                    ModuleEventData eventData = new ModuleEventData((int)SysEventType.RockerInit, "oneStrokeShow");
                     EventBus.GetInstance().AsycTriggerId(eventData);
                 }
             }

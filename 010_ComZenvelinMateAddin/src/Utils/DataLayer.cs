@@ -480,7 +480,7 @@ namespace Com.Zenvelin.MateAddin.Utils
                 // exception or when the local value already existed.
                 if (pointKey.Equals("smartCircle"))
                 {
-                    ModuleEventData moduleData = new ModuleEventData(18, pointKey);
+                    ModuleEventData moduleData = new ModuleEventData((int)ModuleEventTypes.ConfigurationChange, pointKey);
                     EventBus.GetInstance().AsycTriggerId(moduleData);
                 }
             }

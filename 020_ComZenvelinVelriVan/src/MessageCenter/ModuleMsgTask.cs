@@ -95,7 +95,7 @@ namespace Com.Zenvelin.VelriVan.MessageCenter
         public void SendTokenToModule(string moduleMsg)
         {
             // Message type 1 carries the token; type 3 carries user data.
-            SendToModel(1, moduleMsg);
+            SendToModel((long)EventId.ModuleInfo, moduleMsg);
         }
 
         public void SendUserToModule(string moduleMsg)
@@ -103,7 +103,7 @@ namespace Com.Zenvelin.VelriVan.MessageCenter
             // Only the first 20 characters are logged, so a whole user payload is never written to
             // the log.
             Log.Info("SendUserToModule:" + (string.IsNullOrWhiteSpace(moduleMsg) ? null : moduleMsg.Substring(0, Math.Min(20, moduleMsg.Length))));
-            SendToModel(3, moduleMsg);
+            SendToModel((long)EventId.UserModel, moduleMsg);
         }
 
         public void SendToModel(long msgType, string moduleMsg)

@@ -212,7 +212,7 @@ namespace Com.Zenvelin.Mate.UIControls
                 this.boardControl.SetUserBinding(new Binding("UserInfo") { Source = this.editView.Global, Mode = BindingMode.OneWay });
                 Keyboard.Focus(this);
 
-                ModuleEventData arg = new ModuleEventData(18, "gesture");
+                ModuleEventData arg = new ModuleEventData(ShowGestureEventId, "gesture");
                 ShowGestureHandler(null, arg);
 
                 if (!this.editView.Global.UserInfo.IsEmpty())

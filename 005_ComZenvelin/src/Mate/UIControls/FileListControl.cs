@@ -328,7 +328,7 @@ namespace Com.Zenvelin.Mate.UIControls
             foreach (var i in oldItems)
             {
                 curfile.SlidePages.Remove(i.Value);
-                var model = new PageEventMsg(102L, i.Value, this)
+                var model = new PageEventMsg(PageUpdateType.PAGE_REMOVE, i.Value, this)
                 {
                     PageIndex = i.Key,
                 };
@@ -746,13 +746,13 @@ namespace Com.Zenvelin.Mate.UIControls
                                 log.Info("上传第" + (i+1).ToString()+ "页");
                                 wbCanvas.CurFile.SlidePages[i].PageVer += 1;
                                 EventBus.GetInstance().AsycTriggerId(new PageEventMsg(
-                                    101L, 
+                                    PageUpdateType.PAGE_ADD, 
                                     wbCanvas.CurFile.SlidePages[i], this) { PageIndex = i });
                                 // The thumbnail is queued only when its file exists on disk. A
                                 // page with no snapshot yet is uploaded without one.
                                 if (File.Exists(wbCanvas.CurFile.SlidePages[i].SnapThumbsFilePath))
                                 {
-                                    var pageEventMsg = new PageEventMsg(107L,
+                                    var pageEventMsg = new PageEventMsg((long)MsgType.FileUploadNotify,
                                         wbCanvas.CurFile.SlidePages[i], this) { PageIndex = i };
                                     pageEventMsg.UpFiles.Add(wbCanvas.CurFile.SlidePages[i].Id,
                                         wbCanvas.CurFile.SlidePages[i].SnapThumbsFilePath);
@@ -766,7 +766,7 @@ namespace Com.Zenvelin.Mate.UIControls
                                 // sends no shape message.
                                 foreach (IAtom atom in wbCanvas.CurFile.SlidePages[i].Atoms)
                                 {
-                                    ShapeEventData shapoMsg = new ShapeEventData(110L, atom, this)
+                                    ShapeEventData shapoMsg = new ShapeEventData((long)MsgType.ShapeAdd, atom, this)
                                     { ShapeIndex = wbCanvas.CurFile.SlidePages[i].Atoms.IndexOf(atom), PageId = wbCanvas.CurFile.SlidePages[i].Id };
                                     shapeesMsg.Add(shapoMsg);
 

@@ -320,7 +320,7 @@ namespace Com.Zenvelin.WhiteBoard.Utils
 
 					NativeMethods.SetForegroundWindow(process2.Handle);
 					NativeMethods.ShowWindow(process2.Handle, WindowState.WIN_RESTORE);
-					NativeMethods.ShowWindowAsync(process2.Handle, 1);
+					NativeMethods.ShowWindowAsync(process2.Handle, NativeMethods.SW_SHOWNORMAL);
 					NativeMethods.SetForegroundWindow(process2.Handle);
 				}
 			}

@@ -121,7 +121,7 @@ namespace Com.Zenvelin.Login.WebInteraction
                     if (tokenModel.Code == 2401)//授权码失效
                     {
                         PipeInterfaces.Instances().PushTokenInvalid(this.Token, null);
-                        EventBus.GetInstance().AsycTriggerId(new EventData<string>(201, this.Token));
+                        EventBus.GetInstance().AsycTriggerId(new EventData<string>((long)LoginInfo4Dll.AccountRemoved, this.Token));
                     }
                 }
                 else
