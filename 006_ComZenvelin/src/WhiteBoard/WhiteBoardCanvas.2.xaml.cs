@@ -60,7 +60,7 @@ namespace Com.Zenvelin.WhiteBoard
 			// those two, even when more fingers are down.
 			foreach (TouchDevice current in this.TouchesOver)
 			{
-				list.Add(current.GetTouchPoint((IInputElement)this).Position);
+				list.Add(current.GetTouchPoint(this).Position);
 				if (list.Count > 1)
 				{
 					break;
@@ -76,7 +76,7 @@ namespace Com.Zenvelin.WhiteBoard
 			{
 				// This logs list[1], which assumes at least two touches. CanvasRoaming is only
 				// reached with more than one touch over the canvas.
-				log.Debug((object)string.Format("id is {4} , len is {0} , k is {3} point1 is {1} , point2 is {2}", length, list[0], list[1], changeRate, id));
+				log.Debug(string.Format("id is {4} , len is {0} , k is {3} point1 is {1} , point2 is {2}", length, list[0], list[1], changeRate, id));
 			}
 			lastPoint = center;
 			// A begin call or a non-positive lastLen resets the reference spacing. Every later
@@ -112,7 +112,7 @@ namespace Com.Zenvelin.WhiteBoard
 				// shown, CheckIsDifferentWayInFourPoint always returns false.
 				if (CheckIsDifferentWayInFourPoint())
 				{
-					log.Debug((object)"前4个点方向相反 进入缩放");
+					log.Debug("前4个点方向相反 进入缩放");
 					readyToScale = true;
 					CanvasRoaming(center, length / lastLen * downSlideScale, id);
 					return;
@@ -140,12 +140,12 @@ namespace Com.Zenvelin.WhiteBoard
 					}
 					if (gesture != gesture2)
 					{
-						log.Debug((object)"单独id变化前10次符合线性变化，且方向不同,进入缩放");
+						log.Debug("单独id变化前10次符合线性变化，且方向不同,进入缩放");
 						readyToScale = true;
 						CanvasRoaming(center, length / lastLen * downSlideScale, id);
 						return;
 					}
-					log.Debug((object)("单独id变化前10次符合线性变化，但方向相同,不进入缩放" + gesture.ToString() + "   " + gesture2.ToString()));
+					log.Debug("单独id变化前10次符合线性变化，但方向相同,不进入缩放" + gesture.ToString() + "   " + gesture2.ToString());
 				}
 				// The last test applies only when the spacing jumps by more than 30% in one step.
 				// Smaller steps slowly wear down readyToScaleNum, so scattered jumps do not pile
@@ -173,7 +173,7 @@ namespace Com.Zenvelin.WhiteBoard
 						{
 							if (!CheckIsSameWay())
 							{
-								log.Debug((object)"K大于0.3 且方向相反 进入缩放");
+								log.Debug("K大于0.3 且方向相反 进入缩放");
 								readyToScale = true;
 								StartRoaming(center);
 								// lastLen is reset together with StartRoaming so that scaling
@@ -187,7 +187,7 @@ namespace Com.Zenvelin.WhiteBoard
 							readyToScaleNum++;
 							if (readyToScaleNum > System.Linq.Enumerable.Count<TouchDevice>(this.TouchesOver) * 2)
 							{
-								log.Debug((object)"K大于0.3 连续6次 进入缩放");
+								log.Debug("K大于0.3 连续6次 进入缩放");
 								readyToScale = true;
 								StartRoaming(center);
 								lastLen = length;
@@ -302,7 +302,7 @@ namespace Com.Zenvelin.WhiteBoard
 						// reliable direction, so this attempt is dropped.
 						if (item.Value.Count <= 3)
 						{
-							log.Debug((object)"点太少 不做处理");
+							log.Debug("点太少 不做处理");
 							return false;
 						}
 						Point point = System.Linq.Enumerable.FirstOrDefault<Point>((IEnumerable<Point>)item.Value);
@@ -319,10 +319,10 @@ namespace Com.Zenvelin.WhiteBoard
 					}
 					if (gesture != gesture2)
 					{
-						log.Debug((object)("连续4次递增 渐行渐远，且方向不同,进入缩放" + gesture.ToString() + "   " + gesture2.ToString()));
+						log.Debug("连续4次递增 渐行渐远，且方向不同,进入缩放" + gesture.ToString() + "   " + gesture2.ToString());
 						return true;
 					}
-					log.Debug((object)"连续4次递增 渐行渐远，但方向相同,不进入缩放");
+					log.Debug("连续4次递增 渐行渐远，但方向相同,不进入缩放");
 					return false;
 				}
 				return false;
@@ -473,8 +473,8 @@ namespace Com.Zenvelin.WhiteBoard
 			bool? isMicrosoftOpenPPT = Constants.IsMicrosoftOpenPPT;
 			if (!(isMicrosoftOpenPPT.GetValueOrDefault() == true && isMicrosoftOpenPPT.HasValue))
 			{
-				Size size = e.GetTouchPoint((IInputElement)System.Windows.Window.GetWindow((DependencyObject)this)).Bounds.Size;
-				log.Debug((object)$"rec_In_Pen.Bounds.Width={size.Width},rec.Bounds.Height={size.Height}");
+				Size size = e.GetTouchPoint(System.Windows.Window.GetWindow(this)).Bounds.Size;
+				log.Debug($"rec_In_Pen.Bounds.Width={size.Width},rec.Bounds.Height={size.Height}");
 				// Only a single touch whose contact area is larger than MinEraserTouchSize in both
 				// dimensions counts as a palm.
 				if (size.Width > MinEraserTouchSize && size.Height > MinEraserTouchSize && System.Linq.Enumerable.Count<TouchDevice>(this.TouchesOver) == 1)
@@ -482,13 +482,13 @@ namespace Com.Zenvelin.WhiteBoard
 					GernerMethod.SendDotModel(DotOperaType.ERASER_PEN, new object[0]);
 					// The current stroke is finished before the tool swap, so the stroke in
 					// progress is not erased or left open.
-					ActiveTool.MouseUp(e.GetTouchPoint((IInputElement)this).Position);
+					ActiveTool.MouseUp(e.GetTouchPoint(this).Position);
 					inputDevice = null;
 					// Write acceleration is stopped first because the ink layer is hidden while
 					// erasing.
 					if (inkControl.IsSupportTurbo)
 					{
-						log.Debug((object)"先强制关闭书写加速");
+						log.Debug("先强制关闭书写加速");
 						inkControl.StopTurbo(isForced: true);
 					}
 					if (tempEraTool == null)
@@ -502,8 +502,8 @@ namespace Com.Zenvelin.WhiteBoard
 					SetAtomMouseHitTest(false);
 					if (IsPointer)
 					{
-						System.Windows.Input.Stylus.Capture((IInputElement)this);
-						System.Windows.Input.Mouse.Capture((IInputElement)this);
+						System.Windows.Input.Stylus.Capture(this);
+						System.Windows.Input.Mouse.Capture(this);
 						CleanSelect();
 					}
 				}
@@ -530,7 +530,7 @@ namespace Com.Zenvelin.WhiteBoard
 			}
 			if (tempEraTool != null)
 			{
-				log.Debug((object)("ResetTempEraTool:取消画笔模式下的橡皮擦:InkType = " + ToolManager.ActiveTool.InkType));
+				log.Debug("ResetTempEraTool:取消画笔模式下的橡皮擦:InkType = " + ToolManager.ActiveTool.InkType);
 				if (IsPen)
 				{
 					((UIElement)inkControl).Visibility = System.Windows.Visibility.Visible;
@@ -545,7 +545,7 @@ namespace Com.Zenvelin.WhiteBoard
 				}
 				else
 				{
-					log.Error((object)"之前这里会将橡皮擦重置导致报错：5421");
+					log.Error("之前这里会将橡皮擦重置导致报错：5421");
 				}
 				tempEraTool = null;
 				SetAtomMouseHitTest(true);
@@ -568,7 +568,7 @@ namespace Com.Zenvelin.WhiteBoard
 			}
 			if (base.IsStylusOver)
 			{
-				log.Debug((object)"WhiteBoardTools OnMouseDown: Other");
+				log.Debug("WhiteBoardTools OnMouseDown: Other");
 				if (IsEraser && inputDevice == null)
 				{
 					inputDevice = System.Windows.Input.Stylus.CurrentStylusDevice;
@@ -580,17 +580,17 @@ namespace Com.Zenvelin.WhiteBoard
 			}
 			else
 			{
-				log.Debug((object)"WhiteBoardTools OnMouseDown: Mouse");
+				log.Debug("WhiteBoardTools OnMouseDown: Mouse");
 			}
 			if (e.LeftButton == MouseButtonState.Pressed)
 			{
 				if (e.ClickCount == 1)
 				{
-					BoardMouseDown(e.GetPosition((IInputElement)this));
+					BoardMouseDown(e.GetPosition(this));
 				}
 				else
 				{
-					BoardMouseDoubleDown(e.GetPosition((IInputElement)this));
+					BoardMouseDoubleDown(e.GetPosition(this));
 				}
 			}
 		}
@@ -604,9 +604,9 @@ namespace Com.Zenvelin.WhiteBoard
 				if (inputDevice == null || !inputDevice.InRange)
 				{
 					inputDevice = System.Windows.Input.Stylus.CurrentStylusDevice;
-					BoardMouseDown(inputDevice.GetPosition((IInputElement)this));
+					BoardMouseDown(inputDevice.GetPosition(this));
 				}
-				log.Debug((object)"WhiteBoardTools OnPreviewTouchDown CheckSetEraserSize:");
+				log.Debug("WhiteBoardTools OnPreviewTouchDown CheckSetEraserSize:");
 				// Marking the event handled keeps the palm contact from also reaching OnTouchDown
 				// and starting pan or zoom.
 				e.Handled = true;
@@ -622,9 +622,9 @@ namespace Com.Zenvelin.WhiteBoard
 				{
 					InvokeBoardTouchDown(e);
 				}
-				if (!(IsPen && System.Linq.Enumerable.Count<TouchDevice>(this.TouchesOver) <= 1) && CheckCanTouch((object)e.OriginalSource))
+				if (!(IsPen && System.Linq.Enumerable.Count<TouchDevice>(this.TouchesOver) <= 1) && CheckCanTouch(e.OriginalSource))
 				{
-					log.Debug((object)("WhiteBoardTools OnTouchDown:" + System.Linq.Enumerable.Count<TouchDevice>(this.TouchesOver)));
+					log.Debug("WhiteBoardTools OnTouchDown:" + System.Linq.Enumerable.Count<TouchDevice>(this.TouchesOver));
 					if (System.Linq.Enumerable.Count<TouchDevice>(this.TouchesOver) > 1)
 					{
 						CanvasRoaming(e.TouchDevice.Id, e.Timestamp, begin: true);
@@ -640,14 +640,14 @@ namespace Com.Zenvelin.WhiteBoard
 			{
 				if (IsPPT && System.Linq.Enumerable.Count<TouchDevice>(this.TouchesOver) >= 1)
 				{
-					DownPoint = e.GetPosition((IInputElement)this);
+					DownPoint = e.GetPosition(this);
 				}
 				if (System.Linq.Enumerable.Count<TouchDevice>(this.TouchesOver) <= 1)
 				{
 					return;
 				}
 			}
-			if (CheckCanTouch((object)e.OriginalSource) && !(e.Source is BasePlainGeometryCard) && !(e.Source is BaseSizeGripControl))
+			if (CheckCanTouch(e.OriginalSource) && !(e.Source is BasePlainGeometryCard) && !(e.Source is BaseSizeGripControl))
 			{
 				if (e.Source is BaseSolidGeometryCard && (e.Source as BaseSolidGeometryCard).Mode != GeometryMode.View && (e.OriginalSource is System.Windows.Controls.Viewport3D || e.OriginalSource is BaseVisual3D))
 				{
@@ -658,7 +658,7 @@ namespace Com.Zenvelin.WhiteBoard
 					inputDevice = e.StylusDevice;
 				}
 				IEnumerable<TouchDevice> touchesOver = this.TouchesOver;
-				log.Debug((object)("WhiteBoardTools OnStylusDown:" + System.Linq.Enumerable.Count<TouchDevice>(touchesOver)));
+				log.Debug("WhiteBoardTools OnStylusDown:" + System.Linq.Enumerable.Count<TouchDevice>(touchesOver));
 				// A single stylus contact that is not one of the touches over the canvas, or
 				// multiple touches, does not start a board press. Multiple touches go to
 				// CanvasRoaming.
@@ -668,11 +668,11 @@ namespace Com.Zenvelin.WhiteBoard
 				}
 				if (e.TapCount == 1)
 				{
-					BoardMouseDown(e.GetPosition((IInputElement)this));
+					BoardMouseDown(e.GetPosition(this));
 				}
 				else
 				{
-					BoardMouseDoubleDown(e.GetPosition((IInputElement)this));
+					BoardMouseDoubleDown(e.GetPosition(this));
 				}
 			}
 		}
@@ -689,7 +689,7 @@ namespace Com.Zenvelin.WhiteBoard
 				((FrameworkElement)inkControl).Cursor = System.Windows.Input.Cursors.Pen;
 				return;
 			}
-			Point position = e.GetPosition((IInputElement)this);
+			Point position = e.GetPosition(this);
 			if (e.LeftButton == MouseButtonState.Pressed)
 			{
 				BoardMouseMove(position);
@@ -733,7 +733,7 @@ namespace Com.Zenvelin.WhiteBoard
 				((FrameworkElement)inkControl).Cursor = System.Windows.Input.Cursors.None;
 				return;
 			}
-			else if (!CheckCanTouch((object)e.OriginalSource))
+			else if (!CheckCanTouch(e.OriginalSource))
 			{
 				return;
 			}
@@ -741,7 +741,7 @@ namespace Com.Zenvelin.WhiteBoard
 			{
 				if (ActiveTool is EraserTool)
 				{
-					Point position = e.GetPosition((IInputElement)this);
+					Point position = e.GetPosition(this);
 					// The first stylus in range takes ownership of the eraser. Moves from other
 					// devices are ignored until it leaves range.
 					if (inputDevice == null || !inputDevice.InRange)
@@ -757,7 +757,7 @@ namespace Com.Zenvelin.WhiteBoard
 				}
 				else
 				{
-					Point point = e.GetPosition((IInputElement)this);
+					Point point = e.GetPosition(this);
 					movePoints[e.StylusDevice.Id] = point;
 					if (MovePointsLists.ContainsKey(e.StylusDevice.Id))
 					{
@@ -798,7 +798,7 @@ namespace Com.Zenvelin.WhiteBoard
 			}
 			catch (Exception ex)
 			{
-				log.Error((object)"sizeGrip_TouchMove 1", ex);
+				log.Error("sizeGrip_TouchMove 1", ex);
 			}
 		}
 
@@ -811,7 +811,7 @@ namespace Com.Zenvelin.WhiteBoard
 			}
 			if (base.IsStylusOver)
 			{
-				log.Debug((object)"WhiteBoardTools OnMouseUp: Other");
+				log.Debug("WhiteBoardTools OnMouseUp: Other");
 				if (e.ClickCount == 1)
 				{
 					return;
@@ -819,9 +819,9 @@ namespace Com.Zenvelin.WhiteBoard
 			}
 			else
 			{
-				log.Debug((object)"WhiteBoardTools OnMouseUp: Mouse");
+				log.Debug("WhiteBoardTools OnMouseUp: Mouse");
 			}
-			BoardMouseUp(e.GetPosition((IInputElement)this));
+			BoardMouseUp(e.GetPosition(this));
 		}
 
 		protected override void OnTouchUp(TouchEventArgs e)
@@ -834,10 +834,10 @@ namespace Com.Zenvelin.WhiteBoard
 			// the temporary eraser also ends when the last remaining touch lifts.
 			if ((inputDevice != null && e.TouchDevice.Id == inputDevice.Id) || (tempEraTool != null && System.Linq.Enumerable.Count<TouchDevice>(this.TouchesOver) <= 1))
 			{
-				ResetTempEraTool(e.GetTouchPoint((IInputElement)this).Position);
+				ResetTempEraTool(e.GetTouchPoint(this).Position);
 			}
 			base.OnTouchUp(e);
-			log.Debug((object)"WhiteBoardTools OnTouchUp");
+			log.Debug("WhiteBoardTools OnTouchUp");
 		}
 	}
 }

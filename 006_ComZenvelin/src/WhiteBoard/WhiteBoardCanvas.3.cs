@@ -62,7 +62,7 @@ namespace Com.Zenvelin.WhiteBoard
 			}
 			try
 			{
-				log.Debug((object)("AddImages Begin：图片数量：" + files.Count()));
+				log.Debug("AddImages Begin：图片数量：" + files.Count());
 				CheckSlideScal(2.4);
 				InInserting = true;
 				double width = Image.DefaultMaxSize.Width;
@@ -146,7 +146,7 @@ namespace Com.Zenvelin.WhiteBoard
 					Image image = CreateImage(file, (int)width, (int)height, isAppPic);
 					if (image == null)
 					{
-						log.Debug((object)"生成图片为null...");
+						log.Debug("生成图片为null...");
 						continue;
 					}
 					image.Owner = this;
@@ -233,11 +233,11 @@ namespace Com.Zenvelin.WhiteBoard
 				}
 				// One batch event is sent for all images, matching the single batch undo entry.
 				EventBus.GetInstance().AsycTriggerId(shapesEventData);
-				log.Debug((object)"AddImages End...");
+				log.Debug("AddImages End...");
 			}
 			catch (Exception ex)
 			{
-				log.Error((object)("AddImages: " + ex));
+				log.Error("AddImages: " + ex);
 			}
 			finally
 			{
@@ -263,7 +263,7 @@ namespace Com.Zenvelin.WhiteBoard
 				double height = Image.AddOneImgSize.Height;
 				// A single cloud picture is centred and never clamped above the top-left corner.
 				Point point = new Point(Math.Max((base.ActualWidth - width) / 2.0, 0.0), Math.Max((base.ActualHeight - height) / 2.0, 0.0));
-				log.Debug((object)"AddCloudImages Begin：");
+				log.Debug("AddCloudImages Begin：");
 				Image image = new Image();
 				image.Owner = this;
 				UndoRedoList undoRedoList = new UndoRedoList
@@ -307,12 +307,12 @@ namespace Com.Zenvelin.WhiteBoard
 				}
 				EventBus.GetInstance().AsycTriggerId(shapesEventData);
 				SetActiveTool("pointer");
-				log.Debug((object)"AddCloudImages End...");
+				log.Debug("AddCloudImages End...");
 				return atom;
 			}
 			catch (Exception ex)
 			{
-				log.Error((object)("AddCloudImages: " + ex));
+				log.Error("AddCloudImages: " + ex);
 				return null;
 			}
 			finally
@@ -332,7 +332,7 @@ namespace Com.Zenvelin.WhiteBoard
 				// UI dispatcher until IsLoadAtom becomes true.
 				if (!IsLoadAtom)
 				{
-					log.Debug((object)"Loading UpdatePageAtom");
+					log.Debug("Loading UpdatePageAtom");
 					Task.Delay(100).ContinueWith((Task t) => Application.Current.Dispatcher.BeginInvoke((Action)delegate
 					{
 						AddAppToWhriteBoardImages(imageMsg);
@@ -356,7 +356,7 @@ namespace Com.Zenvelin.WhiteBoard
 					Window.GetWindow(this).Visibility = Visibility.Visible;
 					Window.GetWindow(this).Activate();
 					SetActiveTool("pointer");
-					log.Debug((object)("AddAppToWhriteBoardImages Begin：图片数量：" + photoMsg.Images.Count()));
+					log.Debug("AddAppToWhriteBoardImages Begin：图片数量：" + photoMsg.Images.Count());
 					CheckSlideScal(2.4);
 					InInserting = true;
 					double width = Image.DefaultMaxSize.Width;
@@ -473,7 +473,7 @@ namespace Com.Zenvelin.WhiteBoard
 						}
 						DispatcherHelper.DoEvents();
 						image.sortTime = DateTime.Now;
-						log.Debug((object)"AppReceivePhotoDic 手机上传图片添加占位图");
+						log.Debug("AppReceivePhotoDic 手机上传图片添加占位图");
 						// The message is recorded against its placeholder atom so the downloaded
 						// file can be matched later; sortTime records when it was queued.
 						AppReceivePhotoDic.Add(image, atom);
@@ -484,12 +484,12 @@ namespace Com.Zenvelin.WhiteBoard
 						PushNewUro2UndoList(undoRedoList);
 					}
 					EventBus.GetInstance().AsycTriggerId(shapesEventData);
-					log.Debug((object)"AddAppToWhriteBoardImages End...");
+					log.Debug("AddAppToWhriteBoardImages End...");
 				}
 			}
 			catch (Exception ex)
 			{
-				log.Error((object)("AddAppToWhriteBoardImages: " + ex));
+				log.Error("AddAppToWhriteBoardImages: " + ex);
 			}
 			finally
 			{

@@ -242,7 +242,7 @@ namespace Com.Zenvelin.Internal
             isFirstPoint = false;
             // Longer steps between samples mean faster drawing and a thinner line. The ratio falls
             // by curLenth / width and is held between MinWidthScal and MaxWidthScal.
-            double size = Math.Round(Math.Max(1 - (double)curLenth / width, InkConstants.MinWidthScal), 2);
+            double size = Math.Round(Math.Max(1 - curLenth / width, InkConstants.MinWidthScal), 2);
             size = Math.Min(size, InkConstants.MaxWidthScal);
 
             // Halving puts full width at 0.5, the pressure given to a stroke's first point.

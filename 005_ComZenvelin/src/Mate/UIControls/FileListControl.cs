@@ -515,7 +515,7 @@ namespace Com.Zenvelin.Mate.UIControls
 
                 // lastCheckTime holds the last modified time from the server and is sent with the
                 // next list request.
-                var result = (ResultBase<FileCollection>)(object)getTask.Result;
+                var result = getTask.Result;
                 if (result.Success == true)
                 {
                     this.lastCheckTime = result.LastModifiedTime;
