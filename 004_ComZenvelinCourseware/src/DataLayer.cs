@@ -73,8 +73,7 @@ namespace Com.Zenvelin.Courseware
                 var real_width = SystemParameters.PrimaryScreenWidth;
                 // WinForms working-area pixels over WPF screen width. For example, 1920 over 1280
                 // gives 1.5.
-                var cx = virtual_width / real_width;
-                return cx;
+                return virtual_width / real_width;
             }
         }
 

@@ -231,8 +231,7 @@ namespace MateLuncher.Communication
             try
             {
                 var data = JsonConvert.DeserializeObject<ProtocolJsonData<object>>(jsonData);
-                JsonTypeData json = new JsonTypeData(data, jsonData);
-                return json;
+                return new JsonTypeData(data, jsonData);
             }
             catch (Exception ex)
             {

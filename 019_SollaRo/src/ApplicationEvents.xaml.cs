@@ -199,8 +199,7 @@ namespace SollaRo
 
         private string GetLoginExePath()
         {
-            string loginExePath = Path.Combine(SollaRo.Dictionaries.PPTConstants.LocalFolder, "LoginMain.exe");
-            return loginExePath;
+            return Path.Combine(SollaRo.Dictionaries.PPTConstants.LocalFolder, "LoginMain.exe");
         }
 
         #region 处理PPT的消息

@@ -223,8 +223,7 @@ namespace SollaRo
             // Resolved from UserId on every read, so set UserId first.
             get
             {
-                string folderPath = Constants.GetMyResourceFolder(this.UserId);
-                return folderPath;
+                return Constants.GetMyResourceFolder(this.UserId);
             }
         }
         /// <summary>

@@ -549,8 +549,7 @@ namespace Com.Zenvelin.OpenFile
                 double ratio = (ScrollPos - minPos) * 1.0 / (maxPos - minPos - trackLength + 1);
                 // Ceiling means any position past a page boundary counts as the next page, so only
                 // position 0 reports page 1, which is why that case is handled separately.
-                int pageIndex = (int)Math.Ceiling(ratio * SlideCount);
-                return pageIndex;
+                return (int)Math.Ceiling(ratio * SlideCount);
             }
         }
 

@@ -81,8 +81,7 @@ namespace SollaRo.Applications
                 var dict = JsonConvert.DeserializeObject<Dictionary<string, object>>(msgParams);
                 if (dict.ContainsKey("PPTMateAddinMsgType") && dict["PPTMateAddinMsgType"] != null)
                 {
-                    MateAddinToPPTMsgModel model = JsonConvert.DeserializeObject<MateAddinToPPTMsgModel>(dict["PPTMateAddinMsgType"].ToString());
-                    return model;
+                    return JsonConvert.DeserializeObject<MateAddinToPPTMsgModel>(dict["PPTMateAddinMsgType"].ToString());
                 }
             }
             catch (Exception ex)

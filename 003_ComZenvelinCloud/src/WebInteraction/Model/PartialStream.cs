@@ -91,8 +91,7 @@ namespace Com.Zenvelin.Cloud.WebInteraction.Model
                 {
                     return 0;
                 }
-                int retReadLen = base.Read(buffer, offset, curPartCount);
-                return retReadLen;
+                return base.Read(buffer, offset, curPartCount);
             }
             catch (Exception ex)
             {

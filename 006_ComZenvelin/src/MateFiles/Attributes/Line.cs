@@ -362,8 +362,7 @@ namespace Com.Zenvelin.MateFiles.Attributes
                     }
                 }
                 // -1 is the dash offset, so the pattern starts shifted by one unit.
-                DashStyle dashStyle = new DashStyle(dashtype, -1) ;
-                return dashStyle;
+                return new DashStyle(dashtype, -1);
             }
             return null;
         }

@@ -275,8 +275,7 @@ namespace Com.Zenvelin.MateFiles.Shapes
         /// <returns></returns>
         public static Image CreateFrom(String file)
         {
-            Image image = new Image();
-            return image;
+            return new Image();
         }
 
         /// <summary>

@@ -575,8 +575,7 @@ namespace Com.Zenvelin.Internal.Ink
             // The argument orders are chosen so each product is non-negative when the other
             // segment's endpoints lie on opposite sides of, or on, the line. Using >= means
             // touching and collinear overlap count as an intersection.
-            bool isIntersect = (lineCross11 * lineCross12 >= 0) && (lineCross21 * lineCross22 >= 0);
-            return isIntersect;
+            return (lineCross11 * lineCross12 >= 0) && (lineCross21 * lineCross22 >= 0);
         }
 
         /// <summary>
@@ -1051,8 +1050,7 @@ namespace Com.Zenvelin.Internal.Ink
             r = r / dyz;
 
             //垂足坐标 
-            Point foot = new Point(begin.X + (r * dx), begin.Y + (r * dy));
-            return foot;
+            return new Point(begin.X + (r * dx), begin.Y + (r * dy));
         }
         #endregion
     }

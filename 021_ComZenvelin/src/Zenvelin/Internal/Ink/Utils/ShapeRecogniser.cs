@@ -577,8 +577,7 @@ namespace Zenvelin.Internal.Ink.Utils
             {
                     data = sr.ReadToEnd();
             }
-            var points = JsonConvert.DeserializeObject<Point[]>(data);
-            return points;
+            return JsonConvert.DeserializeObject<Point[]>(data);
         }
 
         /// <summary>
@@ -1096,8 +1095,7 @@ namespace Zenvelin.Internal.Ink.Utils
         {
             if (points.Length == 2)
             {
-                List<Point[]> x1 = new List<Point[]>() { points };
-                return x1;
+                return new List<Point[]>() { points };
             }
             List<Point[]> list_p = new List<Point[]> { points };
 
@@ -1139,8 +1137,7 @@ namespace Zenvelin.Internal.Ink.Utils
                 Point[] points2 = new Point[2];
                 points2[0] = points[0];
                 points2[1] = (points.LastOrDefault());
-                List<Point[]> result = new List<Point[]> { points2 };
-                return result;
+                return new List<Point[]> { points2 };
 
 
             }
