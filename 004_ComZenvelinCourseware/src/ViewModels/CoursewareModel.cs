@@ -174,11 +174,11 @@ namespace Com.Zenvelin.Courseware.ViewModels
                     case ".xls":
                     case ".xlsx":
                     case ".xlsm":
-                    case ".xmsb":
-                    case ".xmt":
-                    case ".xmtx":
-                    case ".xmtl":
-                    case ".xmam":
+                    case ".xlsb":
+                    case ".xlt":
+                    case ".xltx":
+                    case ".xltm":
+                    case ".xlam":
                         return SR.GetString("Color.Rainbow.Green");
                     case ".png":
                     case ".jpg":
@@ -238,11 +238,11 @@ namespace Com.Zenvelin.Courseware.ViewModels
                     case ".xls":
                     case ".xlsx":
                     case ".xlsm":
-                    case ".xmsb":
-                    case ".xmt":
-                    case ".xmtx":
-                    case ".xmtl":
-                    case ".xmam":
+                    case ".xlsb":
+                    case ".xlt":
+                    case ".xltx":
+                    case ".xltm":
+                    case ".xlam":
                         return SR.GetString("icon_file_xls_2");
                     case ".png":
                     case ".jpg":
@@ -416,11 +416,11 @@ namespace Com.Zenvelin.Courseware.ViewModels
                     case ".xlsx":
                     case ".xls":
                     case ".xlsm":
-                    case ".xmsb":
-                    case ".xmt":
-                    case ".xmtx":
-                    case ".xmtl":
-                    case ".xmam":
+                    case ".xlsb":
+                    case ".xlt":
+                    case ".xltx":
+                    case ".xltm":
+                    case ".xlam":
                         return SourceType.文档;
                     case ".png":
                     case ".jpg":
