@@ -173,7 +173,7 @@ namespace Com.Zenvelin.Internal.Ink
         /// Not recognised.
         /// </summary>
         NoneShape,
-        // The names the whiteboard's shape switch uses (WhiteBoardCanvas.5.xaml.cs). The
+        // The names the whiteboard's shape switch uses (WhiteBoardCanvas.InkAndLayout.cs). The
         // recogniser tells isosceles triangles from the others, not acute from obtuse: the
         // whiteboard inserts every triangle alike, so its two names cover the two kinds.
         AcuteTriangle = Triangle,
