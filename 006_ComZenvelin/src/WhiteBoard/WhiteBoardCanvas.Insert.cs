@@ -69,12 +69,12 @@ namespace Com.Zenvelin.WhiteBoard
 				double height = Image.DefaultMaxSize.Height;
 				Point nextLocation = new Point(0.0, 0.0);
 				int padding = 0;
-				int num = files.Count();
+				int imageCount = files.Count();
 				// Rows needed for a three-column grid: 1–3 files give 1 row, 4–6 give 2, 7 give 3.
-				int num2 = (num - 1) / 3 + 1;
-				int num3 = Math.Min(num, 3);
+				int rows = (imageCount - 1) / 3 + 1;
+				int columns = Math.Min(imageCount, 3);
 				Point ptrectInsert = new Point(12.0, 52.0);
-				switch (num)
+				switch (imageCount)
 				{
 				case 1:
 					width = Image.AddOneImgSize.Width;
@@ -95,16 +95,16 @@ namespace Com.Zenvelin.WhiteBoard
 				case 6:
 					width = Image.AddLessSixImgSize.Width;
 					height = Image.AddLessSixImgSize.Height;
-					// num is rewritten to 4 for any count from four to six, and to 7 above six, so
-					// LastInsertImgCount compares size buckets rather than exact counts.
-					num = 4;
+					// imageCount is rewritten to 4 for any count from four to six, and to 7 above six,
+					// so LastInsertImgCount compares size buckets rather than exact counts.
+					imageCount = 4;
 					padding = 10;
 					ptrectInsert = new Point(13.0, 57.0);
 					break;
 				default:
 					width = Image.DefaultMaxSize.Width;
 					height = Image.DefaultMaxSize.Height;
-					num = 7;
+					imageCount = 7;
 					padding = 10;
 					// For more than six images the vertical floor is negative half an image
 					// height, so a tall grid may start above the top edge.
@@ -114,21 +114,21 @@ namespace Com.Zenvelin.WhiteBoard
 				// Only half of the padding is added per image when centring; for two images 42
 				// becomes 21.
 				padding /= 2;
-				// Centres the grid of up to three columns by num2 rows; if the canvas is too small
+				// Centres the grid of up to three columns by its rows; if the canvas is too small
 				// the origin is clamped to ptrectInsert. Example: three images of width w with
 				// padding 5 start at (ActualWidth - 3*(w+5))/2, or at 12 when that is smaller.
-				nextLocation = new Point(Math.Max((base.ActualWidth - (width + (double)padding) * (double)num3) / 2.0, ptrectInsert.X), Math.Max((base.ActualHeight - (height + (double)padding) * (double)num2) / 2.0, ptrectInsert.Y));
+				nextLocation = new Point(Math.Max((base.ActualWidth - (width + (double)padding) * (double)columns) / 2.0, ptrectInsert.X), Math.Max((base.ActualHeight - (height + (double)padding) * (double)rows) / 2.0, ptrectInsert.Y));
 				if (!isResource && !isAppPic)
 				{
 					// The stagger position is reset on a new page, an empty page id, a first
 					// insert or a change of size bucket; otherwise a repeated multi-image insert
 					// is offset by 32,32 so it does not land exactly on the previous batch.
-					if (LastInsertImgPoint == default(Point) || LastSlidePageId != CurPage.Id || string.IsNullOrEmpty(LastSlidePageId) || LastInsertImgCount != num)
+					if (LastInsertImgPoint == default(Point) || LastSlidePageId != CurPage.Id || string.IsNullOrEmpty(LastSlidePageId) || LastInsertImgCount != imageCount)
 					{
 						LastInsertImgPoint = nextLocation;
 						LastSlidePageId = CurPage.Id;
 					}
-					else if (num > 1)
+					else if (imageCount > 1)
 					{
 						LastInsertImgPoint += new Vector(32.0, 32.0);
 						nextLocation = LastInsertImgPoint;
@@ -139,7 +139,7 @@ namespace Com.Zenvelin.WhiteBoard
 					EActionType = ActionType.batch
 				};
 				ShapesEventData shapesEventData = new ShapesEventData(this);
-				int num4 = 0;
+				int imageIndex = 0;
 				string[] array = files;
 				foreach (string file in array)
 				{
@@ -150,22 +150,22 @@ namespace Com.Zenvelin.WhiteBoard
 						continue;
 					}
 					image.Owner = this;
-					// Cell offset inside the grid: column is num4 % 3 and row is num4 / 3, each
-					// step being the cell size plus 8. The fifth image (num4 = 4) sits at column
-					// 1, row 1.
-					Point point = nextLocation + new Vector((width + 8.0) * (double)(num4 % 3), (height + 8.0) * (double)(num4 / 3));
-					float num5 = 0f;
+					// Cell offset inside the grid: column is imageIndex % 3 and row is imageIndex / 3,
+					// each step being the cell size plus 8. The fifth image (imageIndex = 4) sits at
+					// column 1, row 1.
+					Point point = nextLocation + new Vector((width + 8.0) * (double)(imageIndex % 3), (height + 8.0) * (double)(imageIndex / 3));
+					float divWidth = 0f;
 					// A non-short-circuit | is used, so both sides are always evaluated; the
 					// DivSize spread is applied to phone pictures and to a single picture inserted
 					// straight after another single one.
 					if ((files.Count() == 1 && LastInsertImgCount == 1) | isAppPic)
 					{
-						num5 = Image.DivSize.Width;
+						divWidth = Image.DivSize.Width;
 						image.IsAppImage = isAppPic;
 					}
 					// The random offset is added to the grid cell, so images in one batch are not
 					// perfectly aligned.
-					point = GetRandomLocation(width, height, image.Width, image.Height, num5) + new Vector(point.X, point.Y);
+					point = GetRandomLocation(width, height, image.Width, image.Height, divWidth) + new Vector(point.X, point.Y);
 					if (isResource)
 					{
 						// Cloud resources keep their own stagger point, shared with
@@ -200,10 +200,10 @@ namespace Com.Zenvelin.WhiteBoard
 					shapeEventData.UpFiles.Add(atom.Id, image.Href);
 					image.Href = atom.Id;
 					shapesEventData.Add(shapeEventData);
-					num4++;
+					imageIndex++;
 					// Only the last image added becomes the selection, and it is compared with the
 					// input count, so when an image fails to load no selection is made.
-					if (num4 == files.Count())
+					if (imageIndex == files.Count())
 					{
 						SelectAtom = atom;
 						RefleshSeletion();
@@ -225,7 +225,7 @@ namespace Com.Zenvelin.WhiteBoard
 				{
 					// Recorded after the loop so the next call can tell whether it repeats the
 					// same size bucket.
-					LastInsertImgCount = num;
+					LastInsertImgCount = imageCount;
 				}
 				if (undoRedoList.Count > 0)
 				{
@@ -363,11 +363,11 @@ namespace Com.Zenvelin.WhiteBoard
 					double height = Image.DefaultMaxSize.Height;
 					Point nextLocation = new Point(0.0, 0.0);
 					int padding = 0;
-					int num = photoMsg.Images.Count();
-					int num2 = (num - 1) / 3 + 1;
-					int num3 = Math.Min(num, 3);
+					int imageCount = photoMsg.Images.Count();
+					int rows = (imageCount - 1) / 3 + 1;
+					int columns = Math.Min(imageCount, 3);
 					Point ptrectInsert = new Point(12.0, 52.0);
-					switch (num)
+					switch (imageCount)
 					{
 					case 1:
 						width = Image.AddOneImgSize.Width;
@@ -388,28 +388,28 @@ namespace Com.Zenvelin.WhiteBoard
 					case 6:
 						width = Image.AddLessSixImgSize.Width;
 						height = Image.AddLessSixImgSize.Height;
-						num = 4;
+						imageCount = 4;
 						padding = 10;
 						ptrectInsert = new Point(13.0, 57.0);
 						break;
 					default:
 						width = Image.DefaultMaxSize.Width;
 						height = Image.DefaultMaxSize.Height;
-						num = 7;
+						imageCount = 7;
 						padding = 10;
 						ptrectInsert = new Point(0.0, 0.0 - height / 2.0);
 						break;
 					}
 					padding /= 2;
-					nextLocation = new Point(Math.Max((base.ActualWidth - (width + (double)padding) * (double)num3) / 2.0, ptrectInsert.X), Math.Max((base.ActualHeight - (height + (double)padding) * (double)num2) / 2.0, ptrectInsert.Y));
+					nextLocation = new Point(Math.Max((base.ActualWidth - (width + (double)padding) * (double)columns) / 2.0, ptrectInsert.X), Math.Max((base.ActualHeight - (height + (double)padding) * (double)rows) / 2.0, ptrectInsert.Y));
 					// Phone images keep stagger state separate from local images, so the two
 					// sources do not push each other's positions.
-					if (LastAppImgPoint == default(Point) || LastAppSlidePageId != CurPage.Id || string.IsNullOrEmpty(LastAppSlidePageId) || num != LastAppImgCount)
+					if (LastAppImgPoint == default(Point) || LastAppSlidePageId != CurPage.Id || string.IsNullOrEmpty(LastAppSlidePageId) || imageCount != LastAppImgCount)
 					{
 						LastAppImgPoint = nextLocation;
 						LastAppSlidePageId = CurPage.Id;
 					}
-					else if (num > 1)
+					else if (imageCount > 1)
 					{
 						LastAppImgPoint += new Vector(32.0, 32.0);
 						nextLocation = LastAppImgPoint;
@@ -419,7 +419,7 @@ namespace Com.Zenvelin.WhiteBoard
 						EActionType = ActionType.batch
 					};
 					ShapesEventData shapesEventData = new ShapesEventData(this);
-					int num4 = 0;
+					int imageIndex = 0;
 					foreach (ImageMsg image in photoMsg.Images)
 					{
 						image.PageId = CurPage.Id;
@@ -428,10 +428,10 @@ namespace Com.Zenvelin.WhiteBoard
 						// cell gives ratio 2, so the result is 1000x500.
 						if (image.Width > (int)width || image.Height > (int)height)
 						{
-							double num5 = ((double)image.Width / (int)width);
-							double num6 = Math.Max((double)image.Height / (int)height, num5);
-							image.Height = (int)Math.Round((double)image.Height / num6);
-							image.Width = (int)Math.Round((double)image.Width / num6);
+							double widthRatio = ((double)image.Width / (int)width);
+							double scale = Math.Max((double)image.Height / (int)height, widthRatio);
+							image.Height = (int)Math.Round((double)image.Height / scale);
+							image.Width = (int)Math.Round((double)image.Width / scale);
 						}
 						Image image2 = new Image
 						{
@@ -439,13 +439,13 @@ namespace Com.Zenvelin.WhiteBoard
 							Width = image.Width
 						};
 						image2.Owner = this;
-						Point point = nextLocation + new Vector((width + 8.0) * (double)(num4 % 3), (height + 8.0) * (double)(num4 / 3));
-						float num7 = 0f;
+						Point point = nextLocation + new Vector((width + 8.0) * (double)(imageIndex % 3), (height + 8.0) * (double)(imageIndex / 3));
+						float divWidth = 0f;
 						if (photoMsg.Images.Count() == 1 && LastAppImgCount == 1)
 						{
-							num7 = Image.DivSize.Width;
+							divWidth = Image.DivSize.Width;
 						}
-						point = GetRandomLocation(width, height, image2.Width, image2.Height, num7) + new Vector(point.X, point.Y);
+						point = GetRandomLocation(width, height, image2.Width, image2.Height, divWidth) + new Vector(point.X, point.Y);
 						image2.IsAppImage = true;
 						image2.Location = point;
 						Com.Zenvelin.MateFiles.Pages.Atom atom = new Com.Zenvelin.MateFiles.Pages.Atom
@@ -465,8 +465,8 @@ namespace Com.Zenvelin.WhiteBoard
 						shapeEventData.UpFiles.Add(atom.Id, image2.Href);
 						image2.IsDownLoading = true;
 						shapesEventData.Add(shapeEventData);
-						num4++;
-						if (num4 == photoMsg.Images.Count())
+						imageIndex++;
+						if (imageIndex == photoMsg.Images.Count())
 						{
 							SelectAtom = atom;
 							RefleshSeletion();
@@ -478,7 +478,7 @@ namespace Com.Zenvelin.WhiteBoard
 						// file can be matched later; sortTime records when it was queued.
 						AppReceivePhotoDic.Add(image, atom);
 					}
-					LastAppImgCount = num;
+					LastAppImgCount = imageCount;
 					if (undoRedoList.Count > 0)
 					{
 						PushNewUro2UndoList(undoRedoList);
@@ -521,9 +521,9 @@ namespace Com.Zenvelin.WhiteBoard
 				EActionType = ActionType.batch
 			};
 			// Iterates backwards because RemoveIAtom shrinks the page while the loop runs.
-			for (int num = CurPage.ShapeCount - 1; num > -1; num--)
+			for (int shapeIndex = CurPage.ShapeCount - 1; shapeIndex > -1; shapeIndex--)
 			{
-				IAtom atom = CurPage[num];
+				IAtom atom = CurPage[shapeIndex];
 				if (atom.Shape is LineShape)
 				{
 					RemoveIAtom(atom);
@@ -579,24 +579,24 @@ namespace Com.Zenvelin.WhiteBoard
 					Console.WriteLine("new id " + atom.Id);
 					return result;
 				}
-				double num = Math.Abs(classToolBase2.RealWidth - classToolBase.RealWidth);
-				double num2 = Math.Abs(classToolBase2.RealHeight - classToolBase.RealHeight);
-				int num3 = -1;
+				double widthChange = Math.Abs(classToolBase2.RealWidth - classToolBase.RealWidth);
+				double heightChange = Math.Abs(classToolBase2.RealHeight - classToolBase.RealHeight);
+				int editType = -1;
 				// Size changes beyond 0.001 take priority over moves beyond 0.1; changes smaller
 				// than both only update data, without MoveTo.
-				if (num > 0.001 || num2 > 0.001)
+				if (widthChange > 0.001 || heightChange > 0.001)
 				{
-					num3 = 9;
+					editType = 9;
 				}
 				else if ((classToolBase.Location - classToolBase2.Location).Length > 0.1)
 				{
-					num3 = 5;
+					editType = 5;
 				}
 				else
 				{
 					classToolBase2.UpdateData(classToolBase.Info);
 				}
-				if (num3 != -1)
+				if (editType != -1)
 				{
 					Rect rect = new Rect(classToolBase.Location.X, classToolBase.Location.Y, classToolBase.RealWidth, classToolBase.RealHeight);
 					classToolBase2.UpdateData(classToolBase.Info);
@@ -608,7 +608,7 @@ namespace Com.Zenvelin.WhiteBoard
 					}
 					else
 					{
-						classToolBase2.MoveTo(rect, num3);
+						classToolBase2.MoveTo(rect, editType);
 					}
 					classToolBase2.Dirty = true;
 					classToolBase2.Update();

@@ -103,27 +103,27 @@ namespace Com.Zenvelin.VelriVan.Windows
 			{
 				if (!string.IsNullOrEmpty(this.lastSeletModule))
 				{
-					object obj = null;
-					foreach (object obj2 in this.mudulesView.ItemsSource)
+					object lastModule = null;
+					foreach (object item in this.mudulesView.ItemsSource)
 					{
-						IContentModule contentModule = obj2 as IContentModule;
+						IContentModule contentModule = item as IContentModule;
 						if (contentModule.DisplayName.Equals(this.lastSeletModule))
 						{
-							obj = contentModule;
+							lastModule = contentModule;
 						}
 					}
-					foreach (object obj3 in this.nativeView.ItemsSource)
+					foreach (object item in this.nativeView.ItemsSource)
 					{
-						IContentModule contentModule2 = obj3 as IContentModule;
+						IContentModule contentModule2 = item as IContentModule;
 						if (contentModule2.DisplayName.Equals(this.lastSeletModule))
 						{
-							obj = contentModule2;
+							lastModule = contentModule2;
 						}
 					}
 					// A cloud module cannot be shown without a token: only a native one is taken.
-					if (obj != null && this.nativeView.Items.Contains(obj))
+					if (lastModule != null && this.nativeView.Items.Contains(lastModule))
 					{
-						this.nativeView.SelectedItem = obj;
+						this.nativeView.SelectedItem = lastModule;
 						return;
 					}
 				}
@@ -132,31 +132,31 @@ namespace Com.Zenvelin.VelriVan.Windows
 			}
 			if (!string.IsNullOrEmpty(this.lastSeletModule))
 			{
-				object obj4 = null;
-				foreach (object obj5 in this.mudulesView.ItemsSource)
+				object lastModule = null;
+				foreach (object item in this.mudulesView.ItemsSource)
 				{
-					IContentModule contentModule3 = obj5 as IContentModule;
+					IContentModule contentModule3 = item as IContentModule;
 					if (contentModule3.DisplayName.Equals(this.lastSeletModule))
 					{
-						obj4 = contentModule3;
+						lastModule = contentModule3;
 					}
 				}
-				if (obj4 != null)
+				if (lastModule != null)
 				{
-					this.mudulesView.SelectedItem = obj4;
+					this.mudulesView.SelectedItem = lastModule;
 					return;
 				}
-				foreach (object obj6 in this.nativeView.ItemsSource)
+				foreach (object item in this.nativeView.ItemsSource)
 				{
-					IContentModule contentModule4 = obj6 as IContentModule;
+					IContentModule contentModule4 = item as IContentModule;
 					if (contentModule4.DisplayName.Equals(this.lastSeletModule))
 					{
-						obj4 = contentModule4;
+						lastModule = contentModule4;
 					}
 				}
-				if (obj4 != null)
+				if (lastModule != null)
 				{
-					this.nativeView.SelectedItem = obj4;
+					this.nativeView.SelectedItem = lastModule;
 					return;
 				}
 			}
