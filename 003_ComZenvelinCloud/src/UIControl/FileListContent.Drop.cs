@@ -18,7 +18,7 @@ using System.Windows.Interop;
 namespace Com.Zenvelin.Cloud.UIControl
 {
     /// <summary>
-    /// FileListContent.xaml ???????????????????????? 
+    /// FileListContent.xaml 的交互逻辑
     /// </summary>
     public partial class FileListContent : UserControl
     {
