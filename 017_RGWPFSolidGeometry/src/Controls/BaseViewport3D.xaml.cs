@@ -945,7 +945,8 @@ namespace RG.WPF.SolidGeometry.Controls
 
         /// <summary>
         /// Blocks the calling thread until the control's rendered and actual width equal RealWidth.
-        /// It sleeps between checks, so it is run inside a background task.
+        /// It sleeps between checks, so it is run inside a background task; the sizes are read on
+        /// the dispatcher.
         /// </summary>
         private void AwaitForChange()
         {
@@ -965,8 +966,8 @@ namespace RG.WPF.SolidGeometry.Controls
                     break;
                 }
 
-                double renderWidth = Double.Parse(RenderSize.Width.ToString("0.00000"));
-                double actualWidth = Double.Parse(ActualWidth.ToString("0.00000"));
+                double renderWidth = Double.Parse(Dispatcher.Invoke(() => RenderSize.Width).ToString("0.00000"));
+                double actualWidth = Double.Parse(Dispatcher.Invoke(() => ActualWidth).ToString("0.00000"));
 
                 log.Debug($"AwaitForChange 当前的RenderWidth: {renderWidth} 当前的ActualWidth:{actualWidth} 要生成的大小: {width}");
 
