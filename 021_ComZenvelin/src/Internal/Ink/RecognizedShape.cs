@@ -335,7 +335,9 @@ namespace Com.Zenvelin.Internal.Ink
                             int diagonalPointIndex = (lastPointIndex + 2 + 4) % 4;
                             var distance = (HotPoints[diagonalPointIndex] - HotPoints[diagonalPointIndex2]).Length;
                             var distance2 = (HotPoints[lastPointIndex] - HotPoints[diagonalPointIndex2]).Length;
-                            double moveLength = distance - distance2;
+                            // The difference is signed toward the opposite side, so moving by it
+                            // evens the two sides whichever side is dragged.
+                            double moveLength = (distance - distance2) * Math.Sign(HotPoints[diagonalPointIndex].X - HotPoints[diagonalPointIndex2].X);
                             // When the dragged side comes within 10 percent of the adjacent side's
                             // length, it is moved by the difference so the rectangle snaps to a
                             // square.
@@ -355,7 +357,7 @@ namespace Com.Zenvelin.Internal.Ink
                             int diagonalPointIndex = (lastPointIndex + 2 + 4) % 4;
                             var distance = (HotPoints[diagonalPointIndex] - HotPoints[diagonalPointIndex2]).Length;
                             var distance2 = (HotPoints[lastPointIndex] - HotPoints[diagonalPointIndex2]).Length;
-                            double moveLength = distance - distance2;
+                            double moveLength = (distance - distance2) * Math.Sign(HotPoints[diagonalPointIndex].Y - HotPoints[diagonalPointIndex2].Y);
                             if (distance < 1.1 * distance2 && distance > 0.9 * distance2)
                             {
                                 HotPoints[lastPointIndex] = new Point(HotPoints[lastPointIndex].X, HotPoints[lastPointIndex].Y + moveLength);
