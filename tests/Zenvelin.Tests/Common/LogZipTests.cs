@@ -2,9 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using Com.Zenvelin.Utils;
 using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
+using Zenvelin.LogUpLoad;
 
 namespace Zenvelin.Tests.Common
 {
@@ -38,6 +41,39 @@ namespace Zenvelin.Tests.Common
                     }
                 }
                 Assert.Null(ZipHelper.Zip(new Dictionary<string, string>(), zip + "2"));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void LogFilesCollectedOnTwoThreadsAreAllListed()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "zv-logs-" + Guid.NewGuid().ToString("N"));
+            string[] logFolders = { Path.Combine(folder, "SoftLog"), Path.Combine(folder, "OtherLog") };
+            try
+            {
+                foreach (string logFolder in logFolders)
+                {
+                    for (int i = 0; i < 3000; i++)
+                    {
+                        string day = Directory.CreateDirectory(Path.Combine(logFolder, (i / 20).ToString())).FullName;
+                        File.WriteAllText(Path.Combine(day, i + ".txt"), "a log line");
+                    }
+                }
+                var task = (LogUpLoadTask)Activator.CreateInstance(typeof(LogUpLoadTask), true);
+                MethodInfo getSoftLog = typeof(LogUpLoadTask).GetMethod("GetSoftLog", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(string), typeof(bool) }, null);
+                for (int run = 0; run < 10; run++)
+                {
+                    var map = new Dictionary<string, string>();
+                    typeof(LogUpLoadTask).GetField("folderListToZip", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(task, map);
+
+                    Parallel.ForEach(logFolders, logFolder => getSoftLog.Invoke(task, new object[] { logFolder, false }));
+
+                    Assert.Equal(6000, map.Count);
+                }
             }
             finally
             {

@@ -197,7 +197,7 @@ namespace Zenvelin.LogUpLoad
 
                     tasks.Clear();
                     // Both collection tasks start inside this lock, but they add to the map from
-                    // other threads after the lock is released.
+                    // other threads after the lock is released, taking it again for each add.
                     lock (folderListToZip)
                     {
                         folderListToZip.Clear();
@@ -254,7 +254,10 @@ namespace Zenvelin.LogUpLoad
 
                 foreach (FileInfo fif in dif.GetFiles("*.xls", SearchOption.AllDirectories))
                 {
-                    folderListToZip.Add(Path.Combine("SystemLog", fif.Name), fif.FullName);
+                    lock (folderListToZip)
+                    {
+                        folderListToZip.Add(Path.Combine("SystemLog", fif.Name), fif.FullName);
+                    }
                 }
 
             });
@@ -309,7 +312,10 @@ namespace Zenvelin.LogUpLoad
                         if (fi.LastWriteTime > nowtime || fi.LastAccessTime > nowtime)
                         {
                             if (isLog || fi.Name.ToLower().Contains("log"))
-                                folderListToZip.Add((fi.FullName).Replace(Constants.BaseFolder + @"\", ""), fi.FullName);
+                                lock (folderListToZip)
+                                {
+                                    folderListToZip.Add((fi.FullName).Replace(Constants.BaseFolder + @"\", ""), fi.FullName);
+                                }
                         }
                     }
                 }
@@ -363,13 +369,16 @@ namespace Zenvelin.LogUpLoad
         /// </summary>
         private void GetLogEnd(System.Threading.Tasks.Task obj)
         {
-            Log.Info("GetLogEnd:" + tasks.Count);
-            tasks.Remove(obj);
-            if (tasks.Count < 1)
+            lock (tasks)
             {
-                string file = ZipLogFile();
-                UploadLogFile(file);
-                isUploading = false;
+                Log.Info("GetLogEnd:" + tasks.Count);
+                tasks.Remove(obj);
+                if (tasks.Count < 1)
+                {
+                    string file = ZipLogFile();
+                    UploadLogFile(file);
+                    isUploading = false;
+                }
             }
         }
 
