@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
@@ -23,7 +24,7 @@ namespace RG.WPF.Chinese.BLL
         /// <summary>
         /// 使用快速查询
         /// </summary>
-        private Dictionary<string, CharacterInfo> characterInfoDic;
+        private ConcurrentDictionary<string, CharacterInfo> characterInfoDic;
        
 
         public static BLLChineseCharacter Instance
@@ -51,7 +52,7 @@ namespace RG.WPF.Chinese.BLL
         /// </summary>
         void Init()
         {
-            characterInfoDic = new Dictionary<string, CharacterInfo>();
+            characterInfoDic = new ConcurrentDictionary<string, CharacterInfo>();
             Task.Run(() =>
             {
                 try
@@ -79,7 +80,7 @@ namespace RG.WPF.Chinese.BLL
                                     // skipped instead of making Add throw.
                                     if (!characterInfoDic.ContainsKey(data.Character))
                                     {
-                                        characterInfoDic.Add(data.Character, data);
+                                        characterInfoDic.TryAdd(data.Character, data);
                                     }
                                 }
                             }
@@ -101,8 +102,8 @@ namespace RG.WPF.Chinese.BLL
         /// <returns></returns>
         public async Task<CharacterInfo> FindInfoByCharacterAsync(string character)
         {
-            // The background fill and this read can touch the same Dictionary at the same time,
-            // and Dictionary is not thread-safe.
+            // The background fill and this read can touch the same dictionary at the same time,
+            // so it is a ConcurrentDictionary.
             if (characterInfoDic.ContainsKey(character))
             {
                 var temp = characterInfoDic[character];
