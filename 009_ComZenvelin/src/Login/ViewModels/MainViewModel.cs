@@ -759,9 +759,8 @@ namespace Com.Zenvelin.Login.ViewModels
             LogUpLoadTask.EqumentType = AppType.Login.ToString() ?? "";
             VersionCheckTask.Instance().OwnerWindow = OwnerWindow;
             // The version check is skipped when the owner window's type is named
-            // WhiteBoradLoginWindow. window must not be null here, because GetType would throw and
-            // abort Init.
-            if (window.GetType().Name!= "WhiteBoradLoginWindow")
+            // WhiteBoradLoginWindow. A null window, as the parameterless Init passes, gets the check.
+            if (window?.GetType().Name!= "WhiteBoradLoginWindow")
             {
                 VersionCheckTask.Instance().CheckVersion();
             }
