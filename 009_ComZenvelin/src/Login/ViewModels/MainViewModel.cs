@@ -1525,17 +1525,17 @@ namespace Com.Zenvelin.Login.ViewModels
 
         private void CloseResourceLogin()
         {
-            // Off the UI thread, the window and login window are hidden through Invoke. On the UI
-            // thread, the two target windows are only brought forward and nothing is hidden.
+            // Off the UI thread, the window and login window are read and hidden through Invoke. On
+            // the UI thread, the two target windows are only brought forward and nothing is hidden.
             if (Application.Current.Dispatcher.Thread != Thread.CurrentThread)
             {
-                if (OpenResourceQrCodeWindow.IsVisible)
+                if (Application.Current.Dispatcher.Invoke(() => OpenResourceQrCodeWindow.IsVisible))
                 {
                     Application.Current.Dispatcher.Invoke(OpenResourceQrCodeWindow.Hide);
                 }
                 // IsLoginWindowExist is checked first so LoginWindow is not touched when none
                 // exists.
-                if (OpenResourceQrCodeWindow.IsLoginWindowExist&& OpenResourceQrCodeWindow.LoginWindow.IsVisible)
+                if (Application.Current.Dispatcher.Invoke(() => OpenResourceQrCodeWindow.IsLoginWindowExist&& OpenResourceQrCodeWindow.LoginWindow.IsVisible))
                 {
                     Application.Current.Dispatcher.Invoke(OpenResourceQrCodeWindow.LoginWindow.Hide);
                 }
