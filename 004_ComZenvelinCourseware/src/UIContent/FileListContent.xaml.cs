@@ -780,11 +780,15 @@ namespace Com.Zenvelin.Courseware.UIContent
                     }
 
                     pdfDoc = PdfiumViewer.PdfDocument.Load($"{((object[])param)[0]}");
+                    // This loop keeps its own document and token source, so opening another file
+                    // (which replaces both fields) cancels it instead of feeding it the new ones.
+                    var doc = pdfDoc;
+                    var source = tokenSource;
                     var observableObj = new System.Collections.ObjectModel.ObservableCollection<Object>();
                     listUpdate.ItemsSource = observableObj; //绑定数据源
                     try
                     {
-                        for (int i = 0; i < pdfDoc.PageCount; i++)
+                        for (int i = 0; i < doc.PageCount; i++)
                         {
 
                             ImageSource imgSource = await Task.Run(() =>
@@ -792,9 +796,9 @@ namespace Com.Zenvelin.Courseware.UIContent
                                 // Cancellation is checked once per page. Any exception in the
                                 // loop, cancellation included, ends rendering with the pages
                                 // already added kept.
-                                tokenSource.Token.ThrowIfCancellationRequested();
-                                return RenderPageToMemDC(i, width, height);
-                            }, tokenSource.Token);
+                                source.Token.ThrowIfCancellationRequested();
+                                return RenderPageToMemDC(doc, i, width, height);
+                            }, source.Token);
                             // The image width follows the presence of the related-files column:
                             // 917 − 30 = 887 without it, 785 − 30 = 755 with it.
                             double itemWidth = 917;
@@ -818,7 +822,7 @@ namespace Com.Zenvelin.Courseware.UIContent
                     }
                     catch
                     {
-                        tokenSource.Cancel();
+                        source.Cancel();
                     }
                 }
                 else
@@ -833,13 +837,13 @@ namespace Com.Zenvelin.Courseware.UIContent
         /// Renders the page at its own point size at 96 dpi. A page that fails to render yields
         /// null, which leaves an empty image in the list.
         /// </summary>
-        private BitmapSource RenderPageToMemDC(int page, int width, int height)
+        private BitmapSource RenderPageToMemDC(PdfiumViewer.PdfDocument doc, int page, int width, int height)
         {
             try
             {
-                return BitmapHelper.ToBitmapSource(pdfDoc.Render(page,
-                    (int)pdfDoc.PageSizes[page].Width,
-                    (int)pdfDoc.PageSizes[page].Height, 96, 96, PdfRenderFlags.CorrectFromDpi));
+                return BitmapHelper.ToBitmapSource(doc.Render(page,
+                    (int)doc.PageSizes[page].Width,
+                    (int)doc.PageSizes[page].Height, 96, 96, PdfRenderFlags.CorrectFromDpi));
             }
             catch
             {
