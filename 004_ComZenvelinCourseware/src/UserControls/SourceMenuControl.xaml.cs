@@ -166,8 +166,9 @@ namespace Com.Zenvelin.Courseware.UserControls
                     this.txtStageSubject.Text = cbStages.Text + cbSubjects.Text;     //显示新的年级科目
                     this.txtVersionBook.Text = cbVersions.Text + cbBooks.Text;       //显示新的教材版本册别
                     // Selecting the first leaf raises SelectedItemChanged, which then loads that
-                    // chapter's courseware.
-                    GetChapterListsFirst(this.ChaptersLists).IsSelected = true;
+                    // chapter's courseware. An empty chapter list has no leaf to select.
+                    ChaptersMsg first = GetChapterListsFirst(this.ChaptersLists);
+                    if (first != null) { first.IsSelected = true; }
                     treevMenu.ItemsSource = ChaptersLists;
                 }
                 else if (CoursewareGlobal.Instance.CoursewareModels.Count <= 0) { CoursewareGlobal.Instance.IsEmpty = true; }
