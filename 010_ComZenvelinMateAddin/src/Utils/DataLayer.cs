@@ -674,7 +674,7 @@ namespace Com.Zenvelin.MateAddin.Utils
                         if (!string.IsNullOrWhiteSpace(content))
                         {
                             string replaceChar = "\n";
-                            content.Replace(replaceChar, "\r\n");
+                            content = content.Replace(replaceChar, "\r\n");
                         }
                     }
                     else
