@@ -403,11 +403,11 @@ namespace Com.Zenvelin.Cloud.UIControl
                                     fileModel.CopyParentModel = (status as object[])[1] as CloudFileModel;
                                     // A placeholder with the ".utmp" extension is created at the
                                     // copy target while the real file has not arrived yet.
-                                    FileUtil.CreateFile(fileModel.CopyToLocalPath.Replace(Path.GetExtension(fileModel.CopyToLocalPath), ".utmp"));
+                                    FileUtil.CreateFile(Path.ChangeExtension(fileModel.CopyToLocalPath, ".utmp"));
                                 }
                                 file.CopyToLocalPath = Path.Combine(((status as object[])[0] as CloudFileModel).CopyToLocalPath, file.Name);
                                 file.CopyParentModel = (status as object[])[1] as CloudFileModel;
-                                FileUtil.CreateFile(file.CopyToLocalPath.Replace(Path.GetExtension(file.CopyToLocalPath), ".utmp"));
+                                FileUtil.CreateFile(Path.ChangeExtension(file.CopyToLocalPath, ".utmp"));
                             }
                             if (File.Exists(file.ActualPath))
                             {
