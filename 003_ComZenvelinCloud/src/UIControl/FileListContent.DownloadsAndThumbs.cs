@@ -94,9 +94,8 @@ namespace Com.Zenvelin.Cloud.UIControl
                         {
                             FileUtil.CopyFile(cloudFileModel.ActualPath, cloudFileModel.CopyToLocalPath, true);
                             // The ".utmp" file beside the copy target is removed once the real
-                            // copy exists; Replace swaps every occurrence of the extension text,
-                            // not only the last.
-                            FileUtil.DeleteFile(cloudFileModel.CopyToLocalPath.Replace(Path.GetExtension(cloudFileModel.CopyToLocalPath), ".utmp"), true);
+                            // copy exists.
+                            FileUtil.DeleteFile(Path.ChangeExtension(cloudFileModel.CopyToLocalPath, ".utmp"), true);
 
                             // Copies that land inside the user's resource folder are queued for
                             // upload; isCurrentFolder tells the upload whether that folder is the
