@@ -51,7 +51,7 @@ namespace Com.Zenvelin.Cloud
         /// <summary>
         /// A null path is ignored. Otherwise path is the full path of the temporary file: its
         /// folder is watched, and its name is what OnChanged looks for. The file argument is the
-        /// name searched in subfolders and shown in the overwrite prompt.
+        /// real name: a file of that name already in the paste folder brings up the overwrite prompt.
         /// </summary>
         [PermissionSet(SecurityAction.Demand, Name = "FullTrust")]
         public void WatchPasteLog(string path, string file, object @params = null)
@@ -146,18 +146,17 @@ namespace Com.Zenvelin.Cloud
                 {
                     if (Directory.Exists(pforewinPath))
                     {
-                        // The fallback searches only direct subfolders, and looks for FileName
-                        // rather than the temporary name.
+                        // The fallback searches only direct subfolders for the temporary name.
                         string[] fs = Directory.GetDirectories(pforewinPath);
                         foreach (var item in fs)
                         {
-                            var currFile = Path.Combine(item, FileName);
+                            var currFile = Path.Combine(item, this.tempFile);
                             if (File.Exists(currFile))
                             {
                                 FileUtil.DeleteFile(currFile, true);
-                                // Keeps the trailing separator, e.g. "D:\docs\sub\report.docx"
-                                // gives "D:\docs\sub\".
-                                pastePath = currFile.Replace(FileName, "");
+                                // Keeps the trailing separator, e.g. "D:\docs\sub" gives
+                                // "D:\docs\sub\".
+                                pastePath = item + Path.DirectorySeparatorChar;
                                 watcherPasteLog.EnableRaisingEvents = false;
 
                                 if (File.Exists(Path.Combine(pastePath, FileName)))
