@@ -332,13 +332,13 @@ namespace Com.Zenvelin.Cloud.UIControl
                     if (curUpdateModel != null)
                     {
                         // The list entry keeps the old MD5 before it is replaced by the clone at
-                        // the top of both lists.
+                        // the top of the shown list.
                         curUpdateModel.Md5 = updateModel.Md5;
                         CloudGlobal.Instance.CloudFileModels.Remove(curUpdateModel);
                         CloudGlobal.Instance.CloudFileModels.Insert(0, updateCloneModel);
-                        CloudGlobal.Instance.AllModels.Remove(updateModel);
-                        CloudGlobal.Instance.AllModels.Insert(0, updateCloneModel);
                     }
+                    CloudGlobal.Instance.AllModels.Remove(updateModel);
+                    CloudGlobal.Instance.AllModels.Insert(0, updateCloneModel);
                     (this.DataContext as CloudFileModels).UploadCount++;
                     updateCloneModel.UploadSuccessPartCount = 0;
                     CloudGlobal.Instance.UploadListModels.Add(updateCloneModel);
@@ -394,9 +394,9 @@ namespace Com.Zenvelin.Cloud.UIControl
                         curUpdateModel.Md5 = updateModel.Md5;
                         CloudGlobal.Instance.CloudFileModels.Remove(curUpdateModel);
                         CloudGlobal.Instance.CloudFileModels.Insert(0, updateCloneModel);
-                        CloudGlobal.Instance.AllModels.Remove(updateModel);
-                        CloudGlobal.Instance.AllModels.Insert(0, updateCloneModel);
                     }
+                    CloudGlobal.Instance.AllModels.Remove(updateModel);
+                    CloudGlobal.Instance.AllModels.Insert(0, updateCloneModel);
                     (this.DataContext as CloudFileModels).UploadCount++;
                     updateCloneModel.UploadSuccessPartCount = 0;
                     CloudGlobal.Instance.UploadListModels.Add(updateCloneModel);
