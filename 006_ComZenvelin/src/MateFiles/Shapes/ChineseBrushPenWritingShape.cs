@@ -160,11 +160,21 @@ namespace Com.Zenvelin.MateFiles.Shapes
             if (StylusPoints.Count > 0)
             {
                 DrawingAttributes drawingAttr = AtomAttr.Line.GetDrawingAttributes();
-                // The outline geometry is built even though OnRender stamps images. Erasers are
-                // not applied here.
+                // The outline geometry is built even though OnRender stamps images.
                 InkOperation.CreateGeometry(StylusPoints, drawingAttr, true, out groupGeo, out bound);
             }
-            Geometry = groupGeo;
+            // Rebuilt from scratch each call so erasers removed from the list stop cutting the
+            // stroke. Erased areas are subtracted from the outline, and OnRender clips them out of
+            // the stamps.
+            eraserGeo = Geometry.Empty;
+            if (erasers != null)
+            {
+                foreach (var item in erasers)
+                {
+                    eraserGeo = Geometry.Combine(eraserGeo, item.GetGemoetry(), GeometryCombineMode.Union, null);
+                }
+            }
+            Geometry = groupGeo != null && !eraserGeo.IsEmpty() ? Geometry.Combine(groupGeo, eraserGeo, GeometryCombineMode.Exclude, null) : groupGeo;
         }
 
         //用毛笔PNG画点的方式，代替绘制：几何图像模式
@@ -217,6 +227,23 @@ namespace Com.Zenvelin.MateFiles.Shapes
             //落笔坐标
             double _x = 0;
             double _y = 0; 
+
+            // Erased areas are clipped out of the stamps: the clip is the points' page-space bounds,
+            // grown by the largest stamp, minus the erasers mapped to page space as the points are.
+            // Reading Geometry builds eraserGeo when the outline has not been built yet.
+            bool erased = Geometry != null && !eraserGeo.IsEmpty() && StylusPoints.Count > 0;
+            if (erased)
+            {
+                Rect area = Rect.Empty;
+                foreach (StylusPoint sp in StylusPoints)
+                {
+                    area.Union(PageTransform.Transform(sp.ToPoint()));
+                }
+                area.Inflate(targetWidth, targetWidth);
+                Geometry erasedArea = eraserGeo.Clone();
+                erasedArea.Transform = PageTransform;
+                drawingContext.PushClip(Geometry.Combine(new RectangleGeometry(area), erasedArea, GeometryCombineMode.Exclude, null));
+            }
 
             for (int i = 0; i < StylusPoints.Count; ++i)
             {
@@ -305,7 +332,11 @@ namespace Com.Zenvelin.MateFiles.Shapes
 
                 }
             }
-            // Pops the transform pushed above so it does not leak into later drawing.
+            // Pops the clip and the transform pushed above so they do not leak into later drawing.
+            if (erased)
+            {
+                drawingContext.Pop();
+            }
             drawingContext.Pop();
             Console.WriteLine(count.ToString() + "+++++++++++++++++++++++");
         }
