@@ -194,9 +194,19 @@ namespace Com.Zenvelin.MateFiles.Shapes
                     Com.Zenvelin.Utils.LogUtil.Log.Error("UpdateGeometry", ex);
                 }
             }
+            // Rebuilt from scratch each call so erasers removed from the list stop cutting the
+            // stroke.
+            eraserGeo = Geometry.Empty;
+            if (erasers != null)
+            {
+                foreach (var item in erasers)
+                {
+                    eraserGeo = Geometry.Combine(eraserGeo, item.GetGemoetry(), GeometryCombineMode.Union, null);
+                }
+            }
             // Set even on failure or with no points, which replaces any earlier outline with null.
-            // Erasers are not subtracted here.
-            Geometry = groupGeo;
+            // Erased areas are subtracted from the outline.
+            Geometry = groupGeo != null && !eraserGeo.IsEmpty() ? Geometry.Combine(groupGeo, eraserGeo, GeometryCombineMode.Exclude, null) : groupGeo;
         }
        
         /// <summary>

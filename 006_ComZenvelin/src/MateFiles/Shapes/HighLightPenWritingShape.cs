@@ -178,8 +178,19 @@ namespace Com.Zenvelin.MateFiles.Shapes
                 InkOperation.CreateGeometry(StylusPoints, drawingAttr, true, out groupGeo, out bound);
                 widths = StylusPoints.ConvertAll(x => x.PressureFactor).ToList();
             }
-            // With no points this sets Geometry to null, clearing any old outline.
-            Geometry = groupGeo;
+            // Rebuilt from scratch each call so erasers removed from the list stop cutting the
+            // stroke.
+            eraserGeo = Geometry.Empty;
+            if (erasers != null)
+            {
+                foreach (var item in erasers)
+                {
+                    eraserGeo = Geometry.Combine(eraserGeo, item.GetGemoetry(), GeometryCombineMode.Union, null);
+                }
+            }
+            // With no points this sets Geometry to null, clearing any old outline. Erased areas are
+            // subtracted from the outline.
+            Geometry = groupGeo != null && !eraserGeo.IsEmpty() ? Geometry.Combine(groupGeo, eraserGeo, GeometryCombineMode.Exclude, null) : groupGeo;
         }
         /// <summary>
         /// 克隆一个本对象

@@ -136,7 +136,17 @@ namespace Com.Zenvelin.MateFiles.Shapes
                     Com.Zenvelin.Internal.InkOperation.CreateGeometry(StylusPoints, AtomAttr.Line.GetDrawingAttributes(), true, out geo, out r);
                     this.widths = StylusPoints.ConvertAll(x => { return x.PressureFactor; }).ToList();
                 }
-                Geometry = geo;
+                // Rebuilt from scratch each call so erasers removed from the list stop cutting the
+                // stroke; erased areas are subtracted from the outline.
+                eraserGeo = Geometry.Empty;
+                if (erasers != null)
+                {
+                    foreach (var item in erasers)
+                    {
+                        eraserGeo = Geometry.Combine(eraserGeo, item.GetGemoetry(), GeometryCombineMode.Union, null);
+                    }
+                }
+                Geometry = geo != null && !eraserGeo.IsEmpty() ? Geometry.Combine(geo, eraserGeo, GeometryCombineMode.Exclude, null) : geo;
             }
         }
 
