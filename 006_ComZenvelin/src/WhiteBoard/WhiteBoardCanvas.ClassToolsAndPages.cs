@@ -730,9 +730,9 @@ namespace Com.Zenvelin.WhiteBoard
             }
             if (count < this.SlidesCount)
             {
-                // Each pass removes the last element against the unchanged SlidesCount. Removing 5
-                // down to 2 runs 3 passes and each drops the current tail.
-                for (int i = count; i < this.SlidesCount; i++)
+                // SlidesCount shrinks with each removal, so the loop counts down from the starting
+                // count. Removing 5 down to 2 runs 3 passes and each drops the current tail.
+                for (int i = this.SlidesCount; i > count; i--)
                 {
                     this.CurFile.SlidePages.RemoveAt(this.SlidesCount - 1);
                 }
