@@ -32,6 +32,11 @@ namespace Com.Zenvelin.OpenFile
         private BytesQueue bytesQueue = null;
 
         /// <summary>
+        /// Held while the queue is replaced or reads the shared stream.
+        /// </summary>
+        private readonly object readLock = new object();
+
+        /// <summary>
         /// 读取位置:seek
         /// </summary>
         private long readSeek = -1;
@@ -76,10 +81,13 @@ namespace Com.Zenvelin.OpenFile
                 readMaxByte = value;
                 SetPropretyChanged(this, nameof(ReadMaxByte));
                 // The queue holds twice the page size, and a size change drops the old queue and
-                // reloads from the current position.
-                bytesQueue = new BytesQueue(ReadMaxByte * 2, readStream,Encoding);
-                bytesQueue.ReadBytes(ReadSeek, ReadMaxByte);
-                Text = bytesQueue.CopyToString();
+                // reloads from the current position, under the lock that ReadFile takes.
+                lock (readLock)
+                {
+                    bytesQueue = new BytesQueue(ReadMaxByte * 2, readStream,Encoding);
+                    bytesQueue.ReadBytes(ReadSeek, ReadMaxByte);
+                    Text = bytesQueue.CopyToString();
+                }
             }
         }
 
@@ -212,9 +220,9 @@ namespace Com.Zenvelin.OpenFile
 
         private void ReadFile()
         {
-            // Reads run on a worker thread; the lock keeps two reads from sharing the stream
-            // position at once.
-            lock (readStream)
+            // Reads run on a worker thread; the lock keeps two reads, or a read and a page-size
+            // change, from sharing the stream position at once.
+            lock (readLock)
             {
                 bytesQueue.ReadBytes(ReadSeek, ReadMaxByte);
                 Text = bytesQueue.CopyToString();
