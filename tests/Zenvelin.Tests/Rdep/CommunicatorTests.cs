@@ -118,11 +118,13 @@ namespace Zenvelin.Tests.Rdep
             finally { close2(); }
         }
 
-        [Fact]
-        public void ReceiveSkipsGarbageBeforeAPacket()
+        [Theory]
+        [InlineData(5)]
+        [InlineData(3)]
+        public void ReceiveSkipsGarbageBeforeAPacket(int garbageCount)
         {
             MemoryStream wire = new MemoryStream();
-            wire.Write(new byte[] { 0x01, 0x02, 0xFF, 0x00, 0x33 }, 0, 5);
+            wire.Write(new byte[] { 0x01, 0x02, 0xFF, 0x00, 0x33 }, 5 - garbageCount, garbageCount);
             new Communicator(wire, false).Send(Json("[1,2]"));
             wire.Position = 0;
             TextPacket received = Assert.IsType<TextPacket>(new Communicator(wire, false).Receive());
