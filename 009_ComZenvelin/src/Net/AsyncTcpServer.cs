@@ -73,6 +73,12 @@ namespace Com.Zenvelin.Net
         private SocketAsyncEventArgs listenEventArgs;
 
         /// <summary>
+        /// Set by Stop before the listening socket is shut down and closed, so a failed accept
+        /// does not start another one.
+        /// </summary>
+        private volatile Boolean stopping;
+
+        /// <summary>
         ///     得到所有会话
         /// </summary>
         public List<TCPSession> SessionList
@@ -226,6 +232,7 @@ namespace Com.Zenvelin.Net
                 this.listenSocket.Bind(localEndPoint);
                 // The backlog equals the connection limit.
                 this.listenSocket.Listen(maxConnectNum);
+                stopping = false;
                 // 等待下一个异步连接进来
                 StartAccept(null);
                 return true;
@@ -292,6 +299,7 @@ namespace Com.Zenvelin.Net
         /// </summary>
         public void Stop()
         {
+            stopping = true;
             // Client sockets are shut down first so peers see the connection end. A failing
             // shutdown is logged and the loop continues.
             TCPSession[] ss = sessions.ToArray();
@@ -419,9 +427,9 @@ namespace Com.Zenvelin.Net
         {
             if (e == null || e.AcceptSocket == null || e.AcceptSocket.RemoteEndPoint == null)
             {
-                // A failed accept takes no client slot; accepting goes on unless the listening
-                // socket was closed.
-                if (e != null && e.SocketError != SocketError.OperationAborted)
+                // A failed accept takes no client slot; accepting goes on unless the server is
+                // stopping or the listening socket was closed.
+                if (e != null && !stopping && e.SocketError != SocketError.OperationAborted)
                 {
                     maxNumberAcceptedClients.Release();
                     StartAccept(e);
