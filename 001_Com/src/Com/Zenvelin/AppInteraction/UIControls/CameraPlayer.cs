@@ -714,8 +714,8 @@ namespace Com.Zenvelin.AppInteraction.UIControls
 
         /// <summary>
         /// Stops the preview only if the current device is still in a fresh device list. If it was
-        /// unplugged, StopAsync is skipped, but the references are still dropped and IsPlaying is
-        /// cleared. On an exception IsPlaying stays unchanged.
+        /// unplugged, StopAsync is skipped, but the capture is still disposed and dropped, and
+        /// IsPlaying is cleared. On an exception IsPlaying stays unchanged.
         /// </summary>
         public async Task StopPreview(bool isShowcaseOut = false)
         {
@@ -735,6 +735,7 @@ namespace Com.Zenvelin.AppInteraction.UIControls
                         memoryMointor.Stop();
                     };
                     preview = null;
+                    mediaCapture.Dispose();
                     mediaCapture = null;
                     PhotoShow.Source = null;
                 }
@@ -747,6 +748,7 @@ namespace Com.Zenvelin.AppInteraction.UIControls
             {
                 log.Error("StopPreview:" + e);
                 preview = null;
+                mediaCapture?.Dispose();
                 mediaCapture = null;
                 PhotoShow.Source = null;
             }
