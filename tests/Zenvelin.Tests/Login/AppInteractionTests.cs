@@ -173,6 +173,22 @@ namespace Zenvelin.Tests.Login
             }
         }
 
+        /// <summary>
+        /// One read ends on a frame's end; the next frame follows as a 20-byte piece and the rest.
+        /// </summary>
+        [Fact]
+        public void ShortPieceAfterAWholeFrameIsCutByItsOwnLength()
+        {
+            byte[] first = Frame(1001, 1, new byte[0]);
+            byte[] second = Frame(3003, 2, new byte[105]);
+            NetMsgProcesser parser = NetMsgProcesser.InstanceFile;
+            parser.ClearAllData();
+
+            Assert.Equal(new[] { first }, parser.GetUseData(first));
+            Assert.Empty(parser.GetUseData(second.Take(20).ToArray()));
+            Assert.Equal(new[] { second }, parser.GetUseData(second.Skip(20).ToArray()));
+        }
+
         [Fact]
         public void FromAndToKeepAll64Bits()
         {
