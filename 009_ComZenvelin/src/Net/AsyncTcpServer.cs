@@ -553,7 +553,18 @@ namespace Com.Zenvelin.Net
 
                     if (ReceiveClientData != null)
                     {
-                        ReceiveClientData(accessToken);
+                        try
+                        {
+                            ReceiveClientData(accessToken);
+                        }
+                        catch (Exception x)
+                        {
+                            // A failing data handler ends the connection as a disconnect does,
+                            // since no further receive is posted for it.
+                            log.Error("ProcessReceive:" + x);
+                            CloseClientSocket(e);
+                            return;
+                        }
                     }
 
                     //为下一次异步接收做准备

@@ -149,6 +149,15 @@ namespace Zenvelin.Tests.Login
             Assert.False(client.GetStream().DataAvailable);
         }
 
+        [Fact]
+        public void FailingDataHandlerClosesTheConnection()
+        {
+            server.ReceiveClientData += token => throw new InvalidOperationException();
+            client.GetStream().Write(new byte[] { 1 });
+
+            Assert.Equal(0, client.GetStream().Read(new byte[1], 0, 1));
+        }
+
         /// <summary>
         /// A 45-byte frame (header only), one of 150 and one of 100 arrive in two reads, split at
         /// every byte: mid-header, right after a frame, a few bytes into the next.
