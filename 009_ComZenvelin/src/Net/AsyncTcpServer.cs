@@ -473,6 +473,18 @@ namespace Com.Zenvelin.Net
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                // A client whose setup failed is closed, which returns its args, slot and count;
+                // args still holding an earlier client, as when taking them failed, are left alone.
+                // A close that Stop overtakes may fail, as on a disconnect.
+                try
+                {
+                    if (((TCPSession) listenEventArgs.UserToken).Socket == e.AcceptSocket)
+                        CloseClientSocket(listenEventArgs);
+                }
+                catch (Exception closeEx)
+                {
+                    Console.WriteLine(closeEx.Message);
+                }
             }
             finally // 错误处理
             {

@@ -158,6 +158,16 @@ namespace Zenvelin.Tests.Login
             Assert.Equal(0, client.GetStream().Read(new byte[1], 0, 1));
         }
 
+        [Fact]
+        public void FailingClientSetupClosesTheConnection()
+        {
+            server.ClientNumberChange += (num, token) => { if (num == 1) throw new InvalidOperationException(); };
+            using TcpClient second = new TcpClient { ReceiveTimeout = 10000 };
+            second.Connect((IPEndPoint)client.Client.RemoteEndPoint);
+
+            Assert.Equal(0, second.GetStream().Read(new byte[1], 0, 1));
+        }
+
         /// <summary>
         /// A 45-byte frame (header only), one of 150 and one of 100 arrive in two reads, split at
         /// every byte: mid-header, right after a frame, a few bytes into the next.
