@@ -73,7 +73,7 @@ namespace Com.Zenvelin.Net
         private SocketAsyncEventArgs listenEventArgs;
 
         /// <summary>
-        /// Set by Stop before the listening socket is shut down and closed, so a failed accept
+        /// Set by Stop before the listening socket is shut down and closed, so a finished accept
         /// does not start another one.
         /// </summary>
         private volatile Boolean stopping;
@@ -488,9 +488,9 @@ namespace Com.Zenvelin.Net
             }
             finally // 错误处理
             {
-                // Accepting is re-armed after every outcome, including caught errors, except
-                // OperationAborted, which closing the listening socket produces.
-                if (e.SocketError != SocketError.OperationAborted)
+                // Accepting is re-armed after every outcome, including caught errors, except once Stop
+                // has begun or on OperationAborted, which closing the listening socket produces.
+                if (!stopping && e.SocketError != SocketError.OperationAborted)
                     StartAccept(e);
             }
         }
