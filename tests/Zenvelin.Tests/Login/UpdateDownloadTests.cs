@@ -78,5 +78,41 @@ namespace Zenvelin.Tests.Login
             Assert.Equal(Path.Combine(Constants.TempFolder, "update", "999.0.0"), Path.GetDirectoryName(task.UpdateVersion.FullName));
             Assert.Equal(package, File.ReadAllBytes(task.UpdateVersion.FullName));
         }
+
+        [Fact]
+        public async Task AFailedTemporaryFileIsReportedAndTheNextStartDownloads()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string root = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            server.Prefixes.Add(root + "/");
+            server.Start();
+            Task serving = Task.Run(async () =>
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    HttpListenerContext context = await server.GetContextAsync();
+                    context.Response.OutputStream.Write(new byte[] { 1, 2, 3 }, 0, 3);
+                    context.Response.Close();
+                }
+            });
+            // a folder in the way of the temporary file makes its creation fail
+            Directory.CreateDirectory(Path.Combine(folder, "a.bin.tmp"));
+            DownLoadInterface download = new DownLoadInterface(root + "/a.bin", folder);
+            TaskCompletionSource<AsyncCompletedEventArgs> failed = new TaskCompletionSource<AsyncCompletedEventArgs>();
+            download.DownloadFileCompleted += (s, e) => failed.TrySetResult(e);
+
+            download.StartDown();
+            Assert.NotNull((await failed.Task.WaitAsync(TimeSpan.FromSeconds(20))).Error);
+            Directory.Delete(Path.Combine(folder, "a.bin.tmp"));
+            TaskCompletionSource<object> done = new TaskCompletionSource<object>();
+            download.DownloadFileCompleted += (s, e) => done.TrySetResult(s);
+            download.StartDown();
+            await done.Task.WaitAsync(TimeSpan.FromSeconds(20));
+            await serving;
+
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(folder, "a.bin")));
+        }
     }
 }

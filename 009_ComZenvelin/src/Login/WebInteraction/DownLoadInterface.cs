@@ -217,10 +217,12 @@ namespace Com.Zenvelin.Login.WebInteraction
                 }
                 catch (Exception e)
                 {
-                    // Returning here raises no completion event, so callers waiting for one are
-                    // not told.
+                    // The response is closed and the error goes on to the outer catch, which
+                    // raises the failed completion and clears the thread field.
                     log.Error("System.IO.File.Create Exception", e);
-                    return;
+                    res.Close();
+                    res = null;
+                    throw;
                 }
 
                 int size = 0;
