@@ -966,7 +966,7 @@ namespace Com.Zenvelin.Login.ViewModels
 
                     // If the QR code is not already showing, autostart suppresses it from now on.
                     // A code already showing stays up.
-                    if (!IsShowQrCode)
+                    if (!Application.Current.Dispatcher.Invoke(() => IsShowQrCode))
                     {
                         IsNoShowQrCode = true;
                     }
