@@ -195,7 +195,7 @@ namespace Com.Zenvelin.OpenFile
                 }
                 // Thumbnails are grouped in a folder named after FileMD5, so documents with the
                 // same page numbers do not collide.
-                string _thumbDir = System.IO.Path.Combine(thumbFolder, FileMD5);
+                string _thumbDir = System.IO.Path.Combine(thumbFolder ?? Com.Zenvelin.Constant.Constants.ThumbsFolder, FileMD5);
                 FileUtil.CreateDirectory(_thumbDir);
                 string thumbImage = System.IO.Path.Combine(_thumbDir, FileMD5 + "_" + index.ToString() + ".jpg");
                 // The page's own width and height are used as the render size, so the thumbnail
