@@ -118,8 +118,8 @@ namespace Com.Zenvelin.OpenFile
         {
             if (pdfViewer != null)
             {
-                // Only the document is released here. The window stays open until CloseFile is
-                // called.
+                // The window is closed first, so it never paints the released document.
+                CloseFile();
                 pdfViewer.Document.Dispose();
             }
         }
