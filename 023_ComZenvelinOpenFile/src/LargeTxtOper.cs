@@ -32,7 +32,7 @@ namespace Com.Zenvelin.OpenFile
         private BytesQueue bytesQueue = null;
 
         /// <summary>
-        /// Held while the queue is replaced or reads the shared stream.
+        /// Held while the queue is replaced or reads the shared stream, and while it is closed.
         /// </summary>
         private readonly object readLock = new object();
 
@@ -125,11 +125,15 @@ namespace Com.Zenvelin.OpenFile
         /// <returns></returns>
         public override bool CloseFile()
         {
-            if (readStream != null)
+            // Taken so a page read on a worker thread never meets the stream half closed.
+            lock (readLock)
             {
-                readStream.Close();
-                readStream.Dispose();
-                readStream = null;
+                if (readStream != null)
+                {
+                    readStream.Close();
+                    readStream.Dispose();
+                    readStream = null;
+                }
             }
             if (ShowWindow != null)
             {
@@ -224,6 +228,8 @@ namespace Com.Zenvelin.OpenFile
             // change, from sharing the stream position at once.
             lock (readLock)
             {
+                // A read scheduled before the file was closed finds no stream and reads nothing.
+                if (readStream == null) return;
                 bytesQueue.ReadBytes(ReadSeek, ReadMaxByte);
                 Text = bytesQueue.CopyToString();
             }
