@@ -129,8 +129,8 @@ namespace Com.Zenvelin.WhiteBoard
 
             try
             {
-                Window.GetWindow(this).Closed += WindowClosed;
                 InitTimer();
+                Window.GetWindow(this).Closed += WindowClosed;
             }
             catch (Exception ex)
             {
