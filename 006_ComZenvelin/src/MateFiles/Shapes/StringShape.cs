@@ -144,6 +144,7 @@ namespace Com.Zenvelin.MateFiles.Shapes
         {
             var obj = Shape.TryParse(Name);
             (obj as StringShape).StrGeometry = StrGeometry;
+            (obj as StringShape).erasers = erasers;
             obj.AtomAttr = AtomAttr.Clone();
             obj.Height = Height;
             obj.Width = Width;
