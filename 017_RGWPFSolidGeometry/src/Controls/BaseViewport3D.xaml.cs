@@ -910,6 +910,7 @@ namespace RG.WPF.SolidGeometry.Controls
 
         private void BaseViewport_StylusUp(object sender, StylusEventArgs e)
         {
+            CloseTimer(StylusTimer);
             CompleteSphereRotate_Stylus();
         }
 
