@@ -362,13 +362,13 @@ namespace RG.WPF.SolidGeometry.Controls
             });
             ViewModel.LineColorChangeAction = new Action<Brush, Brush>((oldBrush, newBrush) => {
                 // LineColorChangedEvent is raised only when the brush actually changes.
-                if(!oldBrush.Equals(newBrush))
+                if(!Equals(oldBrush, newBrush))
                     LineColorChangedEvent?.Invoke(oldBrush, newBrush);
             });
             ViewModel.PageColorChangeAction = new Action<Brush, Brush>((oldBrush, newBrush) => {
                 // Null for both brushes passes the check and raises the event; RandomFill relies
                 // on this.
-                if((oldBrush == null && newBrush == null )||!oldBrush.Equals(newBrush))
+                if((oldBrush == null && newBrush == null )||!Equals(oldBrush, newBrush))
                     PageColorChangedEvent?.Invoke(oldBrush, newBrush);
             });
             Viewport3DUtil.ViewportBinding(new HelixViewport3D[] { viewport, baseViewport, rotateViewport });
