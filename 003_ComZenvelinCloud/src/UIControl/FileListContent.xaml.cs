@@ -259,13 +259,14 @@ namespace Com.Zenvelin.Cloud.UIControl
 
             try
             {
-                var files = from u in downLoadFiles where u.HasSync == HasSync.DownLoad select u;
+                IEnumerable<CloudFileModel> files() => from u in downLoadFiles.ToList() where u.HasSync == HasSync.DownLoad select u;
 
                 // The query is re-evaluated on every pass, so the loop ends only once no file in
-                // downLoadFiles is still marked DownLoad.
-                while (files.Count() > 0)
+                // downLoadFiles is still marked DownLoad. Each pass reads a copy, because the UI
+                // thread and the folder-list continuations add to the list meanwhile.
+                while (files().Count() > 0)
                 {
-                    var file = files.First();
+                    var file = files().First();
                     if (CloudGlobal.Bll.Find<long>("Id", file.Id) == null)
                     {
                         CloudGlobal.Bll.Add(file.ToSqlitModel());
