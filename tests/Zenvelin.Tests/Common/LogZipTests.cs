@@ -80,5 +80,27 @@ namespace Zenvelin.Tests.Common
                 Directory.Delete(folder, true);
             }
         }
+
+        [Fact]
+        public void LogNamedFilesOutsideLogFoldersAreListed()
+        {
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "zv-soft-" + Guid.NewGuid().ToString("N"), "Cache")).FullName;
+            try
+            {
+                File.WriteAllText(Path.Combine(folder, "VelriVan_Log.txt"), "a log line");
+                File.WriteAllText(Path.Combine(folder, "notes.txt"), "no log");
+                var task = (LogUpLoadTask)Activator.CreateInstance(typeof(LogUpLoadTask), true);
+                var map = new Dictionary<string, string>();
+                typeof(LogUpLoadTask).GetField("folderListToZip", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(task, map);
+
+                typeof(LogUpLoadTask).GetMethod("GetSoftLog", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(string), typeof(bool) }, null).Invoke(task, new object[] { folder, false });
+
+                Assert.Equal(Path.Combine(folder, "VelriVan_Log.txt"), map.Values.Single());
+            }
+            finally
+            {
+                Directory.Delete(Path.GetDirectoryName(folder), true);
+            }
+        }
     }
 }
