@@ -121,9 +121,10 @@ namespace Zenvelin.LogUpLoad
             {
                 return;
             }
-            // While a collection thread exists, further requests return early. The thread clears
-            // this field when it ends.
-            thread = BasicUtil.SetThreads(UploadLogThread);
+            // While a collection thread exists, further requests return early. The field is set
+            // before the thread starts, and the thread clears it when it ends.
+            thread = new System.Threading.Thread(UploadLogThread) { IsBackground = true };
+            thread.Start();
         }
 
         public void CleanUpload()
