@@ -101,10 +101,13 @@ namespace Zenvelin.Tests.Login
             Directory.CreateDirectory(Path.Combine(folder, "a.bin.tmp"));
             DownLoadInterface download = new DownLoadInterface(root + "/a.bin", folder);
             TaskCompletionSource<AsyncCompletedEventArgs> failed = new TaskCompletionSource<AsyncCompletedEventArgs>();
-            download.DownloadFileCompleted += (s, e) => failed.TrySetResult(e);
+            System.Threading.Thread worker = null;
+            download.DownloadFileCompleted += (s, e) => { worker = System.Threading.Thread.CurrentThread; failed.TrySetResult(e); };
 
             download.StartDown();
             Assert.NotNull((await failed.Task.WaitAsync(TimeSpan.FromSeconds(20))).Error);
+            // the download thread clears its field as it ends, after the event
+            worker.Join();
             Directory.Delete(Path.Combine(folder, "a.bin.tmp"));
             TaskCompletionSource<object> done = new TaskCompletionSource<object>();
             download.DownloadFileCompleted += (s, e) => done.TrySetResult(s);
