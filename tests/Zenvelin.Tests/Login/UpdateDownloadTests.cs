@@ -37,8 +37,7 @@ namespace Zenvelin.Tests.Login
             Directory.Delete(folder, true);
         }
 
-        [Fact]
-        public async Task PackageFromAPlainUrlIsSavedUnderTheUrlsName()
+        private string StartServer()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -46,6 +45,13 @@ namespace Zenvelin.Tests.Login
             probe.Stop();
             server.Prefixes.Add(root + "/");
             server.Start();
+            return root;
+        }
+
+        [Fact]
+        public async Task PackageFromAPlainUrlIsSavedUnderTheUrlsName()
+        {
+            string root = StartServer();
             WebInterfaces.Main.SetSevice(root);
             byte[] package = Enumerable.Range(0, 100000).Select(i => (byte)(i * 7)).ToArray();
             Task serving = Task.Run(async () =>
@@ -82,12 +88,7 @@ namespace Zenvelin.Tests.Login
         [Fact]
         public async Task AFailedTemporaryFileIsReportedAndTheNextStartDownloads()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            string root = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            server.Prefixes.Add(root + "/");
-            server.Start();
+            string root = StartServer();
             Task serving = Task.Run(async () =>
             {
                 for (int i = 0; i < 2; i++)
