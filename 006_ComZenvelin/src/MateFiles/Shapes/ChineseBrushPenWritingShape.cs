@@ -166,14 +166,7 @@ namespace Com.Zenvelin.MateFiles.Shapes
             // Rebuilt from scratch each call so erasers removed from the list stop cutting the
             // stroke. Erased areas are subtracted from the outline, and OnRender clips them out of
             // the stamps.
-            eraserGeo = Geometry.Empty;
-            if (erasers != null)
-            {
-                foreach (var item in erasers)
-                {
-                    eraserGeo = Geometry.Combine(eraserGeo, item.GetGemoetry(), GeometryCombineMode.Union, null);
-                }
-            }
+            eraserGeo = EraserUnion();
             Geometry = groupGeo != null && !eraserGeo.IsEmpty() ? Geometry.Combine(groupGeo, eraserGeo, GeometryCombineMode.Exclude, null) : groupGeo;
         }
 

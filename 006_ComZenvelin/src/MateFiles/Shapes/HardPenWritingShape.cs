@@ -196,14 +196,7 @@ namespace Com.Zenvelin.MateFiles.Shapes
             }
             // Rebuilt from scratch each call so erasers removed from the list stop cutting the
             // stroke.
-            eraserGeo = Geometry.Empty;
-            if (erasers != null)
-            {
-                foreach (var item in erasers)
-                {
-                    eraserGeo = Geometry.Combine(eraserGeo, item.GetGemoetry(), GeometryCombineMode.Union, null);
-                }
-            }
+            eraserGeo = EraserUnion();
             // Set even on failure or with no points, which replaces any earlier outline with null.
             // Erased areas are subtracted from the outline.
             Geometry = groupGeo != null && !eraserGeo.IsEmpty() ? Geometry.Combine(groupGeo, eraserGeo, GeometryCombineMode.Exclude, null) : groupGeo;

@@ -180,14 +180,7 @@ namespace Com.Zenvelin.MateFiles.Shapes
             }
             // Rebuilt from scratch each call so erasers removed from the list stop cutting the
             // stroke.
-            eraserGeo = Geometry.Empty;
-            if (erasers != null)
-            {
-                foreach (var item in erasers)
-                {
-                    eraserGeo = Geometry.Combine(eraserGeo, item.GetGemoetry(), GeometryCombineMode.Union, null);
-                }
-            }
+            eraserGeo = EraserUnion();
             // With no points this sets Geometry to null, clearing any old outline. Erased areas are
             // subtracted from the outline.
             Geometry = groupGeo != null && !eraserGeo.IsEmpty() ? Geometry.Combine(groupGeo, eraserGeo, GeometryCombineMode.Exclude, null) : groupGeo;

@@ -43,6 +43,23 @@ namespace Com.Zenvelin.MateFiles.Shapes
         }
 
         /// <summary>
+        /// The union of the erasers' areas, empty with no erasers; a stroke subtracts it from its
+        /// outline.
+        /// </summary>
+        protected Geometry EraserUnion()
+        {
+            Geometry union = Geometry.Empty;
+            if (Erasers != null)
+            {
+                foreach (var item in Erasers)
+                {
+                    union = Geometry.Combine(union, item.GetGemoetry(), GeometryCombineMode.Union, null);
+                }
+            }
+            return union;
+        }
+
+        /// <summary>
         /// 坐标平移
         /// </summary>
         /// <param name="offsetX"></param>

@@ -138,14 +138,7 @@ namespace Com.Zenvelin.MateFiles.Shapes
                 }
                 // Rebuilt from scratch each call so erasers removed from the list stop cutting the
                 // stroke; erased areas are subtracted from the outline.
-                eraserGeo = Geometry.Empty;
-                if (erasers != null)
-                {
-                    foreach (var item in erasers)
-                    {
-                        eraserGeo = Geometry.Combine(eraserGeo, item.GetGemoetry(), GeometryCombineMode.Union, null);
-                    }
-                }
+                eraserGeo = EraserUnion();
                 Geometry = geo != null && !eraserGeo.IsEmpty() ? Geometry.Combine(geo, eraserGeo, GeometryCombineMode.Exclude, null) : geo;
             }
         }
