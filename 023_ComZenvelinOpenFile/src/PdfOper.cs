@@ -23,7 +23,7 @@ namespace Com.Zenvelin.OpenFile
         {
             get
             {
-                if (showForm != null)
+                if (showForm != null && !showForm.IsDisposed)
                 {
                     return showForm.Handle;
 
