@@ -1151,12 +1151,13 @@ namespace Com.Zenvelin.AppInteraction.UIControls
                 len =  GetLength(new List<Point>() { downPoint.Value, upPoint});
             }
             log.Debug($"OnMouseUp:{stopwatch.ElapsedMilliseconds},Len:{len},TouchesOver.Count :{TouchesOver.Count()}");
+            // Touches are only known on the UI thread, so they are counted before the task starts.
+            var touchCount = TouchesOver.Count();
             Task.Run(async () => {
                 // A tap focuses the camera: it must be under 120 ms, move under 10 px, use at most
                 // one touch, and happen on a device that supports focus during preview. Auto-focus
-                // is turned back off 3 s later. This runs on a worker thread and reads the UI
-                // state from there.
-                if (stopwatch.ElapsedMilliseconds <120 && len<10 && TouchesOver.Count()<2 && Devices.Count > 0 && CurrentDevice > -1 && Devices[CurrentDevice] != null && directShowHelper.IsFocusSupport(Devices[CurrentDevice].Name)&& IsPlaying)
+                // is turned back off 3 s later. This runs on a worker thread.
+                if (stopwatch.ElapsedMilliseconds <120 && len<10 && touchCount<2 && Devices.Count > 0 && CurrentDevice > -1 && Devices[CurrentDevice] != null && directShowHelper.IsFocusSupport(Devices[CurrentDevice].Name)&& IsPlaying)
                 {
                     directShowHelper.SetFocus(Devices[CurrentDevice].Name, true, 50);
                     await Task.Delay(3000);
